@@ -1,0 +1,16 @@
+using System.Windows;
+
+namespace BelteTor
+{
+    /// <summary>
+    /// 可无线降鼠标
+    /// </summary>
+    public interface IWireless
+    {
+        /// <summary>
+        /// Name and device path of the wireless receiver that the mouse pairs with.
+        /// </summary>
+        string DongleName { get; set; }
+        string DonglePath { get; set; }
+    }
+}
