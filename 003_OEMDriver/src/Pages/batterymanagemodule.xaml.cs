@@ -123,7 +123,7 @@ namespace OEMDriver.Pages
 
         private void LanguageChanged()
         {
-            if (LangLibrary.Language.LangId == LanguageIndex.English)
+            if (LangLibrary.Language.LangId == LanguageIndex.EN)
             {
                 // The English labels are wider, so the first column is widened from 75 to 115
                 // pixels.
@@ -160,7 +160,7 @@ namespace OEMDriver.Pages
                 }
                 else if (this.SleepTimeArray[i] == 0.5)
                 {
-                    if (LangLibrary.Language.LangId == LanguageIndex.English)
+                    if (LangLibrary.Language.LangId == LanguageIndex.EN)
                     {
                         this.SleepTimeString[i] = string.Format("30 sec");
                     }
@@ -171,7 +171,7 @@ namespace OEMDriver.Pages
                 }
                 else
                 {
-                    if (LangLibrary.Language.LangId == LanguageIndex.English)
+                    if (LangLibrary.Language.LangId == LanguageIndex.EN)
                     {
                         this.SleepTimeString[i] = string.Format("{0} min", this.SleepTimeArray[i]);
                     }

@@ -123,7 +123,7 @@ namespace OEMDriver.Pages
 
         private void LanguageChanged()
         {
-            if (LangLibrary.Language.LangId == LanguageIndex.English)
+            if (LangLibrary.Language.LangId == LanguageIndex.EN)
             {
                 // A first entry of 0.5 minutes is labelled as 30 seconds because the minute text
                 // would read "0.5 min".
@@ -160,7 +160,7 @@ namespace OEMDriver.Pages
                 }
                 else if (this.SleepTimeArray[i] == 0.5)
                 {
-                    if (LangLibrary.Language.LangId == LanguageIndex.English)
+                    if (LangLibrary.Language.LangId == LanguageIndex.EN)
                     {
                         this.SleepTimeString[i] = string.Format("30 sec");
                     }
@@ -171,7 +171,7 @@ namespace OEMDriver.Pages
                 }
                 else
                 {
-                    if (LangLibrary.Language.LangId == LanguageIndex.English)
+                    if (LangLibrary.Language.LangId == LanguageIndex.EN)
                     {
                         this.SleepTimeString[i] = string.Format("{0} min", this.SleepTimeArray[i]);
                     }
