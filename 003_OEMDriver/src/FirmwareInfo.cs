@@ -18,7 +18,7 @@ namespace OEMDriver
             // is one-based (id 0 shows "1").
             this.Index = string.Format("{0}", id);
             this.FwType = device.FwType;
-            if (device.DevType == BelteTor.DeviceType.BootLoader)
+            if (device.DevType == BelteTor.DeviceType.Dfu)
             {
                 this.Info = string.Format("{0} Bootloader", device.ProductName);
             }
@@ -65,7 +65,7 @@ namespace OEMDriver
             {
                 this.Icon = "pack://application:,,,/UiLib;Component/images/common/dongle.png";
             }
-            else if (device.DevType == BelteTor.DeviceType.BootLoader)
+            else if (device.DevType == BelteTor.DeviceType.Dfu)
             {
                 this.Icon = "pack://application:,,,/UiLib;Component/images/common/dfu.png";
             }

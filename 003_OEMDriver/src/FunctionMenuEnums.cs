@@ -91,6 +91,24 @@ namespace OEMDriver
     }
 
     /// <summary>
+    /// Fixed keyboard functions (KeyButtonParamBase.FunctionId) that a key on the Fn layer keeps;
+    /// they lie in the id range TgKeyboard.SetUneditableKey locks, and their order within that
+    /// range is assumed. The other function ids are BelteTor.FunctionIndex.
+    /// </summary>
+    public enum KeyFunctionID
+    {
+        SHIFT = 39,
+        CTRL,
+        ALT,
+        FN,
+        LLOCKENABLE,
+        GAMEENABLE,
+        TRACKENABLE,
+        TOUCHENABLE,
+        RTTSWITCH,
+    }
+
+    /// <summary>
     /// 功能设置界面索引
     /// </summary>
     public enum PageIndex
@@ -114,7 +132,14 @@ namespace OEMDriver
         Advance,
         DPICalibration,
         Settings,
-        Others
+        Others,
+
+        /// <summary>
+        /// The navigation bar holds one button per ObscPages entry: each device fills 14 slots,
+        /// the last of them being the versions button.
+        /// </summary>
+        Versions = 13,
+        Max = 14
     }
 
     /// <summary>

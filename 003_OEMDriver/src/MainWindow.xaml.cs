@@ -1,1034 +1,1665 @@
+using BelteTor;
+using LangLibrary;
+using OEMDriver.Pages;
+using OEMDriver.Pages.PageModule;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.ComponentModel;
-using System.IO;
-using System.Text;
-using System.Security.AccessControl;
-using System.Security.Principal;
+using System.Drawing;
+using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
-using System.Reflection;
+using System.Windows.Interop;
 using System.Windows.Media.Animation;
-using System.Diagnostics;
-using System.Threading;
+using System.Windows.Navigation;
+using System.Windows.Threading;
 using ToolLibrary;
 using UiLibrary;
-using LangLibrary;
-using DeviceNS;
-using BelteTor;
-using System.Collections.ObjectModel;
+using Drawing = System.Drawing;
+using Forms = System.Windows.Forms;
 
 namespace OEMDriver
 {
     /// <summary>
-    /// Process-wide static state shared by the window, the device workers and the helper threads;
-    /// most members are touched from more than one thread.
+    /// MainWindow.xaml 的交互逻辑
     /// </summary>
-    public class Global
+    public partial class MainWindow : Window
     {
-        static private String ASSEMBLY_NAME = Assembly.GetExecutingAssembly().GetName().Name;
-        static private String ASSEMBLY_PACK = "pack://application:,,,/";
+        #region event define
+        public delegate void DeviceDpiChangedEvent(int dpi, int dpiY);
+        public static DeviceDpiChangedEvent DpiChangedNotification;
+        #endregion
+
+        #region private field
+        private IntPtr _hWnd;
+
+        private Forms.NotifyIcon _notifyIcon;
+
+        public PageHome HomePage;
+
+        public bool IsDeviceReady = false;
+
+        private int _IgnoreTime;
         
-        static public String ASSEMBLY_RESOURCE(String res)
+        private bool s_showBatteryWarning = false;
+        #endregion
+
+        #region public field
+
+        public static PageLedRegion.LedParamChangedEvent LedEffectNotification;
+        public static PageLedRegion.LedParamChangedEvent LedBrightnessChanged;
+        public static PageLedRegion.LedParamChangedEvent LedSpeedChanged;
+
+        private bool s_showNotification = false;
+        #endregion
+
+        #region constructor
+        public MainWindow()
         {
-            return String.Format("{0}{1};component{2}", ASSEMBLY_PACK, ASSEMBLY_NAME, res);
+            InitializeComponent();
+
+            SourceInitialized += MainWindow_SourceInitialized;
+            Loaded += MainWindow_Loaded;
+            Unloaded += MainWindow_Unloaded;
+
+            frameMain.Navigating += FrameMain_Navigating;
+
+            gdSystemBtnArea.MouseLeftButtonDown += WindowDragArea_MouseDown;
+            gdBannerArea.MouseLeftButtonDown += WindowDragArea_MouseDown;
+
+            //init UI
+            ShowSplash();
         }
 
-        public static readonly String DRIVER_NAME = "OEMDriver";
-        public static IniOperator Ini = null;
-        public static String AppDirectory;
-        public static String AppPath;
-        public static String ConfigFilePath;
-
-        public static String DataDirectory;
-        public static String TempDirectory;
-        public static String SysTempDirectory;
-        public static String UserDirectory;
-        public static String SysUserDirectory;
-
-        public static String LogDirectory;
-        public static String MacroDirectory;
-
-        public static String TextsDirectory;
-
-        public static String FwUpdateDirectory;
-        public static String FwProductDirectory;
-
-        public static int SwVersion;
-        public static int SwExtraVersion;
-
-        public static bool IsFirstRun;
-        private static List<string> s_productsDllPaths;
-        public static string[] CmdLine;
-
-        //通知屏蔽
-        public static ushort NotificationFlag;
-
-        public delegate IntPtr RawInputDataArrivedEvent(RAWINPUT raw);
-        public delegate void LanguageSelectChangedEvent();
-
-        public static void DebugString(string value)
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            DebugEx.DebugString("TgOEM", value);
+            if (Global.CmdLine.Contains("-min"))
+                InitialTray();
+
+            Title = string.Format("{0}", "OEM Driver");
         }
 
-        /// <summary>
-        /// Persists the close behaviour; any mode other than Exit is stored as "Minimised". Ini
-        /// must already be assigned or this throws.
-        /// </summary>
-        public static void ExitModeChanged(ExitModeIndex mode)
+        private void MainWindow_Unloaded(object sender, RoutedEventArgs e)
         {
-            if(mode == ExitModeIndex.Exit)
+        }
+
+        private void MainWindow_SourceInitialized(object sender, EventArgs e)
+        {
+            var source = PresentationSource.FromVisual(this) as HwndSource;
+            // Rendering for this window is forced to software mode before the show animation
+            // starts.
+            source.CompositionTarget.RenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;
+
+            Register();
+            Activate();
+
+            // The window grows from half scale to full over 250 ms; the completion handler then
+            // fixes the window at 1200 by 800.
+            AnimationEffect.ScaleEasingAnimationShow(this, 0.500, 0.500, 0.0, 1.0, 5, new TimeSpan(0, 0, 0, 0, 250), NormalSize_Completed);
+        }
+
+        #endregion
+
+        #region event methods
+
+        private void FrameMain_Navigating(object sender, NavigatingCancelEventArgs e)
+        {
+            // Only new navigations are allowed, so back, forward and refresh in the frame are
+            // cancelled and pages change only through the navigation buttons.
+            if (e.NavigationMode != NavigationMode.New)
+                e.Cancel = true;
+        }
+        #endregion
+
+        #region Close device notification
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            // Device and raw-input notifications are released when the window starts closing,
+            // before the handle is destroyed.
+            UnRegister();
+        }
+        #endregion
+        #region Device Notification Methods
+
+        private void Register()
+        {
+            var wnd = new WindowInteropHelper(this);
+            _hWnd = wnd.Handle;
+
+            Win32API.UsbHidCtrl.RegisterDevNotification(_hWnd, Win32API.UsbHidCtrl.GUID_DEVINTERFACE_USB_DEVICE);
+            // Raw input is registered for four usage-page/usage pairs; the window must have a
+            // handle by now, which is why this runs from SourceInitialized.
+            RawInput.Register(_hWnd, new uint[] {
+                0x00020001,
+                0x00060001,
+                0x0002FF02,
+                0x0001FF00,
+            }); 
+
+            HwndSource source = HwndSource.FromHwnd(_hWnd);
+            // The hook is added after registration so WM_INPUT and WM_DEVICECHANGE messages for
+            // this handle reach WndProc.
+            source.AddHook(new HwndSourceHook(WndProc));
+
+        }
+
+        private void UnRegister()
+        {
+            Win32API.UsbHidCtrl.UnregisterDevNotification(_hWnd);
+            // Only three of the four usage pairs registered in Register are unregistered here.
+            RawInput.Unregister(new int[] { 0x00020001,
+                0x00060001,
+                0x0002FF02 });
+        }
+
+        #endregion
+        #region Window ScaleAincetion
+        private void NormalSize_Completed(object sender, EventArgs e)
+        {
+            Width = 1200;
+            Height = 800;
+            var area = SystemParameters.WorkArea;
+            // Equal margins on both sides centre the 1200 by 800 content in the work area, e.g. a
+            // 1920 by 1040 area gives 360 horizontally and 120 vertically.
+            Margin = new Thickness((area.Width - 1200) / 2, (area.Height - 800) / 2, (area.Width - 1200) / 2, (area.Height - 800) / 2);
+
+        }
+
+        private void WindowDragArea_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            DragMove();
+        }
+
+        public void ShowUiMask(bool show)
+        {
+            gridMaskDisable.Visibility = show ? Visibility.Visible : Visibility.Hidden;
+        }
+
+        public void SetMainFrameTop(bool top)
+        {
+            Panel.SetZIndex(gdMainFrame, top ? 1 : 0);
+        }
+        #endregion
+        #region dialog call methods
+
+        private void ShowSplash()
+        {
+            // The main window stays hidden until InitDialog has run and the splash screen has
+            // closed.
+            Hide();
+
+            DlgSplash splash = new DlgSplash(1000);
+            // The worker thread pushes InitDialog onto this window's dispatcher, then closes the
+            // splash on the splash's own dispatcher, then shows the main window; the splash's
+            // ShowDialog below keeps messages pumping while this happens.
+            Thread th = new Thread((ThreadStart)(() =>
             {
-                Ini.SetValue("System", "WhileClosing", "Exit"); //退出
+                Dispatcher.Invoke((Action)(() => InitDialog()));
+
+                splash.Dispatcher.Invoke(() => { splash.CloseWindow(); });
+
+                Dispatcher.Invoke((Action)(() =>
+                {
+                    Show();
+                    Activate();
+                }));
+            }));
+            th.IsBackground = true;
+            th.SetApartmentState(ApartmentState.STA);
+            th.Start();
+
+            // ShowDialog blocks the constructor until the worker closes the splash, so the battery
+            // polling and device monitoring below start only after initialization.
+            splash.ShowDialog();
+
+            SetGetBatteryThread(true);
+
+            Global.StartMonitorDevice();
+        }
+
+        public void InitDialog()
+        {
+            //init components 
+            Global.MainWnd = this;
+            WindowStartupLocation = WindowStartupLocation.CenterScreen;
+
+            btnSetting.DataContext = Global.updateInfo;
+            btnSetting.SetResourceReference(OneImageButtonEx.HoverColorProperty, "Theme.Color.SecondBackground");
+            btnSetting.SetResourceReference(ImageButtonBase.TipBackColorProperty, "Theme.Color.ThirdBackground");
+            btnSetting.SetResourceReference(ForegroundProperty, "Theme.Color.Foreground");
+            btnSetting.SetResourceReference(ImageButtonBase.TipStringProperty, LangLibrary.Language.GetKeyString(LangKey.Settings));
+
+            btnMin.SetResourceReference(OneImageButtonEx.HoverColorProperty, "Theme.Color.SecondBackground");
+            btnMin.SetResourceReference(ImageButtonBase.TipBackColorProperty, "Theme.Color.ThirdBackground");
+            btnMin.SetResourceReference(ForegroundProperty, "Theme.Color.Foreground");
+            btnMin.SetResourceReference(ImageButtonBase.TipStringProperty, LangLibrary.Language.GetKeyString(LangKey.Minimize));
+
+            btnMax.SetResourceReference(OneImageButtonEx.HoverColorProperty, "Theme.Color.SecondBackground");
+            btnMax.SetResourceReference(ImageButtonBase.TipBackColorProperty, "Theme.Color.ThirdBackground");
+            btnMax.SetResourceReference(ForegroundProperty, "Theme.Color.Foreground");
+            btnMax.SetResourceReference(ImageButtonBase.TipStringProperty, LangLibrary.Language.GetKeyString(LangKey.Maximize));
+
+            btnClose.SetResourceReference(OneImageButtonEx.HoverColorProperty, "Theme.Color.SecondBackground");
+            btnClose.SetResourceReference(ImageButtonBase.TipBackColorProperty, "Theme.Color.ThirdBackground");
+            btnClose.SetResourceReference(ForegroundProperty, "Theme.Color.Foreground");
+            btnClose.SetResourceReference(ImageButtonBase.TipStringProperty, LangLibrary.Language.GetKeyString(LangKey.Close));
+
+            // The number of detected devices decides whether the home page starts in device-ready
+            // mode.
+            var cnt = Global.CheckDevice();
+            IsDeviceReady = (cnt > 0);
+
+            HomePage = new PageHome(this, IsDeviceReady);
+
+            CreateNavigateButton();
+
+            // Sub-pages are built only when a current device exists; without one only Home and
+            // Versions are reachable.
+            if( Global.CurrDevice != null)
+                CreateSubPage(); //init page
+
+            SetCurrentPage(PageIndex.Home, Global.CurrDevice);
+
+        }
+        /// <summary>
+        /// Minimizes the window to the system tray; a left click on the tray icon restores it.
+        /// </summary>
+        private void InitialTray()
+        {
+            try
+            {
+                // The window shrinks to nothing before it hides, and the icon appears in the tray
+                // at the same time.
+                AnimationEffect.ScaleEasingAnimationShow(this, 1, 1, 1, 0, 5, new TimeSpan(0, 0, 0, 0, 250), MinimizedTrayScaleAnimation_Completed);
+
+                // The tray icon is created once and reused; later calls only make it visible
+                // again.
+                if (_notifyIcon == null)
+                {
+                    _notifyIcon = new Forms.NotifyIcon();
+
+                    _notifyIcon.BalloonTipText = LangLibrary.Language.GetText(LangKey.RunningMinTray);
+                    _notifyIcon.Text = string.Format("{0} {1}", "OEM", LangLibrary.Language.GetText(LangKey.DriverTitle));
+
+                    _notifyIcon.Icon = new Icon(string.Format(@"{0}\appico.ico", Global.AppDirectory));
+                    _notifyIcon.MouseClick += NotifyIcon_MouseClick;
+                }
+
+                _notifyIcon.Visible = true;
+
+                // The balloon tip is shown only on the first run, and the flag is written to the
+                // ini file so it is not shown again.
+                if (Global.IsFirstRun)
+                {
+                    _notifyIcon.ShowBalloonTip(3000);
+                    Global.IsFirstRun = false;
+                    Global.Ini.SetValue("System", "FirstRun", "0");
+                }
+            }
+            catch (Exception e)
+            {
+                // On failure the icon is hidden and the window closed before the exception is
+                // rethrown.
+                _notifyIcon.Visible = false;
+                Close();
+                throw (e);
+            }
+        }
+
+        private void NotifyIcon_MouseClick(object sender, Forms.MouseEventArgs e)
+        {
+            if (e.Button == Forms.MouseButtons.Left)
+            {
+                Visibility = Visibility.Visible;
+
+                // Visibility is restored first so the grow-back animation is drawn; the window
+                // state returns to normal once it completes.
+                AnimationEffect.ScaleEasingAnimationShow(this, 1, 1, 0, 1, 5, new TimeSpan(0, 0, 0, 0, 250), NomalTrayScaleAnimation_Completed);
+
+                if (_notifyIcon != null)
+                    _notifyIcon.Visible = false;
+            }
+            else if (e.Button == Forms.MouseButtons.Right)
+            {
+                // The Exit menu header is set each time the menu opens so it follows the current
+                // language.
+                ContextMenu menu = (ContextMenu)FindResource("NotifyIconMenu");
+                foreach (var item in menu.Items)
+                {
+                    if (item.GetType() == typeof(MenuItem) && ((MenuItem)item).Name == "MenuExit")
+                        ((MenuItem)item).Header = LangLibrary.Language.GetText(LangKey.Exit);
+                }
+                menu.IsOpen = true;
+
+                // 显示界面
+                System.Windows.Application.Current.MainWindow.Activate();
+            }
+        }
+
+        private void btnSetting_Click(object sender, RoutedEventArgs e)
+        {
+            // The mask blocks the main window while the modal settings dialog is open and is
+            // removed when it returns.
+            ShowUiMask(true);
+
+            WndSettings dlgSettings = new WndSettings(this, Global.CurrDevice);
+            dlgSettings.ShowDialog();
+
+            ShowUiMask(false);
+        }
+
+        private void btnMin_Click(object sender, RoutedEventArgs e)
+        {
+            AnimationEffect.ScaleEasingAnimationShow(this, 0, 1, 1, 0, 5, new TimeSpan(0, 0, 0, 0, 250), MinimizedScaleAnimation_Completed);
+        }
+
+        private void MinimizedScaleAnimation_Completed(object sender, EventArgs e)
+        {
+            WindowState = WindowState.Minimized;
+            // A zero-length animation resets the scale to full so the window is not still shrunk
+            // when it is restored.
+            AnimationEffect.ScaleEasingAnimationShow(this, 0.500, 0.500, 0.0, 1.0, 5, new TimeSpan(0, 0, 0, 0, 0));
+        }
+
+        private void MinimizedTrayScaleAnimation_Completed(object sender, EventArgs e)
+        {
+            Visibility = Visibility.Collapsed;
+            // The scale is reset instantly after collapsing so the window is full size the next
+            // time it is shown.
+            AnimationEffect.ScaleEasingAnimationShow(this, 0.500, 0.500, 0.0, 1.0, 5, new TimeSpan(0, 0, 0, 0, 0));
+        }
+
+        private void NomalTrayScaleAnimation_Completed(object sender, EventArgs e)
+        {            
+            WindowState = WindowState.Normal;
+        }
+
+        private void btnMax_Click(object sender, RoutedEventArgs e)
+        {
+            var area = SystemParameters.WorkArea;
+
+            // Any size other than the exact work area counts as not maximized, so the next click
+            // maximizes.
+            if (Width != area.Width || Height != area.Height)
+            {
+                // The window is collapsed while position and size change, and shown again once the
+                // new size is applied.
+                Visibility = Visibility.Collapsed;
+
+                Left = 0.0;
+                Top = 0.0;
+                Width = area.Width;
+                Height = area.Height;
+
+                btnMax.SetResourceReference(ImageButton.NormalImageProperty, "Theme.System.NormalSize");
+                btnMax.SetResourceReference(ImageButtonBase.TipStringProperty, "LangKey.Restore");
+
+                Visibility = Visibility.Visible;
             }
             else
             {
-                Ini.SetValue("System", "WhileClosing", "Minimised");
+                // Restoring centres a 1200 by 800 window in the work area.
+                Left = (area.Width - 1200) / 2;
+                Top = (area.Height - 800) / 2;
+                Width = 1200;
+                Height = 800;
+
+                btnMax.SetResourceReference(ImageButton.NormalImageProperty, "Theme.System.Maximized");
+                btnMax.SetResourceReference(ImageButtonBase.TipStringProperty, "LangKey.Maximize");
             }
         }
 
-        public static bool IsAdministrator()
+        private void btnClose_Click(object sender, RoutedEventArgs e)
         {
-            WindowsIdentity identity = WindowsIdentity.GetCurrent();
-            WindowsPrincipal princiapl = new WindowsPrincipal(identity);
-            return princiapl.IsInRole(WindowsBuiltInRole.Administrator);
+            // In exit mode pending saves are awaited before the close animation; otherwise closing
+            // only sends the window to the tray.
+            if (Global.exitMode.Mode == ExitModeIndex.Exit)
+            {
+                Global.WaitForSave(this);
+                AnimationEffect.ScaleEasingAnimationShow(this, 0.5, 0.5, 1, 0, 5, new TimeSpan(0, 0, 0, 0, 250), CloseWindowScaleAnimation_Completed);
+            }
+            else
+            {
+                InitialTray();
+            }
         }
 
-        /// <summary>
-        /// True only when an Allow rule grants exactly FullControl to an account whose name
-        /// upper-cases to "EVERYONE"; rules with combined or partial rights do not count. Any
-        /// failure reading the ACL returns false.
-        /// </summary>
-        public static Boolean CheckFileAccess(String dirPath)
+        private void CloseWindowScaleAnimation_Completed(object sender, EventArgs e)
         {
-            Boolean bFoundEveryone = false;
-            DirectoryInfo dirInfo = new DirectoryInfo(dirPath);
-            try
+            Close();
+        }
+
+        private void MenuExit_Click(object sender, RoutedEventArgs e)
+        {
+            _notifyIcon.Visible = false;
+            Close();
+        }
+        #endregion
+
+        #region Navigation methods
+
+        public void CreateNavigateButton()
+        {
+            spNavigate.Children.Clear();
+            // One button is made for each page index below Max, and its ID is that index; page
+            // lists and button IDs must share this ordering.
+            for (int index = 0; index < (int)PageIndex.Max; index++)
             {
-                AuthorizationRuleCollection rules = dirInfo.GetAccessControl(AccessControlSections.All).GetAccessRules(true, true, typeof(System.Security.Principal.NTAccount));
-                foreach (FileSystemAccessRule fileAccessRule in rules)
+                ImageRadioButton radio;
+                // The Versions button is bound to the update info so it can show an update tip.
+                if (index == (int)PageIndex.Versions)
                 {
-                    if (fileAccessRule.FileSystemRights == FileSystemRights.FullControl
-                        && fileAccessRule.IdentityReference.ToString().ToUpper(System.Globalization.CultureInfo.InvariantCulture).CompareTo("EVERYONE") == 0
-                        && fileAccessRule.AccessControlType == AccessControlType.Allow)
+                    radio = new ImageTipRadioButton();
+                    radio.DataContext = Global.updateInfo;
+                }
+                else
+                {
+                    radio = new ImageRadioButton();
+                }
+                radio.ID = index;
+                radio.Width = 56;
+                radio.Height = 56;
+                radio.SetResourceReference(BackgroundProperty, "Theme.Color.ThirdBackground");
+                radio.SetResourceReference(ForegroundProperty, "Theme.Color.Foreground");
+                radio.SetResourceReference(ImageRadioButtonBase.TipStringProperty, LangLibrary.Language.GetKeyString(NavigationPage.PageStringKey[index]));
+                radio.SetResourceReference(ImageRadioButton.NormalImageProperty, string.Format("Theme.Navigate.{0}", (PageIndex)index));
+                radio.SetResourceReference(ImageRadioButton.HoverImageProperty, string.Format("Theme.Navigate.{0}", (PageIndex)index));
+                radio.SetResourceReference(ImageRadioButton.CheckedImageProperty, string.Format("Theme.Navigate.{0}.Pressed", (PageIndex)index));
+                radio.SetResourceReference(ImageRadioButtonBase.BorderHoverColorProperty, "Theme.Color.Main");
+                radio.SetResourceReference(ImageRadioButtonBase.BackCheckedColorProperty, "Theme.Color.Main");
+
+                radio.IsEnabled = true;
+                radio.TipVerticalOffset = 16;
+                radio.TipPlacement = System.Windows.Controls.Primitives.PlacementMode.Right;
+                radio.Margin = new Thickness(0, 6, 0, 0);
+
+                radio.Checked += delegate (object sender, RoutedEventArgs e)
+                {
+                    //navigate to where radio button checked
+                    NavigateRadioButton_Checked(sender, e);
+                };
+
+                spNavigate.Children.Add(radio);
+            }
+        }
+
+        private void NavigateRadioButton_Checked(object sender, RoutedEventArgs e)
+        {
+            var radio = sender as ImageRadioButton;
+
+            // Only a checked button that has focus navigates; programmatic IsChecked changes from
+            // SetNavigateButtonStatus do not trigger page loads.
+            if (radio != null && radio.IsFocused)
+            {
+                // The new thread only marshals LoadCurrentPage back to the dispatcher, so the page
+                // loads after the Checked event has finished.
+                var th = new Thread(() => this.Dispatcher.Invoke((Action)(() => LoadCurrentPage((PageIndex)radio.ID, Global.CurrDevice))));
+
+                th.Start();
+            }
+        }
+
+
+        private void SetNavigateButtonStatus(PageIndex pageId, DeviceBase device)
+        {
+            // Without a usable, active device only the Home and Versions buttons are shown.
+            if (device == null || device.IsSupportDriverFunc == false || device.IsActive == false)
+            {
+                foreach (ImageRadioButton child in spNavigate.Children)
+                {
+                    child.IsChecked = (child.ID == (int)pageId) ? true : false;
+                    child.Visibility = (child.ID == (int)PageIndex.Home || child.ID == (int)PageIndex.Versions) ? Visibility.Visible : Visibility.Collapsed;
+                }
+            }
+            else
+            {
+                foreach (ImageRadioButton child in spNavigate.Children)
+                {
+                    child.IsChecked = (child.ID == (int)pageId) ? true : false;
+                    // Other buttons are shown only when the device has a page at that index, so
+                    // ObscPages must have an entry for every button ID.
+                    child.Visibility = (child.ID == (int)PageIndex.Home || child.ID == (int)PageIndex.Versions || device.ObscPages[child.ID] != null) ? Visibility.Visible : Visibility.Collapsed;
+                }
+            }
+        }
+
+        public void CreateSubPage()
+        {
+            foreach (DeviceBase device in Global.AllDevices)
+            {
+                CreateSubPage(device);
+            }
+        }
+        /// <summary>
+        /// ObscPages is indexed by PageIndex, so each branch must add exactly one entry per page in
+        /// order; null marks a page the device does not have.
+        /// </summary>
+        public void CreateSubPage(DeviceBase device)
+        {
+            // Pages are built only once per device, and only while it is active; an inactive
+            // device keeps an empty list.
+            if (device.ObscPages.Count == 0 && device.IsActive == true)
+            {
+                // Index 0 is the Home slot; the shared home page is used instead, so this entry
+                // stays null.
+                device.ObscPages.Add(null);
+                if (device.FwType == FirmwareType.Togran)
+                {
+                    if(device is ITravel)
                     {
-                        bFoundEveryone = true;
+                        device.ObscPages.Add(new PageKeyTravelTg(this, device));
+                    }
+                    else
+                    {
+                        device.ObscPages.Add(null);
+                    }
+
+                    device.ObscPages.Add(new PageFunctionTg(this, device));
+
+                    if (device is ITgTravel || device is ITgTravelV2)
+                    {
+                        device.ObscPages.Add(null);
+                    }
+                    else
+                    {
+                        device.ObscPages.Add(null);
+                    }
+
+                    if (device.IsSupportDpi)
+                    {
+                        device.ObscPages.Add(null);
+                    }
+                    else
+                    {
+                        device.ObscPages.Add(null);
+                    }
+
+                    if (device.IsSupportLed)
+                    {
+                        device.ObscPages.Add(new PageLedTg(this, device));
+                    }
+                    else
+                    {
+                        device.ObscPages.Add(null);
+                    }
+
+                    if (device.HasLcd)
+                        device.ObscPages.Add(null);
+                    else
+                        device.ObscPages.Add(null);
+
+                    // TgDevice is cast here without a check, so any TG-firmware device reaching
+                    // this line must be a TgDevice.
+                    if (device is IBattery && ((TgDevice)device).ReportId == 10)
+                    {
+                        device.ObscPages.Add(null);
+                    }
+                    else
+                        device.ObscPages.Add(null);
+
+                    device.ObscPages.Add(new PageMacroTg(this, device));
+                    device.ObscPages.Add(null);
+                    device.ObscPages.Add(null);
+                    if (device.IsSupportSensorCalibrate)
+                    {
+                        device.ObscPages.Add(null);
+                    }
+                    else
+                    {
+                        device.ObscPages.Add(null);
+                    }
+                }
+                else if (device.FwType == FirmwareType.Jm)
+                {
+                    device.ObscPages.Add(null);
+                    device.ObscPages.Add(new PageFunctionJm(this, device));
+                    device.ObscPages.Add(null);
+                    device.ObscPages.Add(new PageDpiJm(this, device));
+                    if (device.IsSupportLed)
+                    {
+                        device.ObscPages.Add(new PageLedJm(this, device));
+                    }
+                    else
+                    {
+                        device.ObscPages.Add(null);
+                    }
+                    device.ObscPages.Add(null); //light
+                    if (device is IBattery)
+                    {
+                        // JM battery devices that cannot set sleep get the V2 energy page; the
+                        // others get the standard one.
+                        if ((device as JmDevice).IsSupportSetSleep == false)
+                        {
+                            device.ObscPages.Add(new PageEnergyJmV2(this, device));
+                        }
+                        else
+                        {
+                            device.ObscPages.Add(new PageEnergyJm(this, device));
+                        }
+                    }
+                    else
+                    {
+                        device.ObscPages.Add(null);
+                    }
+                    device.ObscPages.Add(new PageMacroJm(this, device));
+                    device.ObscPages.Add(null); //lcd
+                    device.ObscPages.Add(null); //monitor
+                    device.ObscPages.Add(null); //calibrate
+                }
+                else if (device.FwType == FirmwareType.Qf)
+                {
+                    device.ObscPages.Add(null);
+                    device.ObscPages.Add(new PageFunctionQf(this, device));
+                    device.ObscPages.Add(null);
+                    device.ObscPages.Add(new PageDpiQf(this, device));
+                    if (device.IsSupportLed)
+                    {
+                        device.ObscPages.Add(new PageLedQf(this, device));
+                    }
+                    else
+                    {
+                        device.ObscPages.Add(null);
+                    }
+                    device.ObscPages.Add(null);//light
+                    if (device is IBattery)
+                    {
+                        device.ObscPages.Add(new PageEnergyQf(this, device));
+                    }
+                    else
+                    {
+                        device.ObscPages.Add(null);
+                    }
+                    device.ObscPages.Add(new PageMacroQf(this, device));
+                    device.ObscPages.Add(null);//lcd
+                    device.ObscPages.Add(null);//monitor
+                    device.ObscPages.Add(null); //calibrate
+                }
+
+                // Both trailing entries fill the remaining slots up to Max, the last being
+                // Versions.
+                device.ObscPages.Add(null); //version
+                device.ObscPages.Add(null); //version
+            }
+        }
+
+        public void RefreshDeviceInfo(DeviceBase device)
+        {
+            if (HomePage != null)
+            {
+                HomePage.RefreshDeviceInfo(device);
+            }
+        }
+
+        public void SetCurrentPage(PageIndex pageId, DeviceBase device)
+        {
+            SetNavigateButtonStatus(pageId, device);
+            LoadCurrentPage(pageId, device);
+        }
+
+        private void LoadCurrentPage(PageIndex pageId, DeviceBase device)
+        {
+            // Ready is recomputed on each load: any non-null device counts as ready.
+            IsDeviceReady = device != null;
+
+            var currentPage = frameMain.Content as NavigationPage;
+
+            if (currentPage != null)
+            {
+                // Navigating to Home while Home is shown only reloads it; from any other page the
+                // current page is unloaded first and then calls NavigatePageFunc with the target.
+                if (pageId == PageIndex.Home)
+                {
+                    if (currentPage is PageHome)
+                    {
+                        frameMain.Navigate(HomePage);
+                        HomePage.LoadPage();
+                    }
+                    else
+                    {
+                        currentPage.UnloadPage(NavigatePageFunc, HomePage);
+                    }
+                }
+                else
+                {
+                    // This assumes the device is not null and has a page at this index; a null
+                    // page makes NavigatePageFunc do nothing.
+                    currentPage.UnloadPage(NavigatePageFunc, device.ObscPages[(int)pageId]);
+                }
+            }
+            else
+            {
+                if (pageId == PageIndex.Home)
+                {
+                    frameMain.Navigate(HomePage);
+                    HomePage.LoadPage();
+                }
+                else
+                {
+                    // With an empty frame the page is loaded directly, so the device and its page
+                    // must both exist here.
+                    frameMain.Navigate(device.ObscPages[(int)pageId]);
+                    device.ObscPages[(int)pageId].LoadPage();
+                }
+            }
+        }
+
+        public void NavigatePageFunc(UiLibrary.FrameSubPage page)
+        {
+            if (page != null)
+            {
+                frameMain.Navigate(page);
+                page.LoadPage();
+            }
+        }
+
+        public void GotoFunctionPage()
+        {
+            // Devices with key travel open the KeyTravel page first; others open the Function
+            // page.
+            if (IsDeviceReady && Global.CurrDevice.IsActive == true)
+            {
+                if (Global.CurrDevice is ITravel)
+                {
+                    SetCurrentPage(PageIndex.KeyTravel, Global.CurrDevice);
+                }
+                else
+                {
+                    SetCurrentPage(PageIndex.Function, Global.CurrDevice);
+                }
+            }
+        }
+        #endregion
+
+        #region device method
+
+        public void TogranDeviceChanged(int changeType, uint vid, uint pid, int devType)
+        {
+            // Receiver connect and remove events are not tracked here.
+            if (devType == (int)ConnectParameter.ConnType.RECEIVER)
+                return;
+
+            if (changeType == (int)Global.DEVICE_CHANGED.ARRIVAL)
+            {
+                var cnt = Global.CheckDeviceArrival(vid, pid, devType);
+                IsDeviceReady = cnt > 0;
+            }
+            else if (changeType == (int)Global.DEVICE_CHANGED.REMOVOAL)
+            {
+                var cnt = Global.CheckDeviceRemove(vid, pid, devType);
+                IsDeviceReady = cnt > 0;
+            }
+        }
+
+        public void SetCurrentDevice()
+        {
+            if (IsDeviceReady)
+            {
+                var cnt = Global.SetCurrentDevice();
+                IsDeviceReady = cnt > 0;
+            }
+        }
+
+        public void UpdateDeviceStatus()
+        {
+            bool isEqual = false;
+            // Device lists are equal only when counts match and serial numbers match in the same
+            // order.
+            if (Global.PreviousDevices.Count == Global.AllDevices.Count)
+            {
+                isEqual = true;
+                var pos = 0;
+                foreach (var prev in Global.PreviousDevices)
+                {
+                    if (prev.SerialNumber.CompareTo(Global.AllDevices[pos].SerialNumber) != 0)
+                    {
+                        isEqual = false;
+                        break;
+                    }
+                    pos++;
+                }
+            }
+
+            if (isEqual)
+            {
+                if (IsDeviceReady)
+                {
+                    var setPage = frameMain.Content as NavigationPage;
+                    if (setPage != null)
+                    {
+                        // If the shown page belongs to the current device it is refreshed in
+                        // place, or Home is shown when the device went inactive.
+                        if (Global.CurrDevice == setPage.CurrentDevice)
+                        {
+                            if (Global.CurrDevice.IsActive == false)
+                            {
+                                SetCurrentPage(PageIndex.Home, Global.CurrDevice);
+                            }
+                            else
+                            {
+                                setPage.InitParam(this, Global.CurrDevice);
+                                SetNavigateButtonStatus(setPage.PageId, Global.CurrDevice);
+                            }
+                        }
+                        else
+                        {
+                            // A page for another device is reopened at the same index for the
+                            // current device, except the LCD page, which falls back to Home.
+                            SetCurrentPage((setPage.PageId == PageIndex.Lcd) ? PageIndex.Home : setPage.PageId, Global.CurrDevice);
+                        }
+                    }
+                }
+            }
+            else
+            {
+                // When the device set changed, the home page and all sub-pages are rebuilt and
+                // Home is shown.
+                HomePage = new PageHome(this, IsDeviceReady);
+
+                CreateSubPage();
+
+                if (IsDeviceReady)
+                {
+                    SetCurrentPage(PageIndex.Home, Global.CurrDevice);
+                }
+                else
+                {
+                    SetCurrentPage(PageIndex.Home, null);
+                }
+            }
+        }
+
+        public void ChoosingDevice(int id)
+        {
+            if (Global.CurrDevice != null)
+            {
+                var pos = id;
+
+                var prevId = Global.SelectedDeviceId;
+            }
+            else
+            {
+                return;
+            }
+        }
+        public void SetGetBatteryThread(bool start)
+        {
+            // The start and stop work runs on the UI thread, calling directly when already there.
+            if (this.Dispatcher.CheckAccess())
+            {
+                if (start)
+                    StartGetBatteryStatus();
+                else
+                    StopGetBatteryStatus();
+            }
+            else
+            {
+                this.Dispatcher.Invoke(() =>
+                {
+                    if (start)
+                        StartGetBatteryStatus();
+                    else
+                        StopGetBatteryStatus();
+                });
+            }
+        }
+        public void StartGetBatteryStatus()
+        {
+            // A running worker is cancelled and waited for in 20 ms steps before restarting, since
+            // RunWorkerAsync throws while busy.
+            if (Global.bkgwGetBatteryStatus != null && Global.bkgwGetBatteryStatus.IsBusy)
+            {
+                Global.bkgwGetBatteryStatus.CancelAsync();
+                while (Global.bkgwGetBatteryStatus.IsBusy)
+                {
+                    TimerEx.Delay(20);
+                }
+            }
+
+            // Polling runs only for a current device that has a battery.
+            if (Global.CurrDevice != null && Global.CurrDevice.HasBattery)
+                Global.bkgwGetBatteryStatus.RunWorkerAsync(Global.CurrDevice);
+        }
+
+        public void StopGetBatteryStatus()
+        {
+            if (Global.bkgwGetBatteryStatus != null && Global.bkgwGetBatteryStatus.IsBusy)
+            {
+                Global.bkgwGetBatteryStatus.CancelAsync();
+                while (Global.bkgwGetBatteryStatus.IsBusy)
+                {
+                    TimerEx.Delay(20);
+                }
+            }
+        }
+        void BatteryCallback(DeviceBase device, byte status, byte level)
+        {
+            // Status 0 carries a level to compare with the device's low level; statuses 1 and 2
+            // always hide the warning.
+            switch (status)
+            {
+                case 0:
+                    var curDev = Global.CurrDevice as IBattery;
+                    if (curDev != null)
+                    {
+                        if (level > curDev.LowLevel)
+                        {
+                            _IgnoreTime = 0;
+                            ShowBatteryWarning(device, false);//level above the low level hides the warning
+
+                            break;
+                        }
+                        else
+                        {
+                            // A low reading must repeat: the warning appears on the fourth
+                            // consecutive low report, and any higher reading resets the count.
+                            _IgnoreTime++;
+                            if (_IgnoreTime > 3)
+                            {
+                                _IgnoreTime = 0;
+                                ShowBatteryWarning(device, true); //level at or below the low level shows the warning
+                                break;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        _IgnoreTime = 0;
+                        ShowBatteryWarning(device, false);
+                    }
+                    break;
+                case 1:
+                    _IgnoreTime = 0;
+                    ShowBatteryWarning(device, false);
+                    break;
+                case 2:
+                    _IgnoreTime = 0;
+                    ShowBatteryWarning(device, false);
+                    break;
+                default:
+                    break;
+            }
+        }
+
+        public void ShowBatteryWarning(DeviceBase device, bool show, double time = 1000)
+        {
+            s_showBatteryWarning = show;
+
+            if (show)
+            {
+                AnimationEffect.AnimationShowNotification(gdBatteryWarning, gdBatteryWarning.Opacity, 1, time);
+            }
+            else
+            {
+                // Hiding is skipped when the warning is already fully transparent.
+                if(gdBatteryWarning.Opacity != 0)
+                {
+                    AnimationEffect.AnimationShowNotification(gdBatteryWarning, gdBatteryWarning.Opacity, 0, time);
+                }
+            }
+        }
+
+        void ShowBatteryWarning_Completed(object sender, EventArgs e)
+        {
+            (sender as AnimationClock).Completed -= ShowBatteryWarning_Completed;
+
+            // The flag is cleared so a new warning shown within the next 4 seconds keeps the
+            // banner up.
+            s_showBatteryWarning = false;
+
+            var th = new Thread(() =>
+            {
+                TimerEx.GetCurrentTime(out long startTime);
+
+                // Waits up to 4000 ms in 20 ms steps, then fades the banner out unless another
+                // warning was shown meanwhile.
+                while (!s_showBatteryWarning)
+                {
+                    Thread.Sleep(20);
+
+                    TimerEx.GetTimeCost(startTime, out int timeCost);
+
+                    if (timeCost >= 4000)
+                        break;
+                }
+                if (!s_showBatteryWarning)
+                {
+                    this.Dispatcher.Invoke(new ThreadStart(() =>
+                    {
+                        AnimationEffect.AnimationShowNotification(gdBatteryWarning, gdBatteryWarning.Opacity, 0, 1000);
+                    }));
+                }
+            });
+            th.IsBackground = true;
+            th.Start();
+        }
+
+        public void ClearNotification()
+        {
+            AnimationEffect.AnimationShowNotification(gdBatteryWarning, gdBatteryWarning.Opacity, 0, 200);
+        }
+
+        private unsafe void TgNotificationProc(DeviceBase device, byte* data)
+        {
+            byte notification = data[1];
+
+            switch (notification)
+            {
+                case 2:
+                    {
+                        ProfileNotificationProc(device, data);
+                    }
+                    break;
+                case 3:
+                    {
+                        BacklitNotificationProc(device, data);
+                    }
+                    break;
+                case 4:
+                    {
+                        LigntModeNotificationProc(device, data);
+                    }
+                    break;
+                case 7:
+                    {
+                        WirelessNotificationProc(device, data);
+                    }
+                    break;
+                case 12:
+                    {
+                        WinLockNotificationProc(device, data);
+                    }
+                    break;
+                case 15:
+                    {
+                        LightngModeChangedNotificationProc(device, data);
+                    }
+                    break;
+                default:
+                    break;
+            }
+        }
+
+        private unsafe void ProfileNotificationProc(DeviceBase device, byte* data)
+        { 
+            // A profile change made by this program is reported back by the device; the flag
+            // swallows that one echo.
+            if (device.IsManualSetProfile)
+            {
+                device.IsManualSetProfile = false;
+                return;
+            }
+            if (device.IsSupportNotification)
+            {
+                // The device reports profiles from 1, while profile IDs here start at 0, e.g.
+                // report 2 selects profile 1.
+                var changedProfile = data[2] - 1;
+                if (device.sel_profile_id != changedProfile)
+                {
+                    // The selection changes only when a profile with that ID exists.
+                    foreach (var profile in device.ObscProfiles)
+                    {
+                        if (changedProfile == profile.ID)
+                        {
+                            device.sel_profile_id = changedProfile;
+                        }
+                    }
+                }
+            }
+        }
+
+        private unsafe void LigntModeNotificationProc(DeviceBase device, byte* data)
+        {
+            if (device.IsJxFirmware == true)
+            {
+                int pos = 0;
+                if (device.CurrentProfile.LedParams != null && device.CurrentProfile.LedParams.Count > 0)
+                {
+                    BelteTor.ProfileLedParam checkingLedParam = device.CurrentProfile.LedParams[pos];
+                    BelteTor.ILed current = device as BelteTor.ILed;
+
+                    if (checkingLedParam != null && current != null)
+                    {
+                        var newEffect = data[2];
+                        // Effect 18 from the device and stored effects of 128 or more are left
+                        // unchanged.
+                        if (newEffect != 18 && checkingLedParam.ActiveEffect < 128)
+                        {
+                            checkingLedParam.ActiveEffect = newEffect;
+                            // A speed of 0 in the report keeps the stored speed.
+                            if (data[4] != 0)
+                            {
+                                checkingLedParam.Speed = data[4];
+                            }
+                            var regionId = checkingLedParam.RegionId;
+                            // The final false argument is passed through on every call here; the
+                            // page listener is told only when the device is current.
+                            if (current.SetLedEffect(regionId, checkingLedParam.ActiveEffect, checkingLedParam.Flag, checkingLedParam.Speed, checkingLedParam.ColorList,false)) {
+                                if (LedEffectNotification != null && Global.CurrDevice == device)
+                                    LedEffectNotification(checkingLedParam.RegionId, checkingLedParam.ActiveEffect);
+                            }
+                        }
+                    }
+                }
+            }
+            else
+            {
+                // An LED change made by this program is echoed by the device; the flag swallows
+                // that one echo.
+                if (device.IsManualSetLed)
+                {
+                    device.IsManualSetLed = false;
+                    return;
+                }
+
+                if (device.IsSupportNotification)
+                {
+                    var checkingLed = device as BelteTor.ILed;
+
+                    if (checkingLed != null)
+                    {
+                        int pos = 0;
+                        // Only region 0 is updated from notifications; this index is read before
+                        // the null check below, so the list must not be empty.
+                        BelteTor.ProfileLedParam checkingLedParam = device.CurrentProfile.LedParams[pos];
+                        var currentRegionId = checkingLedParam.RegionId;
+
+                        if (checkingLedParam != null)
+                        {
+                            byte newEffect = data[2];
+
+                            // Byte 5 holds the colour count, and each colour is three bytes from
+                            // byte 6, e.g. two colours use bytes 6 to 11.
+                            byte colorCnt = data[5];
+
+                            // For the same effect only a colour change is applied; for a different
+                            // effect only the effect is applied and the stored colours are kept.
+                            if (checkingLedParam.ActiveEffect == newEffect)
+                            {
+                                if (newEffect != 18 && checkingLedParam.ActiveEffect < 128)
+                                {
+                                    List<byte> colorList = new List<byte>();
+                                    if (colorCnt != 0)
+                                    {
+                                        for (int i = 0; i < colorCnt; i++)
+                                        {
+                                            colorList.Add(data[i * 3 + 6]);
+                                            colorList.Add(data[i * 3 + 7]);
+                                            colorList.Add(data[i * 3 + 8]);
+                                        }
+                                    }
+
+                                    if (Enumerable.SequenceEqual(checkingLedParam.ColorList, colorList) == false)
+                                    {
+                                        checkingLedParam.ColorList = new List<byte>(colorList);
+
+                                        if (checkingLed.SetLedEffect(currentRegionId, checkingLedParam.ActiveEffect, checkingLedParam.Flag, checkingLedParam.Speed, checkingLedParam.ColorList,false)) { 
+                                            if (LedEffectNotification != null && Global.CurrDevice == device )
+                                                LedEffectNotification(checkingLedParam.RegionId, checkingLedParam.ActiveEffect);
+                                        }
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                if (newEffect != 18 && checkingLedParam.ActiveEffect < 128)
+                                {
+                                    checkingLedParam.ActiveEffect = newEffect;
+
+                                    if (checkingLed.SetLedEffect(currentRegionId, checkingLedParam.ActiveEffect, checkingLedParam.Flag, checkingLedParam.Speed, checkingLedParam.ColorList,false)) { 
+                                        if (LedEffectNotification != null && Global.CurrDevice == device)
+                                            LedEffectNotification(checkingLedParam.RegionId, checkingLedParam.ActiveEffect);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        private unsafe void LightngModeChangedNotificationProc(DeviceBase device, byte* data)
+        {
+            if (device.IsJxFirmware == true)
+            {
+                int pos = 0;
+                BelteTor.ProfileLedParam checkingLedParam = device.CurrentProfile.LedParams[pos];
+                BelteTor.ILed current = device as BelteTor.ILed;
+
+                if (checkingLedParam != null && current != null)
+                {
+                    // The device only says the effect changed, so the next effect after the stored
+                    // one is computed here.
+                    byte newEffect = BelteTor.LedInterface.NextLedEffect(current,0,checkingLedParam.ActiveEffect);
+
+                    checkingLedParam.ActiveEffect = newEffect;
+
+                    var regionId = checkingLedParam.RegionId;
+                    var result = current.SetLedEffect(regionId, checkingLedParam.ActiveEffect, checkingLedParam.Flag, checkingLedParam.Speed, checkingLedParam.ColorList,false);
+                    // Brightness is sent again after the effect, whether or not setting the effect
+                    // succeeded.
+                    current.SetLedBrigtness(device.sel_profile, checkingLedParam.RegionId, checkingLedParam.Brightness);
+                    if (result)
+                    {
+                        if (LedEffectNotification != null && Global.CurrDevice == device)
+                            LedEffectNotification(checkingLedParam.RegionId, checkingLedParam.ActiveEffect);
+                    }
+                }
+            }
+        }
+        private unsafe void BacklitNotificationProc(DeviceBase device, byte* data)
+        {
+            if (device.IsSupportNotification)
+            {
+                var checkingLed = device as BelteTor.ILed;
+                int pos = 0; //region id
+
+                BelteTor.ProfileLedParam checkingLedParam = device.CurrentProfile.LedParams[pos];
+
+                byte newBright = data[2];
+
+                if (checkingLed != null && checkingLedParam != null)
+                {
+                    // The new brightness from byte 2 is saved only when it differs from the stored
+                    // value.
+                    if (checkingLedParam.Brightness != newBright)
+                    {
+                        checkingLed.SaveBrightnessParam(device.sel_profile, checkingLedParam.RegionId, newBright);
+
+                        if (LedBrightnessChanged != null && Global.CurrDevice == device)
+                            LedBrightnessChanged(checkingLedParam.RegionId, newBright);
+                    }
+                }
+            }
+        }
+        private unsafe void WirelessNotificationProc(DeviceBase device, byte* data)
+        {
+            BelteTor.TgDongle tdev = device as BelteTor.TgDongle;
+            if (tdev == null)
+            {
+                return;
+            }
+            byte wirelessStatus = data[2];
+            int id;
+            if (wirelessStatus == 1) //device connect
+            {
+                // The connected device's PID is big-endian in bytes 4 and 5, e.g. 0x12, 0x34 gives
+                // 0x1234.
+                id = data[4] << 8 | data[5];
+                foreach (var conn in tdev.ConnectParam)
+                {
+                    if (conn.Pid == id)
+                    {
+                        // An arrival is processed only for a known link marked disconnected, so
+                        // repeated connect reports are ignored.
+                        if (conn.Status == (int)BelteTor.DeviceState.Disconnected)
+                        {
+                            Global.WaitForDeviceArrival(this, (uint)conn.Vid, (uint)id, (int)BelteTor.ConnectParameter.ConnType.WIRELESS);
+                        }
                         break;
                     }
                 }
             }
-            catch
+            else if (wirelessStatus == 2) //device disconnect
             {
-                return bFoundEveryone;
-            }
-            return bFoundEveryone;
-        }
-
-        /// <summary>
-        /// Starts FileAccess.exe from the application directory with that directory, quoted, as its
-        /// only argument. It does not wait for the process, so a true result only means it was
-        /// launched.
-        /// </summary>
-        public static Boolean SetFileAccess(String appDirectory)
-        {
-            Process proc = new Process();
-            proc.StartInfo.WorkingDirectory = appDirectory;
-            proc.StartInfo.FileName = String.Format("{0}\\FileAccess.exe", appDirectory);
-            proc.StartInfo.Arguments = String.Format("\"{0}\"", appDirectory);
-            try
-            {
-                return proc.Start();
-            }
-            catch(Exception e)
-            {
-                throw e;
-            }
-        }
-
-        public enum ExceptionType
-        {
-            DispatcherUnhandledException = 0,
-            ThreadUnhandledException = 1,
-            UnobservedTaskException = 2,
-        }
-        /// <summary>
-        /// Writes one crash log per call, named by local time to the second, e.g.
-        /// "20240105_093012.txt". FileMode.Create overwrites a log written earlier in the same
-        /// second. Does nothing when LogDirectory is null or missing.
-        /// </summary>
-        public static void SaveLogFile(Exception e, ExceptionType type)
-        {
-            DebugString(String.Format("logging : ExceptionType= {0} , error={1}", type, e.Message));
-            if (LogDirectory == null || !Directory.Exists(LogDirectory))
-            {
-                return;
-            }
-            DateTime dateTime = DateTime.Now;
-            //以日志时间为文件名
-            string LogFileName = String.Format(@"{0}\{1}.txt", LogDirectory, dateTime.ToString("yyyyMMdd_HHmmss"));
-            //创建日志文件
-            FileStream fs1 = new FileStream(LogFileName, FileMode.Create);//创建写入文件 
-            UTF8Encoding utf8Enc = new UTF8Encoding();
-            Action<string, bool> WriteLogStr = (src, indent) =>
-            {
-                if (indent)
+                id = data[4] << 8 | data[5];
+                int index = 0;
+                foreach (var conn in tdev.ConnectParam)
                 {
-                    // The "^" pattern without Multiline matches only the start of the string, so
-                    // only the first line of a multi-line stack trace is indented.
-                    src = System.Text.RegularExpressions.Regex.Replace(src, "^", "    ");
-                }
-                Byte[] info = utf8Enc.GetBytes(src);
-                string end = "\r\n";
-                fs1.Write(info, 0, info.Length);
-                info = utf8Enc.GetBytes(end);
-                fs1.Write(info, 0, info.Length);
-            };
-            WriteLogStr("错误信息:", false);
-            WriteLogStr(e.Message, true);
-            WriteLogStr("调用堆栈:", false);
-            // StackTrace can be null for an exception that was never thrown; that value is not
-            // checked before it reaches the regex.
-            WriteLogStr(e.StackTrace, true);
-            if (e.InnerException != null)
-            {
-                WriteLogStr("内部错误信息:", false);
-                WriteLogStr(e.InnerException.Message, true);
-                WriteLogStr("内部错误调用堆栈:", false);
-                WriteLogStr(e.InnerException.StackTrace, true);
-            }
-            fs1.Close();
-        }
-        /// <summary>
-        /// Builds the same text as SaveLogFile in memory, but the pieces are joined with no line
-        /// breaks between them.
-        /// </summary>
-        public static String AnalysisException(Exception e)
-        {
-            DebugString(String.Format("logging : error={0}", e.Message));
-            String sMsg = String.Empty;
-            Action<string, bool> WriteLogStr = (src, indent) =>
-            {
-                if (indent)
-                {
-                    src = System.Text.RegularExpressions.Regex.Replace(src, "^", "    ");
-                }
-                sMsg += src;
-            };
-            WriteLogStr("错误信息:", false);
-            WriteLogStr(e.Message, true);
-            WriteLogStr("调用堆栈:", false);
-            WriteLogStr(e.StackTrace, true);
-            if (e.InnerException != null)
-            {
-                WriteLogStr("内部错误信息:", false);
-                WriteLogStr(e.InnerException.Message, true);
-                WriteLogStr("内部错误调用堆栈:", false);
-                WriteLogStr(e.InnerException.StackTrace, true);
-            }
-            return sMsg;
-        }
-
-        /// <summary>
-        /// Bindable update state. UpdateTipVisibility is the combined flag, and setting it also
-        /// sets HasUpdateWidth to 12 when visible or 0 otherwise.
-        /// </summary>
-        public class UpdateInfo : NotificationBase
-        {
-            //显示tip
-            public Visibility UpdateTipVisibility
-            { 
-                get { return _updateTipVisibility; }
-                set 
-                { 
-                    _updateTipVisibility = value;
-                    HasUpdateWidth = value == Visibility.Visible ? 12 : 0;
-                    NotifyPropertyChanged("UpdateTipVisibility");
-                }
-            }
-            public Visibility SwUpdateTipVisibility
-            { 
-                get { return _swUpdateTipVisibility; }
-                set 
-                {
-                    _swUpdateTipVisibility = value;
-                    // The combined flag ORs in its own current value, so once it is Visible,
-                    // hiding both the software and the firmware tip does not hide it again.
-                    UpdateTipVisibility = _updateTipVisibility == Visibility.Visible || value == Visibility.Visible || _fwUpdateTipVisibility == Visibility.Visible ? Visibility.Visible : Visibility.Hidden;
-                    NotifyPropertyChanged("SwUpdateTipVisibility"); 
-                }
-            }
-            public Visibility FwUpdateTipVisibility
-            { 
-                get { return _fwUpdateTipVisibility; }
-                set
-                {
-                    _fwUpdateTipVisibility = value;
-                    UpdateTipVisibility = _updateTipVisibility == Visibility.Visible || _swUpdateTipVisibility == Visibility.Visible || value == Visibility.Visible ? Visibility.Visible : Visibility.Hidden;
-                    NotifyPropertyChanged("FwUpdateTipVisibility"); 
-                }
-            }
-            public bool HasSwUpdate
-            {
-                get { return _swUpdateTipVisibility == Visibility.Visible; }
-            }
-            public bool HasFwUpdate
-            {
-                get { return _fwUpdateTipVisibility == Visibility.Visible; }
-            }
-            public List<UpdateParam> ListHasFwUpdate = new List<UpdateParam>();
-            public List<int> ListOnlineFWProduct = new List<int>();
-            /// <summary>
-            /// One device's firmware update state, keyed by vid, pid and serial number; HasUpdate
-            /// is true if either an offline or an online update exists.
-            /// </summary>
-            public struct UpdateParam
-            {
-                public UpdateParam(UInt32 vid, UInt32 pid, String sn, bool hasOfflineUpdate, bool hasOnlineUpdate)
-                {
-                    Vid = vid;
-                    Pid = pid;
-                    SN = sn;
-                    HasOfflineUpdate = hasOfflineUpdate;
-                    HasOnlineUpdate = hasOnlineUpdate;
-                }
-                public String SN;
-                public UInt32 Vid;
-                public UInt32 Pid;
-                public bool HasOfflineUpdate;
-                public bool HasOnlineUpdate;
-                public bool HasUpdate
-                {
-                    get { return HasOfflineUpdate | HasOnlineUpdate; }
-                }
-            }
-
-            private Visibility _updateTipVisibility = Visibility.Hidden;
-            private Visibility _swUpdateTipVisibility = Visibility.Hidden;
-            private Visibility _fwUpdateTipVisibility = Visibility.Hidden;
-            private int _hasUpdateWidth;
-            public int HasUpdateWidth
-            {
-                set
-                {
-                    SetValue(ref _hasUpdateWidth, value);
-                }
-                get { return _hasUpdateWidth; }
-            }
-        }
-
-        public class UpdateFileInfo
-        {
-            public int FileType;
-            public int VidPid;
-            public int TotalLength;
-            public int Length;
-            public String FileName;
-            public UpdateFileInfo()
-            {
-            }
-            public UpdateFileInfo(int fileType, int vidPid, String name)
-            {
-                FileType = fileType;
-                VidPid = vidPid;
-                FileName = name;
-            }
-            public enum UpdateFileType
-            {
-                Unknow = 0,
-                DriverPackage = 1,
-                ProductFile = 2,
-                FirmwareFile = 3,
-            }
-        }
-        
-        public static Theme theme = new Theme();
-        public static ExitMode exitMode = new ExitMode();
-        public static UpdateInfo updateInfo = new UpdateInfo();
-        private static List<UpdateFileInfo> s_listUpdateFiles = new List<UpdateFileInfo>();
-        public static MainWindow MainWnd = null;
-        public static RawInputDataArrivedEvent RawInputDataArrived;
-        public static bool IsHighPrecisionPointer; //是否高精度
-        public static LanguageSelectChangedEvent LanguageChanged;
-
-        public static readonly System.Windows.Media.Color COLOR_BLACK = Color.FromRgb(0, 0, 0);
-        public static readonly System.Windows.Media.Color COLOR_WHITE = Color.FromRgb(255, 255, 255);
-        public static readonly System.Windows.Media.Color COLOR_GRAY = Color.FromRgb(128, 128, 128);
-        /// <summary>
-        /// Read from the application resources when Global is first touched, so Application.Current
-        /// must exist and define "Theme.Color.Main" before then or the type initializer fails.
-        /// </summary>
-        public static readonly System.Windows.Media.Color COLOR_THEME = (Color)System.Windows.Media.ColorConverter
-                                                                 .ConvertFromString(((Brush)Application.Current.FindResource("Theme.Color.Main")).ToString());
-        public static readonly System.Windows.Media.Color COLOR_SECONDARY = Color.FromRgb(0x55, 0x1F, 0x7F);
-
-        public static List<UInt32> AllVidPid = new List<UInt32>();
-        private static List<int> s_unsupportedVidPid = new List<int>();
-
-        public static List<DeviceBriefInfo> ActiveDeviceInfo = new List<DeviceBriefInfo>();
-        public static List<Type> DeviceTypes = new List<Type>();
-        public static List<Type> WlDeviceTypes = new List<Type>();
-        public static ObservableCollection<DeviceBase> AllDevices = new ObservableCollection<DeviceBase>();
-        public static ObservableCollection<DeviceBase> WirelessDongles = new ObservableCollection<DeviceBase>();
-
-        public delegate void BatteryCallbackFunc(DeviceBase device, byte status, byte level);
-        public static BatteryCallbackFunc BatteryCallback = null;
-        public static ObservableCollection<DeviceBase> PreviousDevices = new ObservableCollection<DeviceBase>();
-        private static ObservableCollection<DeviceBase> s_historyDevices = new ObservableCollection<DeviceBase>();
-        public static Int32 SelectedDeviceId;
-        private static DeviceBase s_device;  
-        /// <summary>
-        /// Changing the device only subscribes the local handler when the device has no
-        /// ProfileSelectedChanged handler yet, so a handler is never added twice to the same
-        /// device.
-        /// </summary>
-        public static DeviceBase CurrDevice
-        {
-            get { return s_device; }
-            set
-            {
-                if(value != s_device)
-                {
-                    s_device = value;
-                    if(s_device != null && s_device.ProfileSelectedChanged == null)
+                    if (conn.Pid == id)
                     {
-                        s_device.ProfileSelectedChanged += ProfileSelectedChanged;
-                    }
-                }
-            }
-        }
-        private static bool s_exit = false;
+                        // A new entry marked disconnected replaces the old one because the loop
+                        // variable cannot be assigned.
+                        BelteTor.ConnectParameter empty = new BelteTor.ConnectParameter()
+                        { Status = (int)BelteTor.DeviceState.Disconnected, Vid = conn.Vid, Pid = conn.Pid };
+                        tdev.ConnectParam[index] = empty; //update the connecting status before some one call the function WaitForDeviceRemove
 
-        private static void ProfileSelectedChanged(byte profileID, int selectedId, int oldId)
-        {
-        }
 
-        /// <summary>
-        /// Runs removal processing repeatedly until either device list changes size or the time
-        /// cost goes above zero, with 50 ms between tries. How quickly timeCost becomes positive
-        /// depends on TimerEx's units.
-        /// </summary>
-        public static int CheckDeviceRemove(UInt32 vid, UInt32 pid, int type)
-        {
-            Int64 timeStart;
-            TimerEx.GetCurrentTime(out timeStart);
-            int count = AllDevices.Count;
-            int countWl = WirelessDongles.Count;
-            while ((count == AllDevices.Count) && (countWl == WirelessDongles.Count))
-            {
-                DeviceBase.DeviceRemove(ref AllDevices, ref WirelessDongles, DeviceTypes, WlDeviceTypes, vid, pid, type);
-                int timeCost;
-                TimerEx.GetTimeCost(timeStart, out timeCost);
-                if (timeCost > 0)
-                {
-                    break;
-                }
-                TimerEx.Delay(50);
-            }
-            // When no device is left, the selection is cleared and Fail is returned.
-            if (AllDevices.Count <= 0) //检测不到设备  
-            {
-                CurrDevice = null;
-                return (int)DeviceCheckIndex.Fail;
-            }
-            //处理USB不拔出，但无线被拔掉的情况
-            foreach (DeviceBase device in AllDevices)
-            {
-                if (device.IsActive)
-                {
-                    if (device is ILed)
-                    {
-                        ILed led = device as ILed;
-                        led.SetLedEffectByProfile(device.sel_profile_id);
-                    }
-                }
-            }
+                        Global.WaitForDeviceRemove(this, (uint)conn.Vid, (uint)id, (int)BelteTor.ConnectParameter.ConnType.WIRELESS);
 
-            return (int)DeviceCheckIndex.Ready;
-        }
-
-        /// <summary>
-        /// Wireless arrivals and removals are queued with type 1 so the device change worker
-        /// processes them like wired ones.
-        /// </summary>
-        private static void WirelessDeviceChangedNotifycation(ushort vid, ushort pid, bool isArrived)
-        {
-            if(isArrived)
-            {
-                WaitForDeviceArrival(MainWnd, vid, pid, 1);
-            }
-            else
-            {
-                WaitForDeviceRemove(MainWnd, vid, pid, 1);
-            }
-        }
-
-        /// <summary>
-        /// Shuts down before exit: stops the battery poll, frees every device and dongle on a
-        /// background STA thread, and shows the modal wait dialog until that thread closes it. The
-        /// dialog is only owned by the window when win is not null. s_exit ends both polling loops.
-        /// </summary>
-        public static void WaitForSave(MainWindow win)
-        {
-            WndWait dlg = 
-                win != null ? 
-                    new WndWait(win, 
-                        Language.GetText(LangKey.WaitSaveSettings), 
-                        win.Visibility == Visibility.Visible 
-                        && win.Width >= win.MinWidth 
-                        && win.Height >= win.MinHeight) :
-                    new WndWait();
-#pragma warning disable IDE0090 // 使用“新建”
-            Thread exitSthread = new Thread(new ThreadStart(() =>
-#pragma warning restore IDE0090 // 使用“新建”
-            {
-                s_exit = true;
-                MainWnd.SetGetBatteryThread(false);
-                // Short pause after stopping the battery thread, before devices are freed
-                // underneath it.
-                System.Threading.Thread.Sleep(20);
-                foreach (DeviceBase device in Global.AllDevices)
-                {
-                    device.Free();
-                }
-                foreach (DeviceBase device in WirelessDongles)
-                {
-                    device.Free();
-                }
-                dlg.Dispatcher.Invoke(new Action(() =>
-                {
-                    dlg.CloseWindow();
-                }));
-            }));
-            exitSthread.IsBackground = true;
-            exitSthread.SetApartmentState(ApartmentState.STA);
-            exitSthread.Start();
-            dlg.ShowDialog();
-        }
-
-        /// <summary>
-        /// Resets the selected profile of one device while the battery poll is paused. When devId
-        /// equals SelectedDeviceId the current device is used, otherwise the index into AllDevices,
-        /// which must be in range.
-        /// </summary>
-        public static void WaitForResetProfile(int devId, MainWindow win, bool showDialog = true, bool isNotificate = true)
-        {
-            WndWait dlg = new WndWait(win, Language.GetText(LangKey.WaitResetProfile), showDialog);
-#pragma warning disable IDE0090 // 使用“新建”
-            Thread exitSthread = new Thread(new ThreadStart(() =>
-#pragma warning restore IDE0090 // 使用“新建”
-            {
-                DeviceBase device;
-                MainWnd.SetGetBatteryThread(false);
-                if(devId == SelectedDeviceId)
-                {
-                    device = CurrDevice;
-                }
-                else
-                {
-                    device = AllDevices[devId];
-                }
-                // The reset runs on the UI thread; this thread blocks in Invoke until it is done.
-                MainWnd.Dispatcher.Invoke(new Action(() => 
-                {
-                    if (!isNotificate)
-                    {
-                        device.ResetProfile(device.sel_profile);
-                    }
-                    else
-                    {
-                        device.NoticeResetProfile(device.sel_profile);
-                    }
-
-                    //手动触发Profile变更回调
-                    if (device.ProfileSelectedChanged != null)
-                    {
-                        int id = device.sel_profile_id;
-                        device.ProfileSelectedChanged(device.sel_profile, id, id);
-                    }
-                }));
-                MainWnd.SetGetBatteryThread(true);
-                dlg.Dispatcher.Invoke(new Action(() =>
-                {
-                    dlg.CloseWindow();
-                }));
-            }));
-            exitSthread.IsBackground = true;
-            exitSthread.SetApartmentState(ApartmentState.STA);
-            exitSthread.Start();
-            dlg.ShowDialog();
-        }
-
-        public static BackgroundWorker bkgwGetBatteryStatus = new BackgroundWorker();
-        private static readonly int INTERVAL_TG = 250;
-        private static readonly int INTERVAL_JM = 3000;
-        public static void InitGetBatteryBackgroundWorker()
-        {
-            bkgwGetBatteryStatus.WorkerSupportsCancellation = true;
-            bkgwGetBatteryStatus.WorkerReportsProgress = true;
-            bkgwGetBatteryStatus.DoWork += new DoWorkEventHandler(worker_GetBatteryDoWork);
-            bkgwGetBatteryStatus.ProgressChanged += new ProgressChangedEventHandler(worker_GetBatteryProgressChanged);
-            bkgwGetBatteryStatus.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_GetBatteryRunWorkerCompleted);
-        }
-        /// <summary>
-        /// Polls the current device's battery until cancelled or the app exits. The counter goes up
-        /// once every 20 ms tick and a read is made only after it passes the interval, so 250 ticks
-        /// is about 5 s and 3000 ticks about 60 s. The very first read happens after one full
-        /// interval.
-        /// </summary>
-        private static void worker_GetBatteryDoWork(object sender, DoWorkEventArgs e)
-        {
-            BackgroundWorker worker = sender as BackgroundWorker;
-            IBattery driver = CurrDevice as IBattery;
-            if (driver != null && CurrDevice.IsActive)
-            {
-                int i, j;
-                if(CurrDevice is JmDeviceBase)
-                {
-                    i = j = INTERVAL_JM;
-                }
-                else
-                {
-                    i = j = INTERVAL_TG;
-                }
-                do
-                {
-                    if (i > j)
-                    {
-                        Byte status = 0;
-                        Byte level = 0;
-                        Byte timemode = 0;
-                        Byte remain = 0;
-                        bool flg = BatteryInterface.GetBattery(driver, ref status, ref level, ref timemode, ref remain);
-                        // Level or remaining time above 100 is taken as a bad read and is not
-                        // reported.
-                        if(level > 100 || remain > 100)
-                        {
-                            flg = false;
-                        }
-                        if(flg)
-                        {
-                            // The level is sent as the progress percentage and the status as the
-                            // user state; the progress handler unpacks them the same way.
-                            worker.ReportProgress(level, status);
-                        }
-                        i = 0;
-                    }
-                    else
-                    {
-                        i++;
-                    }
-                    System.Threading.Thread.Sleep(20);
-                } while (!worker.CancellationPending && !s_exit);
-            }
-        }
-        private static void worker_GetBatteryProgressChanged(object sender, ProgressChangedEventArgs e)
-        {
-            Byte status = (Byte)e.UserState;
-            Byte remain = (Byte)e.ProgressPercentage;
-            if (BatteryCallback != null)
-            {
-                // Reports against CurrDevice at the moment the event is handled, which may differ
-                // from the device that was read if the selection changed in between.
-                BatteryCallback(CurrDevice, status, remain);
-            }
-        }
-        private static void worker_GetBatteryRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
-        {
-            if (sender is BackgroundWorker)
-            {
-                bool cancelled = e.Cancelled;
-            }
-        }
-
-        private static bool s_deviceChanging = false;
-        public static Queue<DeviceChangeParam> _queueDevChangedParam = new Queue<DeviceChangeParam>();
-        private static BackgroundWorker bkgwDeviceChange = new BackgroundWorker();
-        public struct DeviceChangeParam
-        {
-            public int ChangeType;
-            public UInt32 Vid;
-            public UInt32 Pid;
-            public int DevType;
-            public DeviceChangeParam(int changeType, UInt32 vid, UInt32 pid, int type)
-            {
-                ChangeType = changeType;
-                Vid = vid;
-                Pid = pid;
-                DevType = type;
-            }
-            /// <summary>
-            /// Equality ignores DevType, so two events of the same kind for the same vid and pid
-            /// merge even when their types differ.
-            /// </summary>
-            public bool Compare(DeviceChangeParam param)
-            {
-                return ChangeType == param.ChangeType && Vid == param.Vid && Pid == param.Pid;
-            }
-        }
-        public static void StartMonitorDevice()
-        {
-            bkgwDeviceChange.WorkerSupportsCancellation = true;
-            bkgwDeviceChange.WorkerReportsProgress = true;
-            bkgwDeviceChange.DoWork += new DoWorkEventHandler(DeviceChangeWorker_DoWork);
-            bkgwDeviceChange.ProgressChanged += new ProgressChangedEventHandler(DeviceChangeWorker_ProgressChanged);
-            bkgwDeviceChange.RunWorkerCompleted += new RunWorkerCompletedEventHandler(DeviceChangeWorker_RunWorkerCompleted);
-            bkgwDeviceChange.RunWorkerAsync();
-        }
-        /// <summary>
-        /// Blocks the caller until the device worker has finished. TimerEx.Delay is expected to
-        /// keep the UI responsive while it waits.
-        /// </summary>
-        public static void StopMonitorDevice()
-        {
-            if (bkgwDeviceChange != null)
-            {
-                if (bkgwDeviceChange.IsBusy)
-                {
-                    if (bkgwDeviceChange.WorkerSupportsCancellation)
-                    {
-                        bkgwDeviceChange.CancelAsync();
-                    }
-                    while (bkgwDeviceChange.IsBusy)
-                        TimerEx.Delay(100);
-                }
-            }
-        }
-        private static void DeviceChangeWorker_DoWork(object sender, DoWorkEventArgs e)
-        {
-            BackgroundWorker worker = sender as BackgroundWorker;
-            // Checks the queue every 100 ms and only while no recording is running. The count goes
-            // out as the progress value, and 0 means there is nothing to do.
-            while (!worker.CancellationPending && !s_exit)
-            {
-                if(RecordState == RecordStateIndex.Stop)
-                {
-                    int count = 0;
-                    lock (s_lock)
-                    {
-                        count = _queueDevChangedParam.Count;
-                    }
-                    worker.ReportProgress(count, 0);
-                }
-                System.Threading.Thread.Sleep(100);
-            }
-        }
-
-        private static object s_lock = new object();
-        /// <summary>
-        /// Runs on the UI thread. s_deviceChanging drops ticks that arrive while a batch is being
-        /// handled. Because ShowDialog pumps messages, those ticks do reach this handler.
-        /// </summary>
-        private static void DeviceChangeWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
-        {
-            if (e.ProgressPercentage == 0 || s_deviceChanging)
-                return;
-            s_deviceChanging = true;
-            MainWnd.SetGetBatteryThread(false);
-
-            bool sizeOk = true;
-            if (MainWnd.Visibility != Visibility.Visible ||
-                MainWnd.Width < MainWnd.MinWidth ||
-                MainWnd.Height < MainWnd.MinHeight)
-            {
-                sizeOk = false;
-            }
-            WndWait dlg = null;
-            // The wait dialog is shown only when the window is visible, and it is skipped when the
-            // only queued event has DevType 2.
-            bool wifreless = MainWnd.Visibility == Visibility.Visible;
-            if (wifreless)
-            {
-                if (_queueDevChangedParam.Count == 1)
-                {
-                    foreach (DeviceChangeParam param in _queueDevChangedParam)
-                    {
-                        wifreless = !(param.DevType == 2);
-                    }
-                }
-            }
-            if(wifreless)
-            {
-                dlg = new WndWait(MainWnd, Language.GetText(LangKey.WaitNewDeviceReady), sizeOk);
-            }
-            // Snapshot of the device list taken before the changes, for comparison later.
-            PreviousDevices = new ObservableCollection<DeviceBase>(AllDevices);
-#pragma warning disable IDE0090 // 使用“新建”
-            Thread t = new Thread(new ThreadStart(() =>
-#pragma warning restore IDE0090 // 使用“新建”
-            {
-                // Each pass removes duplicates from the queue, keeping the first of each, and then
-                // handles one event on the UI thread. Events enqueued meanwhile are picked up on a
-                // later pass. The queue is read here without s_lock.
-                while (_queueDevChangedParam.Count > 0)
-                {
-                    //合并两次相同的
-                    List<DeviceChangeParam> listParam = new List<DeviceChangeParam>();
-                    foreach (DeviceChangeParam param in _queueDevChangedParam)
-                    {
-                        bool found = false;
-                        foreach (DeviceChangeParam p1 in listParam)
-                        {
-                            if (param.Compare(p1))
-                            {
-                                found = true;
-                                break;
-                            }
-                        }
-                        if (!found)
-                        {
-                            listParam.Add(param);
-                        }
-                    }
-                    // Replaces the queue object, so a producer holding a reference to the old
-                    // instance may add to a queue that is then dropped.
-                    _queueDevChangedParam = new Queue<DeviceChangeParam>(listParam);
-                    DeviceChangeParam param2 = _queueDevChangedParam.Dequeue();
-                    MainWnd.Dispatcher.Invoke(new Action(() =>
-                    {
-                        MainWnd.WelverenDeviceChanged(param2.ChangeType, param2.Vid, param2.Pid, param2.DevType);
-                    }));
-                }
-                if (dlg != null)
-                {
-                    //等蓝牙连接好，不然写法工作会失败
-                    if (AllDevices.FirstOrDefault(d => d.IsActive == true) != null)
-                    {
-                        Thread.Sleep(1000);
-                    }
-                    dlg.Dispatcher.Invoke(new Action(() =>
-                    {
-                        dlg.CloseWindow();
-                    }));
-                }
-                // Selection, status refresh and battery polling resume only after every queued
-                // change has been applied.
-                MainWnd.Dispatcher.Invoke(new Action(() =>
-                {
-                    MainWnd.SetCurrentDevice();
-
-                    MainWnd.UpdateDeviceStatus();
-                    MainWnd.SetGetBatteryThread(true);
-                }));
-            }));
-            t.IsBackground = true;
-            t.SetApartmentState(ApartmentState.STA);
-            t.Start();
-            if (dlg != null)
-            {
-                dlg.ShowDialog();
-            }
-            s_deviceChanging = false;
-        }
-        private static void DeviceChangeWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
-        {
-            if (sender is BackgroundWorker)
-            {
-                bool cancelled = e.Cancelled;
-            }
-        }
-
-        public static void WaitForDeviceArrival(MainWindow win, UInt32 vid, UInt32 pid, int type)
-        {
-            if (RecordState == RecordStateIndex.Stop)
-            {
-                lock (s_lock)
-                {
-                    _queueDevChangedParam.Enqueue(new DeviceChangeParam((int)DeviceNS.HidManager.ChangeType.Arrival, vid, pid, type));
-                }
-            }
-        }
-        public static void WaitForDeviceRemove(MainWindow win, UInt32 vid, UInt32 pid, int type)
-        {
-            if (RecordState == RecordStateIndex.Stop)
-            {
-                lock (s_lock)
-                {
-                    _queueDevChangedParam.Enqueue(new DeviceChangeParam((int)DeviceNS.HidManager.ChangeType.Remove, vid, pid, type));
-                }
-            }
-        }
-
-        /// <summary>
-        /// Keeps the earlier selection by matching serial numbers, moves that device to index 0,
-        /// makes it current and saves its serial number. If nothing matches, index 0 is chosen.
-        /// Returns Fail when the list is empty.
-        /// </summary>
-        public static int SetCurrentDevice()
-        {
-            int flag = (int)DeviceCheckIndex.Fail;
-            if (AllDevices.Count > 0)
-            {
-                SelectedDeviceId = 0;
-                if (CurrDevice != null)
-                {
-                    //有之前选中设备时，按之前记录选择
-                    int id = 0;
-                    foreach (DeviceBase device in AllDevices)
-                    {
-                        if (CurrDevice.SerialNumber.CompareTo(device.SerialNumber) == 0)
-                        {
-                            SelectedDeviceId = id;
-                            break;
-                        }
-                        id++;
-                    }
-                }
-                //若新的设备列表含当前选中设备，将选中设备加到第一位
-                if (SelectedDeviceId != 0)
-                {
-                    AllDevices.Move(SelectedDeviceId, 0);
-                    SelectedDeviceId = 0;
-                }
-                CurrDevice = AllDevices[0];
-                Ini.SetValue("System", "Device", CurrDevice.SerialNumber);
-                if (MainWnd != null)
-                {
-                    MainWnd.RefreshDeviceInfo(CurrDevice);
-                }
-                flag |= (int)DeviceCheckIndex.Ready;
-            }
-            return flag;
-        }
-        /// <summary>
-        /// Returns Exsit when the id is already selected and Fail when it is out of range. Battery
-        /// polling is paused while the selection changes.
-        /// </summary>
-        public static int SwitchDevice(int id)
-        {
-            if (CurrDevice != null)
-            {
-                if (SelectedDeviceId == id)
-                {
-                    return (int)DeviceCheckIndex.Exsit;
-                }
-            }
-            if (id >= AllDevices.Count)
-            {
-                return (int)DeviceCheckIndex.Fail;
-            }
-            MainWnd.SetGetBatteryThread(false);
-            SelectedDeviceId = id;
-            CurrDevice = AllDevices[id];
-            MainWnd.SetGetBatteryThread(true);
-            Ini.SetValue("System", "Device", CurrDevice.SerialNumber);
-            return (int)DeviceCheckIndex.Ready;
-        }
-        /// <summary>
-        /// Returns the lowest free id from 1 to 254 not in listId, e.g. {1,2,4} gives 3. Returns 0
-        /// when all are taken. An id outside 0 to 254 in listId throws.
-        /// </summary>
-        public static int AutoAssignId(List<int> listId)
-        {
-            int id = 0;
-            const int MaxCount = 255;
-            int[] arrIds = new int[MaxCount];
-            for (int i = 1; i < arrIds.Length; i++)
-            {
-                arrIds[i] = -1;
-            }
-            for (int i = 0; i < listId.Count; i++)
-            {
-                arrIds[listId[i]] = 0;
-            }
-            for (int i = 1; i < arrIds.Length; i++)
-            {
-                if (arrIds[i] == -1)
-                {
-                    id = i;
-                    break;
-                }
-            }
-            return id;
-        }
-
-        /// <summary>
-        /// Reloads every macro file from disk into the shared lists. Index and ID come from the
-        /// file's position, so after a file fails to parse the following numbers skip one, e.g. 1,
-        /// 3.
-        /// </summary>
-        public static void GetHarddiskMacros(string macroDir)
-        {
-            List<string> files;
-            FileOperator.FindFiles(out files, macroDir, MacroBase.FILE_EXT, true, true, false);
-            DeviceBase.ObscMacroPkg.Clear();
-            DeviceBase.ObscMacroInfo.Clear();
-            int index = 0;
-            foreach (string file in files)
-            {
-                // The return value is not used.
-                FileOperator.GetFileBaseName(file);
-                using (FileStream fs = new FileStream(file, FileMode.Open))
-                {
-                    byte[] data = new byte[(int)fs.Length];
-                    // A single Read may return fewer bytes than requested; the count it returns is
-                    // not checked.
-                    fs.Read(data, 0, data.Length);
-                    fs.Close();
-                    MacroPackage pkg = new MacroPackage();
-                    uint ret = MacroPackage.ByteToMacroPackage(data, ref pkg, theme);
-                    if (ret == 0)
-                    {
-                        DeviceBase.ObscMacroPkg.Add(pkg);
-                        pkg.macroInfo.Index = String.Format("{0}", index + 1);
-                        pkg.macroInfo.ID = index;
-                        pkg.macroInfo.ItemCount = pkg.macroData.Count;
-                        DeviceBase.ObscMacroInfo.Add(pkg.macroInfo);
+                        break;
                     }
                     index++;
                 }
             }
         }
-
-        public enum RecordStateIndex
+        private unsafe void WinLockNotificationProc(DeviceBase device, byte* data)
         {
-            Stop = 0,
-            Ready,
-            Start,
-        }
-        public static RecordStateIndex RecordState = RecordStateIndex.Stop;
+            var checkingDevice = device as BelteTor.TgKeyboard;
 
-        public enum DeviceCheckIndex
-        {
-            Fail = 0,
-            Ready = 1,
-            Exsit = 2,
-        }
-
-        //通知屏蔽逻辑
-        public static void SetNotificationFlag(NotificationIndex id, bool flag)
-        {
-            if(flag)
+            if (checkingDevice != null)
             {
-                NotificationFlag |= (ushort)(0x01 << (int)id);
+                var cnt = checkingDevice.ObscProfiles.Count;
+                bool notify = false; bool notify2 = false;
+
+                // Byte 2 is 1 for Windows key lock and byte 3 is 1 for Mac mode; each is applied
+                // only when it differs.
+                if (checkingDevice.IsWinLock != (data[2] == 1))
+                {
+                    checkingDevice.IsWinLock = (data[2] == 1);
+                    notify = true;
+                }
+
+                if (checkingDevice.IsMacMode != (data[3] == 1))
+                {
+                    checkingDevice.IsMacMode = (data[3] == 1);
+                    notify2 = true;
+                }
+
+                // Each profile is cloned, updated and copied back so all profiles carry the new
+                // lock and mode state.
+                for (int i = 0; i < cnt; i++)
+                {
+                    var obj = checkingDevice.Clone(checkingDevice.ObscProfiles[i]);
+
+                    checkingDevice.SetWinMacStatus(checkingDevice.IsWinLock, checkingDevice.IsMacMode, ref obj);
+
+                    checkingDevice.ObscProfiles[i].Copy(obj);
+                }
+
+                // When both change, only the lock message is shown.
+                if (notify)
+                {
+                    if (checkingDevice.IsWinLock)
+                    {
+                        ShowNotification((string)LangLibrary.Language.GetText(LangKey.lockwin), true, Global.NotificationIndex.None);
+                    }
+                    else
+                    {
+                        ShowNotification((string)LangLibrary.Language.GetText(LangKey.unlockwin), true, Global.NotificationIndex.None);
+                    }
+                }
+                else if (notify2)
+                {
+                    ShowNotification((string)LangLibrary.Language.GetText(LangKey.change_Mode), true, Global.NotificationIndex.None);
+                }
+
+                //确定当前页面是否功能页面，是则更新显示状态
+                if (Global.CurrDevice == checkingDevice)
+                {
+                    var curPage = frameMain.Content;
+                    // The function page text is refreshed only when it is the page now shown for
+                    // this device.
+                    if (Global.CurrDevice.ObscPages[(int)PageIndex.Function] == curPage)
+                    {
+                        ((PageFunction)curPage).LanguageChanged();
+                    }
+                }
+            }
+        }
+
+        public void ShowNotification(string note, bool show, Global.NotificationIndex ntfId = Global.NotificationIndex.WaitForSave, double time = 1000d)
+        {
+            // Calls using the default WaitForSave ID are ignored; callers must pass another ID to
+            // show text.
+            if (ntfId == Global.NotificationIndex.WaitForSave)
+                return;
+            tbNotification.Text = note;
+
+            s_showNotification = show;
+
+            if (show)
+            {
+                AnimationEffect.AnimationShowNotification(gdNotification, gdNotification.Opacity, 1, time, ShowNotification_Completed);
             }
             else
             {
-                NotificationFlag &= (ushort)(~(0x01 << (int)id));
+                AnimationEffect.AnimationShowNotification(gdNotification, gdNotification.Opacity, 0, time);
             }
-            Ini.SetValue("System", "NotificationFlag", String.Format("{0}", NotificationFlag));
         }
+
+        void ShowNotification_Completed(object sender, EventArgs e)
+        {
+            (sender as AnimationClock).Completed -= ShowNotification_Completed;
+
+            // As with the battery warning, the banner fades after 4 seconds unless another
+            // notification is shown first.
+            s_showNotification = false;
+
+            var th = new Thread(() =>
+            {
+                long frequency = 0;
+                TimerEx.QueryPerformanceFrequency(ref frequency);
+
+                TimerEx.GetCurrentTime(out long startTime);
+
+                while (!s_showNotification)
+                {
+                    Thread.Sleep(20);
+
+                    TimerEx.GetTimeCost(startTime, out int timeCost);
+
+                    if (timeCost >= 4000)
+                        break;
+                }
+                if (!s_showNotification)
+                {
+                    this.Dispatcher.Invoke(new ThreadStart(() =>
+                    {
+                        AnimationEffect.AnimationShowNotification(gdNotification, gdNotification.Opacity, 0, 1000);
+                    }));
+                }
+            });
+            th.IsBackground = true;
+            th.Start();
+        }
+        private unsafe void JmNotificationProc(DeviceBase device, byte* data)
+        {
+            if (data[6] == 1)
+            {
+                JmDpiNotificationProc(device, data);
+            }
+        }
+
+        private unsafe void JmDpiNotificationProc(DeviceBase device, byte* data)
+        {
+            var checkingDevice = device as BelteTor.JmMouse;
+
+            if (checkingDevice != null && device.CurrentProfile != null)
+            {
+                byte dpiIndex = 0;//step id    
+                // JM reports do not carry the stage, so it is read from the device; the device
+                // counts from 0 while ActiveStage counts from 1.
+                if (checkingDevice.GetSensorDpiStage(device.CurrentProfile.ProfileId, ref dpiIndex))
+                {
+                    var checkingParam = device.CurrentProfile.DpiParam;
+                    var lastIndex = checkingParam.ActiveStage;
+                    checkingParam.ActiveStage = (byte)(dpiIndex + 1);
+
+                    var newIndex = (byte)(dpiIndex + 1);
+
+                    (device as IDpi).SaveSensorDpiParam(checkingParam.ActiveStage, checkingParam.DpiValueList, checkingParam.LevelCount);
+
+                    if (lastIndex != newIndex)
+                    {
+                        // DpiValueList holds X and Y pairs, e.g. stage index 2 reads items 4 and
+                        // 5.
+                        var dpi = checkingParam.DpiValueList[dpiIndex * 2];
+                        var dpiY = checkingParam.DpiValueList[dpiIndex * 2 + 1];
+
+                        if (DpiChangedNotification != null && Global.CurrDevice == device)
+                            DpiChangedNotification(dpi, dpiY);
+                    }
+                }
+            }
+        }
+        private unsafe void QfNotificationProc(DeviceBase device, byte* data)
+        {
+            if (data[6] == 1)
+            {
+                QfDpiNotificationProc(device, data);
+            }
+        }
+
+        private unsafe void QfDpiNotificationProc(DeviceBase device, byte* data)
+        {
+            var checkingDevice = device as BelteTor.QfMouse;
+
+            if (checkingDevice != null && device.CurrentProfile != null)
+            {
+                // QF reports carry the 0-based stage in byte 7; it is stored without range checks
+                // against the DPI list.
+                byte dpiIndex = data[7];
+
+                var checkingParam = device.CurrentProfile.DpiParam;
+                var lastIndex = checkingParam.ActiveStage;
+                checkingParam.ActiveStage = (byte)(dpiIndex + 1);
+
+                var newIndex = (byte)(dpiIndex + 1);
+
+
+                if (lastIndex != newIndex)
+                {
+                    var dpi = checkingParam.DpiValueList[dpiIndex * 2];
+                    var dpiY = checkingParam.DpiValueList[dpiIndex * 2 + 1];
+
+                    if (DpiChangedNotification != null && Global.CurrDevice == device)
+                        DpiChangedNotification(dpi, dpiY);
+                }
+            }
+        }
+
         /// <summary>
-        /// A set bit means that notification is blocked.
+        /// 消息响应函数,处理USB热插拔消息
         /// </summary>
-        public static bool CheckNotificationFlag(NotificationIndex id)
+        /// <param name="hwnd">窗口句柄</param>
+        /// <param name="msg">消息类型</param>
+        /// <param name="wparam">消息包含的描述该消息的附加信息</param>
+        /// <param name="lparam">消息包含的描述该消息的附加信息</param>
+        /// <param name="handled">消息是否被处理</param>
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam, ref bool handled)
         {
-            return (NotificationFlag & (0x01 << (int)id)) != 0;
+            // The hook always returns zero and never sets handled, so every message still reaches
+            // the default window procedure.
+            IntPtr retval = IntPtr.Zero;
+            if (msg == Win32API.WM_INPUT)    //检测USB数据
+            {
+                RAWINPUT raw = new RAWINPUT();
+
+                if (ToolLibrary.RawInput.ProcessMessage(lparam, ref raw))
+                {
+                    if (raw.header.dwType == (uint)RawInput.DeviceType.RIM_TYPEHID)
+                    {
+                        unsafe
+                        {
+                            var ptr = &raw.hid.data;
+                            // Only 24-byte HID reports whose first byte is 4 go to the TG handler;
+                            // the report byte is read as data[1] and the payload starts at
+                            // data[2].
+                            if (raw.hid.dwSizHid == 24 && ptr[0] == 4)
+                            {
+                                var devicePath = ToolLibrary.RawInput.GetRawDevicePath(raw);
+                                foreach (var dev in Global.AllDevices)
+                                {
+                                    //Look for the device the send the message
+                                    if (dev.DevicePaths.FirstOrDefault(item => item.IndexOf(devicePath, StringComparison.OrdinalIgnoreCase) >= 0)
+                                        != null)
+                                    {
+                                        TgNotificationProc(dev, ptr);
+                                        break;
+                                    }
+                                }
+                            }
+                            else if (raw.hid.dwSizHid == 17 && ptr[0] == 8 && ptr[1] == 10)
+                            {
+                                var devicePath = ToolLibrary.RawInput.GetRawDevicePath(raw);
+                                foreach (var dev in Global.AllDevices)
+                                {
+                                    //Look for the device the send the message
+                                    if (dev.DevicePaths.FirstOrDefault(item => item.IndexOf(devicePath, StringComparison.OrdinalIgnoreCase) >= 0)
+                                        != null)
+                                    {
+                                        JmNotificationProc(dev, ptr);
+                                        break;
+                                    }
+                                }
+                            }
+                            else if (ptr[0] == 9 && ptr[1] == 10)
+                            {
+                                var devicePath = ToolLibrary.RawInput.GetRawDevicePath(raw);
+                                foreach (var dev in Global.AllDevices)
+                                {
+                                    //Look for the device the send the message
+                                    if (dev.DevicePaths.FirstOrDefault(item => item.IndexOf(devicePath, StringComparison.OrdinalIgnoreCase) >= 0)
+                                        != null)
+                                    {
+                                        QfNotificationProc(dev, ptr);
+                                        break;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    else if (Global.RawInputDataArrived != null)
+                    {
+                        Global.RawInputDataArrived(raw);
+                    }
+
+                }
+            }
+            else if (msg == Win32API.WM_DEVICECHANGE)   //USB设备状态变更
+            {
+                if (wparam.ToInt32() == Win32API.DBT_DEVICEARRIVAL || wparam.ToInt32() == Win32API.DBT_DEVICEREMOVECOMPLETE)
+                {
+                    unsafe
+                    {
+                        // The broadcast is read as a generic header first so the device type can
+                        // be checked before the same pointer is treated as a handle broadcast.
+                        var broadcastHeader = (Win32API.UsbHidCtrl.DEV_BROADCAST_HDR*)lparam.ToPointer();
+                        var dbh = (Win32API.UsbHidCtrl.DEV_BROADCAST_HANDLE*)broadcastHeader;
+                        // Only device-interface broadcasts carry a path that VID and PID can be
+                        // parsed from; other broadcast types are ignored.
+                        if (dbh != null && (Win32API.UsbHidCtrl.DBT_DEVTYP_DEVICEINTERFACE == broadcastHeader->dbch_devicetype))
+                        {
+                            var devPath = Win32API.UsbHidCtrl.GetDevPath(dbh);
+                            var vid = Win32API.UsbHidCtrl.GetUsbVid(devPath);
+                            var pid = Win32API.UsbHidCtrl.GetUsbPid(devPath);
+                            // VID sits in the high 16 bits and PID in the low 16, e.g. vid 0x1234,
+                            // pid 0x5678 gives 0x12345678, the form kept in Global.AllVidPid.
+                            var vidpid = (vid << 16) | pid;
+
+                            // Arrivals and removals of USB devices not in the known VID/PID set
+                            // are ignored.
+                            if (Global.AllVidPid.Contains(vidpid))
+                            {
+                                if (wparam.ToInt32() == Win32API.DBT_DEVICEREMOVECOMPLETE)
+                                {
+                                    Global.WaitForDeviceRemove(this, vid, pid, (int)Win32API.UsbHidCtrl.DEV_TYPE.USB);
+                                }
+                                else if (wparam.ToInt32() == Win32API.DBT_DEVICEARRIVAL)
+                                {
+                                    Global.WaitForDeviceArrival(this, vid, pid, (int)Win32API.UsbHidCtrl.DEV_TYPE.USB);
+                                }
+                                Global.DebugString($"*****Device Path={devPath}");
+                            }
+                        }
+
+                    }
+                }
+            }
+            else if (msg == BelteTor.Win32.UM_DEVICE_SWITCH)
+            {
+                // The switch is posted back to the dispatcher from a new thread so the current
+                // message returns before pages are rebuilt.
+                Thread thSwitch = new Thread((ThreadStart)(() =>
+                {
+                    this.Dispatcher.Invoke((Action)(() =>
+                    {
+                        // wparam carries the index of the device to switch to; the current page is
+                        // always reset to Home afterwards.
+                        var cntInt = Global.SwitchDevice((int)wparam);
+                        IsDeviceReady = cntInt > 0;
+
+                        SetCurrentPage(PageIndex.Home, Global.CurrDevice);
+                    }));
+                }));
+                thSwitch.Start();
+            }
+
+            return retval;
         }
-        public enum NotificationIndex
-        {
-            None = -1,
-            Dpi,
-            HighEnergy,
-            Sleep,
-            HighReportRate,
-            LowEnergy,
-            LongDistanceMode,
-            UpdateNotice,
-            WaitForSave,
-            DirverNotSupport
-        }
+
+        #endregion
+
     }
 }

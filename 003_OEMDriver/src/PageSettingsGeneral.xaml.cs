@@ -68,10 +68,10 @@ namespace OEMDriver
             // SelectedIndex, such as the one in InitPage, are ignored.
             if (index >= 0 && cmbb.IsDropDownOpen)
             {
-                // The index maps straight into Language.AllLanguages because the combo items were
+                // The index maps straight into LangLibrary.Language.AllLanguages because the combo items were
                 // built from that list in the same order.
-                Global.Ini.SetValue("System", "Language", Language.AllLanguages[index].ToString());
-                Language.SetLanguage(Language.AllLanguages[index]);
+                Global.Ini.SetValue("System", "Language", LangLibrary.Language.AllLanguages[index].ToString());
+                LangLibrary.Language.SetLanguage(LangLibrary.Language.AllLanguages[index]);
                 // Other pages refresh their text through this callback; it may be unset, so it is
                 // checked first.
                 if (Global.LanguageChanged != null)
@@ -92,15 +92,15 @@ namespace OEMDriver
             {
                 chkbAutoMin.IsEnabled = true;
                 if (chkbAutoMin.IsChecked == true)
-                    CppLib.SetAutoLanchMode(2, Marshal.StringToHGlobalUni(Global.DRIVER_NAME), Marshal.StringToHGlobalUni(Global.AppPath));
+                    BelteTor.TgFunction.SetAutoLanchMode(2, Marshal.StringToHGlobalUni(Global.DRIVER_NAME), Marshal.StringToHGlobalUni(Global.AppPath));
                 else
-                    CppLib.SetAutoLanchMode(1, Marshal.StringToHGlobalUni(Global.DRIVER_NAME), Marshal.StringToHGlobalUni(Global.AppPath));
+                    BelteTor.TgFunction.SetAutoLanchMode(1, Marshal.StringToHGlobalUni(Global.DRIVER_NAME), Marshal.StringToHGlobalUni(Global.AppPath));
             }
             else
             {
                 // Turning autostart off disables the minimized option but keeps its check state.
                 chkbAutoMin.IsEnabled = false;
-                CppLib.SetAutoLanchMode(0, Marshal.StringToHGlobalUni(Global.DRIVER_NAME), Marshal.StringToHGlobalUni(Global.AppPath));
+                BelteTor.TgFunction.SetAutoLanchMode(0, Marshal.StringToHGlobalUni(Global.DRIVER_NAME), Marshal.StringToHGlobalUni(Global.AppPath));
             }
         }
 
@@ -112,21 +112,21 @@ namespace OEMDriver
         {
             CheckBox chk = sender as CheckBox;
             if (chk.IsChecked == true)
-                CppLib.SetAutoLanchMode(2, Marshal.StringToHGlobalUni(Global.DRIVER_NAME), Marshal.StringToHGlobalUni(Global.AppPath));
+                BelteTor.TgFunction.SetAutoLanchMode(2, Marshal.StringToHGlobalUni(Global.DRIVER_NAME), Marshal.StringToHGlobalUni(Global.AppPath));
             else
-                CppLib.SetAutoLanchMode(1, Marshal.StringToHGlobalUni(Global.DRIVER_NAME), Marshal.StringToHGlobalUni(Global.AppPath));
+                BelteTor.TgFunction.SetAutoLanchMode(1, Marshal.StringToHGlobalUni(Global.DRIVER_NAME), Marshal.StringToHGlobalUni(Global.AppPath));
         }
 
         private void InitPage()
         {
             List<string> lstLangs = new List<string>();
-            foreach (LanguageIndex index in Language.AllLanguages)
+            foreach (LanguageIndex index in LangLibrary.Language.AllLanguages)
             {
-                lstLangs.Add(Language.LanguageName(index));
+                lstLangs.Add(LangLibrary.Language.LanguageName(index));
             }
             this.cmbbLanguage.ItemsSource = lstLangs;
             // Assumes the language id equals its position in AllLanguages.
-            this.cmbbLanguage.SelectedIndex = (int)Language.LangId;
+            this.cmbbLanguage.SelectedIndex = (int)LangLibrary.Language.LangId;
 
             this.radioMin.DataContext = Global.exitMode;
             this.radioExit.DataContext = Global.exitMode;
@@ -135,7 +135,7 @@ namespace OEMDriver
             this.radioLight.DataContext = Global.theme;
 
             // Any value other than 0, 1 or 2 leaves both check boxes at their XAML defaults.
-            int autoLanchMode = CppLib.GetAutoLanchMode(Marshal.StringToHGlobalUni(Global.DRIVER_NAME));
+            int autoLanchMode = BelteTor.TgFunction.GetAutoLanchMode(Marshal.StringToHGlobalUni(Global.DRIVER_NAME));
             switch (autoLanchMode)
             {
                 // With autostart off, minimized is shown checked but greyed out, so enabling

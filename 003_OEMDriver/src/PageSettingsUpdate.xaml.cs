@@ -59,10 +59,10 @@ namespace OEMDriver
             this.ShowFirmwareInfomation();
             // Global.SwVersion packs four version parts, one per byte with the most significant
             // first; 0x01020304 shows as 1.2.3.4.
-            lbSwVer.Content = string.Format("{0} : {1:D}.{2:D}.{3:D}.{4:D}", Language.GetText(LangKey.SoftVersion), (Global.SwVersion >> 24) & 0xFF,
+            lbSwVer.Content = string.Format("{0} : {1:D}.{2:D}.{3:D}.{4:D}", LangLibrary.Language.GetText(LangKey.SoftVersion), (Global.SwVersion >> 24) & 0xFF,
                 (Global.SwVersion >> 16) & 0xFF, (Global.SwVersion >> 8) & 0xFF, Global.SwVersion & 0xFF);
-            this.btnCheckUpdate.Content = Global.updateInfo.HasSwUpdate ? Language.GetText(LangKey.CheckUpdateButton_1) :
-                Language.GetText(LangKey.CheckUpdateButton_0);
+            this.btnCheckUpdate.Content = Global.updateInfo.HasSwUpdate ? LangLibrary.Language.GetText(LangKey.CheckUpdateButton_1) :
+                LangLibrary.Language.GetText(LangKey.CheckUpdateButton_0);
         }
 
         public void ShowFirmwareInfomation()
@@ -171,7 +171,7 @@ namespace OEMDriver
             // matches only for the device rows that come before any dongle rows.
             int id = Convert.ToInt32((sender as Button).Tag);
 
-            Window window = new DlgMsgBox(string.Format("{0}", Language.GetText(LangKey.MsgBoxUpdateFwProfileInfo)),
+            Window window = new DlgMsgBox(string.Format("{0}", LangLibrary.Language.GetText(LangKey.MsgBoxUpdateFwProfileInfo)),
                 Global.AllDevices[id].ProductName, DlgMsgBox.DlgType.YesNo);
             window.ShowInTaskbar = false;
             window.Owner = Global.MainWnd;
@@ -216,7 +216,7 @@ namespace OEMDriver
                 {
                     foreach (FirmwareInfo info in ls)
                     {
-                        info.UpdateEnabled = info.FwType == FirmwareType.charger ? true : false;
+                        info.UpdateEnabled = info.FwType == FirmwareType.Charger ? true : false;
                     }
                 }
             }

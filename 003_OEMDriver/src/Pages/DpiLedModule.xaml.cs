@@ -126,7 +126,7 @@ namespace OEMDriver.Pages
             {
                 foreach (LedEffectIndex item in currentDevice.DpiLedEffect)
                 {
-                    string key = Language.GetKeyString(TgLedRegion.EffectLanguageId((byte)item));
+                    string key = LangLibrary.Language.GetKeyString(TgLedRegion.EffectLanguageId((byte)item));
                     // Only the key is shown; the value is always 0, and the effect is taken from
                     // the item's position in SetByProfile and SelectedDpiLedEffect.
                     KeyValuePair<string, int> keyValuePair = new KeyValuePair<string, int>(key, 0);
@@ -149,7 +149,7 @@ namespace OEMDriver.Pages
                 case LedEffectIndex.Static:
                     cmbbDpiLed.SelectedIndex = 1;
                     break;
-                case LedEffectIndex.Breathe:
+                case LedEffectIndex.Breathing:
                     cmbbDpiLed.SelectedIndex = 2;
                     break;
                 default:
@@ -212,7 +212,7 @@ namespace OEMDriver.Pages
                     case LedEffectIndex.Static:
                         cmbbDpiLed.SelectedIndex = 1;
                         break;
-                    case LedEffectIndex.Breathe:
+                    case LedEffectIndex.Breathing:
                         cmbbDpiLed.SelectedIndex = 2;
                         break;
                     default:
@@ -224,7 +224,7 @@ namespace OEMDriver.Pages
 
             // English labels are built in place; other languages take their unit word from the
             // language table.
-            if (Language.LangId == LanguageIndex.EN)
+            if (LangLibrary.Language.LangId == LanguageIndex.EN)
             {
                 if (SleepTimeArray[0] == 0.5)
                 {
@@ -239,41 +239,41 @@ namespace OEMDriver.Pages
             {
                 if (SleepTimeArray[0] == 0.5)
                 {
-                    sleepTimeData.MinValue = string.Format("30 {0}", Language.GetText(LangKey.Second));
+                    sleepTimeData.MinValue = string.Format("30 {0}", LangLibrary.Language.GetText(LangKey.Second));
                 }
                 else
                 {
-                    sleepTimeData.MinValue = string.Format("{0} {1}", SleepTimeArray[0], Language.GetText(LangKey.Minute));
+                    sleepTimeData.MinValue = string.Format("{0} {1}", SleepTimeArray[0], LangLibrary.Language.GetText(LangKey.Minute));
                 }
             }
-            sleepTimeData.MaxValue = string.Format("{0}", Language.GetText(LangKey.Never));
+            sleepTimeData.MaxValue = string.Format("{0}", LangLibrary.Language.GetText(LangKey.Never));
 
             for (int i = 0; i < SleepTimeArray.Length; i++)
             {
                 if (SleepTimeArray[i] == 0)
                 {
-                    SleepTimeString[i] = string.Format("{0}", Language.GetText(LangKey.Never));
+                    SleepTimeString[i] = string.Format("{0}", LangLibrary.Language.GetText(LangKey.Never));
                 }
                 else if (SleepTimeArray[i] == 0.5)
                 {
-                    if (Language.LangId == LanguageIndex.EN)
+                    if (LangLibrary.Language.LangId == LanguageIndex.EN)
                     {
                         SleepTimeString[i] = string.Format("30 sec");
                     }
                     else
                     {
-                        SleepTimeString[i] = string.Format("30 {0}", Language.GetText(LangKey.Second));
+                        SleepTimeString[i] = string.Format("30 {0}", LangLibrary.Language.GetText(LangKey.Second));
                     }
                 }
                 else
                 {
-                    if (Language.LangId == LanguageIndex.EN)
+                    if (LangLibrary.Language.LangId == LanguageIndex.EN)
                     {
                         SleepTimeString[i] = string.Format("{0} min", SleepTimeArray[i]);
                     }
                     else
                     {
-                        SleepTimeString[i] = string.Format("{0} {1}", SleepTimeArray[i], Language.GetText(LangKey.Minute));
+                        SleepTimeString[i] = string.Format("{0} {1}", SleepTimeArray[i], LangLibrary.Language.GetText(LangKey.Minute));
                     }
                 }
             }
@@ -288,7 +288,7 @@ namespace OEMDriver.Pages
             byte data = 0;
 
             JmDevice jmDevice = _currentDevice as JmDevice;
-            if (jmDevice != null && jmDevice.GetLedSleepTime(_currentProfile.ProfileId, 0, out data))
+            if (jmDevice != null && jmDevice.GetLedSleepTime(_currentProfile.ProfileId, 0, ref data))
             {
                 // The raw value read back is divided by 6 to match SleepTimeArray; for example, a
                 // reading of 60 gives 10 minutes. If the read fails, data stays 0 and the slider
@@ -397,7 +397,7 @@ namespace OEMDriver.Pages
                         sliderBrightness.IsEnabled = true;
                         break;
                     case 2:
-                        data = (byte)LedEffectIndex.Breathe;
+                        data = (byte)LedEffectIndex.Breathing;
                         sliderSpeed.IsEnabled = true;
                         sliderBrightness.IsEnabled = false;
                         break;

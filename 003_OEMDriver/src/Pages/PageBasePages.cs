@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows.Threading;
-using UiLib;
 
 namespace OEMDriver.Pages
 {

@@ -1,5 +1,4 @@
 using OEMDriver.Controller;
-using OEMDriver.Controller.Data;
 using BelteTor;
 using System.Windows;
 using System.Windows.Controls;

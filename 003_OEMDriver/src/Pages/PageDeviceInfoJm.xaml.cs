@@ -69,12 +69,12 @@ namespace OEMDriver.Pages
         private void PageDeviceInfo_Loaded(object sender, RoutedEventArgs e)
         {
             // 更新电池信息
-            if (_currentDevice is IBattery)
+            if (bj is IBattery)
             {
                 this.BatteryCallback(
-                    this._currentDevice,
-                    (_currentDevice as IBattery).BatteryStatus,
-                    (_currentDevice as IBattery).BatteryLevel);
+                    this.bj,
+                    (bj as IBattery).BatteryStatus,
+                    (bj as IBattery).BatteryLevel);
             }
             ShowConnectionState();
             // Subscribing on Loaded and removing on Unloaded keeps the static event from holding
@@ -91,8 +91,8 @@ namespace OEMDriver.Pages
         private void InitPage(MainWindow win, DeviceBase device)
         {
             _mainWnd = win;
-            _currentDevice = device;
-            cmbbProfile.DataContext = _currentDevice;
+            bj = device;
+            cmbbProfile.DataContext = bj;
             lbBattery.DataContext = this;
 
             lbBattery.SetResourceReference(Control.ForegroundProperty, "Theme.Color.FontColor");
@@ -113,23 +113,23 @@ namespace OEMDriver.Pages
         /// </summary>
         public override void RefreshDeviceInfo(DeviceBase device)
         {
-            _currentDevice = device;
+            bj = device;
             this.ShowConnectionState();
         }
 
         public void ShowConnectionState()
         {
             // With no device, the labels keep whatever they last showed.
-            if (_currentDevice != null)
+            if (bj != null)
             {
-                if (_currentDevice.HasBattery)
+                if (bj.HasBattery)
                 {
                     // 切换状态时，显示电池
-                    if (_currentDevice.IsWirelessDevice)
+                    if (bj.IsWirelessDevice)
                     {
                         // Near-link devices change only the text, so imgConnect keeps its previous
                         // image.
-                        if (_currentDevice is INearLink)
+                        if (bj is INearLink)
                         {
                             tbProductMode.SetResourceReference(TextBlock.TextProperty, "LangKey.ConnectionNearLink");
                         }
@@ -139,7 +139,7 @@ namespace OEMDriver.Pages
                             imgConnect.SetResourceReference(Image.SourceProperty, "Theme.Connection.Wireless");
                         }
                     }
-                    else if (_currentDevice.IsBtDevice)
+                    else if (bj.IsBtDevice)
                     {
                         tbProductMode.SetResourceReference(TextBlock.TextProperty, "LangKey.ConnectionBluetooth");
                         imgConnect.SetResourceReference(Image.SourceProperty, "Theme.Connection.Bluetooth");
@@ -219,7 +219,7 @@ namespace OEMDriver.Pages
         {
             // Reports for any device other than the one shown are ignored, so a second connected
             // device cannot overwrite this page's battery display.
-            if (device == _currentDevice)
+            if (device == bj)
             {
                 BatteryLevel = level;
                 if (device is IBattery battery)

@@ -1,10 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using BelteTor;
-using OEMDriver.Controls;
-using PriroVik.Control;
-using PriroVik.Language;
-using PriroVik.Utils;
 
 namespace OEMDriver.Pages
 {
@@ -72,10 +68,10 @@ namespace OEMDriver.Pages
         private void PageDeviceInfo_Loaded( object sender, RoutedEventArgs e )
         {
             // Shows the current level straight away instead of waiting for the next global event.
-            if ( _currentDevice is IBattery ibat )
+            if ( bj is IBattery ibat )
             {
                  this.BatteryCallback(
-                    _currentDevice, 
+                    bj, 
                     ibat.BatteryStatus, 
                     ibat.BatteryLevel 
                 );
@@ -95,9 +91,9 @@ namespace OEMDriver.Pages
         private void InitPage( MainWindow win, DeviceBase device )
         {
             _mainWnd = win;
-            _currentDevice = device;
+            bj = device;
 
-            cmbbProfile.DataContext = _currentDevice;
+            cmbbProfile.DataContext = bj;
 
             // The battery label binds to this page's properties, while the profile box binds to
             // the device.
@@ -114,24 +110,24 @@ namespace OEMDriver.Pages
 
         public override void RefreshDeviceInfo( DeviceBase device )
         {
-            _currentDevice = device;
+            bj = device;
             ShowConnectionState();
         }
 
         public void ShowConnectionState()
         {
-            if ( _currentDevice != null )
+            if ( bj != null )
             {
                 // A device with no battery is always shown as wired, whatever its link flags say.
-                if ( _currentDevice.HasBattery )
+                if ( bj.HasBattery )
                 {
                     // The wireless check comes before the Bluetooth one, so a device with both
                     // flags shows as wireless.
-                    if ( _currentDevice.IsWirelessDevice )
+                    if ( bj.IsWirelessDevice )
                     {
                         // Short-range radio devices get only the text. The image keeps whatever
                         // source it had before.
-                        if ( _currentDevice is INearLink )
+                        if ( bj is INearLink )
                         {
                             tbProductMode.SetResourceReference( TextBlock.TextProperty, "LangKey.ConnectionNearLink" );
                         }
@@ -142,7 +138,7 @@ namespace OEMDriver.Pages
                             imgConnect.SetResourceReference( Image.SourceProperty, "Theme.Connection.Wireless" );
                         }
                     }
-                    else if ( _currentDevice.IsBtDevice )
+                    else if ( bj.IsBtDevice )
                     {
                         tbProductMode.SetResourceReference( TextBlock.TextProperty, "LangKey.ConnectionBluetooth" );
                         
@@ -230,7 +226,7 @@ namespace OEMDriver.Pages
         /// </summary>
         public void SetBatteryInfo( DeviceBase device, byte status, byte level )
         {
-            if ( device == _currentDevice )
+            if ( device == bj )
             {
                 BatteryLevel = level;
                 if ( device is IBattery b )

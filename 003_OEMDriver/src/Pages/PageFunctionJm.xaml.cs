@@ -625,31 +625,31 @@ namespace OEMDriver.Pages
             FunctionItem functionItem = (FunctionItem)id;
             switch (functionItem)
             {
-            case FunctionItem.Default:
+            case FunctionItem.DefaultMode:
                 this.SetKeyButtonDefault();
                 break;
-            case FunctionItem.KeyboardFunction:
+            case FunctionItem.Keboard:
                 menuBase = this._kbdMenu;
                 break;
-            case FunctionItem.MouseFunction:
+            case FunctionItem.Mouse:
                 menuBase = this._btnMenu;
                 break;
-            case FunctionItem.DpiSetting:
+            case FunctionItem.Dpi:
                 menuBase = this._dpiMenu;
                 break;
             case FunctionItem.Macro:
                 menuBase = this._macroMenu;
                 break;
-            case FunctionItem.SwitchLed:
+            case FunctionItem.Led:
                 this.SetButtonSwitchLed();
                 break;
-            case FunctionItem.SwitchProfile:
+            case FunctionItem.Profile:
                 menuBase = this._profileMenu;
                 break;
-            case FunctionItem.Multimedia:
+            case FunctionItem.Media:
                 menuBase = this._multiMediaMenu;
                 break;
-            case FunctionItem.WindowsShortcut:
+            case FunctionItem.Shortcut:
                 menuBase = this._shortcutMenu;
                 break;
             case FunctionItem.Disable:

@@ -75,7 +75,7 @@ namespace OEMDriver.Pages
             ListViewItemEventSetter.lvMouseButtonDownUpEvent += LvMouseLeftButtonDownEvent;
             frameDetailMenu.Navigating += FrameDetailMenu_Navigating;
             scvProduct.PreviewMouseWheel += ScvProduct_PreviewMouseWheel;
-            _dev.ProfileSelectedChanged += ProfileSelectedChanged;
+            bj.ProfileSelectedChanged += ProfileSelectedChanged;
 
             Global.LanguageChanged += LanguageChanged;
             // Opacity is set to 0, then a 10 ms animation to 0.01 runs so its Completed event
@@ -105,9 +105,9 @@ namespace OEMDriver.Pages
             frameDetailMenu.Navigating -= FrameDetailMenu_Navigating;
             Global.LanguageChanged -= LanguageChanged;
             scvProduct.PreviewMouseWheel -= ScvProduct_PreviewMouseWheel;
-            if (_dev != null)
+            if (bj != null)
             {
-                _dev.ProfileSelectedChanged -= ProfileSelectedChanged;
+                bj.ProfileSelectedChanged -= ProfileSelectedChanged;
             }
         }
 
@@ -181,25 +181,25 @@ namespace OEMDriver.Pages
         /// </summary>
         public override void LanguageChanged()
         {
-            IInputDevice inputDev = _dev as IInputDevice;
+            IInputDevice inputDev = bj as IInputDevice;
             // _langIndex starts as (LanguageIndex)0xFF, so the first call takes the else branch
             // and does the full initial load. Later calls in the same language only refresh
             // labels, reset the key selection and collapse the function panel.
-            if (_langIndex == Language.LangId)
+            if (_langIndex == LangLibrary.Language.LangId)
             {
                 inputDev.RefreshFunctionParam();
-                pageProduct.RefreshLabel<DeviceBase>(_dev);
-                pageProduct.RefreshButtonInfo<DeviceBase>(_dev);
+                pageProduct.RefreshLabel<DeviceBase>(bj);
+                pageProduct.RefreshButtonInfo<DeviceBase>(bj);
                 lvDistribution.SelectedIndex = -1;
                 gdSub.ColumnDefinitions[0].Width = new GridLength(0);
             }
             else
             {
-                _langIndex = Language.LangId;
+                _langIndex = LangLibrary.Language.LangId;
                 // On a language change the parameters and button info are rebuilt from the device,
                 // not just refreshed.
                 inputDev.GetFunctionParam();  // 页面载入只更新并不送配置
-                pageProduct.InitButtonInfo<DeviceBase>(_dev);
+                pageProduct.InitButtonInfo<DeviceBase>(bj);
             }
         }
 
@@ -210,9 +210,9 @@ namespace OEMDriver.Pages
 
         private void InitPage()
         {
-            IInputDevice inputDev = _dev as IInputDevice;
+            IInputDevice inputDev = bj as IInputDevice;
             // 功能设置 & 按键设置
-            if (_dev.DevType == DeviceType.Mouse)
+            if (bj.DevType == DeviceType.Mouse)
             {
                 lbKeyConfig.SetResourceReference(Page.ContentProperty, "LangKey.ButtonSetting");
             }
@@ -225,7 +225,7 @@ namespace OEMDriver.Pages
             // Index 0 shows every key and index 1 shows only custom keys.
             // CmbbDistribution_SelectionChanged and the layer buttons depend on this order.
             ObservableCollection<KeyValuePair<string, int>> ocKvp;
-            if (_dev.DevType == DeviceType.Mouse)
+            if (bj.DevType == DeviceType.Mouse)
             {
                 ocKvp = new ObservableCollection<KeyValuePair<string, int>>
                 {
@@ -248,20 +248,20 @@ namespace OEMDriver.Pages
             // casts.
             listFuntionItem = new ObservableCollection<FunctionItemData>()
             {
-                new FunctionItemData((int)FunctionItem.Default, "LangKey.Default", "Theme.FuntionItem.Default.Normal", "Theme.FuntionItem.Default.Selected", true),
-                new FunctionItemData((int)FunctionItem.KeyboardFunction, "LangKey.KeyboardFunction", "Theme.FuntionItem.KeyboardFunction.Normal", "Theme.FuntionItem.KeyboardFunction.Selected", true),
-                new FunctionItemData((int)FunctionItem.MouseFunction, "LangKey.MouseFunction", "Theme.FuntionItem.MouseFunction.Normal", "Theme.FuntionItem.MouseFunction.Selected", true),
-                new FunctionItemData((int)FunctionItem.DpiSetting, "LangKey.DpiSetting", "Theme.FuntionItem.Dpi.Normal", "Theme.FuntionItem.Dpi.Selected", _dev != null && _dev.IsSupportDpi),
+                new FunctionItemData((int)FunctionItem.DefaultMode, "LangKey.Default", "Theme.FuntionItem.Default.Normal", "Theme.FuntionItem.Default.Selected", true),
+                new FunctionItemData((int)FunctionItem.Keboard, "LangKey.KeyboardFunction", "Theme.FuntionItem.KeyboardFunction.Normal", "Theme.FuntionItem.KeyboardFunction.Selected", true),
+                new FunctionItemData((int)FunctionItem.Mouse, "LangKey.MouseFunction", "Theme.FuntionItem.MouseFunction.Normal", "Theme.FuntionItem.MouseFunction.Selected", true),
+                new FunctionItemData((int)FunctionItem.Dpi, "LangKey.DpiSetting", "Theme.FuntionItem.Dpi.Normal", "Theme.FuntionItem.Dpi.Selected", bj != null && bj.IsSupportDpi),
                 new FunctionItemData((int)FunctionItem.Macro, "LangKey.Macro", "Theme.FuntionItem.Macro.Normal", "Theme.FuntionItem.Macro.Selected", true),
-                new FunctionItemData((int)FunctionItem.SwitchLighting, "LangKey.SwitchLighting", "Theme.FuntionItem.Lighting.Normal", "Theme.FuntionItem.Lighting.Selected", false),
-                new FunctionItemData((int)FunctionItem.SwitchProfile, "LangKey.SwitchProfile", "Theme.FuntionItem.Profile.Normal", "Theme.FuntionItem.Profile.Selected", false),
-                new FunctionItemData((int)FunctionItem.Multimedia, "LangKey.Multimedia", "Theme.FuntionItem.Multimedia.Normal", "Theme.FuntionItem.Multimedia.Selected", true),
-                new FunctionItemData((int)FunctionItem.WindowsShortcut, "LangKey.WindowsShortcut", "Theme.FuntionItem.WindowsShortcut.Normal", "Theme.FuntionItem.WindowsShortcut.Selected", true),
+                new FunctionItemData((int)FunctionItem.Led, "LangKey.SwitchLighting", "Theme.FuntionItem.Lighting.Normal", "Theme.FuntionItem.Lighting.Selected", false),
+                new FunctionItemData((int)FunctionItem.Profile, "LangKey.SwitchProfile", "Theme.FuntionItem.Profile.Normal", "Theme.FuntionItem.Profile.Selected", false),
+                new FunctionItemData((int)FunctionItem.Media, "LangKey.Multimedia", "Theme.FuntionItem.Multimedia.Normal", "Theme.FuntionItem.Multimedia.Selected", true),
+                new FunctionItemData((int)FunctionItem.Shortcut, "LangKey.WindowsShortcut", "Theme.FuntionItem.WindowsShortcut.Normal", "Theme.FuntionItem.WindowsShortcut.Selected", true),
                 new FunctionItemData((int)FunctionItem.Disable, "LangKey.Disable", "Theme.FuntionItem.Disable.Normal", "Theme.FuntionItem.Disable.Selected", true),
                 new FunctionItemData((int)FunctionItem.Fn, "LangKey.FnExternButton", "Theme.FuntionItem.Fn.Normal", "Theme.FuntionItem.Fn.Selected", false),
-                new FunctionItemData((int)FunctionItem.LanchProgram,"LangKey.LanchProgram","Theme.FuntionItem.Program.Normal","Theme.FuntionItem.Program.Selected",false),
-                new FunctionItemData((int)FunctionItem.TextFunction,"LangKey.TextFunction","Theme.FuntionItem.Text.Normal","Theme.FuntionItem.Text.Selected",false),
-                new FunctionItemData((int)FunctionItem.Touch,"LangKey.DigitizerTouch","Theme.FuntionItem.Digitizer.Normal","Theme.FuntionItem.Digitizer.Selected",false),
+                new FunctionItemData((int)FunctionItem.Program,"LangKey.LanchProgram","Theme.FuntionItem.Program.Normal","Theme.FuntionItem.Program.Selected",false),
+                new FunctionItemData((int)FunctionItem.Text,"LangKey.TextFunction","Theme.FuntionItem.Text.Normal","Theme.FuntionItem.Text.Selected",false),
+                new FunctionItemData((int)FunctionItem.DigitizerTouch,"LangKey.DigitizerTouch","Theme.FuntionItem.Digitizer.Normal","Theme.FuntionItem.Digitizer.Selected",false),
             };
             lvBtnFunction.ItemsSource = listFuntionItem; // 链接菜单功能列表
             // 接口文字绑定
@@ -289,27 +289,27 @@ namespace OEMDriver.Pages
             radioCustom.DataContext = fuctionMode;
 
             // 功能菜单页
-            _kbdMenu = new MenuKeyboardQf(_mainWindow, _dev);
-            _btnMenu = new MenuButtonJm(_mainWindow, _dev);
-            _dpiMenu = new MenuDpiJm(_mainWindow, _dev);
-            _macroMenu = new MenuMacroJm(_mainWindow, _dev);
-            _profileMenu = new MenuProfile(_mainWindow, _dev);
-            _multiMediaMenu = new MenuMultiMedia(_mainWindow, _dev);
-            _shortcutMenu = new MenuShortcut(_mainWindow, _dev);
+            _kbdMenu = new MenuKeyboardQf(_mainWindow, bj);
+            _btnMenu = new MenuButtonJm(_mainWindow, bj);
+            _dpiMenu = new MenuDpiJm(_mainWindow, bj);
+            _macroMenu = new MenuMacroJm(_mainWindow, bj);
+            _profileMenu = new MenuProfile(_mainWindow, bj);
+            _multiMediaMenu = new MenuMultiMedia(_mainWindow, bj);
+            _shortcutMenu = new MenuShortcut(_mainWindow, bj);
 
             // The function panels start collapsed.
             gdSub.ColumnDefinitions[0].Width = new GridLength(0);
             inputDev.GetFunctionParam();  // 获取鼠标参数并显示
-            lvDistribution.ItemsSource = _dev.ObscKeyButtons; // 链接按键列表
+            lvDistribution.ItemsSource = bj.ObscKeyButtons; // 链接按键列表
 
-            if (_dev.DevType == DeviceType.Mouse)
+            if (bj.DevType == DeviceType.Mouse)
             {
-                pageProduct = new PageMouse(_mainWindow, _dev);
+                pageProduct = new PageMouse(_mainWindow, bj);
                 scvProduct.Height = 500;
             }
-            else if (_dev.DevType == DeviceType.Keyboard)
+            else if (bj.DevType == DeviceType.Keyboard)
             {
-                pageProduct = new PageKeyboard(_dev);
+                pageProduct = new PageKeyboard(bj);
                 scvProduct.Height = 400;
             }
             // Both the product page and the layer buttons start on the standard layer.
@@ -317,7 +317,7 @@ namespace OEMDriver.Pages
             frameProduct.Navigate(pageProduct);
             _isMouseClickEnable = true;
 
-            _profileConfigPage = new PageProfileConfig(_mainWindow, _dev);
+            _profileConfigPage = new PageProfileConfig(_mainWindow, bj);
             framProfile.Navigate(_profileConfigPage);
 
             // The mode radio starts as Default only if the product page reports that the current
@@ -353,9 +353,9 @@ namespace OEMDriver.Pages
             // blocks the caller until it finishes.
             this.Dispatcher.Invoke(new Action(() =>
             {
-                IInputDevice inputDev = _dev as IInputDevice;
+                IInputDevice inputDev = bj as IInputDevice;
                 inputDev.GetFunctionParam();
-                pageProduct.InitButtonInfo<DeviceBase>(_dev);
+                pageProduct.InitButtonInfo<DeviceBase>(bj);
 
                 fuctionMode.Mode = pageProduct.checkFunction() ? UserModeIndex.Default : UserModeIndex.Custom;
                 // The selected profile, not CurrentProfile, is compared against the defaults here.
@@ -368,17 +368,17 @@ namespace OEMDriver.Pages
         // 设置功能改变的处理（上下切换）
         private void RaidoModeChanged(UserModeIndex mode)
         {
-            IInputDevice inputDev = _dev as IInputDevice;
-            ProfileBase profile = _dev.CurrentProfile;
+            IInputDevice inputDev = bj as IInputDevice;
+            ProfileBase profile = bj.CurrentProfile;
             if (mode == UserModeIndex.Default)
             {
                 // The defaults are only written when the profile differs from them. This avoids a
                 // needless device write and list rebuild.
-                if (!profile.CompareKeyButtonParam(_dev.ProfileDefalut))
+                if (!profile.CompareKeyButtonParam(bj.ProfileDefalut))
                 {
-                    _dev.SetFunctionDefault();
+                    bj.SetFunctionDefault();
                     inputDev.GetFunctionParam();
-                    pageProduct.InitButtonInfo<DeviceBase>(_dev);
+                    pageProduct.InitButtonInfo<DeviceBase>(bj);
                     btnNormalMode_Click(null, null);
                 }
             }
@@ -386,11 +386,11 @@ namespace OEMDriver.Pages
             {
                 // Switching to Custom restores the backup only while the profile still equals the
                 // defaults. Otherwise its custom settings are already in place.
-                if (profile.CompareKeyButtonParam(_dev.ProfileDefalut))
+                if (profile.CompareKeyButtonParam(bj.ProfileDefalut))
                 {
-                    _dev.SetFunctionBackup();
+                    bj.SetFunctionBackup();
                     inputDev.GetFunctionParam();
-                    pageProduct.InitButtonInfo<DeviceBase>(_dev);
+                    pageProduct.InitButtonInfo<DeviceBase>(bj);
                     btnNormalMode_Click(null, null);
                 }
             }
@@ -398,30 +398,30 @@ namespace OEMDriver.Pages
 
         private void RaidoModeChanged(UserModeIndex mode, int selectedId)
         {
-            IInputDevice inputDev = _dev as IInputDevice;
-            ProfileBase selectedProfile = _dev.ObscProfiles[selectedId];
+            IInputDevice inputDev = bj as IInputDevice;
+            ProfileBase selectedProfile = bj.ObscProfiles[selectedId];
             if (mode == UserModeIndex.Default)
             {
-                if (!selectedProfile.CompareKeyButtonParam(_dev.ProfileDefalut))
+                if (!selectedProfile.CompareKeyButtonParam(bj.ProfileDefalut))
                 {
-                    _dev.SetFunctionDefault();
+                    bj.SetFunctionDefault();
                     inputDev.GetFunctionParam();
                     // The source is set to null first so the ListView rebuilds even when the same
                     // collection is reassigned.
                     lvDistribution.ItemsSource = null;
-                    lvDistribution.ItemsSource = _dev.sel_fn_layer == 0 ? _dev.ObscKeyButtons : _dev.ObscFnKeyButtons;
-                    pageProduct.InitButtonInfo<DeviceBase>(_dev);
+                    lvDistribution.ItemsSource = bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons;
+                    pageProduct.InitButtonInfo<DeviceBase>(bj);
                 }
             }
             else
             {
-                if (selectedProfile.CompareKeyButtonParam(_dev.ProfileDefalut))
+                if (selectedProfile.CompareKeyButtonParam(bj.ProfileDefalut))
                 {
-                    _dev.SetFunctionBackup();
+                    bj.SetFunctionBackup();
                     inputDev.GetFunctionParam();
                     lvDistribution.ItemsSource = null;
-                    lvDistribution.ItemsSource = _dev.sel_fn_layer == 0 ? _dev.ObscKeyButtons : _dev.ObscFnKeyButtons;
-                    pageProduct.InitButtonInfo<DeviceBase>(_dev);
+                    lvDistribution.ItemsSource = bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons;
+                    pageProduct.InitButtonInfo<DeviceBase>(bj);
                 }
             }
         }
@@ -434,7 +434,7 @@ namespace OEMDriver.Pages
             CheckBox chkb = sender as CheckBox;
             int keyID = Convert.ToInt32(chkb.Tag);
             // 查找同一个id的按键，因为一个id设置Fn后可能对应两个按键Data
-            var item = _dev.ObscKeyButtons.FirstOrDefault(tmp => { return ((tmp.KeyId == keyID)); });
+            var item = bj.ObscKeyButtons.FirstOrDefault(tmp => { return ((tmp.KeyId == keyID)); });
             if (item != null)
             {
                 // If no entry has this KeyId, the selection is left unchanged.
@@ -451,7 +451,7 @@ namespace OEMDriver.Pages
             int sel = (sender as ComboBox).SelectedIndex;
             if (sel >= 0)
             {
-                foreach (var btn in _dev.sel_fn_layer == 0 ? _dev.ObscKeyButtons : _dev.ObscFnKeyButtons)
+                foreach (var btn in bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons)
                 {
                     // Index 0 shows every key. Any other index shows only custom keys, and a
                     // height of 0 hides a row.
@@ -474,8 +474,8 @@ namespace OEMDriver.Pages
                     switch (funcSel)
                     {
                         case (int)FunctionItem.Disable:
-                        case (int)FunctionItem.Default:
-                        case (int)FunctionItem.SwitchLighting:
+                        case (int)FunctionItem.DefaultMode:
+                        case (int)FunctionItem.Led:
                         case (int)FunctionItem.Fn:
                             // Simple functions need only the list column (174). The others need
                             // the list plus the detail column (350) and animate over 400 ms.
@@ -505,17 +505,17 @@ namespace OEMDriver.Pages
             {
                 // The key id always comes from ObscKeyButtons, even on the Fn layer. This relies
                 // on both lists holding the same key at the same index.
-                int keyId = _dev.ObscKeyButtons[distributionSel].KeyId;
+                int keyId = bj.ObscKeyButtons[distributionSel].KeyId;
                 // CurrentButton is the entry on the active layer. Every Set* method below reads
                 // and writes through it, so it must be set before any function is applied.
-                _dev.CurrentButton = _dev.sel_fn_layer == 0 ? _dev.ObscKeyButtons[distributionSel] : _dev.ObscFnKeyButtons[distributionSel];
+                bj.CurrentButton = bj.sel_fn_layer == 0 ? bj.ObscKeyButtons[distributionSel] : bj.ObscFnKeyButtons[distributionSel];
                     
-                int funcSel = _dev.CurrentButton.IconID;
+                int funcSel = bj.CurrentButton.IconID;
                 // Setting SelectedIndex here raises LvBtnFunction_SelectionChanged, but that
                 // handler does nothing unless the mouse is over the list. SetBtnFunctionItem is
                 // therefore called explicitly to open the matching panel.
                 lvBtnFunction.SelectedIndex = funcSel; // 调用LvBtnFunction_SelectionChanged设置功能块
-                SetBtnFunctionItem(distributionSel, _dev.CurrentButton.IconID);
+                SetBtnFunctionItem(distributionSel, bj.CurrentButton.IconID);
                 // Highlights the clicked key on the product image, using the standard-layer key
                 // id.
                 pageProduct.SetKeyButtonState((keyId));
@@ -528,13 +528,13 @@ namespace OEMDriver.Pages
         private void KeyButtonFunctionChanged(KeyButtonParamBase paramNew, KeyButtonParamBase paramOld)
         {
             int distributionSel = cmbbDistribution.SelectedIndex;
-            _dev.CurrentButton.Copy(paramNew);
+            bj.CurrentButton.Copy(paramNew);
             // The height is 36 if the key is custom or all keys are shown, and 0 otherwise. A key
             // reset to default disappears while the custom-only filter is active.
-            _dev.CurrentButton.ItemHight = _dev.CurrentButton.IsCustom || distributionSel == 0 ? 36 : 0;
+            bj.CurrentButton.ItemHight = bj.CurrentButton.IsCustom || distributionSel == 0 ? 36 : 0;
             
             // 功能模式切换
-            if (_dev.CurrentButton.IsCustom)
+            if (bj.CurrentButton.IsCustom)
             {
                 // Any custom key forces Custom mode. Mode returns to Default only when no key on
                 // either layer is custom.
@@ -544,7 +544,7 @@ namespace OEMDriver.Pages
             {
                 bool isAllDefault = true;
 
-                foreach (var btn in _dev.ObscKeyButtons)
+                foreach (var btn in bj.ObscKeyButtons)
                 {
                     if (btn.IsCustom)
                     {
@@ -552,7 +552,7 @@ namespace OEMDriver.Pages
                         break;
                     }
                 }
-                foreach (var btn in _dev.ObscFnKeyButtons)
+                foreach (var btn in bj.ObscFnKeyButtons)
                 {
                     // The Fn layer is scanned only if the standard layer had no custom key.
                     if (!isAllDefault) break;
@@ -568,7 +568,7 @@ namespace OEMDriver.Pages
             // The product image is updated after the mode is settled, using the key id from the
             // new parameters.
             this.pageProduct.SetKeyButtonState(paramNew.KeyId);
-            this.pageProduct.FunctionChanged(_dev.CurrentButton);
+            this.pageProduct.FunctionChanged(bj.CurrentButton);
         }
 
         /// <summary>
@@ -585,7 +585,7 @@ namespace OEMDriver.Pages
                 {
                     if (lvDistribution.SelectedIndex >= 0) // 已选择按键
                     {
-                        int keyId = _dev.ObscKeyButtons[lvDistribution.SelectedIndex].KeyId;
+                        int keyId = bj.ObscKeyButtons[lvDistribution.SelectedIndex].KeyId;
                         // Reselecting the already selected function raises no SelectionChanged.
                         // The four functions that need no detail panel are therefore applied here,
                         // when the mouse button is released.
@@ -594,8 +594,8 @@ namespace OEMDriver.Pages
                             switch (funcSel)
                             {
                                 case (int)FunctionItem.Disable:
-                                case (int)FunctionItem.Default:
-                                case (int)FunctionItem.SwitchLighting:
+                                case (int)FunctionItem.DefaultMode:
+                                case (int)FunctionItem.Led:
                                 case (int)FunctionItem.Fn:
                                     SetDetailMenu(funcSel, keyId);
                                     break;
@@ -643,7 +643,7 @@ namespace OEMDriver.Pages
                 {
                     // The key id is read from the standard list at the selected row, as in
                     // LvDistribution_SelectionChanged.
-                    int keyId = _dev.ObscKeyButtons[lvDistribution.SelectedIndex].KeyId;
+                    int keyId = bj.ObscKeyButtons[lvDistribution.SelectedIndex].KeyId;
                     // Disable, Default, SwitchLighting and Fn have no detail page. They only widen
                     // to one column here and are applied on mouse release in
                     // LvMouseLeftButtonDownEvent. Every other function opens its detail page at
@@ -651,8 +651,8 @@ namespace OEMDriver.Pages
                     switch (functionSel)                  
                     {
                         case (int)FunctionItem.Disable:
-                        case (int)FunctionItem.Default:
-                        case (int)FunctionItem.SwitchLighting:
+                        case (int)FunctionItem.DefaultMode:
+                        case (int)FunctionItem.Led:
                         case (int)FunctionItem.Fn:
                             break;
                         default:
@@ -669,22 +669,22 @@ namespace OEMDriver.Pages
             MenuBase page = null;
             switch (id)
             {
-                case (int)FunctionItem.Default:
+                case (int)FunctionItem.DefaultMode:
                     {
                         SetKeyButtonDefault();
                     }
                     break;
-                case (int)FunctionItem.KeyboardFunction:
+                case (int)FunctionItem.Keboard:
                     {
                         page = _kbdMenu;
                     }
                     break;
-                case (int)FunctionItem.MouseFunction:
+                case (int)FunctionItem.Mouse:
                     {
                         page = _btnMenu;
                     }
                     break;
-                case (int)FunctionItem.DpiSetting:
+                case (int)FunctionItem.Dpi:
                     {
                         page = _dpiMenu;
                     }
@@ -694,22 +694,22 @@ namespace OEMDriver.Pages
                         page = _macroMenu;
                     }
                     break;
-                case (int)FunctionItem.SwitchLighting:
+                case (int)FunctionItem.Led:
                     {
                         SetButtonSwitchLed();
                     }
                     break;
-                case (int)FunctionItem.SwitchProfile:
+                case (int)FunctionItem.Profile:
                     {
                         page = _profileMenu;
                     }
                     break;
-                case (int)FunctionItem.Multimedia:
+                case (int)FunctionItem.Media:
                     {
                         page = _multiMediaMenu;
                     }
                     break;
-                case (int)FunctionItem.WindowsShortcut:
+                case (int)FunctionItem.Shortcut:
                     {
                         page = _shortcutMenu;
                     }
@@ -748,21 +748,21 @@ namespace OEMDriver.Pages
             KeyButtonParamBase newParam = null;
             // The previous values are copied before any write, so the changed handler gets both
             // old and new.
-            KeyButtonParamBase oldParam = new KeyButtonParamBase(_dev);
-            oldParam.Copy(_dev.CurrentButton);
+            KeyButtonParamBase oldParam = new KeyButtonParamBase(bj);
+            oldParam.Copy(bj.CurrentButton);
 
-            int layer = _dev.sel_fn_layer;
-            int btnId = _dev.CurrentButton.ID;
+            int layer = bj.sel_fn_layer;
+            int btnId = bj.CurrentButton.ID;
             // Each layer has its own defaults. On the Fn layer (sel_fn_layer != 0) the Fn-layer
             // default is used.
-            ProfileKeyButtonParam btnParam = _dev.ProfileDefalut.GetDefaultKeyButtonParam(btnId, layer != 0);
-            if (_dev.DevType == DeviceType.Mouse)
+            ProfileKeyButtonParam btnParam = bj.ProfileDefalut.GetDefaultKeyButtonParam(btnId, layer != 0);
+            if (bj.DevType == DeviceType.Mouse)
             {
-                newParam = new ButtonParam(btnId, btnParam.KeyId, btnParam.FunctionId, btnParam.Data, _dev, false, layer != 0);
+                newParam = new ButtonParam(btnId, btnParam.KeyId, btnParam.FunctionId, btnParam.Data, bj, false, layer != 0);
             }
-            else if (_dev.DevType == DeviceType.Keyboard)
+            else if (bj.DevType == DeviceType.Keyboard)
             {
-                newParam = new KeyParam(btnId, btnParam.KeyId, btnParam.FunctionId, btnParam.Data, _dev, false, layer != 0);
+                newParam = new KeyParam(btnId, btnParam.KeyId, btnParam.FunctionId, btnParam.Data, bj, false, layer != 0);
             }
             // newParam stays null for a device that is neither a mouse nor a keyboard, and then
             // nothing is written.
@@ -770,9 +770,9 @@ namespace OEMDriver.Pages
             {
                 // Nothing is sent when the value is unchanged. The UI is updated only if the
                 // device write succeeds.
-                if (!newParam.Compare(_dev.CurrentButton))
+                if (!newParam.Compare(bj.CurrentButton))
                 {
-                    if (_dev.SetKeyButtonFunction(newParam, false))
+                    if (bj.SetKeyButtonFunction(newParam, false))
                     {
                         KeyButtonFunctionChanged(newParam, oldParam);
                     }
@@ -782,21 +782,21 @@ namespace OEMDriver.Pages
 
         void SetButtonSwitchLed()
         {
-            KeyButtonParamBase newParam = new KeyButtonParamBase(_dev);
-            KeyButtonParamBase oldParam = new KeyButtonParamBase(_dev);
-            oldParam.Copy(_dev.CurrentButton);
+            KeyButtonParamBase newParam = new KeyButtonParamBase(bj);
+            KeyButtonParamBase oldParam = new KeyButtonParamBase(bj);
+            oldParam.Copy(bj.CurrentButton);
 
-            newParam.ID = _dev.CurrentButton.ID;
-            newParam.KeyId = _dev.CurrentButton.KeyId;
+            newParam.ID = bj.CurrentButton.ID;
+            newParam.KeyId = bj.CurrentButton.KeyId;
             // The LED toggle is stored as a custom function with 5 zero data bytes.
             newParam.IsCustom = true;
-            newParam.Name = Language.GetText(LangKey.FnSwitchLecture);
+            newParam.Name = LangLibrary.Language.GetText(LangKey.FnSwitchLecture);
             newParam.Data = new byte[5];
 
-            newParam.FunctionId = (byte)KeyFunctionID.LEDCtrl;  // 跟业务要功能ID标识
-            if (!newParam.Compare(_dev.CurrentButton))
+            newParam.FunctionId = (byte)FunctionIndex.LightingMode;  // 跟业务要功能ID标识
+            if (!newParam.Compare(bj.CurrentButton))
             {
-                if (_dev.SetKeyButtonFunction(newParam, false))
+                if (bj.SetKeyButtonFunction(newParam, false))
                 {
                     KeyButtonFunctionChanged(newParam, oldParam);
                 }
@@ -808,21 +808,21 @@ namespace OEMDriver.Pages
         /// </summary>
         void SetButtonDisable()
         {
-            KeyButtonParamBase newParam = new KeyButtonParamBase(_dev);
-            KeyButtonParamBase oldParam = new KeyButtonParamBase(_dev);
-            oldParam.Copy(_dev.CurrentButton);
+            KeyButtonParamBase newParam = new KeyButtonParamBase(bj);
+            KeyButtonParamBase oldParam = new KeyButtonParamBase(bj);
+            oldParam.Copy(bj.CurrentButton);
 
-            newParam.ID = _dev.CurrentButton.ID;
-            newParam.KeyId = _dev.CurrentButton.KeyId;
+            newParam.ID = bj.CurrentButton.ID;
+            newParam.KeyId = bj.CurrentButton.KeyId;
             newParam.IsCustom = true;
-            newParam.Name = string.Format("{0}", (_dev as IInputDevice).GetKeyString(0)); // 菜单项禁用信息
+            newParam.Name = string.Format("{0}", (bj as IInputDevice).GetKeyString(0)); // 菜单项禁用信息
             // The first 5 data bytes of the current button are kept. Both Data arrays must hold at
             // least 5 bytes.
-            Buffer.BlockCopy(_dev.CurrentButton.Data, 0, newParam.Data, 0, 5); // 复制原始8bit
-            newParam.FunctionId = (byte)KeyFunctionID.None;  // 【0是无，控制器固件使用的内部时定义为0xFF】跟业务要功能ID标识
-            if (!newParam.Compare(_dev.CurrentButton))
+            Buffer.BlockCopy(bj.CurrentButton.Data, 0, newParam.Data, 0, 5); // 复制原始8bit
+            newParam.FunctionId = (byte)FunctionIndex.Off;  // 【0是无，控制器固件使用的内部时定义为0xFF】跟业务要功能ID标识
+            if (!newParam.Compare(bj.CurrentButton))
             {
-                if (_dev.SetKeyButtonFunction(newParam, false))
+                if (bj.SetKeyButtonFunction(newParam, false))
                 {
                     KeyButtonFunctionChanged(newParam, oldParam);
                 }
@@ -834,29 +834,29 @@ namespace OEMDriver.Pages
         /// </summary>
         void SetButtonFnFunction()
         {
-            KeyButtonParamBase newParam = new KeyButtonParamBase(_dev);
-            KeyButtonParamBase oldParam = new KeyButtonParamBase(_dev);
-            oldParam.Copy(_dev.CurrentButton);
+            KeyButtonParamBase newParam = new KeyButtonParamBase(bj);
+            KeyButtonParamBase oldParam = new KeyButtonParamBase(bj);
+            oldParam.Copy(bj.CurrentButton);
 
-            newParam.ID = _dev.CurrentButton.ID;
-            newParam.KeyId = _dev.CurrentButton.KeyId;
+            newParam.ID = bj.CurrentButton.ID;
+            newParam.KeyId = bj.CurrentButton.KeyId;
             newParam.IsCustom = true;
-            newParam.Name = Language.GetText(LangKey.FnMode);
+            newParam.Name = LangLibrary.Language.GetText(LangKey.FnMode);
             // Data is 5 bytes. Only the first byte is set, and its value depends on the device
             // type.
             newParam.Data = new byte[5];
-            if (_dev.DevType == DeviceType.Mouse)
+            if (bj.DevType == DeviceType.Mouse)
             {
                 newParam.Data[0] = 0x4d; // 按键key值，数据含义看协议
             }
-            else if (_dev.DevType == DeviceType.Keyboard)
+            else if (bj.DevType == DeviceType.Keyboard)
             {
                 newParam.Data[0] = 0x40; // 按键key值，数据含义看协议
             }
-            newParam.FunctionId = (byte)KeyFunctionID.FnExtern;  // 【0是无，控制器固件使用的内部时定义为0xFF】跟业务要功能ID标识
-            if (!newParam.Compare(_dev.CurrentButton))
+            newParam.FunctionId = (byte)FunctionIndex.VendorKey;  // 【0是无，控制器固件使用的内部时定义为0xFF】跟业务要功能ID标识
+            if (!newParam.Compare(bj.CurrentButton))
             {
-                if (_dev.SetKeyButtonFunction(newParam, false))
+                if (bj.SetKeyButtonFunction(newParam, false))
                 {
                     KeyButtonFunctionChanged(newParam, oldParam);
                 }
@@ -904,7 +904,7 @@ namespace OEMDriver.Pages
         {
             // Layer 0 is the standard layer. The key source and row heights are rebuilt for it,
             // and the mode radios and config area are shown again.
-            _dev.sel_fn_layer = 0;
+            bj.sel_fn_layer = 0;
             btnTip.Visibility = Visibility.Hidden;
             gdFunctionConfig.Visibility = Visibility.Visible;
             SetFrontSideButtonState(true);
@@ -913,11 +913,11 @@ namespace OEMDriver.Pages
                 pageProduct.FnModeChanged(PageProduct.PAGE_MODE.Normal);
             }
             lvDistribution.ItemsSource = null;
-            lvDistribution.ItemsSource = _dev.sel_fn_layer == 0 ? _dev.ObscKeyButtons : _dev.ObscFnKeyButtons;
+            lvDistribution.ItemsSource = bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons;
 
             // 重新根据分配界面的选择刷新分配界面
             int sel = cmbbDistribution.SelectedIndex;
-            foreach (var btn in _dev.sel_fn_layer == 0 ? _dev.ObscKeyButtons : _dev.ObscFnKeyButtons)
+            foreach (var btn in bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons)
             {
                 // Index 0 shows every key, and otherwise only custom keys get height 36.
                 btn.ItemHight = ((btn.IsCustom || sel == 0) ? 36 : 0); // 0为选择全部按键，其他（筛选出来的）都是custom=1
@@ -932,24 +932,24 @@ namespace OEMDriver.Pages
         private void btnFnMode_Click(object sender, RoutedEventArgs e)
         {
             // Layer 1 is the Fn layer, where the Default and Custom radios are hidden.
-            _dev.sel_fn_layer = 1;
+            bj.sel_fn_layer = 1;
             btnTip.Visibility = Visibility.Visible;
             SetFrontSideButtonState( false);
             gdFunctionConfig.Visibility = Visibility.Hidden;
             
             lvDistribution.ItemsSource = null;
-            lvDistribution.ItemsSource = _dev.sel_fn_layer == 0 ? _dev.ObscKeyButtons : _dev.ObscFnKeyButtons;
+            lvDistribution.ItemsSource = bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons;
 
             // 重新根据分配界面的选择刷新分配界面
             int sel = cmbbDistribution.SelectedIndex;
-            foreach (var btn in _dev.sel_fn_layer == 0 ? _dev.ObscKeyButtons : _dev.ObscFnKeyButtons)
+            foreach (var btn in bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons)
             {
                 btn.ItemHight = ((btn.IsCustom || sel == 0) ? 36 : 0); // 0为选择全部按键，其他（筛选出来的）都是custom=1
             }
 
             // On the Fn layer the config area stays visible only for devices that implement
             // IGesture.
-            bdConfigArea.Visibility = (_dev is IGesture ? Visibility.Visible : Visibility.Hidden);
+            bdConfigArea.Visibility = (bj is IGesture ? Visibility.Visible : Visibility.Hidden);
         }
 
         void SetFrontSideButtonState(bool bFront)

@@ -305,16 +305,16 @@ namespace OEMDriver.Pages
                 PageDeviceInfo newInfo;
                 if (_currentDevice.IsActive)
                 {
-                    if (_currentDevice.FwType == FirmwareType.Keyboard)
+                    if (_currentDevice.DevType == DeviceType.Keyboard)
                     {
 
                         newInfo = new PageDeviceInfoJm(_mainWindow, _currentDevice);
                     }
-                    else if (_currentDevice.FwType == FirmwareType.Mouse)
+                    else if (_currentDevice.DevType == DeviceType.Mouse)
                     {
                         newInfo = new PageDeviceInfoJm(_mainWindow, _currentDevice);
                     }
-                    else if (_currentDevice.FwType == FirmwareType.Headset)
+                    else if (_currentDevice.DevType == DeviceType.Headsets)
                     {
                         newInfo = new PageDeviceInfoQf(_mainWindow, _currentDevice);
                     }

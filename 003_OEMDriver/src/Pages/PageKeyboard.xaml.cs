@@ -156,7 +156,7 @@ namespace OEMDriver.Pages
 
                         //待启用的FN按键
                         //因为默认的不能启用的FN键
-                        if (dev.ObscKeyButtons[i].FunctionId == (int)KeyFunctionId.DISABLE && dev.ObscKeyButtons[i].Data[0] == 0x40)
+                        if (dev.ObscKeyButtons[i].FunctionId == (int)FunctionIndex.VendorKey && dev.ObscKeyButtons[i].Data[0] == 0x40)
                         {
                             labelPF.Content = labelP.Content;
                             labelPF.Description = labelP.Description;
@@ -431,7 +431,7 @@ namespace OEMDriver.Pages
                 // A normal key set to DISABLE with first data byte 0x40 turns off the key at the
                 // same position on the Fn layer, which then shows the normal key's text so the
                 // greyed key still reads correctly.
-                if ((param.FunctionId == (int)KeyFunctionId.DISABLE) && (param.Data[0] == 0x40))
+                if ((param.FunctionId == (int)FunctionIndex.VendorKey) && (param.Data[0] == 0x40))
                 {
                     //禁用FN键
                     CheckBox kb = (cvFnButtons.Children[param.ID] as CheckBox);
@@ -455,15 +455,15 @@ namespace OEMDriver.Pages
                 else
                 {
                     //启用FN键
-                    var isTrue = (this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionId.SHIFT
-                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionId.CTRL
-                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionId.ALT
-                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionId.FN
-                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionId.LLOCKENABLE
-                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionId.GAMEENABLE
-                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionId.TRACKENABLE
-                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionId.TOUCHENABLE
-                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionId.RTTSWITCH
+                    var isTrue = (this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.SHIFT
+                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.CTRL
+                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.ALT
+                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.FN
+                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.LLOCKENABLE
+                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.GAMEENABLE
+                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.TRACKENABLE
+                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.TOUCHENABLE
+                                    && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.RTTSWITCH
                                     );
                     CheckBox kbFn = (cvFnButtons.Children[param.ID] as CheckBox);
                     // The style is restored only when it is still the plain disabled style; a

@@ -14,11 +14,6 @@ namespace OEMDriver.Pages
 
     using OEMDriver.Pages.PageModule;
 
-    using ToolLib.ToolWindow;
-    using ToolLib.Language;
-    using ToolLib.Device;
-    using UiLib.UiLibrary.PanelControl;
-
     public class PageLed : NavigationPage
     {
         public override PageIndex PageId => PageIndex.Led;
@@ -54,7 +49,7 @@ namespace OEMDriver.Pages
         protected BelteTor.ILed _currentLed
         {
             // Null when the device does not implement ILed.
-            get => _device as BelteTor.ILed;
+            get => bj as BelteTor.ILed;
         }
 
         public Color CurrentColor

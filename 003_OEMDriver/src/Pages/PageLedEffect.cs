@@ -1,7 +1,4 @@
-using OEMDriver.Pages.Base;
-using OEMDriver.Settings;
 using BelteTor;
-using ToolLib.Utils;
 using static OEMDriver.Global;
 
 namespace OEMDriver.Pages

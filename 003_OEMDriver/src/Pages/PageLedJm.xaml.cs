@@ -151,14 +151,14 @@ namespace OEMDriver.Pages
             }
             this.frameRegion.Navigate(_pageRegions[0]);
 
-            if (bj.DevType == DeviceType.MOUSE)
+            if (bj.DevType == DeviceType.Mouse)
             {
                 // Side lights are offered only when the off image, mask and path data for the side
                 // are all present.
                 bool canUseSideLed = _currentLed.ImgSideLedOff != null && _currentLed.ImgSideMask != null && _currentLed.LedPathDataSide != null;
                 InitFrontSideButtonState(canUseSideLed);
             }
-            else if (bj.DevType == DeviceType.KEYBOARD)
+            else if (bj.DevType == DeviceType.Keyboard)
             {
                 InitFrontSideButtonState(false);
 
@@ -586,7 +586,7 @@ namespace OEMDriver.Pages
         {
             // On mice the colour column opens to 250 for glowing regions and stays closed for
             // static ones.
-            if (bj.DevType == DeviceType.MOUSE) //ハイエンドマウス只有一列
+            if (bj.DevType == DeviceType.Mouse) //ハイエンドマウス只有一列
             {
                 this.btnShowColorParam.Visibility = this.btnExtand.Visibility = Visibility.Hidden;
 
@@ -599,7 +599,7 @@ namespace OEMDriver.Pages
                     AnimationEffect.GridColumnWidthScale(gdMain.ColumnDefinitions[2], 250, 200, GridColumnWidthScale_Completed);
                 }
             }
-            else if (bj.DevType == DeviceType.KEYBOARD)
+            else if (bj.DevType == DeviceType.Keyboard)
             {
                 // On keyboards the column always closes; for glowing regions the expand controls
                 // stay visible to reopen it.

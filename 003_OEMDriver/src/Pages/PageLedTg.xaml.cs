@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
-using System.Windows.Effects;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -16,7 +15,6 @@ using BelteTor;
 using LangLibrary;
 using OEMDriver.Pages.PageModule;
 using UiLibrary;
-using ToolLib;
 
 namespace OEMDriver.Pages
 {
@@ -179,12 +177,12 @@ namespace OEMDriver.Pages
 
             frameRegion.Navigate(_pageRegions[0]);
 
-            if (CurrentDevice.DevType == DeviceType.KEYBOARD)
+            if (CurrentDevice.DevType == DeviceType.Keyboard)
             {
                 // Front/side switching is offered only when all three side-light assets exist.
                 this.InitFrontSideButtonState((_currentLed.ImgSideLedOff != null) && (_currentLed.ImgSideMask != null) && (_currentLed.LedPathDataSide != null));
             }
-            else if (CurrentDevice.DevType == DeviceType.MOUSE)
+            else if (CurrentDevice.DevType == DeviceType.Mouse)
             {
                 this.InitFrontSideButtonState(false);
                 // Mice always use the static keyboard effect page; for keyboards _pageLedEffect
@@ -598,7 +596,7 @@ namespace OEMDriver.Pages
         }
         public void HideCustomColorParam()
         {
-            if (CurrentDevice.DevType == DeviceType.KEYBOARD)
+            if (CurrentDevice.DevType == DeviceType.Keyboard)
             {
                 // Keyboards always hide the expand controls; the colour column stays open at 250
                 // for custom-colour regions.
@@ -612,7 +610,7 @@ namespace OEMDriver.Pages
                     AnimationEffect.GridColumnWidthScale(gdMain.ColumnDefinitions[2], 250, 200, GridColumnWidthScale_Completed);
                 }
             }
-            else if (CurrentDevice.DevType == DeviceType.MOUSE)
+            else if (CurrentDevice.DevType == DeviceType.Mouse)
             {
                 if (_currentLed.RegionList[_currentRegionId].LedType == 1) //不使用自訂顏色
                 {

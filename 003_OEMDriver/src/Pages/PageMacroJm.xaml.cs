@@ -278,7 +278,7 @@ namespace OEMDriver.Pages
                     {
                         WndCountdown dlgCountdown = new WndCountdown(_mainWnd, 3, _hotKeyId) 
                         { 
-                            ShowInTaskbar = false, Owner = _mainWindow 
+                            ShowInTaskbar = false, Owner = _mainWnd 
                         };
                         dlgCountdown.ShowDialog();
                     }
@@ -407,72 +407,72 @@ namespace OEMDriver.Pages
             {
                 switch ((EventIndex)_recodingData[i])
                 {
-                    case EventIndex.MouseButton:
+                    case EventIndex.BUTTON:
                         step = 2;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.MouseWheel:
+                    case EventIndex.WHEEL:
                         step = 2;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.MouseMove:
+                    case EventIndex.CURSOR:
                         step = 5;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.DelayVeryShort:
+                    case EventIndex.DELAY_1:
                         step = 2;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.DelayShort:
+                    case EventIndex.DELAY_2:
                         step = 3;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.DelayLong:
+                    case EventIndex.DELAY_3:
                         step = 4;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.DelayRandom:
+                    case EventIndex.DELAY_RND:
                         step = 5;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.DelayRandomLong:
+                    case EventIndex.DIGITIZER:
                         step = 6;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.DelayMacroStart:
+                    case EventIndex.BUTTON_MAKE:
                         step = 2;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.DelayMacroStop:
+                    case EventIndex.BUTTON_BREAK:
                         step = 2;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.KeyboardDown:
+                    case EventIndex.KEY_MAKE:
                         step = 2;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.KeyboardUp:
+                    case EventIndex.KEY_BREAK:
                         step = 2;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.TouchpadLeftDown:
+                    case EventIndex.POWER_MAKE:
                         step = 2;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.TouchpadLeftUp:
+                    case EventIndex.POWER_BREAK:
                         step = 2;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.TouchpadRightDown:
+                    case EventIndex.MEDIA_MAKE:
                         step = 3;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.TouchpadRightUp:
+                    case EventIndex.MEDIA_BREAK:
                         step = 3;
                         listData.Add(new MacroDataCheck(i, step, dataArray));
                         break;
-                    case EventIndex.None:
-                    case EventIndex.MacroEnd:
+                    case EventIndex.NA:
+                    case EventIndex.END:
                         i = count;
                         break;
                     default:
@@ -502,7 +502,7 @@ namespace OEMDriver.Pages
                             item1.Integrity = item2.Integrity = true;
                             break;
                         }
-                        else if (item1.Evt == 4 || item1.Evt == 6 || item1.Evt == 8 || item1.Evt == 15) //(EventIndex.KeyboardDown || EventIndex.TouchpadLeftDown || EventIndex.TouchpadRightDown || EventIndex.DelayMacroStart)
+                        else if (item1.Evt == 4 || item1.Evt == 6 || item1.Evt == 8 || item1.Evt == 15) //(EventIndex.KEY_MAKE || EventIndex.POWER_MAKE || EventIndex.MEDIA_MAKE || EventIndex.BUTTON_MAKE)
                         {
                             //处理一对按下抬起事件
                             if (item2.Pos > item1.Pos && item2.Evt == item1.Evt + 1 && item2.StateCode == item1.StateCode && !item2.Integrity)
@@ -710,9 +710,9 @@ namespace OEMDriver.Pages
             // matching entry found.
             foreach (MacroData md in lv.ItemsSource)
             {
-                if ((int)EventIndex.MouseButton == md.EventId ||
-                    (int)EventIndex.KeyboardUp == md.EventId ||
-                    (int)EventIndex.KeyboardDown == md.EventId)
+                if ((int)EventIndex.BUTTON == md.EventId ||
+                    (int)EventIndex.KEY_BREAK == md.EventId ||
+                    (int)EventIndex.KEY_MAKE == md.EventId)
                 {
                     // Keydown is checked, not EventId, so mouse button items (one event id for
                     // both press and release) pair the same way as keyboard items.
@@ -952,7 +952,7 @@ namespace OEMDriver.Pages
         {
             bool flag = true;
             string filePath = string.Format("{0}\\{1}.{2}", Global.MacroDirectory, macroPackage.macroInfo.TheId, MacroBase.FILE_EXT);
-            byte[] buffer = MacroPackage.MacroPackageToByte(macroPackage, _device.FwType);
+            byte[] buffer = MacroPackage.MacroPackageToByte(macroPackage, bj.FwType);
             try
             {
                 using (FileStream fs = new FileStream(filePath, FileMode.Create))
@@ -975,7 +975,7 @@ namespace OEMDriver.Pages
         {
             bool flag = true;
             string filePath = exportName;
-            byte[] buffer = MacroPackage.MacroPackageToByte(macroPackage, _device.FwType);            
+            byte[] buffer = MacroPackage.MacroPackageToByte(macroPackage, bj.FwType);            
             try
             {
                 using (FileStream fs = new FileStream(filePath, FileMode.Create))
@@ -1006,7 +1006,7 @@ namespace OEMDriver.Pages
             byte theId = (byte)Global.AutoAssignId(keyList);
             // The proposed name uses the next free id, while CreateMacro still makes the chosen
             // name unique.
-            WndNewMacro dlg = new WndNewMacro(String.Format("Macro {0}", theId), LangLibrary.Language.GetText(LangKey.MacroNewName)) { ShowInTaskbar = false, Owner = _mainWindow };
+            WndNewMacro dlg = new WndNewMacro(String.Format("Macro {0}", theId), LangLibrary.Language.GetText(LangKey.MacroNewName)) { ShowInTaskbar = false, Owner = _mainWnd };
             if (true == dlg.ShowDialog())
             {
 
@@ -1171,14 +1171,14 @@ namespace OEMDriver.Pages
                     // press. This keeps the new pair from landing inside the existing one.
                     if (2 == _macroInsert.Count)
                     {
-                        if (datas[id].EventId == (int)EventIndex.MouseButton && _macroInsert[0].EventId == (int)EventIndex.MouseButton)//MouseButton
+                        if (datas[id].EventId == (int)EventIndex.BUTTON && _macroInsert[0].EventId == (int)EventIndex.BUTTON)//MouseButton
                         {
                             if (datas[id].Keycode == _macroInsert[0].Keycode)
                             {
                                 start_index = datas[id].LinkId;
                             }
                         }
-                        else if (datas[id].EventId == (int)EventIndex.KeyboardUp && _macroInsert[0].EventId == (int)EventIndex.KeyboardDown)//Keyboard
+                        else if (datas[id].EventId == (int)EventIndex.KEY_BREAK && _macroInsert[0].EventId == (int)EventIndex.KEY_MAKE)//Keyboard
                         {
                             if (datas[id].Keycode == _macroInsert[0].Keycode)
                             {
@@ -1217,14 +1217,14 @@ namespace OEMDriver.Pages
                         // linked release.
                         if (2 == _macroInsert.Count)
                         {
-                            if (datas[id].EventId == (int)EventIndex.MouseButton && _macroInsert[0].EventId == (int)EventIndex.MouseButton)//MouseButton
+                            if (datas[id].EventId == (int)EventIndex.BUTTON && _macroInsert[0].EventId == (int)EventIndex.BUTTON)//MouseButton
                             {
                                 if (datas[id].Keycode == _macroInsert[0].Keycode)
                                 {
                                     dstId = datas[id].LinkId + 1;
                                 }
                             }
-                            else if (datas[id].EventId == (int)EventIndex.KeyboardDown && _macroInsert[0].EventId == (int)EventIndex.KeyboardDown)//KeyboardDown
+                            else if (datas[id].EventId == (int)EventIndex.KEY_MAKE && _macroInsert[0].EventId == (int)EventIndex.KEY_MAKE)//KeyboardDown
                             {
                                 if (datas[id].Keycode == _macroInsert[0].Keycode)
                                 {
@@ -1406,7 +1406,7 @@ namespace OEMDriver.Pages
             WndContextMenu contextMenu = new WndContextMenu(point, items, 130) 
             { 
                 ShowInTaskbar = false, 
-                Owner = _mainWindow, 
+                Owner = _mainWnd, 
                 ButtonClick = btnMore_Item_Click 
             };
             contextMenu.Show();
@@ -1467,7 +1467,7 @@ namespace OEMDriver.Pages
                 WndNewMacro dlg = new WndNewMacro(infos[id].Name, LangLibrary.Language.GetText(LangKey.MacroNewName)) 
                 { 
                     ShowInTaskbar = false, 
-                    Owner = _mainWindow 
+                    Owner = _mainWnd 
                 };
                 dlg.Closing += Dlg_Closing;
                 if (true == dlg.ShowDialog())
@@ -1532,7 +1532,7 @@ namespace OEMDriver.Pages
 
         private void Dlg_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            _mainWindow.Activate();
+            _mainWnd.Activate();
         }
         #endregion
 
@@ -1590,15 +1590,15 @@ namespace OEMDriver.Pages
                         // less is Short, 16777215 or less is Long.
                         if (uDelay <= 0xFF)
                         {
-                            datas[index].EventId = (int)EventIndex.DelayVeryShort;
+                            datas[index].EventId = (int)EventIndex.DELAY_1;
                         }
                         else if (uDelay <= 0xFFFF)
                         {
-                            datas[index].EventId = (int)EventIndex.DelayShort;
+                            datas[index].EventId = (int)EventIndex.DELAY_2;
                         }
                         else if (uDelay <= 0xFFFFFF)
                         {
-                            datas[index].EventId = (int)EventIndex.DelayLong;
+                            datas[index].EventId = (int)EventIndex.DELAY_3;
                         }
                         datas[index].listDelay.Add(new MacroData.DelayParam((UInt32)uDelay, 0));
                         DeviceBase.ObscMacroPkg[lvMacro.SelectedIndex].macroData = datas.Clone<ObservableCollection<MacroData>>();
@@ -1664,12 +1664,12 @@ namespace OEMDriver.Pages
                     tbInsertParam.Text = key;
 
                     _macroInsert.Clear();
-                    MacroData data = new MacroData(Global.theme, (int)EventIndex.KeyboardDown, key);
+                    MacroData data = new MacroData(Global.theme, (int)EventIndex.KEY_MAKE, key);
                     data.Keydown = true;
                     data.Keycode = usageId;
                     _macroInsert.Add(data);
 
-                    data = new MacroData(Global.theme, (int)EventIndex.KeyboardUp, key);
+                    data = new MacroData(Global.theme, (int)EventIndex.KEY_BREAK, key);
                     data.Keydown = false;
                     data.Keycode = usageId;
                     _macroInsert.Add(data);
@@ -1731,26 +1731,26 @@ namespace OEMDriver.Pages
                         TimerEx.GetTimeCost(_timePre, out interval, false);
                         if (interval <= 0xFF)
                         {
-                            _recodingData.Add((byte)EventIndex.DelayVeryShort);
+                            _recodingData.Add((byte)EventIndex.DELAY_1);
                             _recodingData.Add((byte)interval);
-                            keyBoardData = new MacroData(Global.theme, (int)EventIndex.DelayVeryShort, string.Format("{0}毫秒延时", (float)interval));
+                            keyBoardData = new MacroData(Global.theme, (int)EventIndex.DELAY_1, string.Format("{0}毫秒延时", (float)interval));
                             keyBoardData.listDelay.Add(new MacroData.DelayParam((UInt32)interval, 0));
                         }
                         else if (interval <= 0xFFFF)
                         {
-                            _recodingData.Add((byte)EventIndex.DelayShort);
+                            _recodingData.Add((byte)EventIndex.DELAY_2);
                             _recodingData.Add((byte)(interval >> 8));
                             _recodingData.Add((byte)interval);
-                            keyBoardData = new MacroData(Global.theme, (int)EventIndex.DelayShort, string.Format("{0}毫秒延时", (float)interval));
+                            keyBoardData = new MacroData(Global.theme, (int)EventIndex.DELAY_2, string.Format("{0}毫秒延时", (float)interval));
                             keyBoardData.listDelay.Add(new MacroData.DelayParam((UInt32)interval, 0));
                         }
                         else if (interval <= 0xFFFFFF)
                         {
-                            _recodingData.Add((byte)EventIndex.DelayLong);
+                            _recodingData.Add((byte)EventIndex.DELAY_3);
                             _recodingData.Add((byte)(interval >> 16));
                             _recodingData.Add((byte)(interval >> 8));
                             _recodingData.Add((byte)interval);
-                            keyBoardData = new MacroData(Global.theme, (int)EventIndex.DelayLong, string.Format("{0}毫秒延时", (float)interval));
+                            keyBoardData = new MacroData(Global.theme, (int)EventIndex.DELAY_3, string.Format("{0}毫秒延时", (float)interval));
                             keyBoardData.listDelay.Add(new MacroData.DelayParam((UInt32)interval, 0));
                         }
                     }
@@ -1759,57 +1759,57 @@ namespace OEMDriver.Pages
                         long delay = (long)_delayMode.DelayValue;
                         if (delay <= 0xFF)
                         {
-                            _recodingData.Add((byte)EventIndex.DelayVeryShort);
+                            _recodingData.Add((byte)EventIndex.DELAY_1);
                             _recodingData.Add((byte)delay);
-                            keyBoardData = new MacroData(Global.theme, (int)EventIndex.DelayVeryShort, string.Format("{0}毫秒延时", (float)delay));
+                            keyBoardData = new MacroData(Global.theme, (int)EventIndex.DELAY_1, string.Format("{0}毫秒延时", (float)delay));
                             keyBoardData.listDelay.Add(new MacroData.DelayParam((UInt32)delay, 0));
                         }
                         else if (delay <= 0xFFFF)
                         {
-                            _recodingData.Add((byte)EventIndex.DelayShort);
+                            _recodingData.Add((byte)EventIndex.DELAY_2);
                             _recodingData.Add((byte)(delay >> 8));
                             _recodingData.Add((byte)delay);
-                            keyBoardData = new MacroData(Global.theme, (int)EventIndex.DelayShort, string.Format("{0}毫秒延时", (float)delay));
+                            keyBoardData = new MacroData(Global.theme, (int)EventIndex.DELAY_2, string.Format("{0}毫秒延时", (float)delay));
                             keyBoardData.listDelay.Add(new MacroData.DelayParam((UInt32)delay, 0));
                         }
                         else if (delay <= 0xFFFFFF)
                         {
-                            _recodingData.Add((byte)EventIndex.DelayLong);
+                            _recodingData.Add((byte)EventIndex.DELAY_3);
                             _recodingData.Add((byte)(delay >> 16));
                             _recodingData.Add((byte)(delay >> 8));
                             _recodingData.Add((byte)delay);
-                            keyBoardData = new MacroData(Global.theme, (int)EventIndex.DelayLong, string.Format("{0}毫秒延时", (float)delay));
+                            keyBoardData = new MacroData(Global.theme, (int)EventIndex.DELAY_3, string.Format("{0}毫秒延时", (float)delay));
                             keyBoardData.listDelay.Add(new MacroData.DelayParam((UInt32)delay, 0));
                         }
                     }
                     else if (_delayMode.Mode == DelayModeIndex.Random)
                     {
                         // A random delay stores min and max as two big-endian 16-bit values.
-                        _recodingData.Add((byte)EventIndex.DelayRandom);
+                        _recodingData.Add((byte)EventIndex.DELAY_RND);
                         _recodingData.Add((byte)(_delayMode.RandomMinValue >> 8));
                         _recodingData.Add((byte)(_delayMode.RandomMinValue & 0xFF));
                         _recodingData.Add((byte)(_delayMode.RandomMaxValue >> 8));
                         _recodingData.Add((byte)(_delayMode.RandomMaxValue & 0xFF));
-                        keyBoardData = new MacroData(Global.theme, (int)EventIndex.DelayRandom, string.Format("{0} - {1} 毫秒随机延时", _delayMode.RandomMinValue, _delayMode.RandomMaxValue));
+                        keyBoardData = new MacroData(Global.theme, (int)EventIndex.DELAY_RND, string.Format("{0} - {1} 毫秒随机延时", _delayMode.RandomMinValue, _delayMode.RandomMaxValue));
                         keyBoardData.listDelay.Add(new MacroData.DelayParam((UInt32)_delayMode.RandomMinValue, (UInt32)_delayMode.RandomMaxValue));
                     }
                 }
 
                 if (isPress)
                 {
-                    _recodingData.Add((byte)EventIndex.KeyboardDown);
+                    _recodingData.Add((byte)EventIndex.KEY_MAKE);
                     _recodingData.Add((byte)usageId);
                     string key = string.Format("{0}", KeysOperator.GetKeyString((byte)usageId));
-                    dataItem = new MacroData(Global.theme, (int)EventIndex.KeyboardDown, key);
+                    dataItem = new MacroData(Global.theme, (int)EventIndex.KEY_MAKE, key);
                     dataItem.Keydown = true;
                     dataItem.Keycode = usageId;
                 }
                 else
                 {
-                    _recodingData.Add((byte)EventIndex.KeyboardUp);
+                    _recodingData.Add((byte)EventIndex.KEY_BREAK);
                     _recodingData.Add((byte)usageId);
                     string key = string.Format("{0}", KeysOperator.GetKeyString((byte)usageId));
-                    dataItem = new MacroData(Global.theme, (int)EventIndex.KeyboardUp, key);
+                    dataItem = new MacroData(Global.theme, (int)EventIndex.KEY_BREAK, key);
                     dataItem.Keydown = false;
                     dataItem.Keycode = usageId;
                 }
@@ -1865,21 +1865,21 @@ namespace OEMDriver.Pages
                 {
                     byte buttonCode = 0xFF;
                     int keyState = 0;
-                    if ((data.ButtonFlags & MOUSE_INPUT_DATA.RI_MOUSE_LEFT_BUTTON_DOWN) != 0)
+                    if ((data.ButtonFlags & (ushort)RIMouseButtonFlags.LeftButtonDown) != 0)
                     {
                         tbInsertParam.Text = LangLibrary.Language.GetText(LangKey.MouseLeftButton);
                         buttonCode = 0x00;
                         keyState = 1 << 0;
                     }
 
-                    if ((data.ButtonFlags & MOUSE_INPUT_DATA.RI_MOUSE_RIGHT_BUTTON_DOWN) != 0)
+                    if ((data.ButtonFlags & (ushort)RIMouseButtonFlags.RightButtonDown) != 0)
                     {
                         tbInsertParam.Text = LangLibrary.Language.GetText(LangKey.MouseRightButton);
                         buttonCode = 0x01;
                         keyState = 1 << 1;
                     }
 
-                    if ((data.ButtonFlags & MOUSE_INPUT_DATA.RI_MOUSE_MIDDLE_BUTTON_DOWN) != 0)
+                    if ((data.ButtonFlags & (ushort)RIMouseButtonFlags.MiddleButtonDown) != 0)
                     {
                         tbInsertParam.Text = LangLibrary.Language.GetText(LangKey.MouseMiddleButton);
                         buttonCode = 0x02;
@@ -1932,7 +1932,7 @@ namespace OEMDriver.Pages
                 {
                     // For a left click, stopping is delayed 50 ms and then re-checked. This lets
                     // the click on the record button itself be handled first.
-                    if ((data.ButtonFlags & MOUSE_INPUT_DATA.RI_MOUSE_LEFT_BUTTON_DOWN) != 0)
+                    if ((data.ButtonFlags & (ushort)RIMouseButtonFlags.LeftButtonDown) != 0)
                     {
                         new Thread(() =>
                         {
@@ -1986,8 +1986,8 @@ namespace OEMDriver.Pages
 
                 // Movement and wheel events are not recorded. Only button transitions are.
                 if (x == 0 && y == 0 
-                    && (data.ButtonFlags & MOUSE_INPUT_DATA.RI_MOUSE_WHEEL) == 0 
-                    && (data.ButtonFlags & MOUSE_INPUT_DATA.RI_MOUSE_HWHEEL) == 0)
+                    && (data.ButtonFlags & (ushort)RIMouseButtonFlags.MouseWheel) == 0 
+                    && (data.ButtonFlags & (ushort)RIMouseButtonFlags.MouseHorizontalWheel) == 0)
                 {
                     // The first event of a recording only starts the timer, so no leading delay is
                     // recorded.
@@ -2002,26 +2002,26 @@ namespace OEMDriver.Pages
                             TimerEx.GetTimeCost(_timePre, out interval, false);
                             if (interval <= 0xFF)
                             {
-                                _recodingData.Add((byte)EventIndex.DelayVeryShort);
+                                _recodingData.Add((byte)EventIndex.DELAY_1);
                                 _recodingData.Add((byte)interval);
-                                delayData = new MacroData(Global.theme, (int)EventIndex.DelayVeryShort, string.Format("{0} {1} {2}", (float)interval, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
+                                delayData = new MacroData(Global.theme, (int)EventIndex.DELAY_1, string.Format("{0} {1} {2}", (float)interval, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
                                 delayData.listDelay.Add(new MacroData.DelayParam((UInt32)interval, 0));
                             }
                             else if (interval <= 0xFFFF)
                             {
-                                _recodingData.Add((byte)EventIndex.DelayShort);
+                                _recodingData.Add((byte)EventIndex.DELAY_2);
                                 _recodingData.Add((byte)(interval >> 8));
                                 _recodingData.Add((byte)interval);
-                                delayData = new MacroData(Global.theme, (int)EventIndex.DelayShort, string.Format("{0} {1} {2}", (float)interval, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
+                                delayData = new MacroData(Global.theme, (int)EventIndex.DELAY_2, string.Format("{0} {1} {2}", (float)interval, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
                                 delayData.listDelay.Add(new MacroData.DelayParam((UInt32)interval, 0));
                             }
                             else if (interval <= 0xFFFFFF)
                             {
-                                _recodingData.Add((byte)EventIndex.DelayLong);
+                                _recodingData.Add((byte)EventIndex.DELAY_3);
                                 _recodingData.Add((byte)(interval >> 16));
                                 _recodingData.Add((byte)(interval >> 8));
                                 _recodingData.Add((byte)interval);
-                                delayData = new MacroData(Global.theme, (int)EventIndex.DelayLong, string.Format("{0} {1} {2}", (float)interval, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
+                                delayData = new MacroData(Global.theme, (int)EventIndex.DELAY_3, string.Format("{0} {1} {2}", (float)interval, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
                                 delayData.listDelay.Add(new MacroData.DelayParam((UInt32)interval, 0));
                             }
                         }
@@ -2030,110 +2030,110 @@ namespace OEMDriver.Pages
                             interval = (int)_delayMode.DelayValue;
                             if (interval <= 0xFF)
                             {
-                                _recodingData.Add((byte)EventIndex.DelayVeryShort);
+                                _recodingData.Add((byte)EventIndex.DELAY_1);
                                 _recodingData.Add((byte)interval);
-                                delayData = new MacroData(Global.theme, (int)EventIndex.DelayVeryShort, string.Format("{0} {1} {2}", (float)interval, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
+                                delayData = new MacroData(Global.theme, (int)EventIndex.DELAY_1, string.Format("{0} {1} {2}", (float)interval, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
                                 delayData.listDelay.Add(new MacroData.DelayParam((UInt32)interval, 0));
                             }
                             else if (interval <= 0xFFFF)
                             {
-                                _recodingData.Add((byte)EventIndex.DelayShort);
+                                _recodingData.Add((byte)EventIndex.DELAY_2);
                                 _recodingData.Add((byte)(interval >> 8));
                                 _recodingData.Add((byte)interval);
-                                delayData = new MacroData(Global.theme, (int)EventIndex.DelayShort, string.Format("{0} {1} {2}", (float)interval, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
+                                delayData = new MacroData(Global.theme, (int)EventIndex.DELAY_2, string.Format("{0} {1} {2}", (float)interval, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
                                 delayData.listDelay.Add(new MacroData.DelayParam((UInt32)interval, 0));
                             }
                             else if (interval <= 0xFFFFFF)
                             {
-                                _recodingData.Add((byte)EventIndex.DelayLong);
+                                _recodingData.Add((byte)EventIndex.DELAY_3);
                                 _recodingData.Add((byte)(interval >> 16));
                                 _recodingData.Add((byte)(interval >> 8));
                                 _recodingData.Add((byte)interval);
-                                delayData = new MacroData(Global.theme, (int)EventIndex.DelayLong, string.Format("{0} {1} {2}", (float)interval, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
+                                delayData = new MacroData(Global.theme, (int)EventIndex.DELAY_3, string.Format("{0} {1} {2}", (float)interval, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
                                 delayData.listDelay.Add(new MacroData.DelayParam((UInt32)interval, 0));
                             }
                         }
                         else if (_delayMode.Mode == DelayModeIndex.Random)
                         {
-                            _recodingData.Add((byte)EventIndex.DelayRandom);
+                            _recodingData.Add((byte)EventIndex.DELAY_RND);
                             _recodingData.Add((byte)(_delayMode.RandomMinValue >> 8));
                             _recodingData.Add((byte)(_delayMode.RandomMinValue & 0xFF));
                             _recodingData.Add((byte)(_delayMode.RandomMaxValue >> 8));
                             _recodingData.Add((byte)(_delayMode.RandomMaxValue & 0xFF));
-                            delayData = new MacroData(Global.theme, (int)EventIndex.DelayRandom, string.Format("{0} - {1} {2} {3}", _delayMode.RandomMinValue, _delayMode.RandomMaxValue, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.RandomMillisecond)));
+                            delayData = new MacroData(Global.theme, (int)EventIndex.DELAY_RND, string.Format("{0} - {1} {2} {3}", _delayMode.RandomMinValue, _delayMode.RandomMaxValue, LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.RandomMillisecond)));
                             delayData.listDelay.Add(new MacroData.DelayParam((UInt32)_delayMode.RandomMinValue, (UInt32)_delayMode.RandomMaxValue));
                         }
                     }
 
-                    if ((data.ButtonFlags & MOUSE_INPUT_DATA.RI_MOUSE_LEFT_BUTTON_DOWN) != 0)
+                    if ((data.ButtonFlags & (ushort)RIMouseButtonFlags.LeftButtonDown) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.MouseButton);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         // _mouseButtonState is a bit mask of held buttons, and each record stores
                         // the whole mask after the change, not just one button.
                         _mouseButtonState |= (byte)MacroKeyState.LeftButton;
                         _recodingData.Add((byte)_mouseButtonState);
                         byte buttonCode = 0;
-                        dataItem = new MacroData(Global.theme, (int)EventIndex.MouseButton, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                        dataItem = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                         dataItem.Keydown = true;
                         dataItem.Keycode = buttonCode + 256;
                         dataItem.KeyState = _mouseButtonState;
                     }
 
-                    if ((data.ButtonFlags & MOUSE_INPUT_DATA.RI_MOUSE_LEFT_BUTTON_UP) != 0)
+                    if ((data.ButtonFlags & (ushort)RIMouseButtonFlags.LeftButtonUp) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.MouseButton);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState &= (byte)(~MacroKeyState.LeftButton);
                         _recodingData.Add((byte)_mouseButtonState);
                         byte buttonCode = 0;
-                        dataItem = new MacroData(Global.theme, (int)EventIndex.MouseButton, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                        dataItem = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                         dataItem.Keydown = false;
                         dataItem.Keycode = buttonCode + 256;
                         dataItem.KeyState = _mouseButtonState;
                     }
 
-                    if ((data.ButtonFlags & MOUSE_INPUT_DATA.RI_MOUSE_RIGHT_BUTTON_DOWN) != 0)
+                    if ((data.ButtonFlags & (ushort)RIMouseButtonFlags.RightButtonDown) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.MouseButton);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState |= (byte)MacroKeyState.RightButton;
                         _recodingData.Add((byte)_mouseButtonState);
                         byte buttonCode = 1;
-                        dataItem = new MacroData(Global.theme, (int)EventIndex.MouseButton, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                        dataItem = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                         dataItem.Keydown = true;
                         dataItem.Keycode = buttonCode + 256;
                         dataItem.KeyState = _mouseButtonState;
                     }
 
-                    if ((data.ButtonFlags & MOUSE_INPUT_DATA.RI_MOUSE_RIGHT_BUTTON_UP) != 0)
+                    if ((data.ButtonFlags & (ushort)RIMouseButtonFlags.RightButtonUp) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.MouseButton);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState &= (byte)(~MacroKeyState.RightButton);
                         _recodingData.Add((byte)_mouseButtonState);
                         byte buttonCode = 1;
-                        dataItem = new MacroData(Global.theme, (int)EventIndex.MouseButton, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                        dataItem = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                         dataItem.Keydown = false;
                         dataItem.Keycode = buttonCode + 256;
                         dataItem.KeyState = _mouseButtonState;
                     }
 
-                    if ((data.ButtonFlags & MOUSE_INPUT_DATA.RI_MOUSE_MIDDLE_BUTTON_DOWN) != 0)
+                    if ((data.ButtonFlags & (ushort)RIMouseButtonFlags.MiddleButtonDown) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.MouseButton);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState |= (byte)MacroKeyState.MiddleButton;
                         _recodingData.Add((byte)_mouseButtonState);
                         byte buttonCode = 2;
-                        dataItem = new MacroData(Global.theme, (int)EventIndex.MouseButton, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                        dataItem = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                         dataItem.Keydown = true;
                         dataItem.Keycode = buttonCode + 256;
                         dataItem.KeyState = _mouseButtonState;
                     }
 
-                    if ((data.ButtonFlags & MOUSE_INPUT_DATA.RI_MOUSE_MIDDLE_BUTTON_UP) != 0)
+                    if ((data.ButtonFlags & (ushort)RIMouseButtonFlags.MiddleButtonUp) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.MouseButton);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState &= (byte)(~MacroKeyState.MiddleButton);
                         _recodingData.Add((byte)_mouseButtonState);
                         byte buttonCode = 2;
-                        dataItem = new MacroData(Global.theme, (int)EventIndex.MouseButton, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                        dataItem = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                         dataItem.Keydown = false;
                         dataItem.Keycode = buttonCode + 256;
                         dataItem.KeyState = _mouseButtonState;
@@ -2141,11 +2141,11 @@ namespace OEMDriver.Pages
 
                     if ((data.ButtonFlags & 0x0100) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.MouseButton);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState |= (byte)MacroKeyState.Button4;
                         _recodingData.Add((byte)_mouseButtonState);
                         byte buttonCode = 4;
-                        dataItem = new MacroData(Global.theme, (int)EventIndex.MouseButton, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                        dataItem = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                         dataItem.Keydown = true;
                         dataItem.Keycode = buttonCode + 256;
                         dataItem.KeyState = _mouseButtonState;
@@ -2153,11 +2153,11 @@ namespace OEMDriver.Pages
 
                     if ((data.ButtonFlags & 0x0200) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.MouseButton);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState &= (byte)(~MacroKeyState.Button4);
                         _recodingData.Add((byte)_mouseButtonState);
                         byte buttonCode = 4;
-                        dataItem = new MacroData(Global.theme, (int)EventIndex.MouseButton, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                        dataItem = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                         dataItem.Keydown = false;
                         dataItem.Keycode = buttonCode + 256;
                         dataItem.KeyState = _mouseButtonState;
@@ -2165,11 +2165,11 @@ namespace OEMDriver.Pages
 
                     if ((data.ButtonFlags & 0x0040) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.MouseButton);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState |= (byte)MacroKeyState.Button3;
                         _recodingData.Add((byte)_mouseButtonState);
                         byte buttonCode = 3;
-                        dataItem = new MacroData(Global.theme, (int)EventIndex.MouseButton, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                        dataItem = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                         dataItem.Keydown = true;
                         dataItem.Keycode = buttonCode + 256;
                         dataItem.KeyState = _mouseButtonState;
@@ -2177,11 +2177,11 @@ namespace OEMDriver.Pages
 
                     if ((data.ButtonFlags & 0x0080) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.MouseButton);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState &= (byte)(~MacroKeyState.Button3);
                         _recodingData.Add((byte)_mouseButtonState);
                         byte buttonCode = 3;
-                        dataItem = new MacroData(Global.theme, (int)EventIndex.MouseButton, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                        dataItem = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                         dataItem.Keydown = false;
                         dataItem.Keycode = buttonCode + 256;
                         dataItem.KeyState = _mouseButtonState;
@@ -2283,18 +2283,18 @@ namespace OEMDriver.Pages
             _macroOperate.MacroRecord(datas);
             _macroInsert.Clear();
             MacroData data = datas[index];
-            if (data.EventId == (int)EventIndex.MouseButton)
+            if (data.EventId == (int)EventIndex.BUTTON)
             {
                 // Keycodes 256 to 260 are the five buttons and 261 is the wheel. Copying a button
                 // always produces a fresh full press/release pair.
                 byte buttonCode = (byte)(data.Keycode - 256);
                 if (buttonCode < 5)
                 {
-                    MacroData md = new MacroData(Global.theme, (int)EventIndex.MouseButton, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                    MacroData md = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                     md.Keydown = true;
                     md.Keycode = buttonCode + 256;
                     md.KeyState = 1 << buttonCode;
-                    MacroData mu = new MacroData(Global.theme, (int)EventIndex.MouseButton, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                    MacroData mu = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                     mu.Keydown = false;
                     mu.Keycode = buttonCode + 256;
                     mu.KeyState = 0;
@@ -2303,21 +2303,21 @@ namespace OEMDriver.Pages
                 }
                 else if (buttonCode < 6)
                 {
-                    MacroData md = new MacroData(Global.theme, (int)EventIndex.MouseWheel, data.Name);
+                    MacroData md = new MacroData(Global.theme, (int)EventIndex.WHEEL, data.Name);
                     md.Keydown = data.Keydown;
                     md.Keycode = buttonCode + 256;
                     _macroInsert.Add(md);
                 }
             }
-            else if (data.EventId == (int)EventIndex.KeyboardDown || data.EventId == (int)EventIndex.KeyboardUp)
+            else if (data.EventId == (int)EventIndex.KEY_MAKE || data.EventId == (int)EventIndex.KEY_BREAK)
             {
                 int key = data.Keycode;
                 string str = string.Format("{0}", KeysOperator.GetKeyString((byte)key));
-                MacroData d = new MacroData(Global.theme, (int)EventIndex.KeyboardDown, str);
+                MacroData d = new MacroData(Global.theme, (int)EventIndex.KEY_MAKE, str);
                 d.Keydown = true;
                 d.Keycode = key;
                 _macroInsert.Add(d);
-                MacroData k = new MacroData(Global.theme, (int)EventIndex.KeyboardUp, str);
+                MacroData k = new MacroData(Global.theme, (int)EventIndex.KEY_BREAK, str);
                 k.Keydown = false;
                 k.Keycode = key;
                 _macroInsert.Add(k);
@@ -2391,7 +2391,7 @@ namespace OEMDriver.Pages
             MacroInfo curInfo = lvMacro.SelectedItem as MacroInfo;
             DlgMsgBox dlg = new DlgMsgBox(String.Format("{0}", LangLibrary.Language.GetText(LangKey.ClearMacroMessage)), curInfo.Name, 1);
             dlg.ShowInTaskbar = false;
-            dlg.Owner = _mainWindow;
+            dlg.Owner = _mainWnd;
 
             if (true == dlg.ShowDialog())
             {
@@ -2605,7 +2605,7 @@ namespace OEMDriver.Pages
         {
             // The snapshot is refreshed only after the device write succeeds, so a failed write
             // keeps the button enabled.
-            if (_device.SaveMacros())
+            if (bj.SaveMacros())
             {
                 BackupMacro();
                 btnSaveToDevice.IsEnabled = false;

@@ -256,7 +256,7 @@ namespace OEMDriver.Pages
 					if (_delayMode.Mode == DelayModeIndex.Realtime) {
 						WndCountdown wndCountdown = new(_mainWnd, 3, _hotKeyId) {
 							ShowInTaskbar = false,
-							Owner = _mainWindow
+							Owner = _mainWnd
 						};
 						wndCountdown.ShowDialog();
 					}
@@ -360,8 +360,8 @@ namespace OEMDriver.Pages
 			//先取消选择再重新选择macro（为了更新到底部显示的数据记录）
 			lvMacro.SelectedIndex = -1;
 			foreach (MacroInfo item in DeviceBase.ObscMacroInfo) {
-				item.BindingKey = Language.GetText(LangKey.Unbind);
-				item.ItemKey = Language.GetText(LangKey.ItemCount);
+				item.BindingKey = LangLibrary.Language.GetText(LangKey.Unbind);
+				item.ItemKey = LangLibrary.Language.GetText(LangKey.ItemCount);
 			}
 		}
 
@@ -388,71 +388,71 @@ namespace OEMDriver.Pages
 				checkItem = 0;
 				switch ((EventIndex)_recodingData[i])
 				{
-					case EventIndex.EVT_MOUSE_CLICK:
+					case EventIndex.BUTTON:
 						checkItem = 2;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_MOUSE_MOVE_XY:
+					case EventIndex.CURSOR:
 						checkItem = 5;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_DELAY_SHORT:
+					case EventIndex.DELAY_1:
 						checkItem = 2;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_DELAY_LONG:
+					case EventIndex.DELAY_2:
 						checkItem = 3;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_DELAY_VLONG:
+					case EventIndex.DELAY_3:
 						checkItem = 4;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_DELAY_RAND:
+					case EventIndex.DELAY_RND:
 						checkItem = 5;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_MOUSE_WHEEL_DIRECT:
+					case EventIndex.DIGITIZER:
 						checkItem = 6;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_NULL:
-					case EventIndex.EVT_FIRMWARE_FUNC:
+					case EventIndex.NA:
+					case EventIndex.END:
 						i = len;
 						break;
-					case EventIndex.EVT_KEY_UP:
+					case EventIndex.KEY_BREAK:
 						checkItem = 2;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_KEY_DOWN:
+					case EventIndex.KEY_MAKE:
 						checkItem = 2;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_SYSTEM_CODE:
+					case EventIndex.MEDIA_BREAK:
 						checkItem = 3;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_CONSUMER_CODE:
+					case EventIndex.MEDIA_MAKE:
 						checkItem = 3;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_MOUSE_HWHEEL_DIRECT:
+					case EventIndex.POWER_BREAK:
 						checkItem = 2;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_MOUSE_HWHEEL:
+					case EventIndex.POWER_MAKE:
 						checkItem = 2;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_MOUSE_WHEEL:
+					case EventIndex.WHEEL:
 						checkItem = 2;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_MOUSE_DOWN_ID:
+					case EventIndex.BUTTON_MAKE:
 						checkItem = 2;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
-					case EventIndex.EVT_MOUSE_UP_ID:
+					case EventIndex.BUTTON_BREAK:
 						checkItem = 2;
 						checkList.Add(new MacroDataCheck(i, checkItem, arrData));
 						break;
@@ -475,7 +475,7 @@ namespace OEMDriver.Pages
 						// A mouse click with a nonzero mask is paired with the first later click
 						// whose mask is 0 that is still unpaired. Each release pairs with only one
 						// press.
-						if (check.Evt == (int)EventIndex.EVT_MOUSE_CLICK && check.StateCode != 0)
+						if (check.Evt == (int)EventIndex.BUTTON && check.StateCode != 0)
 						{
 							if (item.Pos > check.Pos && item.StateCode == 0 && !item.Integrity)
 							{
@@ -483,10 +483,10 @@ namespace OEMDriver.Pages
 								break;
 							}
 						}
-						else if (check.Evt == (int)EventIndex.EVT_KEY_DOWN ||
-								 check.Evt == (int)EventIndex.EVT_MOUSE_HWHEEL ||
-								 check.Evt == (int)EventIndex.EVT_CONSUMER_CODE ||
-								 check.Evt == (int)EventIndex.EVT_MOUSE_DOWN_ID)
+						else if (check.Evt == (int)EventIndex.KEY_MAKE ||
+								 check.Evt == (int)EventIndex.POWER_MAKE ||
+								 check.Evt == (int)EventIndex.MEDIA_MAKE ||
+								 check.Evt == (int)EventIndex.BUTTON_MAKE)
 						{
 							// Down-type events pair with the first later unpaired event whose id
 							// is one higher and whose state code is the same. The pairing depends
@@ -865,8 +865,8 @@ namespace OEMDriver.Pages
 			byte uid = (byte)Global.AutoAssignId(usedIds);
 			//创建macroInfo对象
 			MacroInfo info2 = new($"{id + 1}", macroName, id, uid);
-			info2.BindingKey = Language.GetText(LangKey.Unbind);
-			info2.ItemKey = Language.GetText(LangKey.ItemCount);
+			info2.BindingKey = LangLibrary.Language.GetText(LangKey.Unbind);
+			info2.ItemKey = LangLibrary.Language.GetText(LangKey.ItemCount);
 			//创建macro对象，并保存到固件数据记录
 			MacroPackage macroPackage = new();
 			macroPackage.macroInfo = info2;
@@ -962,9 +962,9 @@ namespace OEMDriver.Pages
 			}
 			byte uid = (byte)Global.AutoAssignId(usedIds);
 			// The name suggested to the user uses the same free id that CreateMacro will assign.
-			WndNewMacro dlg = new($"Macro {uid}", Language.GetText(LangKey.PleaseInputKeyName));
+			WndNewMacro dlg = new($"Macro {uid}", LangLibrary.Language.GetText(LangKey.PleaseInputKeyName));
 			dlg.ShowInTaskbar = false;
-			dlg.Owner = _mainWindow;
+			dlg.Owner = _mainWnd;
 			if (dlg.ShowDialog() == true)
 			{
 				//显示名称并检查重名
@@ -1040,10 +1040,10 @@ namespace OEMDriver.Pages
 			if (dlg.ShowDialog(null) == true) {
 				if (!ExportMacro(dlg.FileName, DeviceBase.ObscMacroPkg[id])) {
 					// The message text is fetched, but no message is shown.
-					Language.GetText(LangKey.FileOperationError);
+					LangLibrary.Language.GetText(LangKey.FileOperationError);
 				}
 				else {
-					Language.GetText(LangKey.DataFileHadBeenSaved);
+					LangLibrary.Language.GetText(LangKey.DataFileHadBeenSaved);
 				}
 			}
 		}
@@ -1221,16 +1221,16 @@ namespace OEMDriver.Pages
 				// uses LONG, and up to 0xFFFFFF uses VLONG. Anything larger adds nothing, and the
 				// call below then inserts with an empty list.
 				if (delay <= 255) {
-					md = new(Global.theme, (int)EventIndex.EVT_DELAY_SHORT,
-								$"{Language.GetText(LangKey.Delay)} {Language.GetText(LangKey.MS)}");
+					md = new(Global.theme, (int)EventIndex.DELAY_1,
+								$"{LangLibrary.Language.GetText(LangKey.Delay)} {LangLibrary.Language.GetText(LangKey.MS)}");
 				}
 				else if (delay <= 0xFFFF) {
-					md = new(Global.theme, (int)EventIndex.EVT_DELAY_LONG,
-								$"{Language.GetText(LangKey.Delay)} {Language.GetText(LangKey.MS)}");
+					md = new(Global.theme, (int)EventIndex.DELAY_2,
+								$"{LangLibrary.Language.GetText(LangKey.Delay)} {LangLibrary.Language.GetText(LangKey.MS)}");
 				}
 				else if (delay <= 0xFFFFFF) {
-					md = new(Global.theme, (int)EventIndex.EVT_DELAY_VLONG,
-								$"{Language.GetText(LangKey.Delay)} {Language.GetText(LangKey.MS)}");
+					md = new(Global.theme, (int)EventIndex.DELAY_3,
+								$"{LangLibrary.Language.GetText(LangKey.Delay)} {LangLibrary.Language.GetText(LangKey.MS)}");
 				}
 				if (md != null) {
 					md.DelayValue = (float)delay;
@@ -1339,12 +1339,12 @@ namespace OEMDriver.Pages
 			#endregion
 
 			Dictionary<int, string> tips = new() {
-				{ 0, Language.GetText(LangKey.Rename) },
-				{ 1, Language.GetText(LangKey.Delete) }
+				{ 0, LangLibrary.Language.GetText(LangKey.Rename) },
+				{ 1, LangLibrary.Language.GetText(LangKey.Delete) }
 			};
 			WndContextMenu menu = new(p, tips, 130) {
 				ShowInTaskbar = false,
-				Owner = _mainWindow,
+				Owner = _mainWnd,
 				ButtonClick = btnMore_Item_Click,
 			};
 			menu.Show();
@@ -1401,9 +1401,9 @@ namespace OEMDriver.Pages
 			int idMenu = Convert.ToInt32(button.Tag);
 			//重命名宏项
 			if (idMenu == 0) {
-				WndNewMacro dlg = new(macroInfos[itemId].Name, Language.GetText(LangKey.PleaseInputKeyName));
+				WndNewMacro dlg = new(macroInfos[itemId].Name, LangLibrary.Language.GetText(LangKey.PleaseInputKeyName));
 				dlg.ShowInTaskbar = false;
-				dlg.Owner = _mainWindow;
+				dlg.Owner = _mainWnd;
 				// The main window is activated again when the dialog closes.
 				dlg.Closing += Dlg_Closing;
 				if (dlg.ShowDialog() == true) {
@@ -1463,7 +1463,7 @@ namespace OEMDriver.Pages
 		/// </summary>
 		private void Dlg_Closing(object sender, CancelEventArgs e)
 		{
-			_mainWindow.Activate();
+			_mainWnd.Activate();
 		}
 
 		/// <summary>
@@ -1556,7 +1556,7 @@ namespace OEMDriver.Pages
 		public IntPtr RawInputDataArrived(RAWINPUT raw)
 		{
 			//鼠标数据
-			if (raw.header.dwType == (int)RidType.RID_TYPE_MOUSE)
+			if (raw.header.dwType == (int)RIDeviceType.Mouse)
 			{
 				MOUSE_INPUT_DATA md = default;
 				md.LastX = raw.mouse.lLastX;
@@ -1565,12 +1565,12 @@ namespace OEMDriver.Pages
 				ParseMouseData(md);
 			}
 			//键盘数据
-			else if (raw.header.dwType == (int)RidType.RID_TYPE_KEYBOARD)
+			else if (raw.header.dwType == (int)RIDeviceType.Keyboard)
 			{
 				//键盘虚拟码矫正
 				var flg = raw.keyboard.Flags;
 				bool xkey = false;
-				bool isE0 = (flg & (ushort)RawInputKeyFlag.RI_KEY_E0) != 0;
+				bool isE0 = (flg & (ushort)RIKeyboardFlags.KeyE0) != 0;
 				int vkey = KeysOperator.VirtualKeyCorrection(raw.keyboard.VKey, isE0, raw.keyboard.MakeCode, ref xkey, flg);
 				//键盘 Virtual key transfer to usage code
 				int usageId = 0;
@@ -1598,20 +1598,20 @@ namespace OEMDriver.Pages
 			if (_insertEvent.EventType == InsertEventIndex.Keyboard && tbInsertParam.IsFocused)
 			{
 				//只响应按下
-				bool isPressed = ((RawInputKeyFlag)flags & RawInputKeyFlag.RI_KEY_BREAK) != RawInputKeyFlag.RI_KEY_BREAK;
+				bool isPressed = ((RIKeyboardFlags)flags & RIKeyboardFlags.Up) != RIKeyboardFlags.Up;
 				if (isPressed)
 				{
 					string keyName = $"{KeysOperator.GetKeyString((byte)usageId)}";
 					tbInsertParam.Text = $"{keyName}";
 					_macroInsert.Clear();
-					var mdDown = new MacroData(Global.theme, (int)EventIndex.EVT_KEY_DOWN, $"{keyName}")
+					var mdDown = new MacroData(Global.theme, (int)EventIndex.KEY_MAKE, $"{keyName}")
 					{
 						Keydown = true,
 						Keycode = usageId
 					};
 					_macroInsert.Add(mdDown);
 					//放开事件需要一起记录上来，所以已经此处将放开也记录
-					var mdUp = new MacroData(Global.theme, (int)EventIndex.EVT_KEY_UP, $"{keyName}")
+					var mdUp = new MacroData(Global.theme, (int)EventIndex.KEY_BREAK, $"{keyName}")
 					{
 						Keydown = false,
 						Keycode = usageId
@@ -1623,7 +1623,7 @@ namespace OEMDriver.Pages
 			{
 				MacroData mdDelayEvt = null;
 				MacroData mdKbdEvt = null;
-				bool isPressed = ((RawInputKeyFlag)flags & RawInputKeyFlag.RI_KEY_BREAK) != RawInputKeyFlag.RI_KEY_BREAK;
+				bool isPressed = ((RIKeyboardFlags)flags & RIKeyboardFlags.Up) != RIKeyboardFlags.Up;
 				//检测是否为录制快捷键，如果是则停止录制
 				if (_hotKeyId == usageId && isPressed)
 				{
@@ -1659,9 +1659,9 @@ namespace OEMDriver.Pages
 						if (tmpDly <= 255)
 						{
 							byte option = (byte)tmpDly;
-							_recodingData.Add((byte)EventIndex.EVT_DELAY_SHORT);
+							_recodingData.Add((byte)EventIndex.DELAY_1);
 							_recodingData.Add(option);
-							mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.EVT_DELAY_SHORT, $"{(double)tmpDly}毫秒延时");
+							mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.DELAY_1, $"{(double)tmpDly}毫秒延时");
 							mdDelayEvt.listDelay.Add(new MacroData.DelayParam((uint)tmpDly));
 						}
 						else if (tmpDly <= 0xFFFF)
@@ -1671,20 +1671,20 @@ namespace OEMDriver.Pages
 							// total and matches the length VerifyMacroKeyData expects for this
 							// event.
 							int wParam = tmpDly;
-							_recodingData.Add((byte)EventIndex.EVT_DELAY_LONG);
+							_recodingData.Add((byte)EventIndex.DELAY_2);
 							_recodingData.Add((byte)((wParam >> 8) & 0xFF));
 							_recodingData.Add((byte)(wParam & 0xFF));
-							mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.EVT_DELAY_LONG, $"{(double)tmpDly}毫秒延时");
+							mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.DELAY_2, $"{(double)tmpDly}毫秒延时");
 							mdDelayEvt.listDelay.Add(new MacroData.DelayParam((uint)tmpDly));
 						}
 						else if (tmpDly <= 0xFFFFFF)
 						{
 							int wParam = tmpDly;
-							_recodingData.Add((byte)EventIndex.EVT_DELAY_VLONG);
+							_recodingData.Add((byte)EventIndex.DELAY_3);
 							_recodingData.Add((byte)((wParam >> 16) & 255));
 							_recodingData.Add((byte)((wParam >> 8) & 255));
 							_recodingData.Add((byte)(wParam & 255));
-							mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.EVT_DELAY_VLONG, $"{(double)tmpDly}毫秒延时");
+							mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.DELAY_3, $"{(double)tmpDly}毫秒延时");
 							mdDelayEvt.listDelay.Add(new MacroData.DelayParam((uint)tmpDly));
 						}
 					}
@@ -1694,26 +1694,26 @@ namespace OEMDriver.Pages
 						if (tmpDly <= 255)
 						{
 							byte option = (byte)tmpDly;
-							_recodingData.Add((byte)EventIndex.EVT_DELAY_SHORT);
+							_recodingData.Add((byte)EventIndex.DELAY_1);
 							_recodingData.Add(option);
-							mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.EVT_DELAY_SHORT, $"{(double)tmpDly}毫秒延时");
+							mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.DELAY_1, $"{(double)tmpDly}毫秒延时");
 							mdDelayEvt.listDelay.Add(new MacroData.DelayParam((uint)tmpDly));
 						}
 						else if (tmpDly <= 0xFFFF)
 						{
-							_recodingData.Add((byte)EventIndex.EVT_DELAY_LONG);
+							_recodingData.Add((byte)EventIndex.DELAY_2);
 							_recodingData.Add((byte)((tmpDly >> 8) & 255));
 							_recodingData.Add((byte)(tmpDly & 255));
-							mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.EVT_DELAY_LONG, $"{(double)tmpDly}毫秒延时");
+							mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.DELAY_2, $"{(double)tmpDly}毫秒延时");
 							mdDelayEvt.listDelay.Add(new MacroData.DelayParam((uint)tmpDly));
 						}
 						else if (tmpDly <= 0xFFFFFF)
 						{
-							_recodingData.Add((byte)EventIndex.EVT_DELAY_VLONG);
+							_recodingData.Add((byte)EventIndex.DELAY_3);
 							_recodingData.Add((byte)((tmpDly >> 16) & 255));
 							_recodingData.Add((byte)((tmpDly >> 8) & 255));
 							_recodingData.Add((byte)(tmpDly & 255));
-							mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.EVT_DELAY_VLONG, $"{(double)tmpDly}毫秒延时");
+							mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.DELAY_3, $"{(double)tmpDly}毫秒延时");
 							mdDelayEvt.listDelay.Add(new MacroData.DelayParam((uint)tmpDly));
 						}
 					}
@@ -1722,22 +1722,22 @@ namespace OEMDriver.Pages
 						// A random delay always takes 5 bytes: the minimum and then the maximum,
 						// each as a big-endian 16-bit value. Values above 0xFFFF would lose their
 						// high bits here.
-						_recodingData.Add((byte)EventIndex.EVT_DELAY_RAND);
+						_recodingData.Add((byte)EventIndex.DELAY_RND);
 						_recodingData.Add((byte)((int)_delayMode.RandomMinValue >> 8));
 						_recodingData.Add((byte)((int)_delayMode.RandomMinValue & 255));
 						_recodingData.Add((byte)((int)_delayMode.RandomMaxValue >> 8));
 						_recodingData.Add((byte)((int)_delayMode.RandomMaxValue & 255));
-						mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.EVT_DELAY_RAND, $"{_delayMode.RandomMinValue} - {_delayMode.RandomMaxValue} 毫秒随机延时");
+						mdDelayEvt = new MacroData(Global.theme, (byte)EventIndex.DELAY_RND, $"{_delayMode.RandomMinValue} - {_delayMode.RandomMaxValue} 毫秒随机延时");
 						mdDelayEvt.listDelay.Add(new MacroData.DelayParam((uint)_delayMode.RandomMinValue, (uint)_delayMode.RandomMaxValue));
 					}
 				}
 				//设置为按下状态
 				if (isPressed)
 				{
-					_recodingData.Add((byte)EventIndex.EVT_KEY_DOWN);
+					_recodingData.Add((byte)EventIndex.KEY_MAKE);
 					_recodingData.Add((byte)usageId);
 					string keyName = $"{KeysOperator.GetKeyString((byte)usageId)}";
-					mdKbdEvt = new MacroData(Global.theme, (int)EventIndex.EVT_KEY_DOWN, $"{keyName}")
+					mdKbdEvt = new MacroData(Global.theme, (int)EventIndex.KEY_MAKE, $"{keyName}")
 					{
 						Keydown = true,
 						Keycode = usageId
@@ -1746,10 +1746,10 @@ namespace OEMDriver.Pages
 				//设置为抬起状态
 				else
 				{
-					_recodingData.Add((byte)EventIndex.EVT_KEY_UP);
+					_recodingData.Add((byte)EventIndex.KEY_BREAK);
 					_recodingData.Add((byte)usageId);
 					string keyName = $"{KeysOperator.GetKeyString((byte)usageId)}";
-					mdKbdEvt = new(Global.theme, (int)EventIndex.EVT_KEY_UP, $"{keyName}")
+					mdKbdEvt = new(Global.theme, (int)EventIndex.KEY_BREAK, $"{keyName}")
 					{
 						Keydown = false,
 						Keycode = usageId
@@ -1768,7 +1768,7 @@ namespace OEMDriver.Pages
 					// raw input callback.
 					new Thread(() => {
 						Dispatcher.Invoke(() => {
-							DlgMsgBox dlg = new(Language.GetText(LangKey.MacroItemTooMouch), "", 0);
+							DlgMsgBox dlg = new(LangLibrary.Language.GetText(LangKey.MacroItemTooMouch), "", 0);
 							dlg.Topmost = true;
 							dlg.Owner = _mainWnd;
 							dlg.ShowDialog();
@@ -1808,55 +1808,55 @@ namespace OEMDriver.Pages
 				{
 					byte id = 255;
 					int state = 0;
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_1_DOWN) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.LeftButtonDown) != 0)
 					{
-						tbInsertParam.Text = Language.GetText(LangKey.MouseLeft);
-						id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_LEFT;
+						tbInsertParam.Text = LangLibrary.Language.GetText(LangKey.MouseLeft);
+						id = (int)MacroBase.MOUSE_BUTTON.left;
 						// KeyState is a bit mask of the pressed buttons. The keycode is the button
 						// index plus 256, which keeps mouse buttons apart from keyboard usage ids
 						// in the range 0 to 255.
 						state = 1 << id;
 					}
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_2_DOWN) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.RightButtonDown) != 0)
 					{
-						tbInsertParam.Text = Language.GetText(LangKey.MouseRight);
-						id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_RIGHT;
+						tbInsertParam.Text = LangLibrary.Language.GetText(LangKey.MouseRight);
+						id = (int)MacroBase.MOUSE_BUTTON.right;
 						state = 1 << id;
 					}
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_3_DOWN) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.MiddleButtonDown) != 0)
 					{
-						tbInsertParam.Text = Language.GetText(LangKey.MouseMiddle);
-						id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_MID;
+						tbInsertParam.Text = LangLibrary.Language.GetText(LangKey.MouseMiddle);
+						id = (int)MacroBase.MOUSE_BUTTON.middle;
 						state = 1 << id;
 					}
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_5_DOWN) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.Button5Down) != 0)
 					{
-						tbInsertParam.Text = Language.GetText(LangKey.MouseNext);
-						id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_NEXT;
+						tbInsertParam.Text = LangLibrary.Language.GetText(LangKey.MouseNext);
+						id = (int)MacroBase.MOUSE_BUTTON.forward;
 						state = 1 << id;
 					}
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_4_DOWN) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.Button4Down) != 0)
 					{
-						tbInsertParam.Text = Language.GetText(LangKey.MouseBack);
-						id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_BACK;
+						tbInsertParam.Text = LangLibrary.Language.GetText(LangKey.MouseBack);
+						id = (int)MacroBase.MOUSE_BUTTON.backward;
 						state = 1 << id;
 					}
 					// id stays at 255 when no supported button went down, and in that case the
 					// previous insert events are kept.
-					if (id < (int)MacroBase.MouseButtonIndex.MOUSE_BTN_INVALID)
+					if (id < (int)MacroBase.MOUSE_BUTTON.wheel)
 					{
 						_macroInsert.Clear();
 						//创建要插入的动作数据        
 						//放开事件需要一起记录上来，所以已经此处将放开也记录
-						MacroData evtDown = new(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-															, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id])}")
+						MacroData evtDown = new(Global.theme, (int)EventIndex.BUTTON
+															, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id])}")
 						{
 							Keydown = true,
 							Keycode = id + 256,
 							KeyState = state
 						};
-						MacroData evtUp = new(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-															, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id])}")
+						MacroData evtUp = new(Global.theme, (int)EventIndex.BUTTON
+															, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id])}")
 						{
 							Keydown = false,
 							Keycode = id + 256,
@@ -1871,7 +1871,7 @@ namespace OEMDriver.Pages
 			{
 				if (WsDeviceBase.GetValidActionCount(_obscMacroDataRecord) > MAX_MACRO_ITEM)
 				{
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_LEFT_BUTTON_DOWN) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.LeftButtonDown) != 0)
 					{
 						// When the limit is reached by a left button press, the stop is delayed by
 						// 50 ms and only goes ahead if recording is still running. The press is
@@ -1885,7 +1885,7 @@ namespace OEMDriver.Pages
 								Dispatcher.Invoke(() => {
 									btnRecord_PreviewMouseLeftButtonDown(null, null);
 									btnRecord_PreviewMouseLeftButtonUp(null, null);
-									DlgMsgBox dlg = new(Language.GetText(LangKey.MacroItemTooMouch), "", 0);
+									DlgMsgBox dlg = new(LangLibrary.Language.GetText(LangKey.MacroItemTooMouch), "", 0);
 									dlg.Topmost = true;
 									dlg.Owner = _mainWnd;
 									dlg.ShowDialog();
@@ -1903,7 +1903,7 @@ namespace OEMDriver.Pages
 							if (Global.RecordState == Global.RecordStateIndex.Stop)
 							{
 								Dispatcher.Invoke(() => {
-									DlgMsgBox dlg = new(Language.GetText(LangKey.MacroItemTooMouch), "", 0);
+									DlgMsgBox dlg = new(LangLibrary.Language.GetText(LangKey.MacroItemTooMouch), "", 0);
 									dlg.Topmost = true;
 									dlg.Owner = _mainWnd;
 									dlg.ShowDialog();
@@ -1921,7 +1921,7 @@ namespace OEMDriver.Pages
 				// Movement and wheel input produce no event on this path. A button change with no
 				// movement records an optional delay followed by EVT_MOUSE_CLICK with the full
 				// mask of pressed buttons.
-				if (x == 0 && y == 0 && ((RawMouseButtonFlag)data.ButtonFlags & (RawMouseButtonFlag.RI_MOUSE_HWHEEL | RawMouseButtonFlag.RI_MOUSE_WHEEL)) == 0)
+				if (x == 0 && y == 0 && ((RIMouseButtonFlags)data.ButtonFlags & (RIMouseButtonFlags.MouseHorizontalWheel | RIMouseButtonFlags.MouseWheel)) == 0)
 				{
 					// On the first recorded mouse event the clock only starts. No delay is emitted
 					// yet.
@@ -1938,29 +1938,29 @@ namespace OEMDriver.Pages
 							TimerEx.GetTimeCost(_timePre, out len);
 							if (len <= 255)
 							{
-								_recodingData.Add((byte)EventIndex.EVT_DELAY_SHORT);
+								_recodingData.Add((byte)EventIndex.DELAY_1);
 								_recodingData.Add((byte)len);
-								mdTime = new MacroData(Global.theme, (int)EventIndex.EVT_DELAY_SHORT
-																			, $"{(double)len} {Language.GetText(LangKey.Delay)} {Language.GetText(LangKey.MS)}");
+								mdTime = new MacroData(Global.theme, (int)EventIndex.DELAY_1
+																			, $"{(double)len} {LangLibrary.Language.GetText(LangKey.Delay)} {LangLibrary.Language.GetText(LangKey.MS)}");
 								mdTime.listDelay.Add(new MacroData.DelayParam((uint)len));
 							}
 							else if (len <= 0xFFFF)
 							{
-								_recodingData.Add((byte)EventIndex.EVT_DELAY_LONG);
+								_recodingData.Add((byte)EventIndex.DELAY_2);
 								_recodingData.Add((byte)(len >> 8));
 								_recodingData.Add((byte)len);
-								mdTime = new MacroData(Global.theme, (int)EventIndex.EVT_DELAY_LONG
-																			, $"{(double)len} {Language.GetText(LangKey.Delay)} {Language.GetText(LangKey.MS)}");
+								mdTime = new MacroData(Global.theme, (int)EventIndex.DELAY_2
+																			, $"{(double)len} {LangLibrary.Language.GetText(LangKey.Delay)} {LangLibrary.Language.GetText(LangKey.MS)}");
 								mdTime.listDelay.Add(new MacroData.DelayParam((uint)len));
 							}
 							else if (len <= 0xFFFFFF)
 							{
-								_recodingData.Add((byte)EventIndex.EVT_DELAY_VLONG);
+								_recodingData.Add((byte)EventIndex.DELAY_3);
 								_recodingData.Add((byte)((len >> 16) & 255));
 								_recodingData.Add((byte)((len >> 8) & 255));
 								_recodingData.Add((byte)(len & 255));
-								mdTime = new MacroData(Global.theme, (int)EventIndex.EVT_DELAY_VLONG
-																			, $"{(double)len} {Language.GetText(LangKey.Delay)} {Language.GetText(LangKey.MS)}");
+								mdTime = new MacroData(Global.theme, (int)EventIndex.DELAY_3
+																			, $"{(double)len} {LangLibrary.Language.GetText(LangKey.Delay)} {LangLibrary.Language.GetText(LangKey.MS)}");
 								mdTime.listDelay.Add(new MacroData.DelayParam((uint)len));
 							}
 						}
@@ -1969,57 +1969,57 @@ namespace OEMDriver.Pages
 							len = (int)_delayMode.DelayValue;
 							if (len <= 255)
 							{
-								_recodingData.Add((byte)EventIndex.EVT_DELAY_SHORT);
+								_recodingData.Add((byte)EventIndex.DELAY_1);
 								_recodingData.Add((byte)len);
-								mdTime = new MacroData(Global.theme, (int)EventIndex.EVT_DELAY_SHORT
-																			, $"{(double)len} {Language.GetText(LangKey.Delay)} {Language.GetText(LangKey.MS)}");
+								mdTime = new MacroData(Global.theme, (int)EventIndex.DELAY_1
+																			, $"{(double)len} {LangLibrary.Language.GetText(LangKey.Delay)} {LangLibrary.Language.GetText(LangKey.MS)}");
 								mdTime.listDelay.Add(new MacroData.DelayParam((uint)len));
 							}
 							else if (len <= 0xFFFF)
 							{
-								_recodingData.Add((byte)EventIndex.EVT_DELAY_LONG);
+								_recodingData.Add((byte)EventIndex.DELAY_2);
 								_recodingData.Add((byte)(len >> 8));
 								_recodingData.Add((byte)len);
-								mdTime = new MacroData(Global.theme, (int)EventIndex.EVT_DELAY_LONG
-																			, $"{(double)len} {Language.GetText(LangKey.Delay)} {Language.GetText(LangKey.MS)}");
+								mdTime = new MacroData(Global.theme, (int)EventIndex.DELAY_2
+																			, $"{(double)len} {LangLibrary.Language.GetText(LangKey.Delay)} {LangLibrary.Language.GetText(LangKey.MS)}");
 								mdTime.listDelay.Add(new MacroData.DelayParam((uint)len));
 							}
 							else if (len <= 0xFFFFFF)
 							{
-								_recodingData.Add((byte)EventIndex.EVT_DELAY_VLONG);
+								_recodingData.Add((byte)EventIndex.DELAY_3);
 								_recodingData.Add((byte)((len >> 16) & 255));
 								_recodingData.Add((byte)((len >> 8) & 255));
 								_recodingData.Add((byte)(len & 255));
-								mdTime = new MacroData(Global.theme, (int)EventIndex.EVT_DELAY_VLONG
-																			, $"{(double)len} {Language.GetText(LangKey.Delay)} {Language.GetText(LangKey.MS)}");
+								mdTime = new MacroData(Global.theme, (int)EventIndex.DELAY_3
+																			, $"{(double)len} {LangLibrary.Language.GetText(LangKey.Delay)} {LangLibrary.Language.GetText(LangKey.MS)}");
 								mdTime.listDelay.Add(new MacroData.DelayParam((uint)len));
 							}
 						}
 						else if (_delayMode.Mode == DelayModeIndex.Random)
 						{
-							_recodingData.Add((byte)EventIndex.EVT_DELAY_RAND);
+							_recodingData.Add((byte)EventIndex.DELAY_RND);
 							_recodingData.Add((byte)((int)_delayMode.RandomMinValue >> 8));
 							_recodingData.Add((byte)((int)_delayMode.RandomMinValue & 255));
 							_recodingData.Add((byte)((int)_delayMode.RandomMaxValue >> 8));
 							_recodingData.Add((byte)((int)_delayMode.RandomMaxValue & 255));
-							mdTime = new MacroData(Global.theme, (int)EventIndex.EVT_DELAY_RAND
-																			, $"{_delayMode.RandomMinValue} - {_delayMode.RandomMaxValue} {Language.GetText(LangKey.Delay)} {Language.GetText(LangKey.Random)}");
+							mdTime = new MacroData(Global.theme, (int)EventIndex.DELAY_RND
+																			, $"{_delayMode.RandomMinValue} - {_delayMode.RandomMaxValue} {LangLibrary.Language.GetText(LangKey.Delay)} {LangLibrary.Language.GetText(LangKey.Random)}");
 							mdTime.listDelay.Add(new MacroData.DelayParam((uint)_delayMode.RandomMinValue, (uint)_delayMode.RandomMaxValue));
 						}
 					}
 					//左键按下
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_1_DOWN) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.LeftButtonDown) != 0)
 					{
-						int id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_LEFT;
-						_recodingData.Add((byte)EventIndex.EVT_MOUSE_CLICK);
+						int id = (int)MacroBase.MOUSE_BUTTON.left;
+						_recodingData.Add((byte)EventIndex.BUTTON);
 						// _mouseButtonState holds every button currently pressed, and the recorded
 						// byte is that whole mask. For example, holding left and then pressing
 						// right records two EVT_MOUSE_CLICK events with masks that differ in the
 						// right bit.
 						_mouseButtonState |= 1 << id;
 						_recodingData.Add((byte)_mouseButtonState);
-						mdMse = new MacroData(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-																	, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id])}")
+						mdMse = new MacroData(Global.theme, (int)EventIndex.BUTTON
+																	, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id])}")
 						{
 							Keydown = true,
 							Keycode = id + 256,
@@ -2027,14 +2027,14 @@ namespace OEMDriver.Pages
 						};
 					}
 					//左键抬起
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_1_UP) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.LeftButtonUp) != 0)
 					{
-						int id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_LEFT;
-						_recodingData.Add((byte)EventIndex.EVT_MOUSE_CLICK);
+						int id = (int)MacroBase.MOUSE_BUTTON.left;
+						_recodingData.Add((byte)EventIndex.BUTTON);
 						_mouseButtonState &= ~(1 << id);
 						_recodingData.Add((byte)_mouseButtonState);
-						mdMse = new MacroData(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-																	, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id])}")
+						mdMse = new MacroData(Global.theme, (int)EventIndex.BUTTON
+																	, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id])}")
 						{
 							Keydown = false,
 							Keycode = id + 256,
@@ -2042,14 +2042,14 @@ namespace OEMDriver.Pages
 						};
 					}
 					//右键按下
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_2_DOWN) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.RightButtonDown) != 0)
 					{
-						int id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_RIGHT;
-						_recodingData.Add((byte)EventIndex.EVT_MOUSE_CLICK);
+						int id = (int)MacroBase.MOUSE_BUTTON.right;
+						_recodingData.Add((byte)EventIndex.BUTTON);
 						_mouseButtonState |= 1 << id;
 						_recodingData.Add((byte)_mouseButtonState);
-						mdMse = new MacroData(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-																	, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id])}")
+						mdMse = new MacroData(Global.theme, (int)EventIndex.BUTTON
+																	, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id])}")
 						{
 							Keydown = true,
 							Keycode = id + 256,
@@ -2057,14 +2057,14 @@ namespace OEMDriver.Pages
 						};
 					}
 					//右键抬起
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_2_UP) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.RightButtonUp) != 0)
 					{
-						int id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_RIGHT;
-						_recodingData.Add((byte)EventIndex.EVT_MOUSE_CLICK);
+						int id = (int)MacroBase.MOUSE_BUTTON.right;
+						_recodingData.Add((byte)EventIndex.BUTTON);
 						_mouseButtonState &= ~(1 << id);
 						_recodingData.Add((byte)_mouseButtonState);
-						mdMse = new MacroData(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-																	, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id])}")
+						mdMse = new MacroData(Global.theme, (int)EventIndex.BUTTON
+																	, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id])}")
 						{
 							Keydown = false,
 							Keycode = id + 256,
@@ -2072,14 +2072,14 @@ namespace OEMDriver.Pages
 						};
 					}
 					//中键按下
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_3_DOWN) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.MiddleButtonDown) != 0)
 					{
-						int id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_MID;
-						_recodingData.Add((byte)EventIndex.EVT_MOUSE_CLICK);
+						int id = (int)MacroBase.MOUSE_BUTTON.middle;
+						_recodingData.Add((byte)EventIndex.BUTTON);
 						_mouseButtonState |= 1 << id;
 						_recodingData.Add((byte)_mouseButtonState);
-						mdMse = new MacroData(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-																	, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id])}")
+						mdMse = new MacroData(Global.theme, (int)EventIndex.BUTTON
+																	, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id])}")
 						{
 							Keydown = true,
 							Keycode = id + 256,
@@ -2087,14 +2087,14 @@ namespace OEMDriver.Pages
 						};
 					}
 					//中键抬起
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_3_UP) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.MiddleButtonUp) != 0)
 					{
-						int id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_MID;
-						_recodingData.Add((byte)EventIndex.EVT_MOUSE_CLICK);
+						int id = (int)MacroBase.MOUSE_BUTTON.middle;
+						_recodingData.Add((byte)EventIndex.BUTTON);
 						_mouseButtonState &= ~(1 << id);
 						_recodingData.Add((byte)_mouseButtonState);
-						mdMse = new MacroData(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-																	, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id])}")
+						mdMse = new MacroData(Global.theme, (int)EventIndex.BUTTON
+																	, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id])}")
 						{
 							Keydown = false,
 							Keycode = id + 256,
@@ -2102,14 +2102,14 @@ namespace OEMDriver.Pages
 						};
 					}
 					//前进键按下
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_5_DOWN) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.Button5Down) != 0)
 					{
-						int id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_NEXT;
-						_recodingData.Add((byte)EventIndex.EVT_MOUSE_CLICK);
+						int id = (int)MacroBase.MOUSE_BUTTON.forward;
+						_recodingData.Add((byte)EventIndex.BUTTON);
 						_mouseButtonState |= 1 << id;
 						_recodingData.Add((byte)_mouseButtonState);
-						mdMse = new MacroData(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-																	, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id])}")
+						mdMse = new MacroData(Global.theme, (int)EventIndex.BUTTON
+																	, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id])}")
 						{
 							Keydown = true,
 							Keycode = id + 256,
@@ -2117,14 +2117,14 @@ namespace OEMDriver.Pages
 						};
 					}
 					//前进键抬起
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_5_UP) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.Button5Up) != 0)
 					{
-						int id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_NEXT;
-						_recodingData.Add((byte)EventIndex.EVT_MOUSE_CLICK);
+						int id = (int)MacroBase.MOUSE_BUTTON.forward;
+						_recodingData.Add((byte)EventIndex.BUTTON);
 						_mouseButtonState &= ~(1 << id);
 						_recodingData.Add((byte)_mouseButtonState);
-						mdMse = new MacroData(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-																	, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id])}")
+						mdMse = new MacroData(Global.theme, (int)EventIndex.BUTTON
+																	, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id])}")
 						{
 							Keydown = false,
 							Keycode = id + 256,
@@ -2132,14 +2132,14 @@ namespace OEMDriver.Pages
 						};
 					}
 					//后退键按下
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_4_DOWN) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.Button4Down) != 0)
 					{
-						int id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_BACK;
-						_recodingData.Add((byte)EventIndex.EVT_MOUSE_CLICK);
+						int id = (int)MacroBase.MOUSE_BUTTON.backward;
+						_recodingData.Add((byte)EventIndex.BUTTON);
 						_mouseButtonState |= 1 << id;
 						_recodingData.Add((byte)_mouseButtonState);
-						mdMse = new MacroData(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-																	, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id])}")
+						mdMse = new MacroData(Global.theme, (int)EventIndex.BUTTON
+																	, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id])}")
 						{
 							Keydown = true,
 							Keycode = id + 256,
@@ -2147,14 +2147,14 @@ namespace OEMDriver.Pages
 						};
 					}
 					//后退键抬起
-					if (((RawMouseButtonFlag)data.ButtonFlags & RawMouseButtonFlag.RI_MOUSE_BUTTON_4_UP) != 0)
+					if (((RIMouseButtonFlags)data.ButtonFlags & RIMouseButtonFlags.Button4Up) != 0)
 					{
-						int id = (int)MacroBase.MouseButtonIndex.MOUSE_BTN_BACK;
-						_recodingData.Add((byte)EventIndex.EVT_MOUSE_CLICK);
+						int id = (int)MacroBase.MOUSE_BUTTON.backward;
+						_recodingData.Add((byte)EventIndex.BUTTON);
 						_mouseButtonState &= ~(1 << id);
 						_recodingData.Add((byte)_mouseButtonState);
-						mdMse = new MacroData(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-																	, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id])}")
+						mdMse = new MacroData(Global.theme, (int)EventIndex.BUTTON
+																	, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id])}")
 						{
 							Keydown = false,
 							Keycode = id + 256,
@@ -2270,21 +2270,21 @@ namespace OEMDriver.Pages
 			//复制的数据
 			MacroData md = datas[id];
 			//如果复制的数据是鼠标按键，需要一个一对动作，把该鼠标按键转换为新的一对动作为目前录制动作类型
-			if (md.EventId == (int)EventIndex.EVT_MOUSE_CLICK) {
-				// Mouse keycodes are stored with 256 added. Below MOUSE_BTN_INVALID the value is a
-				// button and is copied as a fresh press and release pair. Up to MOUSE_BTN_MAX it
+			if (md.EventId == (int)EventIndex.BUTTON) {
+				// Mouse keycodes are stored with 256 added. Below wheel the value is a
+				// button and is copied as a fresh press and release pair. Up to horizontalWheel it
 				// is a wheel and is copied as one event.
 				byte id2 = (byte)(md.Keycode - 256);
-				if (id2 < (int)MacroBase.MouseButtonIndex.MOUSE_BTN_INVALID) {
-					MacroData m1 = new(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-															, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id2])}")
+				if (id2 < (int)MacroBase.MOUSE_BUTTON.wheel) {
+					MacroData m1 = new(Global.theme, (int)EventIndex.BUTTON
+															, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id2])}")
 					{
 						Keydown = true,
 						Keycode = id2 + 256,
 						KeyState = 1 << id2
 					};
-					MacroData m2 = new(Global.theme, (int)EventIndex.EVT_MOUSE_CLICK
-															, $"{Language.GetText(LangKey.MouseOption)} {Language.GetText(MacroBase.MouseButtonLangKey[id2])}")
+					MacroData m2 = new(Global.theme, (int)EventIndex.BUTTON
+															, $"{LangLibrary.Language.GetText(LangKey.MouseOption)} {LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[id2])}")
 					{
 						Keydown = false,
 						Keycode = id2 + 256,
@@ -2294,8 +2294,8 @@ namespace OEMDriver.Pages
 					_macroInsert.Add(m2);
 				}
 				//如果复制的数据是滚轮，只需要一个滚轮动作转换为目前录制的动作类型
-				else if (id2 < (int)MacroBase.MouseButtonIndex.MOUSE_BTN_MAX) {
-					MacroData m1 = new(Global.theme, (int)EventIndex.EVT_MOUSE_WHEEL, md.Name)
+				else if (id2 <= (int)MacroBase.MOUSE_BUTTON.horizontalWheel) {
+					MacroData m1 = new(Global.theme, (int)EventIndex.WHEEL, md.Name)
 					{
 						Keydown = md.Keydown,
 						Keycode = id2 + 256
@@ -2303,17 +2303,17 @@ namespace OEMDriver.Pages
 					_macroInsert.Add(m1);
 				}
 			}
-			else if (md.EventId == (int)EventIndex.EVT_KEY_DOWN || md.EventId == (int)EventIndex.EVT_KEY_UP) {
+			else if (md.EventId == (int)EventIndex.KEY_MAKE || md.EventId == (int)EventIndex.KEY_BREAK) {
 				int keycode = md.Keycode;
 				string keyname = $"{KeysOperator.GetKeyString((byte)keycode)}";
-				MacroData mdDown = new(Global.theme, (int)EventIndex.EVT_KEY_DOWN, keyname)
+				MacroData mdDown = new(Global.theme, (int)EventIndex.KEY_MAKE, keyname)
 				{
 					Keydown = true,
 					Keycode = keycode
 				};
 				_macroInsert.Add(mdDown);
 				//放开事件需要一起记录上来，所以已经此处将放开也记录
-				MacroData mdUp = new(Global.theme, (int)EventIndex.EVT_KEY_UP, keyname)
+				MacroData mdUp = new(Global.theme, (int)EventIndex.KEY_BREAK, keyname)
 				{
 					Keydown = false,
 					Keycode = keycode
@@ -2375,7 +2375,7 @@ namespace OEMDriver.Pages
 		{
 			_isIgnoreLostFucus = true;
 			int id = lvMacro.SelectedIndex;
-			string title = Language.GetText(LangKey.ClearMacroDatas);
+			string title = LangLibrary.Language.GetText(LangKey.ClearMacroDatas);
 			if (-1 == id) {
 				btnClear.IsEnabled = false;
 				return;
@@ -2383,7 +2383,7 @@ namespace OEMDriver.Pages
 			MacroInfo info = lvMacro.SelectedItem as MacroInfo;
 			DlgMsgBox dlg = new($"{title}", info.Name, 1);
 			dlg.ShowInTaskbar = false;
-			dlg.Owner = _mainWindow;
+			dlg.Owner = _mainWnd;
 			if (dlg.ShowDialog() == true) {
 				var datas = lvMacroData.ItemsSource as ObservableCollection<MacroData>;
 				this._macroOperate.MacroRecord(datas);

@@ -332,7 +332,7 @@ namespace OEMDriver.Pages
 
                     // Pointer precision was turned off when recording began. This restores the
                     // user's global setting.
-                    CppLib.SetMousePrecision(Global.IsHighPrecisionPointer);
+                    TgFunction.SetMousePrecision(Global.IsHighPrecisionPointer);
 
                     // With an empty buffer nothing is rebuilt, and the list keeps showing what it
                     // showed before.
@@ -441,7 +441,7 @@ namespace OEMDriver.Pages
                     // Pointer precision is turned off while recording, presumably so that relative
                     // mouse movement is captured unscaled. _preX and _preY hold motion not yet
                     // written to the buffer.
-                    CppLib.SetMousePrecision(false);
+                    TgFunction.SetMousePrecision(false);
                     _preX = _preY = 0;
                     Global.RecordState = Global.RecordStateIndex.Start;
                     break;
@@ -469,64 +469,64 @@ namespace OEMDriver.Pages
                 step = 0;
                 switch ((EventIndex)_recodingData[i])
                 {
-                    case EventIndex.Delay8:
+                    case EventIndex.DELAY_1:
                         step = 2;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.Delay24:
+                    case EventIndex.DELAY_3:
                         step = 4;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.Delay16:
+                    case EventIndex.DELAY_2:
                         step = 3;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.Cursor:
+                    case EventIndex.CURSOR:
                         step = 5;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.KeyDown_Mouse:
+                    case EventIndex.BUTTON:
                         step = 2;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.MouseWheel:
+                    case EventIndex.WHEEL:
                         step = 2;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.RandomDelay:
+                    case EventIndex.DELAY_RND:
                         step = 5;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.RandDelayX2:
+                    case EventIndex.DIGITIZER:
                         step = 6;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.MouseWheelK:
+                    case EventIndex.MEDIA_MAKE:
                         step = 3;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.MouseWheelX:
+                    case EventIndex.MEDIA_BREAK:
                         step = 3;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.KeyDown:
+                    case EventIndex.KEY_MAKE:
                         step = 2;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.KeyDown_Fn:
+                    case EventIndex.POWER_MAKE:
                         step = 2;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.KeyUp:
-                    case EventIndex.KeyUp_Mouse:
+                    case EventIndex.KEY_BREAK:
+                    case EventIndex.BUTTON_BREAK:
                         step = 2;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.KeyUp_Fn:
+                    case EventIndex.POWER_BREAK:
                         step = 2;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
-                    case EventIndex.CallMacroGroup:
+                    case EventIndex.BUTTON_MAKE:
                         step = 2;
                         macroDataChecks.Add(new MacroDataCheck(i, step, source));
                         break;
@@ -1153,7 +1153,7 @@ namespace OEMDriver.Pages
             // name for duplicates.
             WndNewMacro dlg = new WndNewMacro(String.Format("Macro {0}", themId), LangLibrary.Language.GetText(LangKey.ModifiedMacroName));
             dlg.ShowInTaskbar = false;
-            dlg.Owner = _mainWindow;
+            dlg.Owner = _mainWnd;
 
             if (dlg.ShowDialog() == true)
             {
@@ -1409,7 +1409,7 @@ namespace OEMDriver.Pages
 
                 // A cursor step stores one relative point. X and Y are limited to -999..999 by the
                 // input handlers.
-                MacroData macro = new MacroData(Global.theme, (ushort)EventIndex.Cursor, String.Format("{0} ({1}, {2})", LangLibrary.Language.GetText(LangKey.MouseMove), PosX, PosY));
+                MacroData macro = new MacroData(Global.theme, (ushort)EventIndex.CURSOR, String.Format("{0} ({1}, {2})", LangLibrary.Language.GetText(LangKey.MouseMove), PosX, PosY));
                 macro.listPoint.Add(new System.Drawing.Point(PosX, PosY));
                 _macroInsert.Add(macro);
 
@@ -1422,7 +1422,7 @@ namespace OEMDriver.Pages
                 {
                     int minValue = Convert.ToInt32(tbInsertRandomMin.Text);
                     int maxValue = Convert.ToInt32(tbInsertRandomMax.Text);
-                    macro = new MacroData(Global.theme, (ushort)EventIndex.RandomDelay, String.Format("{0} - {1} {2} {3}", minValue, maxValue, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index52)));
+                    macro = new MacroData(Global.theme, (ushort)EventIndex.DELAY_RND, String.Format("{0} - {1} {2} {3}", minValue, maxValue, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index52)));
                     if (null != macro)
                     {
                         macro.DelayValue = minValue;
@@ -1452,15 +1452,15 @@ namespace OEMDriver.Pages
                     // is created and nothing is inserted.
                     if (delayValue <= 0xFF)
                     {
-                        macro = new MacroData(Global.theme, (ushort)EventIndex.Delay8, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
+                        macro = new MacroData(Global.theme, (ushort)EventIndex.DELAY_1, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
                     }
                     else if (delayValue <= 0xFFFF)
                     {
-                        macro = new MacroData(Global.theme, (ushort)EventIndex.Delay16, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
+                        macro = new MacroData(Global.theme, (ushort)EventIndex.DELAY_2, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
                     }
                     else if (delayValue <= 0xFFFFFF)
                     {
-                        macro = new MacroData(Global.theme, (ushort)EventIndex.Delay24, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
+                        macro = new MacroData(Global.theme, (ushort)EventIndex.DELAY_3, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
                     }
 
                     if (null != macro)
@@ -1584,7 +1584,7 @@ namespace OEMDriver.Pages
                 kvs.Add(1, LangLibrary.Language.GetText(LangKey.Delete));
                 WndContextMenu dlg = new WndContextMenu(pt, kvs, 130);
                 dlg.ShowInTaskbar = false;
-                dlg.Owner = _mainWindow;
+                dlg.Owner = _mainWnd;
                 dlg.ButtonClick = btnMore_Item_Click;
                 dlg.Show();
             }
@@ -1615,7 +1615,7 @@ namespace OEMDriver.Pages
             kvs.Add(1, LangLibrary.Language.GetText(LangKey.Delete));
             WndContextMenu dlg = new WndContextMenu(pt, kvs, 130);
             dlg.ShowInTaskbar = false;
-            dlg.Owner = _mainWindow;
+            dlg.Owner = _mainWnd;
             dlg.ButtonClick = btnMore_Item_Click;
             dlg.Show();
         }
@@ -1679,7 +1679,7 @@ namespace OEMDriver.Pages
             {
                 WndNewMacro dlg = new WndNewMacro(macroInfos[selectedIndex].Name, LangLibrary.Language.GetText(LangKey.ModifiedMacroName));
                 dlg.ShowInTaskbar = false;
-                dlg.Owner = _mainWindow;
+                dlg.Owner = _mainWnd;
                 dlg.Closing += new CancelEventHandler(Dlg_Closing);
                 if (dlg.ShowDialog() == true)
                 {
@@ -1735,7 +1735,7 @@ namespace OEMDriver.Pages
 
         void Dlg_Closing(object sender, CancelEventArgs e)
         {
-            _mainWindow.Activate();
+            _mainWnd.Activate();
         }
 
         /// <summary>
@@ -1795,15 +1795,15 @@ namespace OEMDriver.Pages
                         long dValue = (long)delayValue;
                         if (dValue <= 0xFF)
                         {
-                            list[index].EventId = (ushort)EventIndex.Delay8;
+                            list[index].EventId = (ushort)EventIndex.DELAY_1;
                         }
                         else if (dValue <= 0xFFFF)
                         {
-                            list[index].EventId = (ushort)EventIndex.Delay16;
+                            list[index].EventId = (ushort)EventIndex.DELAY_2;
                         }
                         else if (dValue <= 0xFFFFFF)
                         {
-                            list[index].EventId = (ushort)EventIndex.Delay24;
+                            list[index].EventId = (ushort)EventIndex.DELAY_3;
                         }
                         list[index].listDelay.Add(new MacroData.DelayParam((uint)dValue, 0));
                         DeviceBase.ObscMacroPkg[lvMacro.SelectedIndex].macroData = ObjectOperator.Clone(list) as ObservableCollection<MacroData>;
@@ -1843,7 +1843,7 @@ namespace OEMDriver.Pages
                 ushort flags = raw.keyboard.Flags;
                 bool ifFn = false;
                 //e0 / e1
-                bool isExternal = (flags & RI_KEY_E0) != 0;
+                bool isExternal = (flags & (ushort)RIKeyboardFlags.KeyE0) != 0;
 
                 int correctedVKey = KeysOperator.VirtualKeyCorrection((int)raw.keyboard.VKey, isExternal, (int)raw.keyboard.MakeCode, ref ifFn, flags);
                 int usageId = 0;
@@ -1867,16 +1867,16 @@ namespace OEMDriver.Pages
             {
                 // Only the press fills the insert box. It always produces a full press/release
                 // pair, so an inserted key is never left held.
-                if ((flags & RI_KEY_BREAK) != RI_KEY_BREAK)
+                if ((flags & (ushort)RIKeyboardFlags.Up) != (ushort)RIKeyboardFlags.Up)
                 {
                     string s = String.Format("{0}", KeysOperator.GetKeyString((byte)usageId));
                     tbInsertParam.Text = s;
                     _macroInsert.Clear();
-                    MacroData macroData1 = new MacroData(Global.theme, (UInt16)EventIndex.KeyDown, s);
+                    MacroData macroData1 = new MacroData(Global.theme, (UInt16)EventIndex.KEY_MAKE, s);
                     macroData1.Keydown = true;
                     macroData1.Keycode = usageId;
                     _macroInsert.Add(macroData1);
-                    MacroData macroData2 = new MacroData(Global.theme, (UInt16)EventIndex.KeyUp, s);
+                    MacroData macroData2 = new MacroData(Global.theme, (UInt16)EventIndex.KEY_BREAK, s);
                     macroData2.Keydown = false;
                     macroData2.Keycode = usageId;
                     _macroInsert.Add(macroData2);
@@ -1887,7 +1887,7 @@ namespace OEMDriver.Pages
                 MacroData macroData1 = null;
                 MacroData macroData2 = null;
 
-                bool keyDown = (flags & RI_KEY_BREAK) != RI_KEY_BREAK;
+                bool keyDown = (flags & (ushort)RIKeyboardFlags.Up) != (ushort)RIKeyboardFlags.Up;
 
                 // The recording hotkey, taken from the ini file with a default of 41, stops
                 // recording instead of being recorded.
@@ -1937,26 +1937,26 @@ namespace OEMDriver.Pages
                         // For example, 300 ms is written as Delay16, 0x01, 0x2C.
                         if (value <= 0xFF)
                         {
-                            _recodingData.Add((byte)EventIndex.Delay8);
+                            _recodingData.Add((byte)EventIndex.DELAY_1);
                             _recodingData.Add((byte)value);
-                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.Delay8, String.Format("{0}毫秒延时", (double)value));
+                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_1, String.Format("{0}毫秒延时", (double)value));
                             macroData1.listDelay.Add(new MacroData.DelayParam((uint)value, 0));
                         }
                         else if (value <= 0xFFFF)
                         {
-                            _recodingData.Add((byte)EventIndex.Delay16);
+                            _recodingData.Add((byte)EventIndex.DELAY_2);
                             _recodingData.Add((byte)(value >> 8));
                             _recodingData.Add((byte)value);
-                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.Delay16, String.Format("{0}毫秒延时", (double)value));
+                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_2, String.Format("{0}毫秒延时", (double)value));
                             macroData1.listDelay.Add(new MacroData.DelayParam((uint)value, 0));
                         }
                         else if (value <= 0xFFFFFF)
                         {
-                            _recodingData.Add((byte)EventIndex.Delay24);
+                            _recodingData.Add((byte)EventIndex.DELAY_3);
                             _recodingData.Add((byte)(value >> 16));
                             _recodingData.Add((byte)(value >> 8));
                             _recodingData.Add((byte)value);
-                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.Delay24, String.Format("{0}毫秒延时", (double)value));
+                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_3, String.Format("{0}毫秒延时", (double)value));
                             macroData1.listDelay.Add(new MacroData.DelayParam((uint)value, 0));
                         }
                     }
@@ -1965,26 +1965,26 @@ namespace OEMDriver.Pages
                         long value = (long)_delayMode.DelayValue;
                         if (value <= 0xFF)
                         {
-                            _recodingData.Add((byte)EventIndex.Delay8);
+                            _recodingData.Add((byte)EventIndex.DELAY_1);
                             _recodingData.Add((byte)value);
-                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.Delay8, String.Format("{0}毫秒延时", (double)value));
+                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_1, String.Format("{0}毫秒延时", (double)value));
                             macroData1.listDelay.Add(new MacroData.DelayParam((uint)value, 0));
                         }
                         else if (value <= 0xFFFF)
                         {
-                            _recodingData.Add((byte)EventIndex.Delay16);
+                            _recodingData.Add((byte)EventIndex.DELAY_2);
                             _recodingData.Add((byte)(value >> 8));
                             _recodingData.Add((byte)value);
-                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.Delay16, String.Format("{0}毫秒延时", (double)value));
+                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_2, String.Format("{0}毫秒延时", (double)value));
                             macroData1.listDelay.Add(new MacroData.DelayParam((uint)value, 0));
                         }
                         else if (value <= 0xFFFFFF)
                         {
-                            _recodingData.Add((byte)EventIndex.Delay24);
+                            _recodingData.Add((byte)EventIndex.DELAY_3);
                             _recodingData.Add((byte)(value >> 16));
                             _recodingData.Add((byte)(value >> 8));
                             _recodingData.Add((byte)value);
-                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.Delay24, String.Format("{0}毫秒延时", (double)value));
+                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_3, String.Format("{0}毫秒延时", (double)value));
                             macroData1.listDelay.Add(new MacroData.DelayParam((uint)value, 0));
                         }
                     }
@@ -1994,30 +1994,30 @@ namespace OEMDriver.Pages
                         // The random range is written as min then max, each as 2 big-endian bytes.
                         // For example, 10 to 500 is 0x00 0x0A 0x01 0xF4. The input boxes cap both
                         // at 65535.
-                        _recodingData.Add((byte)EventIndex.RandomDelay);
+                        _recodingData.Add((byte)EventIndex.DELAY_RND);
                         _recodingData.Add((byte)((int)_delayMode.RandomMinValue >> 8));
                         _recodingData.Add((byte)((int)_delayMode.RandomMinValue & 0x00FF));
                         _recodingData.Add((byte)((int)_delayMode.RandomMaxValue >> 8));
                         _recodingData.Add((byte)((int)_delayMode.RandomMaxValue & 0x00FF));
-                        macroData1 = new MacroData(Global.theme, (ushort)EventIndex.RandomDelay, String.Format("{0} - {1} 毫秒随机延时", _delayMode.RandomMinValue, _delayMode.RandomMaxValue));
+                        macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_RND, String.Format("{0} - {1} 毫秒随机延时", _delayMode.RandomMinValue, _delayMode.RandomMaxValue));
                         macroData1.listDelay.Add(new MacroData.DelayParam((uint)_delayMode.RandomMinValue, (uint)_delayMode.RandomMaxValue));
                     }
                 }
 
                 if (keyDown)
                 {
-                    _recodingData.Add((byte)EventIndex.KeyDown);
+                    _recodingData.Add((byte)EventIndex.KEY_MAKE);
                     _recodingData.Add((byte)usageId);
                     string s = String.Format("{0}", KeysOperator.GetKeyString((byte)usageId));
-                    macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown, s);
+                    macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KEY_MAKE, s);
                     macroData2.Keydown = true;
                 }
                 else
                 {
-                    _recodingData.Add((byte)EventIndex.KeyUp);
+                    _recodingData.Add((byte)EventIndex.KEY_BREAK);
                     _recodingData.Add((byte)usageId);
                     string s = String.Format("{0}", KeysOperator.GetKeyString((byte)usageId));
-                    macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyUp, s);
+                    macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KEY_BREAK, s);
                     macroData2.Keydown = false;
                 }
                 macroData2.Keycode = usageId;
@@ -2134,14 +2134,14 @@ namespace OEMDriver.Pages
                     if (mouseIndex < 5)
                     {
                         _macroInsert.Clear();
-                        MacroData macroData = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[mouseIndex])));
+                        MacroData macroData = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[mouseIndex])));
                         macroData.Keydown = true;
                         // Mouse keycodes are offset by 0x100 so they never equal a keyboard usage
                         // id, which fits in one byte. Linking and repeat checks compare keycodes.
                         macroData.Keycode = mouseIndex + 0x100;
                         macroData.KeyState = mouseKeyState;//鼠标按下有键态
 
-                        MacroData macroData1 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[mouseIndex])));
+                        MacroData macroData1 = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[mouseIndex])));
                         macroData1.Keydown = false;
                         macroData1.Keycode = mouseIndex + 0x100;
                         macroData1.KeyState = 0;//鼠标笔触没有键态
@@ -2151,7 +2151,7 @@ namespace OEMDriver.Pages
                     else if (mouseIndex < 6)
                     {
                         _macroInsert.Clear();
-                        MacroData macroData = new MacroData(Global.theme, (ushort)EventIndex.MouseWheel, String.Format("{0}", LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[mouseIndex])));
+                        MacroData macroData = new MacroData(Global.theme, (ushort)EventIndex.WHEEL, String.Format("{0}", LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[mouseIndex])));
                         macroData.Keydown = mouseKeyDown == 1;
                         macroData.Keycode = mouseIndex + 0x100;
                         _macroInsert.Add(macroData);
@@ -2229,18 +2229,18 @@ namespace OEMDriver.Pages
                                 }
                                 if (value <= 0xFF)
                                 {
-                                    _recodingData.Add((byte)EventIndex.Delay8);
+                                    _recodingData.Add((byte)EventIndex.DELAY_1);
                                     _recodingData.Add((byte)value);
                                 }
                                 else if (value <= 0xFFFF)
                                 {
-                                    _recodingData.Add((byte)EventIndex.Delay16);
+                                    _recodingData.Add((byte)EventIndex.DELAY_2);
                                     _recodingData.Add((byte)(value >> 8));
                                     _recodingData.Add((byte)value);
                                 }
                                 else if (value <= 0xFFFFFF)
                                 {
-                                    _recodingData.Add((byte)EventIndex.Delay24);
+                                    _recodingData.Add((byte)EventIndex.DELAY_3);
                                     _recodingData.Add((byte)(value >> 16));
                                     _recodingData.Add((byte)(value >> 8));
                                     _recodingData.Add((byte)value);
@@ -2251,18 +2251,18 @@ namespace OEMDriver.Pages
                                 value = (int)_delayMode.DelayValue;
                                 if (value <= 0xFF)
                                 {
-                                    _recodingData.Add((byte)EventIndex.Delay8);
+                                    _recodingData.Add((byte)EventIndex.DELAY_1);
                                     _recodingData.Add((byte)value);
                                 }
                                 else if (value <= 0xFFFF)
                                 {
-                                    _recodingData.Add((byte)EventIndex.Delay16);
+                                    _recodingData.Add((byte)EventIndex.DELAY_2);
                                     _recodingData.Add((byte)(value >> 8));
                                     _recodingData.Add((byte)value);
                                 }
                                 else if (value <= 0xFFFFFF)
                                 {
-                                    _recodingData.Add((byte)EventIndex.Delay24);
+                                    _recodingData.Add((byte)EventIndex.DELAY_3);
                                     _recodingData.Add((byte)(value >> 16));
                                     _recodingData.Add((byte)(value >> 8));
                                     _recodingData.Add((byte)value);
@@ -2271,7 +2271,7 @@ namespace OEMDriver.Pages
                             else if (_delayMode.Mode == DelayModeIndex.Random)
                             {
 
-                                _recodingData.Add((byte)EventIndex.RandomDelay);
+                                _recodingData.Add((byte)EventIndex.DELAY_RND);
                                 _recodingData.Add((byte)((int)_delayMode.RandomMinValue >> 8));
                                 _recodingData.Add((byte)((int)_delayMode.RandomMinValue & 0x00FF));
                                 _recodingData.Add((byte)((int)_delayMode.RandomMaxValue >> 8));
@@ -2280,12 +2280,12 @@ namespace OEMDriver.Pages
 
                         }
                         //记录轨迹
-                        _recodingData.Add((byte)EventIndex.Cursor);
+                        _recodingData.Add((byte)EventIndex.CURSOR);
                         _recodingData.Add((byte)(x >> 8));
                         _recodingData.Add((byte)x);
                         _recodingData.Add((byte)(y >> 8));
                         _recodingData.Add((byte)y);
-                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.Cursor, String.Format("{0} ({1}, {2})", LangLibrary.Language.GetText(LangKey.MouseMove), x, y));
+                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.CURSOR, String.Format("{0} ({1}, {2})", LangLibrary.Language.GetText(LangKey.MouseMove), x, y));
                         macroData2.PosX = (short)x;
                         macroData2.PosY = (short)y;
                         macroData2.listPoint.Add(new System.Drawing.Point(x, y));//不记录鼠标轨迹只记录鼠标大小
@@ -2305,26 +2305,26 @@ namespace OEMDriver.Pages
                             TimerEx.GetTimeCost(_timePre, out value, false);
                             if (value <= 0xFF)
                             {
-                                _recodingData.Add((byte)EventIndex.Delay8);
+                                _recodingData.Add((byte)EventIndex.DELAY_1);
                                 _recodingData.Add((byte)value);
-                                macroData1 = new MacroData(Global.theme, (ushort)EventIndex.Delay8, String.Format("{0} {1} {2}", value, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
+                                macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_1, String.Format("{0} {1} {2}", value, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
                                 macroData1.listDelay.Add(new MacroData.DelayParam((uint)value, 0));
                             }
                             else if (value <= 0xFFFF)
                             {
-                                _recodingData.Add((byte)EventIndex.Delay16);
+                                _recodingData.Add((byte)EventIndex.DELAY_2);
                                 _recodingData.Add((byte)(value >> 8));
                                 _recodingData.Add((byte)value);
-                                macroData1 = new MacroData(Global.theme, (ushort)EventIndex.Delay16, String.Format("{0} {1} {2}", value, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
+                                macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_2, String.Format("{0} {1} {2}", value, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
                                 macroData1.listDelay.Add(new MacroData.DelayParam((uint)value, 0));
                             }
                             else if (value <= 0xFFFFFF)
                             {
-                                _recodingData.Add((byte)EventIndex.Delay24);
+                                _recodingData.Add((byte)EventIndex.DELAY_3);
                                 _recodingData.Add((byte)(value >> 16));
                                 _recodingData.Add((byte)(value >> 8));
                                 _recodingData.Add((byte)value);
-                                macroData1 = new MacroData(Global.theme, (ushort)EventIndex.Delay24, String.Format("{0} {1} {2}", value, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
+                                macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_3, String.Format("{0} {1} {2}", value, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
                                 macroData1.listDelay.Add(new MacroData.DelayParam((uint)value, 0));
                             }
                         }
@@ -2333,38 +2333,38 @@ namespace OEMDriver.Pages
                             value = (int)_delayMode.DelayValue;
                             if (value <= 0xFF)
                             {
-                                _recodingData.Add((byte)EventIndex.Delay8);
+                                _recodingData.Add((byte)EventIndex.DELAY_1);
                                 _recodingData.Add((byte)value);
-                                macroData1 = new MacroData(Global.theme, (ushort)EventIndex.Delay8, String.Format("{0} {1} {2}", value, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
+                                macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_1, String.Format("{0} {1} {2}", value, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
                                 macroData1.listDelay.Add(new MacroData.DelayParam((uint)value, 0));
                             }
                             else if (value <= 0xFFFF)
                             {
-                                _recodingData.Add((byte)EventIndex.Delay16);
+                                _recodingData.Add((byte)EventIndex.DELAY_2);
                                 _recodingData.Add((byte)(value >> 8));
                                 _recodingData.Add((byte)value);
-                                macroData1 = new MacroData(Global.theme, (ushort)EventIndex.Delay16, String.Format("{0} {1} {2}", value, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
+                                macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_2, String.Format("{0} {1} {2}", value, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
                                 macroData1.listDelay.Add(new MacroData.DelayParam((uint)value, 0));
                             }
                             else if (value <= 0xFFFFFF)
                             {
-                                _recodingData.Add((byte)EventIndex.Delay24);
+                                _recodingData.Add((byte)EventIndex.DELAY_3);
                                 _recodingData.Add((byte)(value >> 16));
                                 _recodingData.Add((byte)(value >> 8));
                                 _recodingData.Add((byte)value);
-                                macroData1 = new MacroData(Global.theme, (ushort)EventIndex.Delay24, String.Format("{0} {1} {2}", value, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
+                                macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_3, String.Format("{0} {1} {2}", value, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index36)));
                                 macroData1.listDelay.Add(new MacroData.DelayParam((uint)value, 0));
                             }
                         }
                         else if (_delayMode.Mode == DelayModeIndex.Random)
                         {
 
-                            _recodingData.Add((byte)EventIndex.RandomDelay);
+                            _recodingData.Add((byte)EventIndex.DELAY_RND);
                             _recodingData.Add((byte)((int)_delayMode.RandomMinValue >> 8));
                             _recodingData.Add((byte)((int)_delayMode.RandomMinValue & 0x00FF));
                             _recodingData.Add((byte)((int)_delayMode.RandomMaxValue >> 8));
                             _recodingData.Add((byte)((int)_delayMode.RandomMaxValue & 0x00FF));
-                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.RandomDelay, String.Format("{0} - {1} {2} {3}", _delayMode.RandomMinValue, _delayMode.RandomMaxValue, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index52)));
+                            macroData1 = new MacroData(Global.theme, (ushort)EventIndex.DELAY_RND, String.Format("{0} - {1} {2} {3}", _delayMode.RandomMinValue, _delayMode.RandomMaxValue, LangLibrary.Language.GetText(LangKey.Millisecond), LangLibrary.Language.GetText(LangKey.Index52)));
                             macroData1.listDelay.Add(new MacroData.DelayParam((uint)_delayMode.RandomMinValue, (uint)_delayMode.RandomMaxValue));
                         }
 
@@ -2374,110 +2374,110 @@ namespace OEMDriver.Pages
                     // writes the whole mask, so a release is the mask with that bit cleared.
                     if ((data.ButtonFlags & 0x1) != 0)//左键按下
                     {
-                        _recodingData.Add((byte)EventIndex.KeyDown_Mouse);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState |= 1 << 0;
                         _recodingData.Add((byte)(_mouseButtonState));
                         byte keycode = 0;
-                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
+                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
                         macroData2.Keydown = true;
                         macroData2.Keycode = keycode + 0x100;
                         macroData2.KeyState = _mouseButtonState;
                     }
                     if ((data.ButtonFlags & 0x2) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.KeyDown_Mouse);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState &= ~(1 << 0);
                         _recodingData.Add((byte)_mouseButtonState);
                         byte keycode = 0;
-                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
+                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
                         macroData2.Keydown = false;
                         macroData2.Keycode = keycode + 0x100;
                         macroData2.KeyState = _mouseButtonState;
                     }
                     if ((data.ButtonFlags & 0x4) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.KeyDown_Mouse);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState |= 1 << 1;
                         _recodingData.Add((byte)(_mouseButtonState));
                         byte keycode = 1;
-                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
+                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
                         macroData2.Keydown = true;
                         macroData2.Keycode = keycode + 0x100;
                         macroData2.KeyState = _mouseButtonState;
                     }
                     if ((data.ButtonFlags & 0x8) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.KeyDown_Mouse);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState &= ~(1 << 1);
                         _recodingData.Add((byte)(_mouseButtonState));
                         byte keycode = 1;
-                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
+                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
                         macroData2.Keydown = false;
                         macroData2.Keycode = keycode + 0x100;
                         macroData2.KeyState = _mouseButtonState;
                     }
                     if ((data.ButtonFlags & 0x10) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.KeyDown_Mouse);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState |= 1 << 2;
                         _recodingData.Add((byte)(_mouseButtonState));
                         byte keycode = 2;
-                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
+                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
                         macroData2.Keydown = true;
                         macroData2.Keycode = keycode + 0x100;
                         macroData2.KeyState = _mouseButtonState;
                     }
                     if ((data.ButtonFlags & 0x20) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.KeyDown_Mouse);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState &= ~(1 << 2);
                         _recodingData.Add((byte)(_mouseButtonState));
                         byte keycode = 2;
-                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
+                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
                         macroData2.Keydown = false;
                         macroData2.Keycode = keycode + 0x100;
                         macroData2.KeyState = _mouseButtonState;
                     }
                     if ((data.ButtonFlags & 0x100) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.KeyDown_Mouse);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState |= 1 << 4;
                         _recodingData.Add((byte)(_mouseButtonState));
                         byte keycode = 4;
-                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
+                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
                         macroData2.Keydown = true;
                         macroData2.Keycode = keycode + 0x100;
                         macroData2.KeyState = _mouseButtonState;
                     }
                     if ((data.ButtonFlags & 0x200) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.KeyDown_Mouse);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState &= ~(1 << 4);
                         _recodingData.Add((byte)(_mouseButtonState));
                         byte keycode = 4;
-                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
+                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
                         macroData2.Keydown = false;
                         macroData2.Keycode = keycode + 0x100;
                         macroData2.KeyState = _mouseButtonState;
                     }
                     if ((data.ButtonFlags & 0x40) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.KeyDown_Mouse);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState |= 1 << 3;
                         _recodingData.Add((byte)(_mouseButtonState));
                         byte keycode = 3;
-                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
+                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
                         macroData2.Keydown = true;
                         macroData2.Keycode = keycode + 0x100;
                         macroData2.KeyState = _mouseButtonState;
                     }
                     if ((data.ButtonFlags & 0x80) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.KeyDown_Mouse);
+                        _recodingData.Add((byte)EventIndex.BUTTON);
                         _mouseButtonState &= ~(1 << 3);
                         _recodingData.Add((byte)(_mouseButtonState));
                         byte keycode = 3;
-                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
+                        macroData2 = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
                         macroData2.Keydown = false;
                         macroData2.Keycode = keycode + 0x100;
                         macroData2.KeyState = _mouseButtonState;
@@ -2487,36 +2487,36 @@ namespace OEMDriver.Pages
                     // This matches the insert path, where mouseKeyDown 1 means down.
                     if ((data.ButtonFlags & 0x400) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.MouseWheel);
+                        _recodingData.Add((byte)EventIndex.WHEEL);
                         byte keycode = 5;
                         if (data.ButtonData > 0)
                         {
                             _recodingData.Add(0xFF);
-                            macroData2 = new MacroData(Global.theme, (ushort)EventIndex.MouseWheel, LangLibrary.Language.GetText(LangKey.WheelUp));
+                            macroData2 = new MacroData(Global.theme, (ushort)EventIndex.WHEEL, LangLibrary.Language.GetText(LangKey.WheelUp));
                             macroData2.Keydown = false;
                         }
                         else
                         {
                             _recodingData.Add((byte)1);
-                            macroData2 = new MacroData(Global.theme, (ushort)EventIndex.MouseWheel, LangLibrary.Language.GetText(LangKey.WheelDown));
+                            macroData2 = new MacroData(Global.theme, (ushort)EventIndex.WHEEL, LangLibrary.Language.GetText(LangKey.WheelDown));
                             macroData2.Keydown = true;
                         }
                         macroData2.Keycode = keycode + 0x100;
                     }
                     if ((data.ButtonFlags & 0x800) != 0)
                     {
-                        _recodingData.Add((byte)EventIndex.MouseWheel);
+                        _recodingData.Add((byte)EventIndex.WHEEL);
                         byte keycode = 6;
                         if (data.ButtonData > 0)
                         {
                             _recodingData.Add(0xFF);
-                            macroData2 = new MacroData((ushort)EventIndex.MouseWheel, LangLibrary.Language.GetText(LangKey.WheelRight));
+                            macroData2 = new MacroData((ushort)EventIndex.WHEEL, LangLibrary.Language.GetText(LangKey.WheelRight));
                             macroData2.Keydown = false;
                         }
                         else
                         {
                             _recodingData.Add(1);
-                            macroData2 = new MacroData(Global.theme, (ushort)EventIndex.MouseWheel, LangLibrary.Language.GetText(LangKey.WheelLeft));
+                            macroData2 = new MacroData(Global.theme, (ushort)EventIndex.WHEEL, LangLibrary.Language.GetText(LangKey.WheelLeft));
                             macroData2.Keydown = true;
                         }
                         macroData2.Keycode = keycode + 0x100;
@@ -2636,19 +2636,19 @@ namespace OEMDriver.Pages
             _macroInsert.Clear();
             MacroData data = datas[index];
 
-            if (data.EventId == (ushort)EventIndex.KeyDown_Mouse)
+            if (data.EventId == (ushort)EventIndex.BUTTON)
             {
                 // Mouse keycodes carry a 0x100 offset. Subtracting it gives the button index: 0 to
                 // 4 for buttons and 5 for the wheel.
                 byte keycode = (byte)(data.Keycode - 0x100);
                 if (keycode < 5)
                 {
-                    MacroData macroData = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
+                    MacroData macroData = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
                     macroData.Keydown = true;
                     macroData.Keycode = keycode + 0x100;
                     macroData.KeyState = 1 << keycode;
 
-                    MacroData macroData1 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown_Mouse, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
+                    MacroData macroData1 = new MacroData(Global.theme, (ushort)EventIndex.BUTTON, String.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Mouse), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[keycode])));
                     macroData1.Keydown = false;
                     macroData1.Keycode = keycode + 0x100;
                     macroData1.KeyState = 0;//鼠标笔触没有键态
@@ -2657,21 +2657,21 @@ namespace OEMDriver.Pages
                 }
                 else if (keycode < 6)
                 {
-                    MacroData macroData = new MacroData(Global.theme, (ushort)EventIndex.MouseWheel, data.Name);
+                    MacroData macroData = new MacroData(Global.theme, (ushort)EventIndex.WHEEL, data.Name);
                     macroData.Keydown = data.Keydown;
                     macroData.Keycode = keycode + 0x100;
                     _macroInsert.Add(macroData);
                 }
             }
-            else if (data.EventId == (ushort)EventIndex.KeyDown || data.EventId == (ushort)EventIndex.KeyUp)
+            else if (data.EventId == (ushort)EventIndex.KEY_MAKE || data.EventId == (ushort)EventIndex.KEY_BREAK)
             {
                 int usageId = data.Keycode;
                 string s = String.Format("{0}", KeysOperator.GetKeyString((byte)usageId));
-                MacroData macroData1 = new MacroData(Global.theme, (ushort)EventIndex.KeyDown, s);
+                MacroData macroData1 = new MacroData(Global.theme, (ushort)EventIndex.KEY_MAKE, s);
                 macroData1.Keydown = true;
                 macroData1.Keycode = usageId;
                 _macroInsert.Add(macroData1);
-                MacroData macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KeyUp, s);
+                MacroData macroData2 = new MacroData(Global.theme, (ushort)EventIndex.KEY_BREAK, s);
                 macroData2.Keydown = false;
                 macroData2.Keycode = usageId;
                 _macroInsert.Add(macroData2);
@@ -2744,7 +2744,7 @@ namespace OEMDriver.Pages
             MacroInfo macroInfo = lvMacro.SelectedItem as MacroInfo;
             DlgMsgBox msgBox = new DlgMsgBox($"{LangLibrary.Language.GetText(LangKey.ClearMacroTip)}", macroInfo.Name, 1);
             msgBox.ShowInTaskbar = false;
-            msgBox.Owner = _mainWindow;
+            msgBox.Owner = _mainWnd;
             if (msgBox.ShowDialog() == true)
             {
                 ObservableCollection<MacroData> datas = lvMacroData.ItemsSource as ObservableCollection<MacroData>;

@@ -197,7 +197,7 @@ namespace OEMDriver.Pages
                 // This range test treats GestureLeft..GestureDown as one block of ButtonIndex
                 // values. Any ButtonIndex value placed numerically between them would also be
                 // routed to the gesture grids.
-                if (param.KeyId >= (int)ButtonIndex.GestureLeft && param.KeyId <= (int)ButtonIndex.GestureDown)
+                if (param.KeyId >= (int)ButtonIndex.CursorLeft && param.KeyId <= (int)ButtonIndex.CursorDown)
                 {
                     CheckBox chkb = new CheckBox();
                     chkb.DataContext = param;
@@ -213,22 +213,22 @@ namespace OEMDriver.Pages
                     chkb.MouseEnter += Chkb_MouseEnter;
                     chkb.MouseLeave += Chkb_MouseLeave;
 
-                    if (param.KeyId == (int)ButtonIndex.GestureLeft)
+                    if (param.KeyId == (int)ButtonIndex.CursorLeft)
                     {
                         chkb.Style = (Style)FindResource("GestureLeftLableStyle");
                         gdGestureLeft.Children.Add(chkb);
                     }
-                    else if (param.KeyId == (int)ButtonIndex.GestureRight)
+                    else if (param.KeyId == (int)ButtonIndex.CursorRight)
                     {
                         chkb.Style = (Style)FindResource("GestureRightLableStyle");
                         gdGestureRight.Children.Add(chkb);
                     }
-                    else if (param.KeyId == (int)ButtonIndex.GestureUp)
+                    else if (param.KeyId == (int)ButtonIndex.CursorUp)
                     {
                         chkb.Style = (Style)FindResource("GestureUpLableStyle");
                         gdGestureUp.Children.Add(chkb);
                     }
-                    else if (param.KeyId == (int)ButtonIndex.GestureDown)
+                    else if (param.KeyId == (int)ButtonIndex.CursorDown)
                     {
                         chkb.Style = (Style)FindResource("GestureDownLableStyle");
                         gdGestureDown.Children.Add(chkb);
@@ -274,7 +274,7 @@ namespace OEMDriver.Pages
                 ButtonLabelParam param = deviceBase.ListFnLabelParams[i] as ButtonLabelParam;
                 // This is the inverse of the gesture range, so the Fn layer gets no gesture
                 // labels; gestures are only shown from the normal layer.
-                if (param.KeyId < (int)ButtonIndex.GestureLeft || param.KeyId > (int)ButtonIndex.GestureDown)
+                if (param.KeyId < (int)ButtonIndex.CursorLeft || param.KeyId > (int)ButtonIndex.CursorDown)
                 {
                     CheckBox chkb = new CheckBox();
                     Style style = (Style)FindResource("FnButtonLableStyle");
@@ -330,7 +330,7 @@ namespace OEMDriver.Pages
             // The label of the visible layer receives the new name and icons.
             ButtonLabelParam btn = _currentDevice.sel_fn_layer == 0 ? btnOrigin : btnFn;
 
-            if (param.KeyId >= (int)ButtonIndex.GestureLeft && param.KeyId <= (int)ButtonIndex.GestureDown)
+            if (param.KeyId >= (int)ButtonIndex.CursorLeft && param.KeyId <= (int)ButtonIndex.CursorDown)
             {
                 // Gesture buttons exist only on the normal layer, so their label always comes from
                 // ListLabelParams, whatever sel_fn_layer says, and their image is left alone.
@@ -343,10 +343,10 @@ namespace OEMDriver.Pages
 
             #region 以下处理视觉功能
             btn.Content = param.Name;
-            btn.ShowTurbo = param.FunctionId == (int)ButtonFunctionEnum.Turbo || param.FunctionId == (int)ButtonFunctionEnum.TurboSpecialLoop //连发 || 特殊连发
-                || param.FunctionId == (int)ButtonFunctionEnum.Shotkey || param.FunctionId == (int)ButtonFunctionEnum.Loop  ? Visibility.Visible : Visibility.Hidden;
-            btn.ToolTipUnstorability = Language.GetText(LangKey.MouseTip5);
-            btn.ToolTipTurbo = Language.GetText(LangKey.MouseTip18);
+            btn.ShowTurbo = param.FunctionId == (int)FunctionIndex.TurboButton || param.FunctionId == (int)FunctionIndex.TurboCursor //连发 || 特殊连发
+                || param.FunctionId == (int)FunctionIndex.TurboKey || param.FunctionId == (int)FunctionIndex.TurboWheel  ? Visibility.Visible : Visibility.Hidden;
+            btn.ToolTipUnstorability = LangLibrary.Language.GetText(LangKey.MouseTip5);
+            btn.ToolTipTurbo = LangLibrary.Language.GetText(LangKey.MouseTip18);
             btn.IsCustom = param.IsCustom;
             #endregion
 
@@ -356,7 +356,7 @@ namespace OEMDriver.Pages
                 // Data[0] must exist for any button using FnKey. When the normal-layer button
                 // becomes the Fn key, its Fn-layer twin is locked and mirrors the normal label, so
                 // the Fn layer cannot give it another function.
-                if (param.FunctionId == (int)ButtonFunctionEnum.FnKey && param.Data[0] == (int)ButtonIndex.Fn) //fn键
+                if (param.FunctionId == (int)FunctionIndex.VendorKey && param.Data[0] == (int)VendorKeyIndex.FnMouseOnly) //fn键
                 {
                     btnFn.IsEnabled = false;
                     btnFn.IsCustom = true;
@@ -396,7 +396,7 @@ namespace OEMDriver.Pages
             List<ButtonParam> keyButtons = new List<ButtonParam>();
             foreach (var button in _currentDevice.ObscKeyButtons)
             {
-                if (button.FunctionId == (int)ButtonFunctionEnum.KeyboardAndMouse && button.Data[0] == (int)ButtonIndex.MouseLeft) //键盘+鼠标左键
+                if (button.FunctionId == (int)FunctionIndex.MouseButton && button.Data[0] == (int)ButtonIndex.LeftButton) //键盘+鼠标左键
                 {
                     keyButtons.Add(button);
                 }
@@ -420,7 +420,7 @@ namespace OEMDriver.Pages
                     CheckBox chkb = item as CheckBox;
                     if (chkb == null) continue;
                     ButtonParam param = _currentDevice.ObscKeyButtons[i] as ButtonParam;
-                    if (param != null && param.FunctionId == (int)ButtonFunctionEnum.KeyboardAndMouse && param.Data[0] == (int)ButtonIndex.MouseLeft)
+                    if (param != null && param.FunctionId == (int)FunctionIndex.MouseButton && param.Data[0] == (int)ButtonIndex.LeftButton)
                     {
                         chkb.IsEnabled = true;
                         param.IsEnabled = true;
@@ -608,16 +608,16 @@ namespace OEMDriver.Pages
             string str = "";
             switch (id)
             {
-                case ButtonIndex.GestureLeft:
+                case ButtonIndex.CursorLeft:
                     str = "Left";
                     break;
-                case ButtonIndex.GestureRight:
+                case ButtonIndex.CursorRight:
                     str = "Right";
                     break;
-                case ButtonIndex.GestureUp:
+                case ButtonIndex.CursorUp:
                     str = "Up";
                     break;
-                case ButtonIndex.GestureDown:
+                case ButtonIndex.CursorDown:
                     str = "Down";
                     break;
             }

@@ -1,4 +1,3 @@
-using OEMDriver.Pages.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;

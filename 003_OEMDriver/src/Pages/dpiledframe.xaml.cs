@@ -1,5 +1,4 @@
 using BelteTor;
-using OEMDriver.Controls;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -42,7 +42,7 @@ namespace OEMDriver.Pages
         public override void SetByProfile()
         {
             bool enable = false;
-            (_currentDevice as JmDevice).GetLongDistanceMode(_currentProfile.ProfileId, out enable);
+            (_currentDevice as JmDevice).GetLongDistanceMode(_currentProfile.ProfileId, ref enable);
             chkbLongDistance.IsChecked = enable;
         }
 

@@ -16,7 +16,6 @@ using LangLibrary;
 using OEMDriver.Pages.FunctionMenu;
 using UiLibrary;
 using UsbHidDevice;
-using ToolLib;
 
 namespace OEMDriver.Pages
 {
@@ -231,11 +230,11 @@ namespace OEMDriver.Pages
                     {
                         switch (index)
                         {
-                            case (int)FunctionItem.Default:
-                            case (int)FunctionItem.Ledeffect:
+                            case (int)FunctionItem.DefaultMode:
+                            case (int)FunctionItem.Led:
                             case (int)FunctionItem.Disable:
-                            case (int)FunctionItem.SwitchFn:
-                            case (int)FunctionItem.YPYL:
+                            case (int)FunctionItem.Fn:
+                            case (int)FunctionItem.AIButton:
                                 this.SetDetailMenu(index, keyId);
                                 break;
                         }
@@ -779,11 +778,11 @@ namespace OEMDriver.Pages
                 {
                     switch (index)
                     {
-                        case (int)FunctionItem.Default:
-                        case (int)FunctionItem.Ledeffect:
+                        case (int)FunctionItem.DefaultMode:
+                        case (int)FunctionItem.Led:
                         case (int)FunctionItem.Disable:
-                        case (int)FunctionItem.SwitchFn:
-                        case (int)FunctionItem.YPYL:
+                        case (int)FunctionItem.Fn:
+                        case (int)FunctionItem.AIButton:
                             AnimationEffect.GridColumnWidthScale(this.gdSub.ColumnDefinitions[0], 174, 200, new EventHandler(this.GridColumnWidthScale_Completed));
                             break;
                         default:
@@ -921,13 +920,13 @@ namespace OEMDriver.Pages
                     int keyId = this.bj.ObscKeyButtons[this.lvDistribution.SelectedIndex].KeyId;
                     switch (functionSel)
                     {
-                        case (int)FunctionItem.Default:
-                        case (int)FunctionItem.Ledeffect:
+                        case (int)FunctionItem.DefaultMode:
+                        case (int)FunctionItem.Led:
                         case (int)FunctionItem.Disable:
-                        case (int)FunctionItem.SwitchFn:
+                        case (int)FunctionItem.Fn:
                         // These functions take no submenu and are applied on mouse release by
                         // LvMouseLeftButtonDownEvent, so here the column only narrows.
-                        case (int)FunctionItem.YPYL:
+                        case (int)FunctionItem.AIButton:
                             AnimationEffect.GridColumnWidthScale(this.gdSub.ColumnDefinitions[0], 174, 200, new EventHandler(this.GridColumnWidthScale_Completed));
                             break;
                         default:
@@ -945,10 +944,10 @@ namespace OEMDriver.Pages
 
             switch ((FunctionItem)id)
             {
-                case FunctionItem.Default:
+                case FunctionItem.DefaultMode:
                     this.SetKeyButtonDefault();
                     break;
-                case FunctionItem.Keyboard:
+                case FunctionItem.Keboard:
                     detailManu = this._kbdMenu;
                     break;
                 case FunctionItem.Mouse:
@@ -960,28 +959,28 @@ namespace OEMDriver.Pages
                 case FunctionItem.Macro:
                     detailManu = this._macroMenu;
                     break;
-                case FunctionItem.Ledeffect:
+                case FunctionItem.Led:
                     this.SetButtonSwitchLed();
                     break;
-                case FunctionItem.SwitchProfile:
+                case FunctionItem.Profile:
                     detailManu = this._profileMenu;
                     break;
-                case FunctionItem.MultiMedia:
+                case FunctionItem.Media:
                     detailManu = this._multiMediaMenu;
                     break;
-                case FunctionItem.AppShortCut:
+                case FunctionItem.Shortcut:
                     detailManu = this._shortcutMenu;
                     break;
                 case FunctionItem.Disable:
                     this.SetButtonDisable();
                     break;
-                case FunctionItem.SwitchFn:
+                case FunctionItem.Fn:
                     this.SetButtonFnFunction();
                     break;
-                case FunctionItem.Digitizer:
+                case FunctionItem.DigitizerTouch:
                     detailManu = this._digitizerMenu;
                     break;
-                case FunctionItem.YPYL:
+                case FunctionItem.AIButton:
                     this.SetButtonAIFunction();
                     break;
                 default:
@@ -1183,7 +1182,7 @@ namespace OEMDriver.Pages
             if (null != functionItems)
             {
                 // Fn assignment is allowed on the standard layer only.
-                functionItems[(int)FunctionItem.SwitchFn].IsEnabled = true;
+                functionItems[(int)FunctionItem.Fn].IsEnabled = true;
             }
 
             this.gdFunctionConfig.Visibility = Visibility.Visible;
@@ -1216,7 +1215,7 @@ namespace OEMDriver.Pages
             ObservableCollection<FunctionItemData> functionItems = this.lvBtnFunction.ItemsSource as ObservableCollection<FunctionItemData>;
             if (null != functionItems)
             {
-                functionItems[(int)FunctionItem.SwitchFn].IsEnabled = false;//不支持
+                functionItems[(int)FunctionItem.Fn].IsEnabled = false;//不支持
             }
 
             this.SetFrontSideButtonState(false);

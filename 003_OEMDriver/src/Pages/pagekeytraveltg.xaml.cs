@@ -2,7 +2,6 @@ namespace OEMDriver.Pages
 {
     using UiLibrary;
     using System.Windows;
-    using static BelteTor.Logger;
     using System;
     using BelteTor;
     using System.Resources;
@@ -11,10 +10,6 @@ namespace OEMDriver.Pages
     using System.Windows.Media.Animation;
     using System.Windows.Threading;
     using LangLib;
-    using ToolLib.Language;
-    using ToolLib.ToolWindow;
-    using BelteTor.KB;
-    using static OEMDriver.PerkeyFunctionType;
     using OEMDriver.Pages.PageModule;
 
     public partial class PageKeyTravelTg : PageFunction

@@ -303,7 +303,7 @@ namespace OEMDriver.Pages
             byte linkGameIndex = 0x00;                                                  //所有的配置文件都不跟随游戏
             int deviceProfileId = device.ObscProfiles.Count;
             string name = string.Format("{0} - {1}", device.ObscProfiles[id].Name, LangLibrary.Language.GetText(LangKey.Copy));
-            ProfileBase profile = device.CreateProfile(deviceProfileId, linkGameIndex, name);
+            ProfileBase profile = device.CreateProfile(deviceProfileId, linkGameIndex, name, false);
             profile.CopyFunctionParam(device.ObscProfiles[id]);
             profile.SetToolTip();
             profile.SetIcon(Global.theme.Mode);

@@ -114,17 +114,17 @@ namespace OEMDriver.Pages.FunctionMenu
                                         // as 3.
                                         curKeyPress.Data[0] = (byte)(index + 1);
                                         curKeyPress.Name = string.Format("{0}", MouseBase.GetMouseButtonString((byte)(index + 1)));
-                                        curKeyPress.FunctionId = (byte)ButtonMouseFunctionValue.normal;
+                                        curKeyPress.FunctionId = (byte)FunctionIndex.MouseButton;
                                         break;
                                     case BUTTON_ITEM.forwardButton:
-                                        curKeyPress.Data[0] = (byte)ButtonMouseValue.forward;
+                                        curKeyPress.Data[0] = (byte)ButtonIndex.ForwardL;
                                         curKeyPress.Name = string.Format("{0}", MouseBase.GetMouseButtonString(curKeyPress.Data[0]));
-                                        curKeyPress.FunctionId = (byte)ButtonMouseFunctionValue.normal;
+                                        curKeyPress.FunctionId = (byte)FunctionIndex.MouseButton;
                                         break;
                                     case BUTTON_ITEM.backwardButton:
-                                        curKeyPress.Data[0] = (byte)ButtonMouseValue.backward;
+                                        curKeyPress.Data[0] = (byte)ButtonIndex.BackwardL;
                                         curKeyPress.Name = string.Format("{0}", MouseBase.GetMouseButtonString(curKeyPress.Data[0]));
-                                        curKeyPress.FunctionId = (byte)ButtonMouseFunctionValue.normal;
+                                        curKeyPress.FunctionId = (byte)FunctionIndex.MouseButton;
                                         break;
                                     default:
                                         break;
@@ -149,7 +149,7 @@ namespace OEMDriver.Pages.FunctionMenu
                             // Turbo controls appear only for the left-button choice, and are
                             // enabled only when the saved function is already turbo.
                             ShowTurboController(index == (int)BUTTON_ITEM.leftButton);
-                            bool enableTurbo = (buttonParamBackup.FunctionId == (byte)ButtonMouseFunctionValue.commonAndContinuous);
+                            bool enableTurbo = (buttonParamBackup.FunctionId == (byte)FunctionIndex.TurboButton);
                             EnableTurboController(enableTurbo);
                         }
                     }
@@ -262,7 +262,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     // interval or count changed; otherwise turning turbo on is itself a change.
                     // Unchecked: Save is enabled only when the saved function is turbo, because
                     // turning it off is then a change.
-                    bool isEnabled = cb.IsChecked == true ? (buttonParamBackup.FunctionId == (byte)ButtonMouseFunctionValue.commonAndContinuous) ? CheckEnableSave() : true : buttonParamBackup.FunctionId == (byte)ButtonMouseFunctionValue.commonAndContinuous;
+                    bool isEnabled = cb.IsChecked == true ? (buttonParamBackup.FunctionId == (byte)FunctionIndex.TurboButton) ? CheckEnableSave() : true : buttonParamBackup.FunctionId == (byte)FunctionIndex.TurboButton;
                     EnableSave(isEnabled);
                 }
             }
@@ -303,11 +303,11 @@ namespace OEMDriver.Pages.FunctionMenu
             //Language
             List<MenuItemDataEx> buttonParam = new List<MenuItemDataEx>()
             {
-                new MenuItemDataEx("leftbutton", Language.GetKeyString(LangKey.left_button), (int)BUTTON_ITEM.leftButton),
-                new MenuItemDataEx("rightbutton", Language.GetKeyString(LangKey.right_button), (int)BUTTON_ITEM.rightButton),
-                new MenuItemDataEx("middlebutton", Language.GetKeyString(LangKey.middle_button), (int)BUTTON_ITEM.middleButton),
-                new MenuItemDataEx("forward", Language.GetKeyString(LangKey.forward), (int)BUTTON_ITEM.forwardButton),
-                new MenuItemDataEx("backward", Language.GetKeyString(LangKey.backward), (int)BUTTON_ITEM.backwardButton),
+                new MenuItemDataEx("leftbutton", LangLibrary.Language.GetKeyString(LangKey.left_button), (int)BUTTON_ITEM.leftButton),
+                new MenuItemDataEx("rightbutton", LangLibrary.Language.GetKeyString(LangKey.right_button), (int)BUTTON_ITEM.rightButton),
+                new MenuItemDataEx("middlebutton", LangLibrary.Language.GetKeyString(LangKey.middle_button), (int)BUTTON_ITEM.middleButton),
+                new MenuItemDataEx("forward", LangLibrary.Language.GetKeyString(LangKey.forward), (int)BUTTON_ITEM.forwardButton),
+                new MenuItemDataEx("backward", LangLibrary.Language.GetKeyString(LangKey.backward), (int)BUTTON_ITEM.backwardButton),
             };
             listDetail = buttonParam;
             lvFunctionDetail.ItemsSource = listDetail;
@@ -325,49 +325,49 @@ namespace OEMDriver.Pages.FunctionMenu
             // Returns -1 for any function other than normal or turbo, or an unmatched button code,
             // which leaves the list with no selection.
             int functionIndex = -1;
-            if (param.FunctionId == (byte)ButtonMouseFunctionValue.normal ||
-                param.FunctionId == (byte)ButtonMouseFunctionValue.commonAndContinuous)
+            if (param.FunctionId == (byte)FunctionIndex.MouseButton ||
+                param.FunctionId == (byte)FunctionIndex.TurboButton)
             {
                 ButtonIndex buttonId = (ButtonIndex)param.Data[0];
                 switch (buttonId)
                 {
-                    case ButtonIndex.left:
+                    case ButtonIndex.LeftButton:
                         functionIndex = (int)BUTTON_ITEM.leftButton;
                         break;
-                    case ButtonIndex.right:
+                    case ButtonIndex.RightButton:
                         functionIndex = (int)BUTTON_ITEM.rightButton;
                         break;
-                    case ButtonIndex.mid:
+                    case ButtonIndex.MiddleButton:
                         functionIndex = (int)BUTTON_ITEM.middleButton;
                         break;
-                    case ButtonIndex.backward:
+                    case ButtonIndex.BackwardL:
                         functionIndex = (int)BUTTON_ITEM.backwardButton;
                         break;
-                    case ButtonIndex.forward:
+                    case ButtonIndex.ForwardL:
                         functionIndex = (int)BUTTON_ITEM.forwardButton;
                         break;
-                    case ButtonIndex.up:
+                    case ButtonIndex.ScrollUp:
                         functionIndex = (int)BUTTON_ITEM.scrollUp;
                         break;
-                    case ButtonIndex.down:
+                    case ButtonIndex.ScrollDown:
                         functionIndex = (int)BUTTON_ITEM.scrollDown;
                         break;
-                    case ButtonIndex.left_sroll:
+                    case ButtonIndex.ScrollLeft:
                         functionIndex = (int)BUTTON_ITEM.scrollLeft;
                         break;
-                    case ButtonIndex.right_sroll:
+                    case ButtonIndex.ScrollRight:
                         functionIndex = (int)BUTTON_ITEM.scrollRight;
                         break;
-                    case ButtonIndex.cursor_up:
+                    case ButtonIndex.CursorUp:
                         functionIndex = (int)BUTTON_ITEM.cursorUp;
                         break;
-                    case ButtonIndex.cursor_down:
+                    case ButtonIndex.CursorDown:
                         functionIndex = (int)BUTTON_ITEM.cursorDown;
                         break;
-                    case ButtonIndex.cursor_left:
+                    case ButtonIndex.CursorLeft:
                         functionIndex = (int)BUTTON_ITEM.cursorLeft;
                         break;
-                    case ButtonIndex.cursor_right:
+                    case ButtonIndex.CursorRight:
                         functionIndex = (int)BUTTON_ITEM.cursorRight;
                         break;
                     default:
@@ -380,7 +380,7 @@ namespace OEMDriver.Pages.FunctionMenu
         {
             // Index 0 is a custom entry and indexes 1 to 3 are literal counts, so the bound Count
             // byte is a list index.
-            ObservableCollection<string> clickCount = new ObservableCollection<string>() { Language.GetText(LangKey.custom), "1", "2", "3" };
+            ObservableCollection<string> clickCount = new ObservableCollection<string>() { LangLibrary.Language.GetText(LangKey.custom), "1", "2", "3" };
             cmbbClickCount.ItemsSource = clickCount;
             if (_currentDevice.CurrentButton != null)
             {
@@ -389,7 +389,7 @@ namespace OEMDriver.Pages.FunctionMenu
 
                 // Turbo is on when the saved function is commonAndContinuous; its interval and
                 // count are then loaded from Data[2] and Data[4].
-                if (buttonParamBackup.FunctionId == (byte)ButtonMouseFunctionValue.commonAndContinuous)
+                if (buttonParamBackup.FunctionId == (byte)FunctionIndex.TurboButton)
                 {
                     chkbTurbo.IsChecked = true;
                     _turboParam.Interval = buttonParamBackup.Data[2];
@@ -423,11 +423,11 @@ namespace OEMDriver.Pages.FunctionMenu
                 int tmp = _turboParam.Interval;
                 // Enabling turbo upgrades a normal function to commonAndContinuous; any other
                 // function keeps its ID and gets no turbo data.
-                if (curKeyPress.FunctionId == (byte)ButtonMouseFunctionValue.normal)
+                if (curKeyPress.FunctionId == (byte)FunctionIndex.MouseButton)
                 {
-                    curKeyPress.FunctionId = (byte)ButtonMouseFunctionValue.commonAndContinuous;
+                    curKeyPress.FunctionId = (byte)FunctionIndex.TurboButton;
                 }
-                if (curKeyPress.FunctionId == (byte)ButtonMouseFunctionValue.commonAndContinuous)
+                if (curKeyPress.FunctionId == (byte)FunctionIndex.TurboButton)
                 {
                     // Turbo interval is split big-endian across Data[1] (high byte) and Data[2]
                     // (low byte); since Interval is a byte, Data[1] is always 0 here, e.g. 20
@@ -442,9 +442,9 @@ namespace OEMDriver.Pages.FunctionMenu
                 // Turning turbo off zeroes the interval and count bytes and returns a turbo
                 // function to normal.
                 curKeyPress.Data[1] = curKeyPress.Data[2] = curKeyPress.Data[4] = 0;
-                if (curKeyPress.FunctionId == (byte)ButtonMouseFunctionValue.commonAndContinuous)
+                if (curKeyPress.FunctionId == (byte)FunctionIndex.TurboButton)
                 {
-                    curKeyPress.FunctionId = (byte)ButtonMouseFunctionValue.normal;
+                    curKeyPress.FunctionId = (byte)FunctionIndex.MouseButton;
                 }
             }
             // Nothing is sent when the result matches the current device setting; Save is just

@@ -137,41 +137,41 @@ namespace OEMDriver.Pages.FunctionMenu
                         // default or carries turbo.
                         action.IsCustom = (action.KeyId != (selIndex + 1) || isTurboMode);
                         action.Name = string.Format("{0}", MouseBase.GetMouseButtonString(selIndex + 1));
-                        action.FunctionId = isTurboMode ? (byte)FuncId.TouchKey : (byte)FuncId.Button;
+                        action.FunctionId = isTurboMode ? (byte)FunctionIndex.TurboButton : (byte)FunctionIndex.MouseButton;
                         break;
 
                     case BUTTON_ITEM.forwardButton:
-                        action.Data[0] = (byte)ButtonIndex.Forward;
+                        action.Data[0] = (byte)ButtonIndex.ForwardL;
                         if (isTurboMode)
                         {
                             action.Data[1] = lastTurboParam.Data[1];
                             action.Data[2] = lastTurboParam.Data[2];
                         }
-                        action.IsCustom = (action.KeyId != (int)ButtonIndex.Forward || isTurboMode);
-                        action.Name = string.Format("{0}", MouseBase.GetMouseButtonString((int)ButtonIndex.Forward));
-                        action.FunctionId = isTurboMode ? (byte)FuncId.TouchKey : (byte)FuncId.Button;
+                        action.IsCustom = (action.KeyId != (int)ButtonIndex.ForwardL || isTurboMode);
+                        action.Name = string.Format("{0}", MouseBase.GetMouseButtonString((int)ButtonIndex.ForwardL));
+                        action.FunctionId = isTurboMode ? (byte)FunctionIndex.TurboButton : (byte)FunctionIndex.MouseButton;
                         break;
                     case BUTTON_ITEM.backwardButton:
-                        action.Data[0] = (byte)ButtonIndex.Backward;
+                        action.Data[0] = (byte)ButtonIndex.BackwardL;
                         if (isTurboMode)
                         {
                             action.Data[1] = lastTurboParam.Data[1];
                             action.Data[2] = lastTurboParam.Data[2];
                         }
-                        action.IsCustom = (action.KeyId != (int)ButtonIndex.Backward || isTurboMode);
-                        action.Name = string.Format("{0}", MouseBase.GetMouseButtonString((int)ButtonIndex.Backward));
-                        action.FunctionId = isTurboMode ? (byte)FuncId.TouchKey : (byte)FuncId.Button;
+                        action.IsCustom = (action.KeyId != (int)ButtonIndex.BackwardL || isTurboMode);
+                        action.Name = string.Format("{0}", MouseBase.GetMouseButtonString((int)ButtonIndex.BackwardL));
+                        action.FunctionId = isTurboMode ? (byte)FunctionIndex.TurboButton : (byte)FunctionIndex.MouseButton;
                         break;
 
                     case BUTTON_ITEM.doubleClick:
                         action.Data[0] = (byte)ButtonIndex.LeftButton;
                         action.IsCustom = true;
-                        action.FunctionId = (byte)FuncId.DoubleClick;
+                        action.FunctionId = (byte)FunctionIndex.DoubleClick;
                         break;
 
                     case BUTTON_ITEM.SnapShot:
                         action.IsCustom = true;
-                        action.FunctionId = (byte)FuncId.ScreenPring;
+                        action.FunctionId = (byte)FunctionIndex.SnapShot;
                         break;
 
                     case BUTTON_ITEM.scrollUp:
@@ -183,7 +183,7 @@ namespace OEMDriver.Pages.FunctionMenu
                         }
                         action.IsCustom = (action.KeyId != (int)ButtonIndex.ScrollUp || isTurboMode);
                         action.Name = string.Format("{0}", MouseBase.GetMouseButtonString((int)ButtonIndex.ScrollUp));
-                        action.FunctionId = isTurboMode ? (byte)FuncId.TouchScroll : (byte)FuncId.Scroll;
+                        action.FunctionId = isTurboMode ? (byte)FunctionIndex.TurboWheel : (byte)FunctionIndex.Wheel;
                         break;
                     case BUTTON_ITEM.scrollDown:
                         // 255 is -1 as a signed byte, so up and down (and right and left) differ
@@ -196,7 +196,7 @@ namespace OEMDriver.Pages.FunctionMenu
                         }
                         action.IsCustom = (action.KeyId != (int)ButtonIndex.ScrollDown || isTurboMode);
                         action.Name = string.Format("{0}", MouseBase.GetMouseButtonString((int)ButtonIndex.ScrollDown));
-                        action.FunctionId = isTurboMode ? (byte)FuncId.TouchScroll : (byte)FuncId.Scroll;
+                        action.FunctionId = isTurboMode ? (byte)FunctionIndex.TurboWheel : (byte)FunctionIndex.Wheel;
                         break;
                     case BUTTON_ITEM.scrollLeft:
                         action.Data[0] = 255;
@@ -209,7 +209,7 @@ namespace OEMDriver.Pages.FunctionMenu
                         action.Name = string.Format("{0}", MouseBase.GetMouseButtonString((int)ButtonIndex.ScrollLeft));
                         // Horizontal scroll goes out as a Mouse function when not in turbo.
                         // CetFunctionSelectedIndex maps it back through the same byte values.
-                        action.FunctionId = isTurboMode ? (byte)FuncId.TouchScroll : (byte)FuncId.Mouse;
+                        action.FunctionId = isTurboMode ? (byte)FunctionIndex.TurboWheel : (byte)FunctionIndex.HorizontalWheel;
                         break;
                     case BUTTON_ITEM.scrollRight:
                         action.Data[0] = 1;
@@ -220,7 +220,7 @@ namespace OEMDriver.Pages.FunctionMenu
                         }
                         action.IsCustom = true;
                         action.Name = string.Format("{0}", MouseBase.GetMouseButtonString((int)ButtonIndex.ScrollRight));
-                        action.FunctionId = isTurboMode ? (byte)FuncId.TouchScroll : (byte)FuncId.Mouse;
+                        action.FunctionId = isTurboMode ? (byte)FunctionIndex.TurboWheel : (byte)FunctionIndex.HorizontalWheel;
                         break;
 
                     case BUTTON_ITEM.cursorUp:
@@ -232,8 +232,8 @@ namespace OEMDriver.Pages.FunctionMenu
                             action.Data[4] = lastTurboParam.Data[4];
                         }
                         action.IsCustom = true;
-                        action.Name = Language.GetText(LangKey.CursorUp);
-                        action.FunctionId = isTurboMode ? (byte)FuncId.TouchCursor : (byte)FuncId.MoveCursor;
+                        action.Name = LangLibrary.Language.GetText(LangKey.CursorUp);
+                        action.FunctionId = isTurboMode ? (byte)FunctionIndex.TurboCursor : (byte)FunctionIndex.Cursor;
                         break;
                     case BUTTON_ITEM.cursorDown:
                         ByteFromShort(0, (short)(CURSOR_UNIT), ref action.Data);
@@ -242,8 +242,8 @@ namespace OEMDriver.Pages.FunctionMenu
                             action.Data[4] = lastTurboParam.Data[4];
                         }
                         action.IsCustom = true;
-                        action.Name = Language.GetText(LangKey.CursorDown);
-                        action.FunctionId = isTurboMode ? (byte)FuncId.TouchCursor : (byte)FuncId.MoveCursor;
+                        action.Name = LangLibrary.Language.GetText(LangKey.CursorDown);
+                        action.FunctionId = isTurboMode ? (byte)FunctionIndex.TurboCursor : (byte)FunctionIndex.Cursor;
                         break;
                     case BUTTON_ITEM.cursorLeft:
                         ByteFromShort((short)(-1 * CURSOR_UNIT), 0, ref action.Data);
@@ -252,8 +252,8 @@ namespace OEMDriver.Pages.FunctionMenu
                             action.Data[4] = lastTurboParam.Data[4];
                         }
                         action.IsCustom = true;
-                        action.Name = Language.GetText(LangKey.CursorLeft);
-                        action.FunctionId = isTurboMode ? (byte)FuncId.TouchCursor : (byte)FuncId.MoveCursor;
+                        action.Name = LangLibrary.Language.GetText(LangKey.CursorLeft);
+                        action.FunctionId = isTurboMode ? (byte)FunctionIndex.TurboCursor : (byte)FunctionIndex.Cursor;
                         break;
                     case BUTTON_ITEM.cursorRight:
                         ByteFromShort((short)(CURSOR_UNIT), 0, ref action.Data);
@@ -262,14 +262,14 @@ namespace OEMDriver.Pages.FunctionMenu
                             action.Data[4] = lastTurboParam.Data[4];
                         }
                         action.IsCustom = true;
-                        action.Name = Language.GetText(LangKey.CursorRight);
-                        action.FunctionId = isTurboMode ? (byte)FuncId.TouchCursor : (byte)FuncId.MoveCursor;
+                        action.Name = LangLibrary.Language.GetText(LangKey.CursorRight);
+                        action.FunctionId = isTurboMode ? (byte)FunctionIndex.TurboCursor : (byte)FunctionIndex.Cursor;
                         break;
                     
                 }
 
                 // On keyboards every assignment is marked custom, regardless of the checks above.
-                if (_currentDevice.DevType == DeviceType.KeyBoard)
+                if (_currentDevice.DevType == DeviceType.Keyboard)
                 {
                     action.IsCustom = true;
                 }
@@ -333,20 +333,20 @@ namespace OEMDriver.Pages.FunctionMenu
         {
             var detailData = new List<MenuItemDataEx>
             {
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.LeftButton), 0, false, true),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.RightButton), 1, false, true),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.MiddleButton), 2, false, true),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.ForwardButton), 3, false, true),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.BackswardButton), 4, false, true),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.DoubleClick), 5, false, true),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.ScrollUp), 6, false, true),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.ScrollDown), 7, false, true),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.ScrollLeft), 8, false, true),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.ScrollRight), 9, false, true),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.CursorUp), 10, false, !isGustureKey),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.CursorDown), 11, false, !isGustureKey),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.CursorLeft), 12, false, !isGustureKey),
-                new MenuItemDataEx("",Language.GetKeyString(LangKey.CursorRight), 13, false, !isGustureKey),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.LeftButton), 0, false, true),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.RightButton), 1, false, true),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.MiddleButton), 2, false, true),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.ForwardButton), 3, false, true),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.BackswardButton), 4, false, true),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.DoubleClick), 5, false, true),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.ScrollUp), 6, false, true),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.ScrollDown), 7, false, true),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.ScrollLeft), 8, false, true),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.ScrollRight), 9, false, true),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.CursorUp), 10, false, !isGustureKey),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.CursorDown), 11, false, !isGustureKey),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.CursorLeft), 12, false, !isGustureKey),
+                new MenuItemDataEx("",LangLibrary.Language.GetKeyString(LangKey.CursorRight), 13, false, !isGustureKey),
             };
             listDetail = detailData;
             lvFunctionDetail.ItemsSource = listDetail;
@@ -361,13 +361,13 @@ namespace OEMDriver.Pages.FunctionMenu
 
             // Finger-move keys allow turbo only while they are mapped to a scroll function. Pinch
             // and four-finger keys never allow it.
-            if ((isWheel && (param.FunctionId != (byte)FuncId.Scroll && param.FunctionId != (byte)FuncId.TouchScroll))
+            if ((isWheel && (param.FunctionId != (byte)FunctionIndex.Wheel && param.FunctionId != (byte)FunctionIndex.TurboWheel))
                 || isGustureKey)
             {
                 gdTurbo.Visibility = Visibility.Hidden;
                 chkbTurbo.IsChecked = false;
             }
-            else if (param.FunctionId == (byte)FuncId.Button || param.FunctionId == (byte)FuncId.Scroll || param.FunctionId == (byte)FuncId.MoveCursor)
+            else if (param.FunctionId == (byte)FunctionIndex.MouseButton || param.FunctionId == (byte)FunctionIndex.Wheel || param.FunctionId == (byte)FunctionIndex.Cursor)
             {
                 gdTurbo.Visibility = Visibility.Visible;
                 if (true == chkbTurbo.IsChecked)
@@ -386,7 +386,7 @@ namespace OEMDriver.Pages.FunctionMenu
                 tbTurbo.Text = string.Format("20");
                 sliderTurbo.Value = 20;
             }
-            else if (param.FunctionId == (byte)FuncId.TouchKey || param.FunctionId == (byte)FuncId.TouchScroll || param.FunctionId == (byte)FuncId.TouchCursor)
+            else if (param.FunctionId == (byte)FunctionIndex.TurboButton || param.FunctionId == (byte)FunctionIndex.TurboWheel || param.FunctionId == (byte)FunctionIndex.TurboCursor)
             {
                 gdTurbo.Visibility = Visibility.Visible;
                 if (false == chkbTurbo.IsChecked)
@@ -398,7 +398,7 @@ namespace OEMDriver.Pages.FunctionMenu
                 {
                     chkbTurbo_CheckChanged(chkbTurbo, null);
                 }
-                if (param.FunctionId == (byte)FuncId.TouchCursor)
+                if (param.FunctionId == (byte)FunctionIndex.TurboCursor)
                 {
                     // Stored values are periods in milliseconds, shown as a rate per second.
                     // Cursor turbo keeps a single byte, e.g. Data[4]=50 gives 1000/50 = 20.
@@ -462,26 +462,26 @@ namespace OEMDriver.Pages.FunctionMenu
                 // This converts the rate back into a period in ms, truncated: 20/s gives 50, 3/s
                 // gives 333, which splits into Data[1]=1 and Data[2]=77.
                 int newHz = (int)(1000 / val);
-                if (action.FunctionId == (byte)FuncId.Button)
+                if (action.FunctionId == (byte)FunctionIndex.MouseButton)
                 {
-                    action.FunctionId = (byte)FuncId.TouchKey;
+                    action.FunctionId = (byte)FunctionIndex.TurboButton;
                 }
-                else if (action.FunctionId == (byte)FuncId.MoveCursor)
+                else if (action.FunctionId == (byte)FunctionIndex.Cursor)
                 {
-                    action.FunctionId = (byte)FuncId.TouchCursor;
+                    action.FunctionId = (byte)FunctionIndex.TurboCursor;
                 }
-                else if (action.FunctionId == (byte)FuncId.Scroll)
+                else if (action.FunctionId == (byte)FunctionIndex.Wheel)
                 {
-                    action.FunctionId = (byte)FuncId.TouchScroll;
+                    action.FunctionId = (byte)FunctionIndex.TurboWheel;
                 }
 
-                if (action.FunctionId == (byte)FuncId.TouchCursor)
+                if (action.FunctionId == (byte)FunctionIndex.TurboCursor)
                 {
                     // The cursor period has only one byte, so low rates saturate: 3/s would be 333
                     // and is stored as 255.
                     action.Data[4] = (byte)((newHz > 255) ? 255 : newHz);
                 }
-                else if (action.FunctionId == (byte)FuncId.TouchKey || action.FunctionId == (byte)FuncId.TouchScroll)
+                else if (action.FunctionId == (byte)FunctionIndex.TurboButton || action.FunctionId == (byte)FunctionIndex.TurboWheel)
                 {
                     action.Data[1] = (byte)((newHz & 0xff00) >> 8);
                     action.Data[2] = (byte)(newHz & 0x00ff);
@@ -489,22 +489,22 @@ namespace OEMDriver.Pages.FunctionMenu
             }
             else
             {
-                if (action.FunctionId == (byte)FuncId.TouchCursor)
+                if (action.FunctionId == (byte)FunctionIndex.TurboCursor)
                 {
                     action.Data[4] = (byte)0;
-                    action.FunctionId = (byte)FuncId.MoveCursor;
+                    action.FunctionId = (byte)FunctionIndex.Cursor;
                 }
                 else
                 {
                     action.Data[1] = 0;
                     action.Data[2] = 0;
-                    if (action.FunctionId == (byte)FuncId.TouchKey)
+                    if (action.FunctionId == (byte)FunctionIndex.TurboButton)
                     {
-                        action.FunctionId = (byte)FuncId.Button;
+                        action.FunctionId = (byte)FunctionIndex.MouseButton;
                     }
-                    else if (action.FunctionId == (byte)FuncId.TouchScroll)
+                    else if (action.FunctionId == (byte)FunctionIndex.TurboWheel)
                     {
-                        action.FunctionId = (byte)FuncId.Scroll;
+                        action.FunctionId = (byte)FunctionIndex.Wheel;
                     }
                 }
 
@@ -623,7 +623,7 @@ namespace OEMDriver.Pages.FunctionMenu
                 Grid.SetRow(gdButton, 2);
                 // Save is enabled only when the checkbox state differs from the device: checked
                 // while the current function is not yet a turbo variant.
-                btnSave.IsEnabled = _currentDevice.CurrentButton.FunctionId != (byte)FuncId.TouchKey && _currentDevice.CurrentButton.FunctionId != (byte)FuncId.TouchScroll && _currentDevice.CurrentButton.FunctionId != (byte)FuncId.TouchCursor;
+                btnSave.IsEnabled = _currentDevice.CurrentButton.FunctionId != (byte)FunctionIndex.TurboButton && _currentDevice.CurrentButton.FunctionId != (byte)FunctionIndex.TurboWheel && _currentDevice.CurrentButton.FunctionId != (byte)FunctionIndex.TurboCursor;
 
             }
             else
@@ -632,7 +632,7 @@ namespace OEMDriver.Pages.FunctionMenu
                 Grid.SetRow(gdButton, 1);
                 // Unchecked enables Save only when the device still holds a turbo variant that can
                 // be turned back off.
-                btnSave.IsEnabled = _currentDevice.CurrentButton.FunctionId != (byte)FuncId.Button && _currentDevice.CurrentButton.FunctionId != (byte)FuncId.Scroll && _currentDevice.CurrentButton.FunctionId != (byte)FuncId.MoveCursor;
+                btnSave.IsEnabled = _currentDevice.CurrentButton.FunctionId != (byte)FunctionIndex.MouseButton && _currentDevice.CurrentButton.FunctionId != (byte)FunctionIndex.Wheel && _currentDevice.CurrentButton.FunctionId != (byte)FunctionIndex.Cursor;
             }
             btnTip.Visibility = (bool)ck.IsChecked ? Visibility.Visible : Visibility.Hidden;
         }
@@ -642,7 +642,7 @@ namespace OEMDriver.Pages.FunctionMenu
             // This also overwrites the selectedId field as a side effect, not just the return
             // value. If nothing matches, it returns -1.
             selectedId = -1;
-            if (param.FunctionId == (byte)FuncId.Button || param.FunctionId == (byte)FuncId.TouchKey)
+            if (param.FunctionId == (byte)FunctionIndex.MouseButton || param.FunctionId == (byte)FunctionIndex.TurboButton)
             {
                 // Turbo keys share button codes with plain buttons, so both map to the same list
                 // item.
@@ -657,10 +657,10 @@ namespace OEMDriver.Pages.FunctionMenu
                     case ButtonIndex.MiddleButton:
                         selectedId = (int)MenuButtonTg.BUTTON_ITEM.middleButton;
                         break;
-                    case ButtonIndex.Forward:
+                    case ButtonIndex.ForwardL:
                         selectedId = (int)MenuButtonTg.BUTTON_ITEM.forwardButton;
                         break;
-                    case ButtonIndex.Backward:
+                    case ButtonIndex.BackwardL:
                         selectedId = (int)MenuButtonTg.BUTTON_ITEM.backwardButton;
                         break;
                     case ButtonIndex.ScrollUp:
@@ -679,11 +679,11 @@ namespace OEMDriver.Pages.FunctionMenu
                     default: break;
                 }
             }
-            if (param.FunctionId == (byte)FuncId.DoubleClick)
+            if (param.FunctionId == (byte)FunctionIndex.DoubleClick)
             {
                 selectedId = (int)MenuButtonTg.BUTTON_ITEM.doubleClick;
             }
-            else if (param.FunctionId == (byte)FuncId.Scroll || param.FunctionId == (byte)FuncId.TouchScroll)
+            else if (param.FunctionId == (byte)FunctionIndex.Wheel || param.FunctionId == (byte)FunctionIndex.TurboWheel)
             {
                 if (param.Data[0] == 1)
                 {
@@ -694,7 +694,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     selectedId = (int)MenuButtonTg.BUTTON_ITEM.scrollDown;
                 }
             }
-            else if (param.FunctionId == (byte)FuncId.Mouse || param.FunctionId == (byte)FuncId.TouchScroll)
+            else if (param.FunctionId == (byte)FunctionIndex.HorizontalWheel || param.FunctionId == (byte)FunctionIndex.TurboWheel)
             {
                 if (param.Data[0] == 255)
                 {
@@ -705,7 +705,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     selectedId = (int)MenuButtonTg.BUTTON_ITEM.scrollRight;
                 }
             }
-            else if (param.FunctionId == (byte)FuncId.MoveCursor || param.FunctionId == (byte)FuncId.TouchCursor)
+            else if (param.FunctionId == (byte)FunctionIndex.Cursor || param.FunctionId == (byte)FunctionIndex.TurboCursor)
             {
                 // Cursor direction comes only from the sign of x and y. Diagonal moves match no
                 // item and give -1.
@@ -729,7 +729,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     selectedId = (int)MenuButtonTg.BUTTON_ITEM.cursorRight;
                 }
             }
-            else if (param.FunctionId == (byte)FuncId.ScreenPring)
+            else if (param.FunctionId == (byte)FunctionIndex.SnapShot)
             {
                 selectedId = (int)MenuButtonTg.BUTTON_ITEM.SnapShot;
             }
@@ -745,7 +745,7 @@ namespace OEMDriver.Pages.FunctionMenu
 
                 // Only key and scroll turbo are remembered on reload. Cursor turbo is not copied
                 // into lastTurboParam here.
-                if (buttonParamBackup.FunctionId == (byte)FuncId.TouchKey || buttonParamBackup.FunctionId == (byte)FuncId.TouchScroll)
+                if (buttonParamBackup.FunctionId == (byte)FunctionIndex.TurboButton || buttonParamBackup.FunctionId == (byte)FunctionIndex.TurboWheel)
                 {
                     lastTurboParam = new KeyButtonParamBase(_currentDevice);
                     lastTurboParam.Copy(buttonParamBackup);

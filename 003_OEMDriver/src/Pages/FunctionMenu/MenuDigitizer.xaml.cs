@@ -117,8 +117,8 @@ namespace OEMDriver.Pages.FunctionMenu
         {
             List<string> mode = new List<string>()
             {
-                Language.GetText( LangKey.DigitizerModeTextBoxInput ),
-                Language.GetText( LangKey.DigitizerModePositionAdjust ),
+                LangLibrary.Language.GetText( LangKey.DigitizerModeTextBoxInput ),
+                LangLibrary.Language.GetText( LangKey.DigitizerModePositionAdjust ),
             };
             // Replacing ItemsSource resets the selection, so the index is saved first and
             // restored; a fresh combo (-1) falls back to the first mode.

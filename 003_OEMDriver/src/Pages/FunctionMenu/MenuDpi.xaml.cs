@@ -26,7 +26,7 @@ namespace OEMDriver.Pages.FunctionMenu
         /// </summary>
         private FunctionIndex[] _dpiFunctionIndex = new FunctionIndex[4]
         {
-            FunctionIndex.DpiSniper,FunctionIndex.DpiCycleUp,FunctionIndex.DpiUp,FunctionIndex.DpiDown
+            FunctionIndex.DpiOTF1,FunctionIndex.DpiStageCycleUp,FunctionIndex.DpiStageUp,FunctionIndex.DpiStageDown
         };
 
         private enum DpiSelectedMode
@@ -192,20 +192,20 @@ namespace OEMDriver.Pages.FunctionMenu
                     buttonCopy.Data[1] = (byte)((sniperValue) & 0xFF);
                     buttonCopy.Data[2] = (byte)((DpiX >> 8) & 0xFF);
                     buttonCopy.Data[3] = (byte)((DpiX) & 0xFF);
-                    buttonCopy.Name = Language.GetText(LangKey.Sniper);
-                    buttonCopy.FunctionId = (byte)BelteTor.FunctionIndex.DpiSniper;
+                    buttonCopy.Name = LangLibrary.Language.GetText(LangKey.Sniper);
+                    buttonCopy.FunctionId = (byte)BelteTor.FunctionIndex.DpiOTF1;
                     break;
                 case (int)DpiSelectedMode.DpiCycleUp:
-                    buttonCopy.Name = Language.GetText(LangKey.DpiStageCycleUp);
-                    buttonCopy.FunctionId = (byte)FunctionIndex.DpiCycleUp;
+                    buttonCopy.Name = LangLibrary.Language.GetText(LangKey.DpiStageCycleUp);
+                    buttonCopy.FunctionId = (byte)FunctionIndex.DpiStageCycleUp;
                     break;
                 case (int)DpiSelectedMode.DpiUp:
-                    buttonCopy.Name = Language.GetText(LangKey.DpiStageUp);
-                    buttonCopy.FunctionId = (byte)FunctionIndex.DpiUp;
+                    buttonCopy.Name = LangLibrary.Language.GetText(LangKey.DpiStageUp);
+                    buttonCopy.FunctionId = (byte)FunctionIndex.DpiStageUp;
                     break;
                 case (int)DpiSelectedMode.DpiDown:
-                    buttonCopy.Name = Language.GetText(LangKey.DpiStageDown);
-                    buttonCopy.FunctionId = (byte)FunctionIndex.DpiDown;
+                    buttonCopy.Name = LangLibrary.Language.GetText(LangKey.DpiStageDown);
+                    buttonCopy.FunctionId = (byte)FunctionIndex.DpiStageDown;
                     break;
             }
             if (_currentDevice.SetKeyButtonFunction(buttonCopy, false))
@@ -265,22 +265,22 @@ namespace OEMDriver.Pages.FunctionMenu
 
                 switch (functionIndex)
                 {
-                    case FunctionIndex.DpiSniper:
+                    case FunctionIndex.DpiOTF1:
                         _initDpiMode = DpiSelectedMode.Sniper;
                         // A stored value outside 100-1200 gives an index outside the sniper list.
                         int sniperValue = ((_currentDevice.CurrentButton.Data[0] << 8) | _currentDevice.CurrentButton.Data[1]) / 100 - 1;
                         cmbbSniper.SelectedIndex = sniperValue;
                         btnSave.IsEnabled = false;
                         break;
-                    case FunctionIndex.DpiCycleUp:
+                    case FunctionIndex.DpiStageCycleUp:
                         _initDpiMode = DpiSelectedMode.DpiCycleUp;
                         btnSave.IsEnabled = false;
                         break;
-                    case FunctionIndex.DpiUp:
+                    case FunctionIndex.DpiStageUp:
                         _initDpiMode = DpiSelectedMode.DpiUp;
                         btnSave.IsEnabled = false;
                         break;
-                    case FunctionIndex.DpiDown:
+                    case FunctionIndex.DpiStageDown:
                         _initDpiMode = DpiSelectedMode.DpiDown;
                         btnSave.IsEnabled = false;
                         break;

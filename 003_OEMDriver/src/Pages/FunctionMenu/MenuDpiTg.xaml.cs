@@ -212,8 +212,8 @@ namespace OEMDriver.Pages.FunctionMenu
             this._isXY = 1 == int.Parse(key);
 
 
-            this.lbItem.Content = this._isXY ? string.Format("{0}-X", Language.GetText(LangKey.dpi)) : string.Format("{0}", Language.GetText(LangKey.dpi));
-            this.lbItemY.Content = string.Format("{0}-Y", Language.GetText(LangKey.dpi));
+            this.lbItem.Content = this._isXY ? string.Format("{0}-X", LangLibrary.Language.GetText(LangKey.dpi)) : string.Format("{0}", LangLibrary.Language.GetText(LangKey.dpi));
+            this.lbItemY.Content = string.Format("{0}-Y", LangLibrary.Language.GetText(LangKey.dpi));
 
             this.SetCommboboxItem(this._isEnableSnip);
 
@@ -255,11 +255,11 @@ namespace OEMDriver.Pages.FunctionMenu
             var selectedIndex = this.cmbbDpi.SelectedIndex < 0 ? 0 : this.cmbbDpi.SelectedIndex;
 
             var items = new List<string>();
-            items.Add(Language.GetText(LangKey.dpi_switchLock_btn));
-            items.Add(Language.GetText(LangKey.dpi_circulationSwitch_btn));
-            items.Add(Language.GetText(LangKey.dpi_ascendingSwitch_btn));
-            items.Add(Language.GetText(LangKey.dpi_descendingSwitch_btn));
-            items.Add(Language.GetText(LangKey.dpi_Level));
+            items.Add(LangLibrary.Language.GetText(LangKey.dpi_switchLock_btn));
+            items.Add(LangLibrary.Language.GetText(LangKey.dpi_circulationSwitch_btn));
+            items.Add(LangLibrary.Language.GetText(LangKey.dpi_ascendingSwitch_btn));
+            items.Add(LangLibrary.Language.GetText(LangKey.dpi_descendingSwitch_btn));
+            items.Add(LangLibrary.Language.GetText(LangKey.dpi_Level));
 
             this.cmbbDpi.ItemsSource = items;
             this.cmbbDpi.DataContext = this;
@@ -349,28 +349,28 @@ namespace OEMDriver.Pages.FunctionMenu
                         buttonParam.Data[3] = (byte)(this.DpiX & 0xFF);
                     }
 
-                    buttonParam.Name = Language.GetText(LangKey.dpi_switchLock_btn);
-                    buttonParam.FunctionId = (byte)FunctionIndex.DpiSniper;
+                    buttonParam.Name = LangLibrary.Language.GetText(LangKey.dpi_switchLock_btn);
+                    buttonParam.FunctionId = (byte)FunctionIndex.DpiOTF1;
                     break;
                 case DpiSelectedMode.DpiCycleUp:
-                    buttonParam.Name = Language.GetText(LangKey.dpi_circulationSwitch_btn);
-                    buttonParam.FunctionId = (byte)FunctionIndex.DpiCycleUp;
+                    buttonParam.Name = LangLibrary.Language.GetText(LangKey.dpi_circulationSwitch_btn);
+                    buttonParam.FunctionId = (byte)FunctionIndex.DpiStageCycleUp;
                     break;
                 case DpiSelectedMode.DpiCycleDown:
                     // The combo index and the name text are shifted by one here (the descending
                     // text names the cycle-down entry, and so on). The item order in
                     // SetCommboboxItem must stay in step with the DpiSelectedMode values, because
                     // the selected index is cast straight to the mode.
-                    buttonParam.Name = Language.GetText(LangKey.dpi_ascendingSwitch_btn);
-                    buttonParam.FunctionId = (byte)FunctionIndex.DpiCycleDown;
+                    buttonParam.Name = LangLibrary.Language.GetText(LangKey.dpi_ascendingSwitch_btn);
+                    buttonParam.FunctionId = (byte)FunctionIndex.DpiStageCycleDown;
                     break;
                 case DpiSelectedMode.DpiUp:
-                    buttonParam.Name = Language.GetText(LangKey.dpi_descendingSwitch_btn);
-                    buttonParam.FunctionId = (byte)FunctionIndex.DpiUp;
+                    buttonParam.Name = LangLibrary.Language.GetText(LangKey.dpi_descendingSwitch_btn);
+                    buttonParam.FunctionId = (byte)FunctionIndex.DpiStageUp;
                     break;
                 case DpiSelectedMode.DpiDown:
-                    buttonParam.Name = Language.GetText(LangKey.dpi_Level);
-                    buttonParam.FunctionId = (byte)FunctionIndex.DpiDown;
+                    buttonParam.Name = LangLibrary.Language.GetText(LangKey.dpi_Level);
+                    buttonParam.FunctionId = (byte)FunctionIndex.DpiStageDown;
                     break;
             }
 
@@ -442,7 +442,7 @@ namespace OEMDriver.Pages.FunctionMenu
 
                 switch ((FunctionIndex)this._currentDevice.CurrentButton.FunctionId)
                 {
-                    case FunctionIndex.DpiSniper:
+                    case FunctionIndex.DpiOTF1:
 
                         this._initDpiMode = DpiSelectedMode.Snipe;
                         // This reverses the big-endian packing used in btnSave_Click, giving X
@@ -452,19 +452,19 @@ namespace OEMDriver.Pages.FunctionMenu
                         this._initDpi = this.DpiX;
                         this._initDpiY = this.DpiY;
                         break;
-                    case FunctionIndex.DpiCycleUp:
+                    case FunctionIndex.DpiStageCycleUp:
                         this._initDpiMode = DpiSelectedMode.DpiCycleUp;
                         this._initDpi = this._initDpiY = 0;
                         break;
-                    case FunctionIndex.DpiCycleDown:
+                    case FunctionIndex.DpiStageCycleDown:
                         this._initDpiMode = DpiSelectedMode.DpiCycleDown;
                         this._initDpi = this._initDpiY = 0;
                         break;
-                    case FunctionIndex.DpiUp:
+                    case FunctionIndex.DpiStageUp:
                         this._initDpiMode = DpiSelectedMode.DpiUp;
                         this._initDpi = this._initDpiY = 0;
                         break;
-                    case FunctionIndex.DpiDown:
+                    case FunctionIndex.DpiStageDown:
                         this._initDpiMode = DpiSelectedMode.DpiDown;
                         this._initDpi = this._initDpiY = 0;
                         break;
@@ -505,7 +505,7 @@ namespace OEMDriver.Pages.FunctionMenu
                         // The list is read as X,Y pairs, so it must hold at least 2 * levelCount
                         // entries. Without XY only the even (X) slots are shown. At most six
                         // levels are displayed.
-                        array[i].Content = string.Format("{0}{1} - X:{2} , Y:{3}", Language.GetText(LangKey.dpi_Level_Single), i + 1, dpiList[i * 2], dpiList[i * 2 + 1]);
+                        array[i].Content = string.Format("{0}{1} - X:{2} , Y:{3}", LangLibrary.Language.GetText(LangKey.dpi_Level_Single), i + 1, dpiList[i * 2], dpiList[i * 2 + 1]);
                         array[i].Visibility = Visibility.Visible;
                     }
                     else
@@ -520,7 +520,7 @@ namespace OEMDriver.Pages.FunctionMenu
                 {
                     if (i < levelCount)
                     {
-                        array[i].Content = string.Format("{0}{1} - {2}", Language.GetText(LangKey.dpi_Level_Single), i + 1, dpiList[i * 2]);
+                        array[i].Content = string.Format("{0}{1} - {2}", LangLibrary.Language.GetText(LangKey.dpi_Level_Single), i + 1, dpiList[i * 2]);
                         array[i].Visibility = Visibility.Visible;
                     }
                     else

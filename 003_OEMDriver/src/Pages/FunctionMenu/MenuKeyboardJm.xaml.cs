@@ -344,7 +344,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     // byte 65, which is converted to a usage id through the Forms Keys value.
                     byte _ascll = System.Text.Encoding.ASCII.GetBytes(s)[0];
                     int _UsageId = 0x00;
-                    KeysOperator.ASCallToUsageId((System.Windows.Forms.Keys)_ascll, out _UsageId, false);
+                    KeysOperator.ASCallToUsageId((System.Windows.Forms.Keys)_ascll, ref _UsageId, false);
 
                     dictCurrentKeys.Add(_UsageId, string.Format("{0}", KeysOperator.GetKeyString((byte)_UsageId)));
                 }
@@ -429,7 +429,7 @@ namespace OEMDriver.Pages.FunctionMenu
             }
             param.Name = key_name;
             param.IsCustom = true;
-            param.FunctionId = (byte)OperationType.Keyboard;
+            param.FunctionId = (byte)FunctionIndex.CombineKey;
             // The page state changes only if the device accepts the write; on failure both buttons
             // keep their state.
             if (_currentDevice.SetKeyButtonFunction(param, false))
@@ -493,7 +493,7 @@ namespace OEMDriver.Pages.FunctionMenu
             this.dictKeys.Clear();
             this.dictCurrentKeys.Clear();
             // Only keyboard functions are decoded; any other function shows empty text.
-            if (param.FunctionId == (byte)OperationType.Keyboard)
+            if (param.FunctionId == (byte)FunctionIndex.CombineKey)
             {
                 // Data[0] is the modifier bitmask that btnSave_Click wrote: bit n stands for usage
                 // id 0xE0 + n, and the bits are decoded in bit order.
@@ -594,12 +594,12 @@ namespace OEMDriver.Pages.FunctionMenu
                  * right ctrl: unknown
                  * right alt: return {left ctrl} + right alt
                  * **/
-                bool isE0E1 = ((Flags & (ushort)RawKeyboard.RI_KEY_E0) != 0);
+                bool isE0E1 = ((Flags & (ushort)RIKeyboardFlags.KeyE0) != 0);
                 // The virtual key is corrected using the E0 prefix and the scan code before it is
                 // mapped to a usage id, so left and right variants can be told apart.
-                int VirtualKey = KeysOperator.VirtualKeyCorrection((int)raw.keyboard.VKey, isE0E1, (int)MakeCode, out isLeft, Flags);
+                int VirtualKey = KeysOperator.VirtualKeyCorrection((int)raw.keyboard.VKey, isE0E1, (int)MakeCode, ref isLeft, Flags);
                 int UsageId = 0x00;
-                KeysOperator.ASCallToUsageId((System.Windows.Forms.Keys)VirtualKey, out UsageId, isE0E1);
+                KeysOperator.ASCallToUsageId((System.Windows.Forms.Keys)VirtualKey, ref UsageId, isE0E1);
                 ParseKeyboardData(VirtualKey, UsageId, Flags);
             }
             return IntPtr.Zero;

@@ -500,7 +500,7 @@ namespace OEMDriver.Pages.FunctionMenu
             }
             KeyBtn.Name = name;
             KeyBtn.IsCustom = true;
-            KeyBtn.FunctionId = (byte)DriverFunctionID.KeyboardFunction;
+            KeyBtn.FunctionId = (byte)FunctionIndex.CombineKey;
             #endregion
             // The backup, button state and undo are only updated when the device accepts the
             // setting. On failure Save stays enabled so the user can retry.
@@ -572,7 +572,7 @@ namespace OEMDriver.Pages.FunctionMenu
             dictCurrentKeys.Clear();
             // Only keyboard-function parameters are decoded; any other function leaves the text
             // empty.
-            if (param.FunctionId == (byte)DriverFunctionID.KeyboardFunction)
+            if (param.FunctionId == (byte)FunctionIndex.CombineKey)
             {
 
                 byte ctrl_code = param.Data[0];
@@ -673,11 +673,11 @@ namespace OEMDriver.Pages.FunctionMenu
         /// <returns></returns>
         public IntPtr RawInputDataArrived(RAWINPUT raw)
         {
-            if (raw.header.dwType == (uint)INPUTTYPE.RIM_TYPEKEYBOARD)
+            if (raw.header.dwType == (uint)RIDeviceType.Keyboard)
             {
                 ushort Flags = raw.keyboard.Flags;
                 bool isE0 = false;
-                bool isExtended = (Flags & (ushort)KeyboardInputDataFlags.RI_KEY_E0) != 0;
+                bool isExtended = (Flags & (ushort)RIKeyboardFlags.KeyE0) != 0;
                 // The raw virtual key is corrected using the E0 prefix and make code, so left and
                 // right variants and extended keys (for example Right Ctrl, keypad Enter) map to
                 // distinct usage ids.
@@ -716,7 +716,7 @@ namespace OEMDriver.Pages.FunctionMenu
             {
                 // A make event falls into this branch and a break event into the one below; the
                 // first adds a key to the recorded combination, the second removes it.
-                if ((flags & (ushort)KeyboardInputDataFlags.RI_KEY_BREAK) != 1)
+                if ((flags & (ushort)RIKeyboardFlags.Up) != 1)
                 {
                     //按键冲突处理
                     string keystr = string.Format("{0}", KeysOperator.GetKeyString((byte)usageId));
@@ -793,7 +793,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     }
                 }
                 //按键弹起
-                else if ((flags & (ushort)KeyboardInputDataFlags.RI_KEY_BREAK) == (ushort)KeyboardInputDataFlags.RI_KEY_BREAK)
+                else if ((flags & (ushort)RIKeyboardFlags.Up) == (ushort)RIKeyboardFlags.Up)
                 {
                     // On release, keyExsit is cleared only when the released key was recorded, so
                     // releasing a key that was dropped does not unlock recording of a second main

@@ -500,7 +500,7 @@ namespace OEMDriver.Pages.FunctionMenu
                 // already have an item selected, so Save starts enabled.
                 btnSave.IsEnabled = cmbbKeySource.SelectedIndex <= 0 ? false : true;
 
-                if (_currentDevice.DevType == DeviceType.IOT)
+                if (_currentDevice.DevType == DeviceType.Mouse)
                 {
                     // On IOT devices, key ids 10 to 13 count as wheel and 16 to 19 as gesture
                     // keys. Rapid fire is never offered for these.

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using BelteTor;
 using ToolLibrary;
-using OEMDriver.Controls;
 
 namespace OEMDriver.Pages.FunctionMenu
 {

@@ -99,58 +99,58 @@ namespace OEMDriver.Pages.FunctionMenu
                     {
                         case MultiMedia.VolumeUp:
                             newKeyBP.Data[1] = 0xE9;
-                            newKeyBP.Name = Language.GetText(LangKey.VolumeUp);
+                            newKeyBP.Name = LangLibrary.Language.GetText(LangKey.VolumeUp);
                             break;
                         case MultiMedia.VolumeDown:
                             newKeyBP.Data[1] = 0xEA;
-                            newKeyBP.Name = Language.GetText(LangKey.VolumeDown);
+                            newKeyBP.Name = LangLibrary.Language.GetText(LangKey.VolumeDown);
                             break;
                         case MultiMedia.Mute:
                             newKeyBP.Data[1] = 0xE2;
-                            newKeyBP.Name = Language.GetText(LangKey.Mute);
+                            newKeyBP.Name = LangLibrary.Language.GetText(LangKey.Mute);
                             break;
                         case MultiMedia.PlayPause:
                             newKeyBP.Data[1] = 0xCD;
-                            newKeyBP.Name = Language.GetText(LangKey.PlayPause);
+                            newKeyBP.Name = LangLibrary.Language.GetText(LangKey.PlayPause);
                             break;
                         case MultiMedia.Stop:
                             newKeyBP.Data[1] = 0xB7;
-                            newKeyBP.Name = Language.GetText(LangKey.Stop);
+                            newKeyBP.Name = LangLibrary.Language.GetText(LangKey.Stop);
                             break;
                         case MultiMedia.PreviousTrack:
                             newKeyBP.Data[1] = 0xB6;
-                            newKeyBP.Name = Language.GetText(LangKey.PreviousTrack);
+                            newKeyBP.Name = LangLibrary.Language.GetText(LangKey.PreviousTrack);
                             break;
                         case MultiMedia.NextTrack:
                             newKeyBP.Data[1] = 0xB5;
-                            newKeyBP.Name = Language.GetText(LangKey.NextTrack);
+                            newKeyBP.Name = LangLibrary.Language.GetText(LangKey.NextTrack);
                             break;
                         // Two-byte codes put the high byte in Data[0]. Calculator, for example, is
                         // read back in ReLoad as 0x0192.
                         case MultiMedia.Calculator:
                             newKeyBP.Data[0] = 0x01;
                             newKeyBP.Data[1] = 0x92;
-                            newKeyBP.Name = Language.GetText(LangKey.Calculator);
+                            newKeyBP.Name = LangLibrary.Language.GetText(LangKey.Calculator);
                             break;
                         case MultiMedia.EMail:
                             newKeyBP.Data[0] = 0x01;
                             newKeyBP.Data[1] = 0x8A;
-                            newKeyBP.Name = Language.GetText(LangKey.Email);
+                            newKeyBP.Name = LangLibrary.Language.GetText(LangKey.Email);
                             break;
                         case MultiMedia.MyComputer:
                             newKeyBP.Data[0] = 0x01;
                             newKeyBP.Data[1] = 0x94;
-                            newKeyBP.Name = Language.GetText(LangKey.MyComputer);
+                            newKeyBP.Name = LangLibrary.Language.GetText(LangKey.MyComputer);
                             break;
                         case MultiMedia.WWWHome:
                             newKeyBP.Data[0] = 0x02;
                             newKeyBP.Data[1] = 0x23;
-                            newKeyBP.Name = Language.GetText(LangKey.WWW);
+                            newKeyBP.Name = LangLibrary.Language.GetText(LangKey.WWW);
                             break;
                     }
                     // An index outside the enum matches no case and still produces an all-zero
                     // Data tagged as multimedia.
-                    newKeyBP.FunctionId = (byte)FunctionIndex.MultiMedia;
+                    newKeyBP.FunctionId = (byte)FunctionIndex.MediaKeys;
                     // The device is skipped when the chosen function equals the one the key
                     // already has.
                     if (!this._currentDevice.CurrentButton.CompareFunction(newKeyBP))
@@ -187,54 +187,54 @@ namespace OEMDriver.Pages.FunctionMenu
                         {
                             case MultiMedia.VolumeUp:
                                 newKeyBP.Data[1] = 0xE9;
-                                newKeyBP.Name = Language.GetText(LangKey.VolumeUp);
+                                newKeyBP.Name = LangLibrary.Language.GetText(LangKey.VolumeUp);
                                 break;
                             case MultiMedia.VolumeDown:
                                 newKeyBP.Data[1] = 0xEA;
-                                newKeyBP.Name = Language.GetText(LangKey.VolumeDown);
+                                newKeyBP.Name = LangLibrary.Language.GetText(LangKey.VolumeDown);
                                 break;
                             case MultiMedia.Mute:
                                 newKeyBP.Data[1] = 0xE2;
-                                newKeyBP.Name = Language.GetText(LangKey.Mute);
+                                newKeyBP.Name = LangLibrary.Language.GetText(LangKey.Mute);
                                 break;
                             case MultiMedia.PlayPause:
                                 newKeyBP.Data[1] = 0xCD;
-                                newKeyBP.Name = Language.GetText(LangKey.PlayPause);
+                                newKeyBP.Name = LangLibrary.Language.GetText(LangKey.PlayPause);
                                 break;
                             case MultiMedia.Stop:
                                 newKeyBP.Data[1] = 0xB7;
-                                newKeyBP.Name = Language.GetText(LangKey.Stop);
+                                newKeyBP.Name = LangLibrary.Language.GetText(LangKey.Stop);
                                 break;
                             case MultiMedia.PreviousTrack:
                                 newKeyBP.Data[1] = 0xB6;
-                                newKeyBP.Name = Language.GetText(LangKey.PreviousTrack);
+                                newKeyBP.Name = LangLibrary.Language.GetText(LangKey.PreviousTrack);
                                 break;
                             case MultiMedia.NextTrack:
                                 newKeyBP.Data[1] = 0xB5;
-                                newKeyBP.Name = Language.GetText(LangKey.NextTrack);
+                                newKeyBP.Name = LangLibrary.Language.GetText(LangKey.NextTrack);
                                 break;
                             case MultiMedia.Calculator:
                                 newKeyBP.Data[0] = 0x01;
                                 newKeyBP.Data[1] = 0x92;
-                                newKeyBP.Name = Language.GetText(LangKey.Calculator);
+                                newKeyBP.Name = LangLibrary.Language.GetText(LangKey.Calculator);
                                 break;
                             case MultiMedia.EMail:
                                 newKeyBP.Data[0] = 0x01;
                                 newKeyBP.Data[1] = 0x8A;
-                                newKeyBP.Name = Language.GetText(LangKey.Email);
+                                newKeyBP.Name = LangLibrary.Language.GetText(LangKey.Email);
                                 break;
                             case MultiMedia.MyComputer:
                                 newKeyBP.Data[0] = 0x01;
                                 newKeyBP.Data[1] = 0x94;
-                                newKeyBP.Name = Language.GetText(LangKey.MyComputer);
+                                newKeyBP.Name = LangLibrary.Language.GetText(LangKey.MyComputer);
                                 break;
                             case MultiMedia.WWWHome:
                                 newKeyBP.Data[0] = 0x02;
                                 newKeyBP.Data[1] = 0x23;
-                                newKeyBP.Name = Language.GetText(LangKey.WWW);
+                                newKeyBP.Name = LangLibrary.Language.GetText(LangKey.WWW);
                                 break;
                         }
-                        newKeyBP.FunctionId = (byte)FunctionIndex.MultiMedia;
+                        newKeyBP.FunctionId = (byte)FunctionIndex.MediaKeys;
                         if (!this._currentDevice.CurrentButton.CompareFunction(newKeyBP))
                         {
                             if (this._currentDevice.SetKeyButtonFunction(newKeyBP, false))
@@ -286,7 +286,7 @@ namespace OEMDriver.Pages.FunctionMenu
                 // with each change notification.
                 this.buttonParamBackup.Copy(this._currentDevice.CurrentButton);
                 this._selectedId = -1;
-                if (this._currentDevice.CurrentButton.FunctionId == (int)FunctionIndex.MultiMedia)
+                if (this._currentDevice.CurrentButton.FunctionId == (int)FunctionIndex.MediaKeys)
                 {
                     // Data[0] is the high byte and Data[1] the low byte. For example, {0x02, 0x23}
                     // gives 0x0223, which is WWWHome. Data must hold at least two bytes here.

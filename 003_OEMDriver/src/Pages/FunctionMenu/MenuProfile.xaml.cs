@@ -132,7 +132,7 @@ namespace OEMDriver.Pages.FunctionMenu
             {
                 if (this._currentDevice.CurrentButton != null)
                 {
-                    if (this._currentDevice.CurrentButton.FunctionId == (int)FunctionIndex.ProfileSwitch)
+                    if (this._currentDevice.CurrentButton.FunctionId == (int)FunctionIndex.ProfileN)
                     {
                         this.btnSave.IsEnabled = this._currentDevice.CurrentButton.Data[1] != this.listProfile[index].ID;
                     }
@@ -167,19 +167,19 @@ namespace OEMDriver.Pages.FunctionMenu
             switch ((ProfileSwitchIndex)this.switchMode.Mode)
             {
                 case ProfileSwitchIndex.Down:
-                    newKeyBP.Name = Language.GetText(LangKey.ProfileDown);
+                    newKeyBP.Name = LangLibrary.Language.GetText(LangKey.ProfileDown);
                     newKeyBP.FunctionId = (int)FunctionIndex.ProfileDown;
                     break;
                 case ProfileSwitchIndex.Up:
-                    newKeyBP.Name = Language.GetText(LangKey.ProfileUp);
+                    newKeyBP.Name = LangLibrary.Language.GetText(LangKey.ProfileUp);
                     newKeyBP.FunctionId = (int)FunctionIndex.ProfileUp;
                     break;
                 case ProfileSwitchIndex.CycleDown:
-                    newKeyBP.Name = Language.GetText(LangKey.ProfileCycleDown);
+                    newKeyBP.Name = LangLibrary.Language.GetText(LangKey.ProfileCycleDown);
                     newKeyBP.FunctionId = (int)FunctionIndex.ProfileCycleDown;
                     break;
                 case ProfileSwitchIndex.CycleUp:
-                    newKeyBP.Name = Language.GetText(LangKey.ProfileCycleUp);
+                    newKeyBP.Name = LangLibrary.Language.GetText(LangKey.ProfileCycleUp);
                     newKeyBP.FunctionId = (int)FunctionIndex.ProfileCycleUp;
                     break;
                 case ProfileSwitchIndex.N:
@@ -190,7 +190,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     if (profile.ProfileId == 0) newKeyBP.Data[1] = (byte)profile.ID;
                     newKeyBP.Context = profile.Name;
                     newKeyBP.Name = profile.Name;
-                    newKeyBP.FunctionId = (int)FunctionIndex.ProfileSwitch;
+                    newKeyBP.FunctionId = (int)FunctionIndex.ProfileN;
                     break;
             }
             // If the device rejects the change, the backup has already been overwritten above.
@@ -260,7 +260,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     case FunctionIndex.ProfileCycleUp:
                         this.InitMode.Mode = this.switchMode.Mode = ProfileSwitchIndex.CycleUp;
                         break;
-                    case FunctionIndex.ProfileSwitch:
+                    case FunctionIndex.ProfileN:
                         // initN is read from Data[0] only for ProfileSwitch. For other functions
                         // it keeps its earlier value.
                         this.initN = this._currentDevice.CurrentButton.Data[0];

@@ -184,25 +184,25 @@ namespace OEMDriver.Pages.FunctionMenu
             string[] datas;
             switch (value)
             {
-                case KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_EIDT:
+                case KeyButtonParamBase.ShortcutClass.Edit:
                     datas = SHORTCUT_EDIT_LANG_STRING;
                     break;
-                case KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_OFFICE:
+                case KeyButtonParamBase.ShortcutClass.AdvOffice:
                     datas = SHORTCUT_OFFICE_LANG_STRING;
                     break;
-                case KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_WINDOWS:
+                case KeyButtonParamBase.ShortcutClass.WinManage:
                     datas = SHORTCUT_WINDOWS_LANG_STRING;
                     break;
-                case KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_SYSTEM_MANAGE:
+                case KeyButtonParamBase.ShortcutClass.SysManage:
                     datas = SHORTCUT_SYSTEM_LANG_STRING;
                     break;
-                case KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_ASSIST:
+                case KeyButtonParamBase.ShortcutClass.Assist:
                     datas = SHORTCUT_ASSIST_LANG_STRING;
                     break;
-                case KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_VIRTUAL_DESKTOP:
+                case KeyButtonParamBase.ShortcutClass.VirtualDesktop:
                     datas = SHORTCUT_VIRTUAL_DESKTOP_LANG_STRING;
                     break;
-                case KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_OTHER:
+                case KeyButtonParamBase.ShortcutClass.Others:
                     datas = SHORTCUT_OTHERS_LANG_STRING;
                     break;
                 default:
@@ -227,11 +227,11 @@ namespace OEMDriver.Pages.FunctionMenu
 
             var items = new ObservableCollection<KeyValuePair<string, int>>
             {
-                new KeyValuePair<string, int>("LangKey.EditOperation", (int)KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_EIDT),
-                new KeyValuePair<string, int>("LangKey.AdvanceOffice", (int)KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_OFFICE),
-                new KeyValuePair<string, int>("LangKey.WindowOperation", (int)KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_WINDOWS),
-                new KeyValuePair<string, int>("LangKey.SystemManage", (int)KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_SYSTEM_MANAGE),
-                new KeyValuePair<string, int>("LangKey.SystemAssist", (int)KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_ASSIST)
+                new KeyValuePair<string, int>("LangKey.EditOperation", (int)KeyButtonParamBase.ShortcutClass.Edit),
+                new KeyValuePair<string, int>("LangKey.AdvanceOffice", (int)KeyButtonParamBase.ShortcutClass.AdvOffice),
+                new KeyValuePair<string, int>("LangKey.WindowOperation", (int)KeyButtonParamBase.ShortcutClass.WinManage),
+                new KeyValuePair<string, int>("LangKey.SystemManage", (int)KeyButtonParamBase.ShortcutClass.SysManage),
+                new KeyValuePair<string, int>("LangKey.SystemAssist", (int)KeyButtonParamBase.ShortcutClass.Assist)
             };
             cmbbClass.ItemsSource = items;
             // This runs before the SelectionChanged handlers exist, so the shortcut list is not
@@ -265,11 +265,11 @@ namespace OEMDriver.Pages.FunctionMenu
             buttonParam.IsCustom = true;
             byte functionId = 0;
 
-            if (classId == (int)KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_EIDT)
+            if (classId == (int)KeyButtonParamBase.ShortcutClass.Edit)
             {
                 // The name lookup indexes a second per-class array by shortcutId. That array must
                 // match the order of the matching string array here.
-                buttonParam.Name = Language.GetText(KeyButtonParamBase.SHORTCUT_EDIT_LANG_ID[shortcutId]);
+                buttonParam.Name = LangLibrary.Language.GetText(KeyButtonParamBase.SHORTCUT_EDIT_LANG_ID[shortcutId]);
                 if (shortcutId == (int)KeyButtonParamBase.ShortcutEditId.SHORTCUT_CUT_ID)
                 {
                     buttonParam.Data[0] = 0x1;
@@ -313,9 +313,9 @@ namespace OEMDriver.Pages.FunctionMenu
                 // The whole edit class shares one function id, set after the branch.
                 functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
             }
-            else if (classId == (int)KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_OFFICE)
+            else if (classId == (int)KeyButtonParamBase.ShortcutClass.AdvOffice)
             {
-                buttonParam.Name = Language.GetText(KeyButtonParamBase.SHORTCUT_OFFICE_LANG_ID[shortcutId]);
+                buttonParam.Name = LangLibrary.Language.GetText(KeyButtonParamBase.SHORTCUT_OFFICE_LANG_ID[shortcutId]);
                 if (shortcutId == (int)KeyButtonParamBase.ShortcutOfficeId.SHORTCUT_SCREEN_PROJECTION_ID)
                 {
                     buttonParam.Data[0] = 0x8;
@@ -365,9 +365,9 @@ namespace OEMDriver.Pages.FunctionMenu
                     functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
                 }
             }
-            else if (classId == (int)KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_WINDOWS)
+            else if (classId == (int)KeyButtonParamBase.ShortcutClass.WinManage)
             {
-                buttonParam.Name = Language.GetText(KeyButtonParamBase.SHORTCUT_WINDOWS_LANG_ID[shortcutId]);
+                buttonParam.Name = LangLibrary.Language.GetText(KeyButtonParamBase.SHORTCUT_WINDOWS_LANG_ID[shortcutId]);
                 if (shortcutId == (int)KeyButtonParamBase.ShortcutWindowsId.SHORTCUT_SHOW_DESKTOP_ID)
                 {
                     buttonParam.Data[0] = 0x8;
@@ -406,9 +406,9 @@ namespace OEMDriver.Pages.FunctionMenu
                     functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
                 }
             }
-            else if (classId == (int)KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_SYSTEM_MANAGE)
+            else if (classId == (int)KeyButtonParamBase.ShortcutClass.SysManage)
             {
-                buttonParam.Name = Language.GetText(KeyButtonParamBase.SHORTCUT_SYSTEM_LANG_ID[shortcutId]);
+                buttonParam.Name = LangLibrary.Language.GetText(KeyButtonParamBase.SHORTCUT_SYSTEM_LANG_ID[shortcutId]);
 
                 if (shortcutId == (int)KeyButtonParamBase.ShortcutSystemId.SHORTCUT_LOCK_PC_ID)
                 {
@@ -436,9 +436,9 @@ namespace OEMDriver.Pages.FunctionMenu
                     functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
                 }
             }
-            else if (classId == (int)KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_ASSIST)
+            else if (classId == (int)KeyButtonParamBase.ShortcutClass.Assist)
             {
-                buttonParam.Name = Language.GetText(KeyButtonParamBase.SHORTCUT_ASSIST_LANG_ID[shortcutId]);
+                buttonParam.Name = LangLibrary.Language.GetText(KeyButtonParamBase.SHORTCUT_ASSIST_LANG_ID[shortcutId]);
 
                 if (shortcutId == (int)KeyButtonParamBase.ShortcutAssistId.SHORTCUT_ON_SCREEN_KEYBOARD_ID)
                 {
@@ -465,7 +465,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     functionId = (byte)EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_POINTCALIBRATION;
                 }
             }
-            else if (classId == (int)KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_VIRTUAL_DESKTOP)
+            else if (classId == (int)KeyButtonParamBase.ShortcutClass.VirtualDesktop)
             {
                 // This branch sets no Name, so the name copied from the backup is kept.
                 if (shortcutId == (int)KeyButtonParamBase.ShortcutVirtualDesktopId.SHORTCUT_VIRTUAL_DESKTOP_CREAT_ID)
@@ -495,9 +495,9 @@ namespace OEMDriver.Pages.FunctionMenu
                 }
                 functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
             }
-            else if (classId == (int)KeyButtonParamBase.ShortcutClass.SHORTCUT_CLASS_OTHER)
+            else if (classId == (int)KeyButtonParamBase.ShortcutClass.Others)
             {
-                buttonParam.Name = Language.GetText(KeyButtonParamBase.SHORTCUT_OTHERS_LANG_ID[shortcutId]);
+                buttonParam.Name = LangLibrary.Language.GetText(KeyButtonParamBase.SHORTCUT_OTHERS_LANG_ID[shortcutId]);
             }
 
             // Left at 0 when no branch matched, for example in the others class.
@@ -508,7 +508,7 @@ namespace OEMDriver.Pages.FunctionMenu
             if (_currentDevice.SetKeyButtonFunction(buttonParam, false))
             {
 
-                OEMDriver.MenuBase.KeyButtonFunctionChanged(buttonParam, buttonParamBackup); ;
+                MenuBase.KeyButtonFunctionChanged(buttonParam, buttonParamBackup); ;
                 btnSave.IsEnabled = false;
                 btnCancel.IsEnabled = true;
             }
@@ -525,7 +525,7 @@ namespace OEMDriver.Pages.FunctionMenu
             if (_currentDevice.SetKeyButtonFunction(buttonParamBackup, false))
             {
 
-                OEMDriver.MenuBase.KeyButtonFunctionChanged(buttonParamBackup, buttonParam);
+                MenuBase.KeyButtonFunctionChanged(buttonParamBackup, buttonParam);
                 btnSave.IsEnabled = true;
                 btnCancel.IsEnabled = false;
             }

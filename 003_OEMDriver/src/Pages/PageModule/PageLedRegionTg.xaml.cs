@@ -1,6 +1,5 @@
 using BelteTor;
 using LangLibrary;
-using OEMDriver.UserControls;
 using System;
 using System.Windows;
 using System.Windows.Controls;
