@@ -1,0 +1,5 @@
+#!/usr/bin/env bash
+# Builds the TgFunction.dll stand-in for Windows x64 into the folder given (default: here).
+set -euo pipefail
+cd "$(dirname "$0")"
+x86_64-w64-mingw32-gcc -shared -O2 -Wall -o "${1:-.}/TgFunction.dll" TgFunction.c -ladvapi32 -luser32
