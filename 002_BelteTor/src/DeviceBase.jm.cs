@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Windows.Media;
-using ToolLib;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Effects;
-using LangLib;
 
 namespace BelteTor
 {
@@ -352,6 +350,19 @@ namespace BelteTor
         public virtual bool SetLedSleepTime(byte profileId, byte regionId, byte sleepTime)
         {
             return HidDevice.SetLedTimeToSleep(profileId, sleepTime);
+        }
+
+        /// <summary>
+        /// True when the device answers the battery sleep-time query; the program then offers the
+        /// sleep settings on its energy page.
+        /// </summary>
+        public virtual bool IsSupportSetSleep
+        {
+            get
+            {
+                int time2sleep = 0;
+                return HidDevice.GetBatteryTimeToSleep(0, ref time2sleep);
+            }
         }
         #endregion
 

@@ -1,4 +1,3 @@
-using LanberioJmDevice;
 using BelteTor;
 
 namespace BelteTor

@@ -1,4 +1,3 @@
-using BelteTor.Setting;
 using System;
 using System.Media;
 using System.Windows;
@@ -6,7 +5,6 @@ using System.Windows.Interop;
 using System.Windows.Media.Effects;
 using System.Xml.Serialization;
 using ToolLibrary;
-using ToolLibrary.Operation;
 
 namespace BelteTor
 {
@@ -50,6 +48,17 @@ namespace BelteTor
     /// </summary>
     public struct ConnectParameter
     {
+        /// <summary>
+        /// Type code of a device change as DeviceBase.DeviceArrival/DeviceRemove take it: 0 a wired
+        /// device, 1 a wireless device behind a receiver, 2 the receiver itself.
+        /// </summary>
+        public enum ConnType
+        {
+            WIRED = 0,
+            WIRELESS = 1,
+            RECEIVER = 2,
+        }
+
         int _status;
         int _vid;
         int _pid;

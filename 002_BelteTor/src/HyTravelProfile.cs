@@ -1,9 +1,7 @@
-using LangLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using ToolLib;
 using System.Windows.Forms;
 using System.Windows.Media.Effects;
 using System.Windows;

@@ -5,8 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
-using LangLib;
-using static BelteTor.ButtonParamBase;
 
 namespace BelteTor
 {
@@ -73,6 +71,21 @@ namespace BelteTor
         /// </summary>
         int RegionIdToSelectedId(byte regionId);
         byte SelectedIdToRegionId(int selectedId);
+    }
+
+    /// <summary>
+    /// A device that reports the type of each LED region itself, instead of taking it from
+    /// LedRegionType.
+    /// </summary>
+    public interface ILedV2
+    {
+    }
+
+    /// <summary>
+    /// A mouse with gesture buttons.
+    /// </summary>
+    public interface IGesture
+    {
     }
 
     public interface ILedWs : ILed

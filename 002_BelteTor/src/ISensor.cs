@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ToolLib;
 
 
 namespace BelteTor
@@ -17,6 +16,13 @@ namespace BelteTor
         byte DistanceRange { get; }
 
         LiftedDistanceParam DistanceParam { get;set; }
+    }
+
+    /// <summary>
+    /// A Jm mouse whose lift-off distance is set through LiftedInterface.
+    /// </summary>
+    public interface ILiftedJm
+    {
     }
 
     public interface ISensorCalibrate : ISensor

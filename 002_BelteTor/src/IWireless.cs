@@ -13,4 +13,18 @@ namespace BelteTor
         string DongleName { get; set; }
         string DonglePath { get; set; }
     }
+
+    /// <summary>
+    /// A Bluetooth device. Device scanning looks the interface up by this name.
+    /// </summary>
+    public interface IBluetooth
+    {
+    }
+
+    /// <summary>
+    /// A device that can link over NearLink.
+    /// </summary>
+    public interface INearLink
+    {
+    }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using DeviceBase;
 using System.Windows;
 using System.Windows.Media;
 using LangLibrary;
@@ -268,7 +267,7 @@ namespace BelteTor
         /// <param name="keyParam"></param>
         /// <param name="keyStr"></param>
         /// <param name="device"></param>
-        public void SetKeyLabelParam(int id, KeyButtonParamBase keyParam, string keyStr, DeviceBase.DeviceBase device, double radius, double borderThinkness, PointCollection points = null)
+        public void SetKeyLabelParam(int id, KeyButtonParamBase keyParam, string keyStr, DeviceBase device, double radius, double borderThinkness, PointCollection points = null)
         {
             this.ID = id;
 
@@ -348,7 +347,7 @@ namespace BelteTor
         /// Variant for shaped keys. There is no corner radius here, since the outline comes from
         /// pathData.
         /// </summary>
-        public void SetKeyLabelParam(int id, KeyButtonParamBase keyParam, string keyStr, DeviceBase.DeviceBase device, double borderThinkness, string pathData, PointCollection points = null)
+        public void SetKeyLabelParam(int id, KeyButtonParamBase keyParam, string keyStr, DeviceBase device, double borderThinkness, string pathData, PointCollection points = null)
         {
             this.ID = id;
             // PathData is set first so that a later Unstorable assignment picks the offsets for a
@@ -413,7 +412,7 @@ namespace BelteTor
         /// Variant that keeps the current size, position, radius and border, and refreshes only the
         /// function text, state and lock icon.
         /// </summary>
-        public void SetKeyLabelParam(int id, KeyButtonParamBase keyParam, string keyStr, DeviceBase.DeviceBase device)
+        public void SetKeyLabelParam(int id, KeyButtonParamBase keyParam, string keyStr, DeviceBase device)
         {
             this.ID = id;
             this.IsCustom = keyParam.IsCustom;
@@ -460,7 +459,7 @@ namespace BelteTor
 
         /// <param name="keyParam"></param>
         /// <param name="device"></param>
-        public void GetContextDescription(KeyButtonParamBase keyParam, DeviceBase.DeviceBase device)
+        public void GetContextDescription(KeyButtonParamBase keyParam, DeviceBase device)
         {
 
 

@@ -499,7 +499,7 @@ namespace BelteTor
             // The PathData check reads the value already on this label, since these methods never
             // assign PathData.
             TipVerticalOffset = PathData == null ? -63 : -74;
-            if (hyKeyParam.WorkMode == (byte)WorkMode.SingleTrigger)
+            if (hyKeyParam.WorkMode == (byte)KEY_WORK_MODE.KB_MODE_NORMAL_SINGLE)
             {
                 Travel = hyKeyParam.SingleTriggerTravel;
                 Context = GetText(LangKey.HEY_SINGLE_TRIGGER);
@@ -517,7 +517,7 @@ namespace BelteTor
                 DisableTipHigh = 4;
                 return;
             }
-            else if (hyKeyParam.WorkMode == (byte)WorkMode.Glob)
+            else if (hyKeyParam.WorkMode == (byte)KEY_WORK_MODE.KB_MODE_NORMAL)
             {
                 // In global mode Travel gets no selection tint and KeyTravel is not updated, so
                 // both keep any earlier values.
@@ -528,7 +528,7 @@ namespace BelteTor
                 return;
             }
 
-            else if (hyKeyParam.WorkMode == (byte)WorkMode.RapidTrigger)
+            else if (hyKeyParam.WorkMode == (byte)KEY_WORK_MODE.KB_MODE_NORMAL_DT)
             {
                 // In rapid trigger mode Travel is not assigned and keeps its earlier value. Index
                 // 2 means the key is selected (opaque tint), index 1 leaves the colour unchanged,
@@ -579,7 +579,7 @@ namespace BelteTor
             // the label may be reused.
             DisableTipHigh = DisableTipHigh1 = 0;
             TipVerticalOffset = PathData == null ? -63 : -74;
-            if (hyKeyParam.WorkMode == (byte)WorkModeOHID.SingleTrigger)
+            if (hyKeyParam.WorkMode == (byte)OHIDWorkModeParam.SINGLE)
             {
                 Travel = hyKeyParam.SingleTriggerTravel;
                 Context = GetText(LangKey.HEY_SINGLE_TRIGGER);
@@ -608,7 +608,7 @@ namespace BelteTor
                 DisableTipHigh = 4;
                 return;
             }
-            else if (hyKeyParam.WorkMode == (byte)WorkModeOHID.Glob)
+            else if (hyKeyParam.WorkMode == (byte)OHIDWorkModeParam.NORMAL)
             {
                 Travel = hyKeyParam.Global_Travel;
                 Context = GetText(LangKey.GLOB_MODE);
@@ -623,7 +623,7 @@ namespace BelteTor
                 DisableTipHigh = 4;
                 return;
             }
-            else if (hyKeyParam.WorkMode == (byte)WorkModeOHID.RapidTriggerForBuiLtIn)
+            else if (hyKeyParam.WorkMode == (byte)OHIDWorkModeParam.RT)
             {
                 Context = GetText(LangKey.QIUCK_TRI_MODE);
                 BChecked = true;
@@ -654,7 +654,7 @@ namespace BelteTor
                     Description2 = $"{GetText(LangKey.RESET_SENSITIVITY)}：{hyKeyParam.QuickTriggerReleaseTravel * 0.02:f2}mm";
                 }
             }
-            else if (hyKeyParam.WorkMode == (byte)WorkModeOHID.RapidTriggerForUserDef)
+            else if (hyKeyParam.WorkMode == (byte)OHIDWorkModeParam.DT)
             {
                 Context = GetText(LangKey.QIUCK_TRI_MODE);
                 BChecked = true;
@@ -783,7 +783,7 @@ namespace BelteTor
                 DisableTipHigh = 4;
                 return;
             }
-            else if (keyParam.TgFunctionIndex == TgKeyTravelFunctionIndex.Glob)
+            else if (keyParam.TgFunctionIndex == TgKeyTravelFunctionIndex.NormalTrigger)
             {
                 if (device is ITgTravel)
                 {

@@ -28,6 +28,21 @@ namespace BelteTor
         /// </summary>
         public const int USAGE_PAGE_SYS_CTRL = 0x01;
 
+        /// <summary>
+        /// HID usage ids of the modifier keys, in the bit order of a modifier byte.
+        /// </summary>
+        public enum pKeysVK
+        {
+            pVK_CONTROL_LEFT = 0xE0,
+            pVK_SHIFT_LEFT = 0xE1,
+            pVK_ALT_LEFT = 0xE2,
+            pVK_WIN_LEFT = 0xE3,
+            pVK_CONTROL_RIGHT = 0xE4,
+            pVK_SHIFT_RIGHT = 0xE5,
+            pVK_ALT_RIGHT = 0xE6,
+            pVK_WIN_RIGHT = 0xE7,
+        }
+
         private static bool s_isPauseKey = false;
 
         /// <summary>

@@ -32,6 +32,17 @@ namespace BelteTor
     /// </summary>
     public class LedSnakeParam
     {
+        /// <summary>
+        /// Step of the snake's head: Left -1, Up -MatrixY, Right +1, Down +MatrixY.
+        /// </summary>
+        public enum LedSnakeDirection
+        {
+            Left = 1,
+            Up = 2,
+            Right = 3,
+            Down = 4
+        }
+
         public int PointId;
         public int DirectionIndex;
         /// <summary>

@@ -577,11 +577,11 @@ namespace BelteTor
             // instead of an empty buffer.
             if (n == 0)
             {
-                MacroBase mb = new MacroBase(id, 1, macroPkg.macroInfo.Name);
-                mb.parse_macro_data();
-                mb.PlayMode = macroPkg.macroInfo.PlayMode;
-                mb.PlayTime = macroPkg.macroInfo.PlayTime;
-                return mb;
+                MacroBase m = new MacroBase(id, 1, macroPkg.macroInfo.Name);
+                m.parse_macro_data();
+                m.PlayMode = macroPkg.macroInfo.PlayMode;
+                m.PlayTime = macroPkg.macroInfo.PlayTime;
+                return m;
             }
 
             // A running bitmask of the held buttons. Each BUTTON record carries the whole mask

@@ -1,4 +1,3 @@
-using BelteTor.Properties;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -21,7 +20,7 @@ namespace BelteTor
 
 			public uint Value2;
 
-			public DelayParam(uint x, uint y)
+			public DelayParam(uint x, uint y = 0)
 			{
 				Value1 = x;
 				Value2 = y;

@@ -191,6 +191,15 @@ namespace BelteTor
     }
 
 
+    /// <summary>
+    /// Link state of a wireless device behind a receiver, as ConnectParameter.Status holds it.
+    /// </summary>
+    public enum DeviceState
+    {
+        Disconnected = 0,
+        Connected = 1
+    }
+
     public enum DeviceMode
     {
         Normal,
@@ -212,6 +221,7 @@ namespace BelteTor
         Dongle,
         Headsets,
         Gamecontroller,
+        VirtualUdisk,
         Unknown = 254,
         Dfu = 255
     }
@@ -222,7 +232,8 @@ namespace BelteTor
         Togran,
         Jm,
         Ws,
-        Qf
+        Qf,
+        Charger
     }
 
     public enum HyKeyTravelFunctionIndex

@@ -9,8 +9,6 @@ using System.Reflection;
 using UiLibrary;
 using LangLibrary;
 using ToolLibrary;
-using BelteTor.TigerGames;
-using LanberioDevice;
 
 namespace BelteTor
 {

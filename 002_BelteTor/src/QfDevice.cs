@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LangLib;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using ToolLib;
 using System.Windows.Media.Effects;
-using UiLib;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Xml.Serialization;

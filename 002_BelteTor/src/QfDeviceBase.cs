@@ -277,7 +277,7 @@ namespace BelteTor
                         {
                             if (actCount > 0)
                             {
-                                buf[(actCount - 1) * 5 + 4] = (byte)(md.DelayValue >> 8);
+                                buf[(actCount - 1) * 5 + 4] = (byte)((int)md.DelayValue >> 8);
                                 buf[(actCount - 1) * 5 + 5] = (byte)(md.DelayValue);
                             }
                             break;

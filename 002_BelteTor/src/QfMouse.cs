@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
 
-using UiLib;
 using LangLibrary;
 using System.Windows;
 

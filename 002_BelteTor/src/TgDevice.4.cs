@@ -1,4 +1,3 @@
-using LangLib;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -6,8 +5,6 @@ using System.Drawing.Imaging;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Media;
-using ToolLib;
-using UiLib;
 
 namespace BelteTor
 {

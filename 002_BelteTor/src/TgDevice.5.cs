@@ -1,6 +1,3 @@
-using BelteTor.MatrixYEnum;
-using LangLib;
-using LookLib;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;

@@ -1,4 +1,3 @@
-using BelteTor.OutfitColor;
 using System;
 using System.Collections.Generic;
 using System.Windows.Media;

@@ -1,5 +1,3 @@
-using LangLib;
-using UiLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;

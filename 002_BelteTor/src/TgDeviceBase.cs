@@ -6,7 +6,6 @@ using System.Text;
 using ToolLibrary;
 using System.Threading;
 using System.IO;
-using LangLib;
 using System.Windows.Media.Imaging;
 using System.Windows;
 using UsbHidDevice;
@@ -2407,7 +2406,7 @@ namespace BelteTor
 
                 for (int j = 0; j < MAX_MA_GLOBAL_COUNT; j++)
                 {
-                    keys[j] = tgTravelParams[i * countABCD + j].KeyId;
+                    keys[j] = tgTravelParams[i * MAX_MA_GLOBAL_COUNT + j].KeyId;
                 }
                 result = HidDevice.SetKeyNoramlTrigger(keys);
 
@@ -2505,7 +2504,7 @@ namespace BelteTor
 
                 for (int j = 0; j < MAX_MA_GLOBAL_COUNT; j++)
                 {
-                    keys[j] = tgTravelParams[i * countABCD + j].KeyId;
+                    keys[j] = tgTravelParams[i * MAX_MA_GLOBAL_COUNT + j].KeyId;
                 }
                 result = HidDevice.SetKeyNoramlTrigger(keys);
 
@@ -2735,7 +2734,7 @@ param.TriggerCondition1, param.TriggerCondition2, param.TriggerCondition3, param
 
                 for (int j = 0; j < MAX_MA_GLOBAL_COUNT; j++)
                 {
-                    keys[j] = tgTravelParams[i * countABCD + j].KeyId;
+                    keys[j] = tgTravelParams[i * MAX_MA_GLOBAL_COUNT + j].KeyId;
                 }
                 result = HidDevice.SetKeyNoramlTrigger(keys);
 

@@ -25,7 +25,7 @@ namespace BelteTor
         #region Property
         public override FirmwareType FwType
         {
-            get { return FirmwareType.Welveren; }
+            get { return FirmwareType.Togran; }
         }
 
         public override DeviceType DevType

@@ -1,7 +1,34 @@
-using ToolLib;
 
 namespace BelteTor
 {
+    /// <summary>
+    /// A keyboard with adjustable key travel.
+    /// </summary>
+    public interface ITravel
+    {
+    }
+
+    /// <summary>
+    /// A Tg keyboard with magnetic keys whose travels are bytes in 0.02 mm steps.
+    /// </summary>
+    public interface ITgTravel
+    {
+    }
+
+    /// <summary>
+    /// A Tg keyboard with magnetic keys whose travels are 16-bit values in 0.01 mm steps.
+    /// </summary>
+    public interface ITgTravelV2
+    {
+    }
+
+    /// <summary>
+    /// A magnetic keyboard with high-precision key travel.
+    /// </summary>
+    public interface IHighPrecisionTravel
+    {
+    }
+
     public interface ITravelAdjust
     {
         /// <summary>

@@ -733,7 +733,7 @@ namespace BelteTor
                     case EventIndex.BUTTON: validActionCount++; break;
                     case EventIndex.KEY_MAKE: validActionCount++; break;
                     case EventIndex.KEY_BREAK: validActionCount++; break;
-                    case EventIndex.DELAY:
+                    case EventIndex.DELAY_1:
                     default: break;
                 }
             }
@@ -911,9 +911,9 @@ namespace BelteTor
                                 validActionCount++;
                             }
                         }
-                        else if ((pkt.macroData[j].EventId == (byte)EventIndex.DELAY)
-                             || (pkt.macroData[j].EventId == (byte)EventIndex.DELAY2)
-                             || (pkt.macroData[j].EventId == (byte)EventIndex.DELAY3))
+                        else if ((pkt.macroData[j].EventId == (byte)EventIndex.DELAY_1)
+                             || (pkt.macroData[j].EventId == (byte)EventIndex.DELAY_2)
+                             || (pkt.macroData[j].EventId == (byte)EventIndex.DELAY_3))
                         {
                             // Delays go into the delay field of the next action slot, so
                             // consecutive delays add up. Sums are stored in 16 bits and wrap above

@@ -441,7 +441,7 @@ namespace BelteTor
             int id = 0;
             foreach (ProfileKeyButtonParam param in listProfileKeyButtonParam)
             {
-                bool isCustom = !param.Compare(ProfileDefalut.GetDefaultKeyButtonParam(id));
+                bool isCustom = !param.Compare(ProfileDefalut.GetDefaultKeyButtonParam(id, false));
                 KeyParam keyParam = NewKeyParam(id, param.KeyId, param.FunctionId, param.Data, this, isCustom);
                 // Function 25 stores a profile id in Data[0]. The label shows that profile's name,
                 // or the "none" string when no profile with that id exists.
@@ -578,7 +578,7 @@ namespace BelteTor
                     ++id;
                     continue;
                 }
-                bool isCustom = !param.Compare(ProfileDefalut.GetDefaultKeyButtonParam(id));
+                bool isCustom = !param.Compare(ProfileDefalut.GetDefaultKeyButtonParam(id, false));
                 bool isDisable = false;
                 // With WinLock on, the lock key for the active mode is marked so it does not look
                 // like an unchanged default (WinLock in Mac mode, Win/Alt lock otherwise).

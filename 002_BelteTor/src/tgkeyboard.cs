@@ -821,7 +821,7 @@ namespace BelteTor
                         
                         region.InitLedDynamicParam();
 
-                        LedInterface.SortLedEffect<ILed>(this, i, ref region.EffectList);
+                        LedInterface.SortLedEffect<ILed>((ILed)this, i, ref region.EffectList);
                         RegionList.Add(region);
                     }
                 }

@@ -33,7 +33,11 @@ namespace OEMDriver
         None,
         Realtime,
         Custom,
-        Random
+        Random,
+        /// <summary>
+        /// PageMacroQf's name for None: only the raw input steps are recorded, no delays.
+        /// </summary>
+        Rawdata = None
     }
 
     /// <summary>
@@ -163,5 +167,14 @@ namespace OEMDriver
         Mouse,
         Delay,
         Cursor
+    }
+
+    /// <summary>
+    /// 按键列表筛选索引
+    /// </summary>
+    public enum RadioFilter
+    {
+        All,
+        Custom
     }
 }

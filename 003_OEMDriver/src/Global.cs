@@ -74,6 +74,56 @@ namespace OEMDriver
         }
 
         /// <summary>
+        /// Creates the program's directories in the user's application data (temporary files in the
+        /// system temp folder), reads the settings back from ConfigFilePath and collects the product
+        /// plug-ins from the Products folder beside the exe. Returns false when a stored language or
+        /// notification flag can't be used.
+        /// </summary>
+        public static bool InitParameters()
+        {
+            AppPath = Assembly.GetExecutingAssembly().Location;
+            AppDirectory = Path.GetDirectoryName(AppPath);
+            SysUserDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            SysTempDirectory = Path.GetTempPath();
+            UserDirectory = Path.Combine(SysUserDirectory, DRIVER_NAME);
+            TempDirectory = Path.Combine(SysTempDirectory, DRIVER_NAME);
+            DataDirectory = Path.Combine(UserDirectory, "Data");
+            LogDirectory = Path.Combine(UserDirectory, "Log");
+            // The devices keep their shared macros in <DataDirectory>\Macro (CreateDataDirectory).
+            MacroDirectory = Path.Combine(DataDirectory, "Macro");
+            TextsDirectory = Path.Combine(DataDirectory, "Texts");
+            FwUpdateDirectory = Path.Combine(UserDirectory, "Update");
+            FwProductDirectory = Path.Combine(FwUpdateDirectory, "Product");
+            foreach (string dir in new string[] { UserDirectory, TempDirectory, DataDirectory, LogDirectory, MacroDirectory, TextsDirectory, FwUpdateDirectory, FwProductDirectory })
+            {
+                Directory.CreateDirectory(dir);
+            }
+            ConfigFilePath = Path.Combine(UserDirectory, "config.ini");
+            Ini = new IniOperator(ConfigFilePath);
+
+            LanguageIndex lang;
+            if (!Enum.TryParse(Ini.GetValue("System", "Language", Language.LangId.ToString()), out lang) || !Language.AllLanguages.Contains(lang)
+                || !UInt16.TryParse(Ini.GetValue("System", "NotificationFlag", "0"), out NotificationFlag))
+            {
+                return false;
+            }
+            Language.SetLanguage(lang);
+            IsFirstRun = Ini.GetValue("System", "FirstRun", "1") != "0";
+            exitMode.Mode = Ini.GetValue("System", "WhileClosing", "Minimised") == "Exit" ? ExitModeIndex.Exit : ExitModeIndex.Minimised;
+
+            Version version = Assembly.GetExecutingAssembly().GetName().Version;
+            SwVersion = (version.Major << 24) | (version.Minor << 16) | (version.Build << 8) | version.Revision;
+
+            InitGetBatteryBackgroundWorker();
+            GetHarddiskMacros(MacroDirectory);
+
+            string productsDirectory = Path.Combine(AppDirectory, "Products");
+            s_productsDllPaths = Directory.Exists(productsDirectory) ? new List<string>(Directory.GetFiles(productsDirectory, "*.dll")) : new List<string>();
+            DeviceBase.SetDllPath(s_productsDllPaths);
+            return true;
+        }
+
+        /// <summary>
         /// Persists the close behaviour; any mode other than Exit is stored as "Minimised". Ini
         /// must already be assigned or this throws.
         /// </summary>
@@ -402,6 +452,59 @@ namespace OEMDriver
 
         private static void ProfileSelectedChanged(byte profileID, int selectedId, int oldId)
         {
+        }
+
+        /// <summary>
+        /// Scans every plugged-in device, prepares each for the pages, points each receiver's
+        /// notification at WirelessDeviceChangedNotifycation and selects the device saved last time.
+        /// Returns the number of devices found.
+        /// </summary>
+        public static int CheckDevice()
+        {
+            DeviceBase.ScanDevice(ref AllDevices, ref WirelessDongles, ref AllVidPid, ref DeviceTypes, ref WlDeviceTypes, ref s_unsupportedVidPid);
+            foreach (DeviceBase device in AllDevices.Concat(WirelessDongles))
+            {
+                PrepareDevice(device);
+            }
+            string serialNumber = Ini.GetValue("System", "Device", "");
+            CurrDevice = AllDevices.FirstOrDefault(d => serialNumber.CompareTo(d.SerialNumber) == 0);
+            SetCurrentDevice();
+            return AllDevices.Count;
+        }
+
+        /// <summary>
+        /// Adds the device that arrived (type 0 wired or receiver, 1 wireless) and prepares it.
+        /// </summary>
+        public static int CheckDeviceArrival(UInt32 vid, UInt32 pid, int type)
+        {
+            DeviceBase newDevice = null;
+            DeviceBase.DeviceArrival(ref AllDevices, ref WirelessDongles, DeviceTypes, WlDeviceTypes, ref newDevice, vid, pid, type);
+            if (newDevice != null)
+            {
+                PrepareDevice(newDevice);
+            }
+            return AllDevices.Count > 0 ? (int)DeviceCheckIndex.Ready : (int)DeviceCheckIndex.Fail;
+        }
+
+        /// <summary>
+        /// A receiver reports its wireless devices to WirelessDeviceChangedNotifycation; an active
+        /// device gets its data directory under DataDirectory, then its hardware and profiles.
+        /// </summary>
+        private static void PrepareDevice(DeviceBase device)
+        {
+            if (device is JmDongle)
+            {
+                ((JmDongle)device).WirelessDeviceChangedNotifycation = WirelessDeviceChangedNotifycation;
+            }
+            else if (device is QfDongle)
+            {
+                ((QfDongle)device).WirelessDeviceChangedNotifycation = WirelessDeviceChangedNotifycation;
+            }
+            else if (!(device is IDongle) && device.IsActive && device.CreateDataDirectory(DataDirectory))
+            {
+                device.GetHardWare();
+                device.GetProfiles();
+            }
         }
 
         /// <summary>

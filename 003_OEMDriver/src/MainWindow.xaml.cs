@@ -222,6 +222,7 @@ namespace OEMDriver
         {
             //init components 
             Global.MainWnd = this;
+            Global.BatteryCallback = BatteryCallback;
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
             btnSetting.DataContext = Global.updateInfo;
@@ -676,9 +677,10 @@ namespace OEMDriver
                     device.ObscPages.Add(null); //calibrate
                 }
 
-                // Both trailing entries fill the remaining slots up to Max, the last being
-                // Versions.
-                device.ObscPages.Add(null); //version
+                // The Advance slot holds the sensor options page when the device has any; the last
+                // slot, up to Max, is Versions.
+                PageAdvance advance = new PageAdvance(this, device);
+                device.ObscPages.Add(advance.HasFrame ? advance : null); //advance
                 device.ObscPages.Add(null); //version
             }
         }

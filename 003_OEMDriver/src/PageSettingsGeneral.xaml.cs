@@ -44,6 +44,10 @@ namespace OEMDriver
             this.chkbAutoRun.Unchecked += ChkbAutoRun_CheckChanged;
             this.chkbAutoMin.Checked += ChkbAutoMin_CheckChanged;
             this.chkbAutoMin.Unchecked += ChkbAutoMin_CheckChanged;
+            this.radioMin.Checked += RadioExitMode_Checked;
+            this.radioExit.Checked += RadioExitMode_Checked;
+            this.radioDark.Checked += RadioTheme_Checked;
+            this.radioLight.Checked += RadioTheme_Checked;
         }
 
         private void PageSettingsGeneral_Unloaded(object sender, RoutedEventArgs e)
@@ -53,6 +57,21 @@ namespace OEMDriver
             this.chkbAutoRun.Unchecked -= ChkbAutoRun_CheckChanged;
             this.chkbAutoMin.Checked -= ChkbAutoMin_CheckChanged;
             this.chkbAutoMin.Unchecked -= ChkbAutoMin_CheckChanged;
+            this.radioMin.Checked -= RadioExitMode_Checked;
+            this.radioExit.Checked -= RadioExitMode_Checked;
+            this.radioDark.Checked -= RadioTheme_Checked;
+            this.radioLight.Checked -= RadioTheme_Checked;
+        }
+
+        private void RadioExitMode_Checked(object sender, RoutedEventArgs e)
+        {
+            Global.exitMode.Mode = (sender == this.radioExit) ? ExitModeIndex.Exit : ExitModeIndex.Minimised;
+            Global.ExitModeChanged(Global.exitMode.Mode);
+        }
+
+        private void RadioTheme_Checked(object sender, RoutedEventArgs e)
+        {
+            Global.theme.Mode = (sender == this.radioDark) ? UiLibrary.ThemeColorIndex.Dark : UiLibrary.ThemeColorIndex.Light;
         }
 
         public override void PreInit()
@@ -133,6 +152,10 @@ namespace OEMDriver
 
             this.radioDark.DataContext = Global.theme;
             this.radioLight.DataContext = Global.theme;
+            this.radioMin.IsChecked = Global.exitMode.Mode == ExitModeIndex.Minimised;
+            this.radioExit.IsChecked = Global.exitMode.Mode == ExitModeIndex.Exit;
+            this.radioDark.IsChecked = Global.theme.Mode == UiLibrary.ThemeColorIndex.Dark;
+            this.radioLight.IsChecked = Global.theme.Mode == UiLibrary.ThemeColorIndex.Light;
 
             // Any value other than 0, 1 or 2 leaves both check boxes at their XAML defaults.
             int autoLanchMode = BelteTor.TgFunction.GetAutoLanchMode(Marshal.StringToHGlobalUni(Global.DRIVER_NAME));

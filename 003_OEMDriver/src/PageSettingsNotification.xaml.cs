@@ -29,8 +29,22 @@ namespace OEMDriver
             
         }
 
+        /// <summary>
+        /// The check boxes in the order of Global.NotificationIndex (and of the flag bits).
+        /// </summary>
+        private CheckBox[] NotificationCheckBoxs => new CheckBox[] { chkbDpi, chkbHighEnergy, chkbSleep, chkbReprotRate, chkbLowEnergy, chkbLongDistanceMode, chkbUpdateNotice };
+
+        /// <summary>
+        /// A checked box shows that notification; an unchecked one sets its blocking bit. Changes
+        /// made by InitPage, before the page is loaded, are not saved.
+        /// </summary>
         private void ChkbNotification_CheckeChanged(object sender, RoutedEventArgs e)
         {
+            CheckBox chk = sender as CheckBox;
+            if (this.IsLoaded)
+            {
+                Global.SetNotificationFlag((Global.NotificationIndex)System.Array.IndexOf(NotificationCheckBoxs, chk), chk.IsChecked != true);
+            }
         }
 
         public override void PreInit()
@@ -84,7 +98,11 @@ namespace OEMDriver
 
         private void SetCheckBoxsStatus(ushort flag)
         {
-            
+            CheckBox[] boxes = NotificationCheckBoxs;
+            for (int i = 0; i < boxes.Length; i++)
+            {
+                boxes[i].IsChecked = (flag & (0x01 << i)) == 0;
+            }
         }
 
         private void DeviceChanged()

@@ -5,8 +5,8 @@ namespace UsbHidDevice
     using System.Linq;
     using System.Text;
     using System.Threading;
-    using Win32API;
-    using static UsbHidDevice.BelteTor;
+    using UsbHidCtrl = HidControl.UsbControl;
+    using BelteTor;
 
     public class QfUsbHidDevice : UsbHidDeviceBase
     {
@@ -20,6 +20,11 @@ namespace UsbHidDevice
         public static int USAGE => 2;
         public static int USAGE_PAGE_WRITE => 65284;
         public static int USAGE_PAGE_READ => 65282;
+
+        /// <summary>
+        /// Report id of the input reports (replies and notifications) on the read interface.
+        /// </summary>
+        protected virtual byte InputReportId => 0x09;
 
         public void InitHidUsbController(Action<byte[]> action)
         {
@@ -89,8 +94,8 @@ namespace UsbHidDevice
         }
         /// <summary>
         /// Sends one feature report and waits for the matching input report. A reply counts only if
-        /// byte 0 is 0x09 and byte 1 echoes the command byte that was sent. On success the reply
-        /// overwrites report. On failure report is left untouched and false is returned.
+        /// byte 0 is InputReportId and byte 1 echoes the command byte that was sent. On success the
+        /// reply overwrites report. On failure report is left untouched and false is returned.
         /// </summary>
         public bool CmdProcess(ref byte[] report,uint size,int waitTime)
         {
@@ -117,16 +122,16 @@ namespace UsbHidDevice
                             // Both checks are needed. A reply to some other command, or a device
                             // notification, can arrive first. Such a reply fails here and the loop
                             // retries.
-                            ret = (data[0] == 0x09 && dataWrite[1] == data[1]);
+                            ret = (data[0] == InputReportId && dataWrite[1] == data[1]);
                             if (ret)
                             {
                                 Buffer.BlockCopy(data, 0, dataWrite, 0, (int)size);
                                 return;
                             }
-                            // A 0x09/0x0A input report is an unsolicited notification that arrived
-                            // in place of the reply. It is passed to the listener and the request
+                            // An InputReportId/0x0A input report is an unsolicited notification
+                            // that arrived in place of the reply. It is passed to the listener and the request
                             // is resent.
-                            if (data[0] == 0x09 && data[1] == 0x0A && _noticeAction != null)
+                            if (data[0] == InputReportId && data[1] == 0x0A && _noticeAction != null)
                             {
                                 _noticeAction(data);
                             }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using ToolLibrary;
-using Win32API;
+using UsbHidCtrl = HidControl.UsbControl;
 
 namespace UsbHidDevice
 {

@@ -31,6 +31,11 @@ namespace OEMDriver.Pages
         const int MAX_CURSOR = 999;
         int _preX;
         int _preY;
+
+        /// <summary>
+        /// Bound to chkbTrace: while set, relative mouse movement is recorded too.
+        /// </summary>
+        public bool IsTrace { get; set; }
         #region 初始化页面
 
         public PageMacroTg(MainWindow mainWindow, DeviceBase device)

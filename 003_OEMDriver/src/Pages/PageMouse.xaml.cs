@@ -62,7 +62,7 @@ namespace OEMDriver.Pages
             // colour in either theme.
             foreach (ButtonLabelParam btn in _currentDevice.ListLabelParams)
             {
-                if (Global.theme.Mode == ThemeColorIndex.Color0)
+                if (Global.theme.Mode == ThemeColorIndex.Dark)
                 {
                     btn.FontColor = btn.IsCustom ? Global.COLOR_THEME.ToString() : Global.COLOR_WHITE.ToString();
                     btn.LineColor = "#848484";
@@ -81,7 +81,7 @@ namespace OEMDriver.Pages
 
             foreach (ButtonLabelParam btn in _currentDevice.ListFnLabelParams)
             {
-                if (Global.theme.Mode == ThemeColorIndex.Color0)
+                if (Global.theme.Mode == ThemeColorIndex.Dark)
                 {
                     btn.FontColor = btn.IsCustom ? Global.COLOR_THEME.ToString() : Global.COLOR_WHITE.ToString();
                     btn.LineColor = "#848484";
@@ -520,7 +520,7 @@ namespace OEMDriver.Pages
                 {
                     chkb.IsChecked = true;
                     chkb.IsEnabled = false;
-                    if (Global.theme.Mode == ThemeColorIndex.Color0)
+                    if (Global.theme.Mode == ThemeColorIndex.Dark)
                     {
                         param.FontColor = Global.COLOR_THEME.ToString();
                     }
@@ -536,7 +536,7 @@ namespace OEMDriver.Pages
                 {
                     chkb.IsChecked = false;
                     chkb.IsEnabled = param.IsEnabled; //还原按键禁用状态
-                    if (Global.theme.Mode == ThemeColorIndex.Color0)
+                    if (Global.theme.Mode == ThemeColorIndex.Dark)
                     {
                         param.FontColor = param.IsCustom ? Global.COLOR_THEME.ToString() : Global.COLOR_WHITE.ToString();
                     }
@@ -562,7 +562,7 @@ namespace OEMDriver.Pages
                     {
                         chkb.IsChecked = true;
                         chkb.IsEnabled = false;
-                        if (Global.theme.Mode == ThemeColorIndex.Color0)
+                        if (Global.theme.Mode == ThemeColorIndex.Dark)
                         {
                             param.FontColor = Global.COLOR_THEME.ToString();
                             param.LineColor = param.PointColor = Global.COLOR_THEME.ToString();
@@ -577,7 +577,7 @@ namespace OEMDriver.Pages
                     {
                         chkb.IsChecked = false;
                         chkb.IsEnabled = param.IsEnabled; //还原按键禁用状态
-                        if (Global.theme.Mode == ThemeColorIndex.Color0)
+                        if (Global.theme.Mode == ThemeColorIndex.Dark)
                         {
                             param.FontColor = param.IsCustom ? Global.COLOR_THEME.ToString() : Global.COLOR_WHITE.ToString();
                             // On the Fn layer in the dark theme, unselected lines use the theme
@@ -625,7 +625,7 @@ namespace OEMDriver.Pages
             string themeColor;
             string checkColor;
             string hoverColor;
-            if (theme == ThemeColorIndex.Color0)
+            if (theme == ThemeColorIndex.Dark)
             {
                 themeColor = "White";
                 checkColor = "Purple";

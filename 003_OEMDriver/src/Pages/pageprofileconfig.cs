@@ -196,10 +196,51 @@ namespace OEMDriver.Pages
 
                 int profileID = profile.ID;
 
+                // Each item carries the profile's list index as its Tag, so the click comes back
+                // as a MutiParam; the menu is as wide as the offset leaves left of the item.
+                List<ContextMenuParam> listParam = new List<ContextMenuParam>()
+                {
+                    new ContextMenuParam((int)ProfileOperation.Import, LangLibrary.Language.GetText(LangKey.Import), profileID),
+                    new ContextMenuParam((int)ProfileOperation.Export, LangLibrary.Language.GetText(LangKey.Export), profileID),
+                    new ContextMenuParam((int)ProfileOperation.Copy, LangLibrary.Language.GetText(LangKey.Copy), profileID),
+                    new ContextMenuParam((int)ProfileOperation.Rename, LangLibrary.Language.GetText(LangKey.Rename), profileID),
+                    new ContextMenuParam((int)ProfileOperation.Delete, LangLibrary.Language.GetText(LangKey.Delete), profileID, _currentDevice.ObscProfiles.Count > 1),
+                };
+                WndContextMenu menu = new WndContextMenu(point, listParam, item, -length - 11);
+                menu.ContextParam = item;
+                menu.ButtonClick = ContextMenu_ButtonClick;
+                menu.ContextMenuClosed = ContextMenu_Closed;
+                menu.Show();
+
                 // Marks the right click handled so the ListView does not also act on it.
                 e.Handled = true;
             }
             
+        }
+
+        private void ContextMenu_ButtonClick(object sender, RoutedEventArgs e)
+        {
+            MutiParam param = (sender as Button).Tag as MutiParam;
+            int id = param.Context;
+            switch ((ProfileOperation)param.ID)
+            {
+                case ProfileOperation.Import:
+                    ProfileOperationImport(_currentDevice, id, _currentDevice.ObscProfiles[id].ProfileId);
+                    break;
+                case ProfileOperation.Export:
+                    ProfileOperationExport(_currentDevice, id);
+                    break;
+                case ProfileOperation.Copy:
+                    ProfileOperationCopy(_currentDevice, id);
+                    break;
+                case ProfileOperation.Rename:
+                    ProfileOperationRename(_currentDevice, id);
+                    break;
+                case ProfileOperation.Delete:
+                    ProfileOperationDelete(_currentDevice, ref id);
+                    lvProfile.SelectedIndex = id;
+                    break;
+            }
         }
 
         private void LvDefault_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -316,9 +357,22 @@ namespace OEMDriver.Pages
             lvProfile.SelectedIndex = deviceProfileId;
         }
 
+        /// <summary>
+        /// Asks for the new name with the program's name dialog and stores it in the profile, its
+        /// backup, its info and the disk copy.
+        /// </summary>
         private void ProfileOperationRename(DeviceBase device, int id)
         {
             string name = device.ObscProfiles[id].Name;
+            WndNewMacro dlg = new WndNewMacro(name, LangLibrary.Language.GetText(LangKey.Rename)) { ShowInTaskbar = false, Owner = _mainwindow };
+            if (dlg.ShowDialog() == true)
+            {
+                device.ObscProfiles[id].Name = dlg.Info;
+                device.ObscProfiles[id].SetToolTip();
+                device.ObscProfileBackup[id].Name = dlg.Info;
+                device.ObscProfileInfo[id].Name = dlg.Info;
+                device.BackupHarddiskProfile(id, device.ObscProfileBackup[id]);
+            }
         }
 
         private void ProfileOperationLinkGame(DeviceBase device, int id, byte profileId)

@@ -319,9 +319,9 @@ namespace OEMDriver.Pages.FunctionMenu
             // The working copy starts from the backup taken in ReLoad, and the backup is then
             // refreshed from the current button. The order matters: Cancel restores whatever the
             // backup holds, which is now the assignment that was live just before this save.
-            buttonParam.Copy(MenuBase.buttonParamBackup);
+            buttonParam.Copy(this.buttonParamBackup);
 
-            MenuBase.buttonParamBackup.Copy(this._currentDevice.CurrentButton);
+            this.buttonParamBackup.Copy(this._currentDevice.CurrentButton);
 
             // A new five-byte buffer is used, so the non-sniper functions send all-zero data; byte
             // 4 is never written here.
@@ -379,7 +379,7 @@ namespace OEMDriver.Pages.FunctionMenu
                 // The new mode becomes the baseline only after the device accepts the write, so a
                 // failed write leaves Save enabled and the old baseline in place.
                 this._initDpiMode = (DpiSelectedMode)selectedIndex;
-                MenuBase.KeyButtonFunctionChanged.Invoke(buttonParam, MenuBase.buttonParamBackup);
+                MenuBase.KeyButtonFunctionChanged.Invoke(buttonParam, this.buttonParamBackup);
                 this.btnSave.IsEnabled = false;
                 this.btnCancel.IsEnabled = true;
             }
@@ -393,9 +393,9 @@ namespace OEMDriver.Pages.FunctionMenu
             // Cancel writes the backup back to the device and reports the state that was live
             // before the restore as the previous value, so listeners see the change in both
             // directions.
-            if (this._currentDevice.SetKeyButtonFunction(MenuBase.buttonParamBackup, false))
+            if (this._currentDevice.SetKeyButtonFunction(this.buttonParamBackup, false))
             {
-                MenuBase.KeyButtonFunctionChanged.Invoke(MenuBase.buttonParamBackup, buttonParam_before);
+                MenuBase.KeyButtonFunctionChanged.Invoke(this.buttonParamBackup, buttonParam_before);
                 this.btnSave.IsEnabled = true;
                 this.btnCancel.IsEnabled = false;
             }
@@ -434,8 +434,8 @@ namespace OEMDriver.Pages.FunctionMenu
 
                 // The backup is replaced on every reload, so Cancel can only undo changes made
                 // since this button was opened.
-                MenuBase.buttonParamBackup = new KeyButtonParamBase(this._currentDevice);
-                MenuBase.buttonParamBackup.Copy(this._currentDevice.CurrentButton);
+                this.buttonParamBackup = new KeyButtonParamBase(this._currentDevice);
+                this.buttonParamBackup.Copy(this._currentDevice.CurrentButton);
 
                 this.btnSave.IsEnabled = false;
                 this.btnCancel.IsEnabled = false;

@@ -72,7 +72,7 @@ namespace OEMDriver.Pages.FunctionMenu
 
         private void ThemeChanged()
         {
-            if (Global.theme.Mode == ThemeColorIndex.DARK)
+            if (Global.theme.Mode == ThemeColorIndex.Dark)
             {
                 this.btnTip.Tag = "#313131";
                 this.cmbbProfile.Background = new SolidColorBrush(Color.FromRgb(49, 49, 49));

@@ -23,6 +23,14 @@ namespace OEMDriver.Pages.PageModule
         public abstract void SetBrightnessSliderValue(byte level);
         public abstract void SetSpeedSliderValue(byte speed);
         public abstract void SetDirection(byte dirct);
+
+        /// <summary>
+        /// Relabels the effect buttons after a language switch. Pages whose labels follow the
+        /// language resources by themselves have nothing to do.
+        /// </summary>
+        public virtual void LanguageChanged()
+        {
+        }
         public PageLedRegion() : base() { }
 
         protected void InitParam(MainWindow mainWindow, DeviceBase device)

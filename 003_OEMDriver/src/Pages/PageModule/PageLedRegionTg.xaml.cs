@@ -98,7 +98,7 @@ namespace OEMDriver.Pages.PageModule
         /// <summary>
         /// 语言切换，更新按钮文字
         /// </summary>
-        public void LanguageChanged()
+        public override void LanguageChanged()
         {
             // Relabels the buttons in place; it relies on each button's Tag holding the effect
             // byte that CreateLedEffectButton stored.
@@ -177,6 +177,28 @@ namespace OEMDriver.Pages.PageModule
                 if (LedEffectChanged != null)
                 {
                     LedEffectChanged(param.RegionId, value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 设置灯效按钮状态
+        /// </summary>
+        public override void SetEffectButtonState(byte effectId)
+        {
+            // The active effect's button is disabled so it cannot be picked again, and scrolled
+            // into view; all other buttons are enabled.
+            foreach (object child in wpContent.Children)
+            {
+                LedEffectButton button = child as LedEffectButton;
+                if (button != null)
+                {
+                    bool isActive = Convert.ToByte(button.Tag) == effectId;
+                    button.IsEnabled = !isActive;
+                    if (isActive)
+                    {
+                        button.BringIntoView();
+                    }
                 }
             }
         }
