@@ -837,6 +837,15 @@ namespace BelteTor
         public virtual bool GetKeyResponseTime(ProfileBase profile, ref byte time) { return true; }
         public virtual bool SetKeyResponseTime(ProfileBase profile, byte time) { return true; }
         /// <summary>
+        /// LED region (selection index) whose custom map the LED page edits; 0 is the main region.
+        /// </summary>
+        public int CurLedArea { get; set; }
+        /// <summary>
+        /// Turns the custom-map editing state of an LED region on (1) or off (0). Devices without
+        /// such a state have nothing to change and return false.
+        /// </summary>
+        public virtual bool SetLedCustomState(byte profileId, byte ledArea, byte state) { return false; }
+        /// <summary>
         /// Keeps the current backup in _profileTemp so SetFunctionBackup can restore it. The live
         /// profile then becomes the new backup and is written to disk under the selected index.
         /// </summary>

@@ -82,6 +82,14 @@ namespace BelteTor
     }
 
     /// <summary>
+    /// A device that stores a custom per-key LED map for a profile.
+    /// </summary>
+    public interface ICustomLed
+    {
+        bool SaveCustomLed(ProfileLedParam param);
+    }
+
+    /// <summary>
     /// A mouse with gesture buttons.
     /// </summary>
     public interface IGesture

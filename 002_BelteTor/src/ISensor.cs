@@ -25,6 +25,13 @@ namespace BelteTor
     {
     }
 
+    /// <summary>
+    /// A Jm mouse with a third, higher lift-off distance (1 to 3 instead of 1 to 2).
+    /// </summary>
+    public interface ILiftedThreeJm : ILiftedJm
+    {
+    }
+
     public interface ISensorCalibrate : ISensor
     {
         /// <summary>

@@ -1177,4 +1177,20 @@ namespace BelteTor
             new LIST_KEY_STRING_PARAM(0x31, "U.S.key1"),
         };
     }
+
+    /// <summary>
+    /// Bits of a key report's modifier byte, in the order of KeysOperator.pKeysVK.
+    /// </summary>
+    [Flags]
+    public enum CtrlCode : byte
+    {
+        LeftControl = 0x01,
+        LeftShift = 0x02,
+        LeftAlt = 0x04,
+        LeftWindow = 0x08,
+        RightControl = 0x10,
+        RightShift = 0x20,
+        RightAlt = 0x40,
+        RightWindow = 0x80,
+    }
 }

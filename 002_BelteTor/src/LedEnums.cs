@@ -19,10 +19,12 @@ namespace BelteTor
     }
 
     /// <summary>
-    /// ProfileLedParam.Speed for the three-step effects: 1 fast, 3 slow, any other value normal.
+    /// ProfileLedParam.Speed for the three-step effects: 1 fast, 3 slow, any other value normal;
+    /// None (0) is an effect that has no speed.
     /// </summary>
     public enum SpeedLevelZ3
     {
+        None = 0,
         Fast = 1,
         Slow = 3
     }

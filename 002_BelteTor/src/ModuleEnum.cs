@@ -47,7 +47,14 @@ namespace BelteTor
         CursorUp,
         CursorDown,
         /// <summary>
-        /// Values 20 to 31 are unused; the SPad buttons start at 0x20 and Keyboard is 0x30.
+        /// Touch gestures of a gesture mouse; its finger moves are CursorLeft to CursorDown.
+        /// </summary>
+        TwoFingerPinchOut,
+        TwoFingerPinchIn,
+        FourFingerSwipeUp,
+        FourFingerSwipeDown,
+        /// <summary>
+        /// Values 24 to 31 are unused; the SPad buttons start at 0x20 and Keyboard is 0x30.
         /// </summary>
         SPadNumb01 = 0x20,
         SPadNumb02,

@@ -10,7 +10,7 @@ using System.Xml.Serialization;
 
 namespace BelteTor
 {
-	public partial class TgDevice : TgDeviceBase
+	public partial class TgDevice : TgDeviceBase, ICustomLed
 	{
 		#region Property
 		/// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 
 namespace OEMDriver
@@ -32,6 +33,13 @@ namespace OEMDriver
             btnOk.Visibility = isYesNo ? Visibility.Collapsed : Visibility.Visible;
             btnYes.Visibility = isYesNo ? Visibility.Visible : Visibility.Collapsed;
             btnNo.Visibility = isYesNo ? Visibility.Visible : Visibility.Collapsed;
+
+            this.SourceInitialized += DlgMsgBox_SourceInitialized;
+        }
+
+        private void DlgMsgBox_SourceInitialized(object sender, EventArgs e)
+        {
+            UiLibrary.AnimationEffect.ScaleEasingAnimationShow(this, 0.5, 0.5, 0.0, 1.0, 5, new TimeSpan(0, 0, 0, 0, 250), null);
         }
 
         private void btnConfirm_Click(object sender, RoutedEventArgs e)

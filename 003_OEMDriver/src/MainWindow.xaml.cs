@@ -127,7 +127,7 @@ namespace OEMDriver
             var wnd = new WindowInteropHelper(this);
             _hWnd = wnd.Handle;
 
-            Win32API.UsbHidCtrl.RegisterDevNotification(_hWnd, Win32API.UsbHidCtrl.GUID_DEVINTERFACE_USB_DEVICE);
+            HidControl.UsbControl.RegisterDevNotification(_hWnd, HidControl.UsbControl.GUID_DEVINTERFACE_USB_DEVICE);
             // Raw input is registered for four usage-page/usage pairs; the window must have a
             // handle by now, which is why this runs from SourceInitialized.
             RawInput.Register(_hWnd, new uint[] {
@@ -146,7 +146,7 @@ namespace OEMDriver
 
         private void UnRegister()
         {
-            Win32API.UsbHidCtrl.UnregisterDevNotification(_hWnd);
+            HidControl.UsbControl.UnregisterDevNotification(_hWnd);
             // Only three of the four usage pairs registered in Register are unregistered here.
             RawInput.Unregister(new int[] { 0x00020001,
                 0x00060001,
@@ -1534,7 +1534,7 @@ namespace OEMDriver
             // The hook always returns zero and never sets handled, so every message still reaches
             // the default window procedure.
             IntPtr retval = IntPtr.Zero;
-            if (msg == Win32API.WM_INPUT)    //检测USB数据
+            if (msg == HidControl.UsbControl.WM_INPUT)    //检测USB数据
             {
                 RAWINPUT raw = new RAWINPUT();
 
@@ -1599,23 +1599,23 @@ namespace OEMDriver
 
                 }
             }
-            else if (msg == Win32API.WM_DEVICECHANGE)   //USB设备状态变更
+            else if (msg == HidControl.UsbControl.WM_DEVICECHANGE)   //USB设备状态变更
             {
-                if (wparam.ToInt32() == Win32API.DBT_DEVICEARRIVAL || wparam.ToInt32() == Win32API.DBT_DEVICEREMOVECOMPLETE)
+                if (wparam.ToInt32() == HidControl.UsbControl.DEVICE_ARRIVAL || wparam.ToInt32() == HidControl.UsbControl.DEVICE_REMOVECOMPLETE)
                 {
                     unsafe
                     {
                         // The broadcast is read as a generic header first so the device type can
-                        // be checked before the same pointer is treated as a handle broadcast.
-                        var broadcastHeader = (Win32API.UsbHidCtrl.DEV_BROADCAST_HDR*)lparam.ToPointer();
-                        var dbh = (Win32API.UsbHidCtrl.DEV_BROADCAST_HANDLE*)broadcastHeader;
+                        // be checked before the interface path that follows it is read.
+                        var broadcastHeader = (HidControl.UsbControl.DEV_BROADCAST_HDR*)lparam.ToPointer();
+                        var dbh = broadcastHeader;
                         // Only device-interface broadcasts carry a path that VID and PID can be
                         // parsed from; other broadcast types are ignored.
-                        if (dbh != null && (Win32API.UsbHidCtrl.DBT_DEVTYP_DEVICEINTERFACE == broadcastHeader->dbch_devicetype))
+                        if (dbh != null && (HidControl.UsbControl.DEVTYP_DEVICEINTERFACE == broadcastHeader->dbch_devicetype))
                         {
-                            var devPath = Win32API.UsbHidCtrl.GetDevPath(dbh);
-                            var vid = Win32API.UsbHidCtrl.GetUsbVid(devPath);
-                            var pid = Win32API.UsbHidCtrl.GetUsbPid(devPath);
+                            var devPath = HidControl.UsbControl.GetDevPath(dbh);
+                            var vid = HidControl.UsbControl.GetUsbVid(devPath);
+                            var pid = HidControl.UsbControl.GetUsbPid(devPath);
                             // VID sits in the high 16 bits and PID in the low 16, e.g. vid 0x1234,
                             // pid 0x5678 gives 0x12345678, the form kept in Global.AllVidPid.
                             var vidpid = (vid << 16) | pid;
@@ -1624,13 +1624,13 @@ namespace OEMDriver
                             // are ignored.
                             if (Global.AllVidPid.Contains(vidpid))
                             {
-                                if (wparam.ToInt32() == Win32API.DBT_DEVICEREMOVECOMPLETE)
+                                if (wparam.ToInt32() == HidControl.UsbControl.DEVICE_REMOVECOMPLETE)
                                 {
-                                    Global.WaitForDeviceRemove(this, vid, pid, (int)Win32API.UsbHidCtrl.DEV_TYPE.USB);
+                                    Global.WaitForDeviceRemove(this, vid, pid, (int)HidControl.UsbControl.DEV_TYPE.USB);
                                 }
-                                else if (wparam.ToInt32() == Win32API.DBT_DEVICEARRIVAL)
+                                else if (wparam.ToInt32() == HidControl.UsbControl.DEVICE_ARRIVAL)
                                 {
-                                    Global.WaitForDeviceArrival(this, vid, pid, (int)Win32API.UsbHidCtrl.DEV_TYPE.USB);
+                                    Global.WaitForDeviceArrival(this, vid, pid, (int)HidControl.UsbControl.DEV_TYPE.USB);
                                 }
                                 Global.DebugString($"*****Device Path={devPath}");
                             }

@@ -1054,6 +1054,11 @@ namespace UsbHidDevice
         {
             return true;
         }
+
+        public override bool SetProfileDelete(byte profileId)
+        {
+            return SetProfileReset(profileId);
+        }
         
         public uint GetMacroIdList(ref byte[] buf,int size)
         {

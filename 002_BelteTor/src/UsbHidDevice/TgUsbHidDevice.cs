@@ -467,6 +467,8 @@ namespace UsbHidDevice
 
         public bool SetProfileReset(byte profileId) => Send(Cmd.ProfileReset, profileId);
 
+        public override bool SetProfileDelete(byte profileId) => SetProfileReset(profileId);
+
         public override bool GetProfileActive(ref byte profileId) => QueryByte(Cmd.ProfileActiveGet, ref profileId);
 
         public override bool SetProfileActive(byte profileId) => Send(Cmd.ProfileActiveSet, profileId);

@@ -15,7 +15,7 @@ namespace UsbHidDevice
     /// A transport overrides:
     ///   CloseDeviceHandle   when it holds more than Handle (the base closes Handle)
     ///   Free                when letting the device go takes more than closing the handles
-    ///   GetProfileActive, SetProfileActive, SetMacroName (both), CreatMacro, DeleteMacro,
+    ///   GetProfileActive, SetProfileActive, SetProfileDelete, SetMacroName (both), CreatMacro, DeleteMacro,
     ///   ReadMacroData       the ones its device classes call: the base speaks no protocol and
     ///                       throws NotSupportedException
     ///
@@ -77,6 +77,14 @@ namespace UsbHidDevice
         }
 
         public virtual bool SetProfileActive(byte profileId)
+        {
+            throw NotSupported();
+        }
+
+        /// <summary>
+        /// Deletes a profile on the device; a device with fixed profile slots resets the slot.
+        /// </summary>
+        public virtual bool SetProfileDelete(byte profileId)
         {
             throw NotSupported();
         }

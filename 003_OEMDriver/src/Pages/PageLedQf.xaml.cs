@@ -342,7 +342,7 @@ namespace OEMDriver.Pages
         private void SetCustomColorControllerValue(byte effectId, List<byte> colorList)
         {
             TgLedRegion region = this._currentLed.RegionList[this._currentRegionId];
-            if (region.LedType == (int)LedType.Key)
+            if (region.LedType == (int)TgLedRegion.TgLedType.Rgb)
             {
                 this._obscCustomColor = this.ColorByteToCollection(colorList);
                 // Resets the selection to the first colour whenever the list is reloaded, so a
@@ -426,7 +426,7 @@ namespace OEMDriver.Pages
                 this.SetLedRegionPageController(regionId, param);
                 // Only the visible per-key region updates the colour mode controls; other regions
                 // only refresh their effect pages.
-                if (this._currentLed.RegionList[this._currentRegionId].LedType == (int)LedType.Key
+                if (this._currentLed.RegionList[this._currentRegionId].LedType == (int)TgLedRegion.TgLedType.Rgb
                     && regionId == this._currentRegionId)
                 {
                     ColorSelecteMode state =
@@ -557,7 +557,7 @@ namespace OEMDriver.Pages
             this.SetLedRegionPageController(sel, ledParam);
 
             // 更新灯效颜色按钮
-            if (this._currentLed.RegionList[sel].LedType == (byte)LedType.Key)
+            if (this._currentLed.RegionList[sel].LedType == (byte)TgLedRegion.TgLedType.Rgb)
             {
                 this._obscCustomColor = this.ColorByteToCollection(ledParam.ColorList); 
                 this._currentColorId = 0;
@@ -569,7 +569,7 @@ namespace OEMDriver.Pages
                 this.ColorSelectedModeChanged(state);
                 result = true;
             }
-            else if (this._currentLed.RegionList[sel].LedType == (byte)LedType.Global)
+            else if (this._currentLed.RegionList[sel].LedType == (byte)TgLedRegion.TgLedType.Single)
             {
                 // Global regions have no colour list on this page, so the full profile effect is
                 // resent for the selected profile.
@@ -599,7 +599,7 @@ namespace OEMDriver.Pages
             this.SetLedRegionPageController(sel, ledParam);
 
             // 更新灯效颜色按钮
-            if (this._currentLed.RegionList[sel].LedType == (byte)LedType.Key)
+            if (this._currentLed.RegionList[sel].LedType == (byte)TgLedRegion.TgLedType.Rgb)
             {
                 this._obscCustomColor = this.ColorByteToCollection(ledParam.ColorList);
                 this._currentColorId = 0;
@@ -637,7 +637,7 @@ namespace OEMDriver.Pages
             int sel = this._currentLed.RegionIdToSelectedId(regionId);
             // An effect with no speed still shows the slider at position 2 rather than at the None
             // value.
-            if (speed == (byte)LedSpeed.None)
+            if (speed == (byte)SpeedLevelZ3.None)
             {
                 this._pageRegions[sel].SetSpeedSliderValue(2);
             }
@@ -661,11 +661,11 @@ namespace OEMDriver.Pages
             {
                 this.btnShowColorParam.Visibility = this.btnExtand.Visibility = Visibility.Hidden;
 
-                if (this._currentLed.RegionList[this._currentRegionId].LedType == (int)LedType.Global)
+                if (this._currentLed.RegionList[this._currentRegionId].LedType == (int)TgLedRegion.TgLedType.Single)
                 {
                     AnimationEffect.GridColumnWidthScale(this.gdMain.ColumnDefinitions[2], 0, 200, this.GridColumnWidthScale_Completed);
                 }
-                else if (this._currentLed.RegionList[this._currentRegionId].LedType == (int)LedType.Key)
+                else if (this._currentLed.RegionList[this._currentRegionId].LedType == (int)TgLedRegion.TgLedType.Rgb)
                 {
                     AnimationEffect.GridColumnWidthScale(this.gdMain.ColumnDefinitions[2], 250, 200, this.GridColumnWidthScale_Completed);
                 }
@@ -673,14 +673,14 @@ namespace OEMDriver.Pages
             else if(CurrentDevice.DevType == DeviceType.Keyboard)
             {
                 // 禁用(区域不可选中)
-                if (this._currentLed.RegionList[this._currentRegionId].LedType == (int)LedType.Global)
+                if (this._currentLed.RegionList[this._currentRegionId].LedType == (int)TgLedRegion.TgLedType.Single)
                 {
                     this.btnShowColorParam.Visibility = this.btnExtand.Visibility = Visibility.Hidden;
                     AnimationEffect.GridColumnWidthScale(this.gdMain.ColumnDefinitions[2], 0, 200, this.GridColumnWidthScale_Completed);
                 }
            
                 // 静态
-                else if (this._currentLed.RegionList[this._currentRegionId].LedType == (int)LedType.Key)
+                else if (this._currentLed.RegionList[this._currentRegionId].LedType == (int)TgLedRegion.TgLedType.Rgb)
                 {
                     this.btnShowColorParam.Visibility = this.btnExtand.Visibility = Visibility.Visible;
                     AnimationEffect.GridColumnWidthScale(this.gdMain.ColumnDefinitions[2], 0, 200, this.GridColumnWidthScale_Completed);
@@ -698,7 +698,7 @@ namespace OEMDriver.Pages
         {
                     
             // 静态
-            if (this._currentLed.RegionList[this._currentRegionId].LedType == (int)LedType.Key)
+            if (this._currentLed.RegionList[this._currentRegionId].LedType == (int)TgLedRegion.TgLedType.Rgb)
             {
                 this.btnShowColorParam.Visibility = this.btnExtand.Visibility = Visibility.Hidden;
                 AnimationEffect.GridColumnWidthScale(this.gdMain.ColumnDefinitions[2], 250, 200, this.GridColumnWidthScale_Completed);

@@ -249,9 +249,9 @@ namespace OEMDriver.Pages
                     // A label with empty content is hidden but stays in the canvas, so child
                     // positions still line up with button indexes.
                     chkb.Visibility = "" == param.Content ? Visibility.Hidden : Visibility.Visible;
-                    if (param.KeyId == (int)ButtonIndex.ThreeKeyBoard)
+                    if (param.KeyId == (int)ButtonIndex.Keyboard)
                     {
-                        // ThreeKeyBoard is always marked disabled in the button data itself, not
+                        // The Keyboard button is always marked disabled in the button data itself, not
                         // only on the checkbox.
                         deviceBase.ObscKeyButtons[i].IsEnabled = false;
                     }
@@ -288,7 +288,7 @@ namespace OEMDriver.Pages
                     chkb.Tag = deviceBase.ObscFnKeyButtons[i].KeyId;
                     chkb.IsEnabled = param.IsEnabled;
                     chkb.Visibility = "" == param.Content ? Visibility.Hidden : Visibility.Visible;
-                    if (param.KeyId == (int)ButtonIndex.ThreeKeyBoard)
+                    if (param.KeyId == (int)ButtonIndex.Keyboard)
                     {
                         deviceBase.ObscFnKeyButtons[i].IsEnabled = false;
                     }
@@ -393,7 +393,7 @@ namespace OEMDriver.Pages
         /// </summary>
         private void CheckMouseLeftButton()
         {
-            List<ButtonParam> keyButtons = new List<ButtonParam>();
+            List<KeyButtonParamBase> keyButtons = new List<KeyButtonParamBase>();
             foreach (var button in _currentDevice.ObscKeyButtons)
             {
                 if (button.FunctionId == (int)FunctionIndex.MouseButton && button.Data[0] == (int)ButtonIndex.LeftButton) //键盘+鼠标左键

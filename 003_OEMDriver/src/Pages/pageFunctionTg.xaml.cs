@@ -341,7 +341,7 @@ namespace OEMDriver.Pages
                 new FunctionItemData(0,"LangKey.Default","Theme.FuntionItem.Default.Normal","Theme.FuntionItem.Default.Selected",true),
                 new FunctionItemData(1,"LangKey.KeyboardFunction","Theme.FuntionItem.KeyboardFunction.Normal","Theme.FuntionItem.KeyboardFunction.Selected",true),
                 new FunctionItemData(2,"LangKey.MouseFunction","Theme.FuntionItem.MouseFunction.Normal","Theme.FuntionItem.MouseFunction.Selected",true),
-                new FunctionItemData(3,"LangKey.DpiSetting","Theme.FunctionItem.Dpi.Normal","Theme.FunctionItem.Dpi.Selected",(null != this.bj && this.bj.IsSupportDpi)),
+                new FunctionItemData(3,"LangKey.DpiSetting","Theme.FuntionItem.Dpi.Normal","Theme.FuntionItem.Dpi.Selected",(null != this.bj && this.bj.IsSupportDpi)),
                 new FunctionItemData(4,"LangKey.Macro","Theme.FuntionItem.Macro.Normal","Theme.FuntionItem.Macro.Selected",true),
                 new FunctionItemData(5,"LangKey.SwitchLighting","Theme.FuntionItem.Lighting.Normal","Theme.FuntionItem.Lighting.Selected",this.bj.IsLedDevice),
                 new FunctionItemData(6,"LangKey.SwitchProfile","Theme.FuntionItem.Profile.Normal","Theme.FuntionItem.Profile.Selected",true),

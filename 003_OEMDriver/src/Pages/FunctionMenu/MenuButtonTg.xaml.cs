@@ -756,8 +756,8 @@ namespace OEMDriver.Pages.FunctionMenu
                 // restrict the turbo panel.
                 if (_currentDevice.DevType == DeviceType.Mouse)
                 {
-                    isWheel = (_currentDevice.CurrentButton.KeyId == (int)GustureType.FingerMoveLeft || _currentDevice.CurrentButton.KeyId == (int)GustureType.FingerMoveRight || _currentDevice.CurrentButton.KeyId == (int)GustureType.FingerMoveUp || _currentDevice.CurrentButton.KeyId == (int)GustureType.FingerMoveDown);
-                    isGustureKey = _currentDevice.CurrentButton.KeyId == (int)GustureType.TwoFingerPinchOut || _currentDevice.CurrentButton.KeyId == (int)GustureType.TwoFingerPinchIn || _currentDevice.CurrentButton.KeyId == (int)GustureType.FourFingerSwipeUp || _currentDevice.CurrentButton.KeyId == (int)GustureType.FourFingerSwipeDown;
+                    isWheel = (_currentDevice.CurrentButton.KeyId == (int)ButtonIndex.CursorLeft || _currentDevice.CurrentButton.KeyId == (int)ButtonIndex.CursorRight || _currentDevice.CurrentButton.KeyId == (int)ButtonIndex.CursorUp || _currentDevice.CurrentButton.KeyId == (int)ButtonIndex.CursorDown);
+                    isGustureKey = _currentDevice.CurrentButton.KeyId == (int)ButtonIndex.TwoFingerPinchOut || _currentDevice.CurrentButton.KeyId == (int)ButtonIndex.TwoFingerPinchIn || _currentDevice.CurrentButton.KeyId == (int)ButtonIndex.FourFingerSwipeUp || _currentDevice.CurrentButton.KeyId == (int)ButtonIndex.FourFingerSwipeDown;
                 }
                 else
                 {

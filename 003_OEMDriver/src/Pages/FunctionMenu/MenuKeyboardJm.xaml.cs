@@ -635,14 +635,14 @@ namespace OEMDriver.Pages.FunctionMenu
                             int nTest = 0;
                             foreach (var item in dictKeys)
                             {
-                                if (item.Key != (int)UsageID.VKEY_LCONTROL &&
-                                    item.Key != (int)UsageID.VKEY_LSHIFT &&
-                                    item.Key != (int)UsageID.VKEY_LMENU &&
-                                    item.Key != (int)UsageID.VKEY_LWIN &&
-                                    item.Key != (int)UsageID.VKEY_RCONTROL &&
-                                    item.Key != (int)UsageID.VKEY_RSHIFT &&
-                                    item.Key != (int)UsageID.VKEY_RMENU &&
-                                    item.Key != (int)UsageID.VKEY_RWIN
+                                if (item.Key != (int)HidScanKeys.KEY_LCTRL &&
+                                    item.Key != (int)HidScanKeys.KEY_LSHFT &&
+                                    item.Key != (int)HidScanKeys.KEY_LALT &&
+                                    item.Key != (int)HidScanKeys.KEY_LWIN &&
+                                    item.Key != (int)HidScanKeys.KEY_RCTRL &&
+                                    item.Key != (int)HidScanKeys.KEY_RSHFT &&
+                                    item.Key != (int)HidScanKeys.KEY_RALT &&
+                                    item.Key != (int)HidScanKeys.KEY_RWIN
                                     )
                                 {
                                     if (nTest >= 0)
@@ -658,14 +658,14 @@ namespace OEMDriver.Pages.FunctionMenu
                             }
                             else
                             {
-                                if (usageId == (int)UsageID.VKEY_LCONTROL ||
-                                                   usageId == (int)UsageID.VKEY_LSHIFT ||
-                                                   usageId == (int)UsageID.VKEY_LMENU ||
-                                                   usageId == (int)UsageID.VKEY_LWIN ||
-                                                   usageId == (int)UsageID.VKEY_RCONTROL ||
-                                                   usageId == (int)UsageID.VKEY_RSHIFT ||
-                                                   usageId == (int)UsageID.VKEY_RMENU ||
-                                                   usageId == (int)UsageID.VKEY_RWIN
+                                if (usageId == (int)HidScanKeys.KEY_LCTRL ||
+                                                   usageId == (int)HidScanKeys.KEY_LSHFT ||
+                                                   usageId == (int)HidScanKeys.KEY_LALT ||
+                                                   usageId == (int)HidScanKeys.KEY_LWIN ||
+                                                   usageId == (int)HidScanKeys.KEY_RCTRL ||
+                                                   usageId == (int)HidScanKeys.KEY_RSHFT ||
+                                                   usageId == (int)HidScanKeys.KEY_RALT ||
+                                                   usageId == (int)HidScanKeys.KEY_RWIN
                                                    )
                                 {
                                     dictKeys.Add(usageId, _str);

@@ -108,77 +108,77 @@ namespace OEMDriver.Pages.FunctionMenu
         private STRUCT_KEY[] Table_FunctionKeys = new STRUCT_KEY[]
         {
             //下标对应usagId
-            new STRUCT_KEY(((byte)HidKeyCode.F1),"F1"),//F1
-            new STRUCT_KEY(((byte)HidKeyCode.F2),"F2"),
-            new STRUCT_KEY(((byte)HidKeyCode.F3),"F3"),
-            new STRUCT_KEY(((byte)HidKeyCode.F4),"F4"),//F4
-            new STRUCT_KEY(((byte)HidKeyCode.F5),"F5"),//F5
-            new STRUCT_KEY(((byte)HidKeyCode.F6),"F6"),//F6
-            new STRUCT_KEY(((byte)HidKeyCode.F7),"F7"),//F7
-            new STRUCT_KEY(((byte)HidKeyCode.F8),"F8"),//F8
-            new STRUCT_KEY(((byte)HidKeyCode.F9),"F9"),
-            new STRUCT_KEY(((byte)HidKeyCode.F10),"F10"),
-            new STRUCT_KEY(((byte)HidKeyCode.F11),"F11"),
-            new STRUCT_KEY(((byte)HidKeyCode.F12),"F12"),//F12
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_F1),"F1"),//F1
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_F2),"F2"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_F3),"F3"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_F4),"F4"),//F4
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_F5),"F5"),//F5
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_F6),"F6"),//F6
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_F7),"F7"),//F7
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_F8),"F8"),//F8
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_F9),"F9"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_F10),"F10"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_F11),"F11"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_F12),"F12"),//F12
         };
 
         private STRUCT_KEY[] Table_NumberKeys = new STRUCT_KEY[]
         {
             //下标对应usagId
-            new STRUCT_KEY(((byte)HidKeyCode._NumLock),"Num Lock"),//数字小键盘
-            new STRUCT_KEY(((byte)HidKeyCode._0_and_Insert),"Num 0"),
-            new STRUCT_KEY(((byte)HidKeyCode._1_and_End),"Num 1"),
-            new STRUCT_KEY(((byte)HidKeyCode._2_and_Down_Arrow),"Num 2"),
-            new STRUCT_KEY(((byte)HidKeyCode._3_and_PageDn),"Num 3"),
-            new STRUCT_KEY(((byte)HidKeyCode._4_and_Left_Arrow),"Num 4"),
-            new STRUCT_KEY(((byte)HidKeyCode._5),"Num 5"),
-            new STRUCT_KEY(((byte)HidKeyCode._6_and_Right_Arrow),"Num 6"),
-            new STRUCT_KEY(((byte)HidKeyCode._7_and_Home),"Num 7"),
-            new STRUCT_KEY(((byte)HidKeyCode._8_and_Up_Arrow),"Num 8"),
-            new STRUCT_KEY(((byte)HidKeyCode._9_and_PageUp),"Num 9"),
-            new STRUCT_KEY(((byte)HidKeyCode._Divide),"Num /"),
-            new STRUCT_KEY(((byte)HidKeyCode._Multiply),"Num *"),
-            new STRUCT_KEY(((byte)HidKeyCode._Subtract),"Num -"),
-            new STRUCT_KEY(((byte)HidKeyCode._Add),"Num +"),
-            new STRUCT_KEY(((byte)HidKeyCode._Decimal_and_Delete),"Num ."),
-            new STRUCT_KEY(((byte)HidKeyCode._Enter),"Num Enter"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_NUM),"Num Lock"),//数字小键盘
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_0),"Num 0"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_1),"Num 1"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_2),"Num 2"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_3),"Num 3"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_4),"Num 4"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_5),"Num 5"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_6),"Num 6"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_7),"Num 7"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_8),"Num 8"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_9),"Num 9"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_SL),"Num /"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_MUL),"Num *"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_SUB),"Num -"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_PLUS),"Num +"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_DEL),"Num ."),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_ENT),"Num Enter"),
         };
 
         private STRUCT_KEY[] Table_ContrlKeys = new STRUCT_KEY[]
         {
             //下标对应usagId
-            new STRUCT_KEY(((byte)HidKeyCode.Up_Arrow),"Up"),
-            new STRUCT_KEY(((byte)HidKeyCode.Down_Arrow),"Down"),
-            new STRUCT_KEY(((byte)HidKeyCode.Left_Arrow),"Left"),
-            new STRUCT_KEY(((byte)HidKeyCode.Right_Arrow),"Right"),
-            new STRUCT_KEY(((byte)HidKeyCode.PageUp),"Page Up"),
-            new STRUCT_KEY(((byte)HidKeyCode.PageDown),"Page Down"),
-            new STRUCT_KEY(((byte)HidKeyCode.Backspace),"Backspace"),
-            new STRUCT_KEY(((byte)HidKeyCode.Tab),"Tab"),
-            new STRUCT_KEY(((byte)HidKeyCode.Spacebar),"Space"),
-            new STRUCT_KEY(((byte)HidKeyCode.Enter),"Enter"),
-            new STRUCT_KEY(((byte)HidKeyCode.Esc),"Esc"),
-            new STRUCT_KEY(((byte)HidKeyCode.Insert),"Insert"),
-            new STRUCT_KEY(((byte)HidKeyCode.Home),"Home"),
-            new STRUCT_KEY(((byte)HidKeyCode.Delete),"Delete"),
-            new STRUCT_KEY(((byte)HidKeyCode.End),"End"),
-            new STRUCT_KEY(((byte)HidKeyCode.PrintScreen),"PrintScreen"),
-            new STRUCT_KEY(((byte)HidKeyCode.Pause),"Pause"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_UA),"Up"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_DA),"Down"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_LA),"Left"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_RA),"Right"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_PUP),"Page Up"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_PDN),"Page Down"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_BSP),"Backspace"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_TAB),"Tab"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_SPC),"Space"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_RTN),"Enter"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_ESC),"Esc"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_INS),"Insert"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_HOME),"Home"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_DEL),"Delete"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_END),"End"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_PSC),"PrintScreen"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_PSE),"Pause"),
         };
 
         private STRUCT_KEY[] Table_AssistanceKeys = new STRUCT_KEY[]
         {
             //下标对应usagId
-            new STRUCT_KEY(((byte)HidKeyCode.LeftControl),"Left Ctrl"),
-            new STRUCT_KEY(((byte)HidKeyCode.RightControl),"Right Ctrl"),
-            new STRUCT_KEY(((byte)HidKeyCode.LeftShift),"Left Shift"),
-            new STRUCT_KEY(((byte)HidKeyCode.RightShift),"Right Shift"),
-            new STRUCT_KEY(((byte)HidKeyCode.LeftAlt),"Left Alt"),
-            new STRUCT_KEY(((byte)HidKeyCode.RightAlt),"Right Alt"),
-            new STRUCT_KEY(((byte)HidKeyCode.Windows_Key),"Windows"),
-            new STRUCT_KEY(((byte)HidKeyCode.CapsLock),"Caps Lock"),
-            new STRUCT_KEY(((byte)HidKeyCode._NumLock),"Num Lock"),
-            new STRUCT_KEY(((byte)HidKeyCode.ScrollLock),"Scroll Lock"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_LCTRL),"Left Ctrl"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_RCTRL),"Right Ctrl"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_LSHFT),"Left Shift"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_RSHFT),"Right Shift"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_LALT),"Left Alt"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_RALT),"Right Alt"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_LWIN),"Windows"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_CAP),"Caps Lock"),
+            new STRUCT_KEY(((byte)HidScanKeys.PAD_NUM),"Num Lock"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_SLK),"Scroll Lock"),
         };
 
         /// <summary>
@@ -188,38 +188,38 @@ namespace OEMDriver.Pages.FunctionMenu
         private STRUCT_KEY[] Table_SymbolKeys = new STRUCT_KEY[]
         {
             //下标对应usagId
-            new STRUCT_KEY(((byte)HidKeyCode.Grave_Accent_and_Tilde),"`"),
-            new STRUCT_KEY(((byte)HidKeyCode.Grave_Accent_and_Tilde),"~",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode._1_not_APP),"!",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode._2_not_APP),"@",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode._3_not_APP),"#",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode._4_not_APP),"$",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode._5_not_APP),"%",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode._6_not_APP),"^",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode._7_not_APP),"&",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode._8_not_APP),"*",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode._9_not_APP),"(",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode._0_not_APP),")",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode.Hyphen_and_Underscore),"-"),
-            new STRUCT_KEY(((byte)HidKeyCode.Hyphen_and_Underscore),"_",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode.Equal_and_Plus),"=" ),
-            new STRUCT_KEY(((byte)HidKeyCode.Equal_and_Plus),"+",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode.Left_Bracket),"[" ),
-            new STRUCT_KEY(((byte)HidKeyCode.Right_Bracket),"]" ),
-            new STRUCT_KEY(((byte)HidKeyCode.Left_Bracket),"{",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode.Right_Bracket),"}",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode.Backslash_and_Pipe),"\\"),
-            new STRUCT_KEY(((byte)HidKeyCode.Backslash_and_Pipe),"|",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode.Semicolon_and_Colon),";"),
-            new STRUCT_KEY(((byte)HidKeyCode.Semicolon_and_Colon),":",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode.Apostrophe_and_Quotation),"'"),
-            new STRUCT_KEY(((byte)HidKeyCode.Apostrophe_and_Quotation),"\"",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode.Comma_and_less_Than),","),
-            new STRUCT_KEY(((byte)HidKeyCode.Period_and_Greater_Than),"."),
-            new STRUCT_KEY(((byte)HidKeyCode.Comma_and_less_Than),"<",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode.Period_and_Greater_Than),">",(byte)(HidKeyCode.LeftShift)),
-            new STRUCT_KEY(((byte)HidKeyCode.Slash_and_Question_Mark),"/"),
-            new STRUCT_KEY(((byte)HidKeyCode.Slash_and_Question_Mark),"?",(byte)(HidKeyCode.LeftShift)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_TIL),"`"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_TIL),"~",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_1),"!",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_2),"@",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_3),"#",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_4),"$",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_5),"%",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_6),"^",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_7),"&",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_8),"*",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_9),"(",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_0),")",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_MIS),"-"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_MIS),"_",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_EQU),"=" ),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_EQU),"+",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_OQO),"[" ),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_EQO),"]" ),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_OQO),"{",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_EQO),"}",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_BSL),"\\"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_BSL),"|",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_COL),";"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_COL),":",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_CC),"'"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_CC),"\"",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_CMA),","),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_DOT),"."),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_CMA),"<",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_DOT),">",(byte)(HidScanKeys.KEY_LSHFT)),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_SL),"/"),
+            new STRUCT_KEY(((byte)HidScanKeys.KEY_SL),"?",(byte)(HidScanKeys.KEY_LSHFT)),
         };
         private void InitPage()
         {
@@ -448,35 +448,35 @@ namespace OEMDriver.Pages.FunctionMenu
                 {
                     name = name + " + " + item.Value;
                 }
-                if (item.Key == (byte)HidKeyCode.LeftControl)
+                if (item.Key == (byte)HidScanKeys.KEY_LCTRL)
                 {
                     ctrl_code |= (byte)CtrlCode.LeftControl;
                 }
-                else if (item.Key == (byte)HidKeyCode.LeftShift)
+                else if (item.Key == (byte)HidScanKeys.KEY_LSHFT)
                 {
                     ctrl_code |= (byte)CtrlCode.LeftShift;
                 }
-                else if (item.Key == (byte)HidKeyCode.LeftAlt)
+                else if (item.Key == (byte)HidScanKeys.KEY_LALT)
                 {
                     ctrl_code |= (byte)CtrlCode.LeftAlt;
                 }
-                else if (item.Key == (byte)HidKeyCode.Windows_Key)
+                else if (item.Key == (byte)HidScanKeys.KEY_LWIN)
                 {
                     ctrl_code |= (byte)CtrlCode.LeftWindow;
                 }
-                else if (item.Key == (byte)HidKeyCode.RightControl)
+                else if (item.Key == (byte)HidScanKeys.KEY_RCTRL)
                 {
                     ctrl_code |= (byte)CtrlCode.RightControl;
                 }
-                else if (item.Key == (byte)HidKeyCode.RightShift)
+                else if (item.Key == (byte)HidScanKeys.KEY_RSHFT)
                 {
                     ctrl_code |= (byte)CtrlCode.RightShift;
                 }
-                else if (item.Key == (byte)HidKeyCode.RightAlt)
+                else if (item.Key == (byte)HidScanKeys.KEY_RALT)
                 {
                     ctrl_code |= (byte)CtrlCode.RightAlt;
                 }
-                else if (item.Key == (byte)HidKeyCode.RightWindow)
+                else if (item.Key == (byte)HidScanKeys.KEY_RWIN)
                 {
                     ctrl_code |= (byte)CtrlCode.RightWindow;
                 }
@@ -580,52 +580,52 @@ namespace OEMDriver.Pages.FunctionMenu
                 {
                     int keyCode = 0;
                     // Each set bit of the modifier byte is mapped back to its key. Because Save
-                    // mapped Windows_Key to LeftWindow, it is decoded back to Windows_Key here.
+                    // mapped KEY_LWIN to LeftWindow, it is decoded back to KEY_LWIN here.
                     if ((ctrl_code & ((byte)CtrlCode.LeftControl)) == ((byte)CtrlCode.LeftControl))
                     {
-                        keyCode = (byte)HidKeyCode.LeftControl;
+                        keyCode = (byte)HidScanKeys.KEY_LCTRL;
                         string s_Key = string.Format("{0}", KeysOperator.GetKeyString((byte)keyCode));
                         dictCurrentKeys.Add(keyCode, s_Key);
                     }
                     if ((ctrl_code & ((byte)CtrlCode.LeftShift)) == ((byte)CtrlCode.LeftShift))
                     {
-                        keyCode = (byte)HidKeyCode.LeftShift;
+                        keyCode = (byte)HidScanKeys.KEY_LSHFT;
                         string s_Key = string.Format("{0}", KeysOperator.GetKeyString((byte)keyCode));
                         dictCurrentKeys.Add(keyCode, s_Key);
                     }
                     if ((ctrl_code & ((byte)CtrlCode.LeftAlt)) == ((byte)CtrlCode.LeftAlt))
                     {
-                        keyCode = (byte)HidKeyCode.LeftAlt;
+                        keyCode = (byte)HidScanKeys.KEY_LALT;
                         string s_Key = string.Format("{0}", KeysOperator.GetKeyString((byte)keyCode));
                         dictCurrentKeys.Add(keyCode, s_Key);
                     }
                     if ((ctrl_code & ((byte)CtrlCode.LeftWindow)) == ((byte)CtrlCode.LeftWindow))
                     {
-                        keyCode = (byte)HidKeyCode.Windows_Key;
+                        keyCode = (byte)HidScanKeys.KEY_LWIN;
                         string s_Key = string.Format("{0}", KeysOperator.GetKeyString((byte)keyCode));
                         dictCurrentKeys.Add(keyCode, s_Key);
                     }
                     if ((ctrl_code & ((byte)CtrlCode.RightControl)) == ((byte)CtrlCode.RightControl))
                     {
-                        keyCode = (byte)HidKeyCode.RightControl;
+                        keyCode = (byte)HidScanKeys.KEY_RCTRL;
                         string s_Key = string.Format("{0}", KeysOperator.GetKeyString((byte)keyCode));
                         dictCurrentKeys.Add(keyCode, s_Key);
                     }
                     if ((ctrl_code & ((byte)CtrlCode.RightShift)) == ((byte)CtrlCode.RightShift))
                     {
-                        keyCode = (byte)HidKeyCode.RightShift;
+                        keyCode = (byte)HidScanKeys.KEY_RSHFT;
                         string s_Key = string.Format("{0}", KeysOperator.GetKeyString((byte)keyCode));
                         dictCurrentKeys.Add(keyCode, s_Key);
                     }
                     if ((ctrl_code & ((byte)CtrlCode.RightAlt)) == ((byte)CtrlCode.RightAlt))
                     {
-                        keyCode = (byte)HidKeyCode.RightAlt;
+                        keyCode = (byte)HidScanKeys.KEY_RALT;
                         string s_Key = string.Format("{0}", KeysOperator.GetKeyString((byte)keyCode));
                         dictCurrentKeys.Add(keyCode, s_Key);
                     }
                     if ((ctrl_code & ((byte)CtrlCode.RightWindow)) == ((byte)CtrlCode.RightWindow))
                     {
-                        keyCode = (byte)HidKeyCode.RightWindow;
+                        keyCode = (byte)HidScanKeys.KEY_RWIN;
                         string s_Key = string.Format("{0}", KeysOperator.GetKeyString((byte)keyCode));
                         dictCurrentKeys.Add(keyCode, s_Key);
                     }
@@ -739,9 +739,9 @@ namespace OEMDriver.Pages.FunctionMenu
                             // join the combination.
                             foreach (var item in dictKeys)
                             {
-                                if (item.Key != (byte)HidKeyCode.LeftControl && item.Key != (byte)HidKeyCode.LeftShift && item.Key != (byte)HidKeyCode.LeftAlt &&
-                                    item.Key != (byte)HidKeyCode.Windows_Key && item.Key != (byte)HidKeyCode.RightControl && item.Key != (byte)HidKeyCode.RightShift &&
-                                    item.Key != (byte)HidKeyCode.RightAlt && item.Key != (byte)HidKeyCode.RightWindow)
+                                if (item.Key != (byte)HidScanKeys.KEY_LCTRL && item.Key != (byte)HidScanKeys.KEY_LSHFT && item.Key != (byte)HidScanKeys.KEY_LALT &&
+                                    item.Key != (byte)HidScanKeys.KEY_LWIN && item.Key != (byte)HidScanKeys.KEY_RCTRL && item.Key != (byte)HidScanKeys.KEY_RSHFT &&
+                                    item.Key != (byte)HidScanKeys.KEY_RALT && item.Key != (byte)HidScanKeys.KEY_RWIN)
                                 {
                                     if (i >= 0)
                                     {
@@ -759,9 +759,9 @@ namespace OEMDriver.Pages.FunctionMenu
                             }
                             else
                             {
-                                if (usageId == (byte)HidKeyCode.LeftControl || usageId == (byte)HidKeyCode.LeftShift || usageId == (byte)HidKeyCode.LeftAlt ||
-                                    usageId == (byte)HidKeyCode.Windows_Key || usageId == (byte)HidKeyCode.RightControl || usageId == (byte)HidKeyCode.RightShift ||
-                                    usageId == (byte)HidKeyCode.RightAlt || usageId == (byte)HidKeyCode.RightWindow)
+                                if (usageId == (byte)HidScanKeys.KEY_LCTRL || usageId == (byte)HidScanKeys.KEY_LSHFT || usageId == (byte)HidScanKeys.KEY_LALT ||
+                                    usageId == (byte)HidScanKeys.KEY_LWIN || usageId == (byte)HidScanKeys.KEY_RCTRL || usageId == (byte)HidScanKeys.KEY_RSHFT ||
+                                    usageId == (byte)HidScanKeys.KEY_RALT || usageId == (byte)HidScanKeys.KEY_RWIN)
                                 {
                                     dictKeys.Add(usageId, keystr);
                                 }

@@ -440,7 +440,7 @@ namespace OEMDriver.Pages.FunctionMenu
             param.IsCustom = true;
             // FunctionId 11 (rapid fire) and 6 (keyboard) are the values SetTurboController and
             // chkbTurbo_CheckChanged compare against when reading a button back.
-            param.FunctionId = isTurboOn ? (byte)KeyButtonFunction.连发 : (byte)KeyButtonFunction.键盘;
+            param.FunctionId = isTurboOn ? (byte)FunctionIndex.TurboKey : (byte)FunctionIndex.CombineKey;
             if (_currentDevice.SetKeyButtonFunction(param))
             {
                 // The change event and the button states are only updated when the device accepts

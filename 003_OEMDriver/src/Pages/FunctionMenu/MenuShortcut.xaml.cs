@@ -311,7 +311,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     buttonParam.Data[1] = 0x4;
                 }
                 // The whole edit class shares one function id, set after the branch.
-                functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                functionId = (byte)FunctionIndex.CombineKey;
             }
             else if (classId == (int)KeyButtonParamBase.ShortcutClass.AdvOffice)
             {
@@ -320,49 +320,49 @@ namespace OEMDriver.Pages.FunctionMenu
                 {
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0x13;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutOfficeId.SHORTCUT_ZOOM_IN_ID)
                 {
                     buttonParam.Data[0] = 0x1;
                     buttonParam.Data[1] = 0x2E;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutOfficeId.SHORTCUT_ZOOM_OUT_ID)
                 {
                     buttonParam.Data[0] = 0x1;
                     buttonParam.Data[1] = 0x2D;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutOfficeId.SHORTCUT_SCREENSHOT_ID)
                 {
                     buttonParam.Data[0] = 0xa;
                     buttonParam.Data[1] = 0x16;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutOfficeId.SHORTCUT_EMOJI_PANEL_ID)
                 {
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0x37;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutOfficeId.SHORTCUT_VOICE_INPUT_ID)
                 {
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0xB;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutOfficeId.SHORTCUT_WINDOWS_EXPLORER_ID)
                 {
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0x8;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutOfficeId.SHORTCUT_RUN_ID)
                 {
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0x15;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
             }
             else if (classId == (int)KeyButtonParamBase.ShortcutClass.WinManage)
@@ -372,38 +372,38 @@ namespace OEMDriver.Pages.FunctionMenu
                 {
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0x7;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
 
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutWindowsId.SHORTCUT_TEMP_SHOW_DESKTOP_ID)
                 {
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0x36;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutWindowsId.SHORTCUT_MULTITASK_WINDOW_SWITCH_ID)
                 {
                     buttonParam.Data[0] = 0x4;
                     buttonParam.Data[1] = 0x2B;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutWindowsId.SHORTCUT_CLOSE_WINDOW_ID)
                 {
                     buttonParam.Data[0] = 0x4;
                     buttonParam.Data[1] = 0x3D;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutWindowsId.SHORTCUT_MAXIMIZE_WINDOW_ID)
                 {
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0x52;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutWindowsId.SHORTCUT_MINIMIZE_WINDOW_ID)
                 {
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0x10;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
             }
             else if (classId == (int)KeyButtonParamBase.ShortcutClass.SysManage)
@@ -414,26 +414,26 @@ namespace OEMDriver.Pages.FunctionMenu
                 {
                     buttonParam.Data[0] = 8;
                     buttonParam.Data[1] = 0xF;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutSystemId.SHORTCUT_TASK_MANAGER_ID)
                 {
                     buttonParam.Data[0] = 0x3;
                     buttonParam.Data[1] = 0x29;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutSystemId.SHORTCUT_SLEEP_ID)
                 {
                     // Sleep uses the system-functions id with a single byte, not a key pair.
                     // ReLoad accepts 0x82 in either of the first two bytes.
                     buttonParam.Data[0] = 0x82;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_FUNCTIONS;
+                    functionId = (byte)FunctionIndex.PowerKeys;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutSystemId.SHORTCUT_QUICK_TOOLBAR_ID)
                 {
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0x1B;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
             }
             else if (classId == (int)KeyButtonParamBase.ShortcutClass.Assist)
@@ -444,25 +444,25 @@ namespace OEMDriver.Pages.FunctionMenu
                 {
                     buttonParam.Data[0] = 0x9;
                     buttonParam.Data[1] = 0x12;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutAssistId.SHORTCUT_MAGNIFIER_ID)
                 {
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0x2E;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutAssistId.SHORTCUT_GAMMING_TOOLBAR_ID)
                 {
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0xA;
-                    functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                    functionId = (byte)FunctionIndex.CombineKey;
                 }
                 else if (shortcutId == (int)KeyButtonParamBase.ShortcutAssistId.SHORTCUT_TOUCHPAD_ID)
                 {
                     // No Data bytes are written. ReLoad maps this function id to class 4 index 3
                     // whatever the Data holds.
-                    functionId = (byte)EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_POINTCALIBRATION;
+                    functionId = (byte)FunctionIndex.Digitizer;
                 }
             }
             else if (classId == (int)KeyButtonParamBase.ShortcutClass.VirtualDesktop)
@@ -493,7 +493,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     buttonParam.Data[0] = 0x8;
                     buttonParam.Data[1] = 0x2b;
                 }
-                functionId = (byte)BelteTor.EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT;
+                functionId = (byte)FunctionIndex.CombineKey;
             }
             else if (classId == (int)KeyButtonParamBase.ShortcutClass.Others)
             {
@@ -552,7 +552,7 @@ namespace OEMDriver.Pages.FunctionMenu
                 // Decoding goes by Data[0] first, then Data[1]. Some Data[1] values repeat across
                 // Data[0] groups, such as 0x1B and 0x16 under both 0x1 and 0x8, so the outer check
                 // decides the result.
-                if (_currentDevice.CurrentButton.FunctionId == (ushort)EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_SHORTCUT)
+                if (_currentDevice.CurrentButton.FunctionId == (ushort)FunctionIndex.CombineKey)
                 {
                     if (_currentDevice.CurrentButton.Data[0] == 0x1)
                     {
@@ -778,7 +778,7 @@ namespace OEMDriver.Pages.FunctionMenu
                         }
                     }
                 }
-                else if (_currentDevice.CurrentButton.FunctionId == (ushort)EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_MULTIMEDIA)
+                else if (_currentDevice.CurrentButton.FunctionId == (ushort)FunctionIndex.MediaKeys)
                 {
                     if (_currentDevice.CurrentButton.Data[0] == 0x2)
                     {
@@ -799,7 +799,7 @@ namespace OEMDriver.Pages.FunctionMenu
                         shortcutId = 8;
                     }
                 }
-                else if (_currentDevice.CurrentButton.FunctionId == (ushort)EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_FUNCTIONS)
+                else if (_currentDevice.CurrentButton.FunctionId == (ushort)FunctionIndex.PowerKeys)
                 {
                     if (_currentDevice.CurrentButton.Data[0] == 0x82 || _currentDevice.CurrentButton.Data[1] == 0x82)
                     {
@@ -808,7 +808,7 @@ namespace OEMDriver.Pages.FunctionMenu
                         shortcutId = 2;
                     }
                 }
-                else if (_currentDevice.CurrentButton.FunctionId == (ushort)EffectSchemeManager.FunctionId.FUNCTION_SYSTEM_POINTCALIBRATION)
+                else if (_currentDevice.CurrentButton.FunctionId == (ushort)FunctionIndex.Digitizer)
                 {
                     classId = 4;
                     shortcutId = 3;

@@ -114,8 +114,8 @@ namespace OEMDriver.Pages.PageModule
             this.wpContent.Children.Clear();
             foreach (byte effect in region.EffectList)
             {
-                // The 自定义 effect never gets a button, so it cannot be picked from this list.
-                if (effect == (byte)LED_Effect.自定义)
+                // The CustomFrame1 effect never gets a button, so it cannot be picked from this list.
+                if (effect == (byte)LedEffectIndex.CustomFrame1)
                 {
                     continue;
                 }
@@ -379,36 +379,34 @@ namespace OEMDriver.Pages.PageModule
 
             // Speed applies only to the effects listed. For any other effect the slider still
             // shows the stored value but cannot be changed.
-            gdSpeed.IsEnabled = (param.ActiveEffect == (byte)LED_Effect.点光 ||                                  
-                                 param.ActiveEffect == (byte)LED_Effect.扩散 ||
-                                 param.ActiveEffect == (byte)LED_Effect.呼吸 ||   
-                                 param.ActiveEffect == (byte)LED_Effect.波浪 ||                              
-                                 param.ActiveEffect == (byte)LED_Effect.火焰 ||
-                                 param.ActiveEffect == (byte)LED_Effect.炫彩柱 ||
-                                 param.ActiveEffect == (byte)LED_Effect.效果3 ||
-                                 param.ActiveEffect == (byte)LED_Effect.效果5 ||
-                                 param.ActiveEffect == (byte)LED_Effect.能量条 ||
-                                 param.ActiveEffect == (byte)LED_Effect.效果6 ||
-                                 param.ActiveEffect == (byte)LED_Effect.雨滴 ||
-                                 param.ActiveEffect == (byte)LED_Effect.雪花 ||
-                                 param.ActiveEffect == (byte)LED_Effect.涟漪 ||
-                                 param.ActiveEffect == (byte)LED_Effect.多彩爆发);
+            gdSpeed.IsEnabled = (param.ActiveEffect == (byte)LedEffectIndex.SwSingleLightUp ||                                  
+                                 param.ActiveEffect == (byte)LedEffectIndex.Diffusion ||
+                                 param.ActiveEffect == (byte)LedEffectIndex.Breathing ||   
+                                 param.ActiveEffect == (byte)LedEffectIndex.Wave ||                              
+                                 param.ActiveEffect == (byte)LedEffectIndex.Heatup ||
+                                 param.ActiveEffect == (byte)LedEffectIndex.RainbowW ||
+                                 param.ActiveEffect == (byte)LedEffectIndex.Neon ||
+                                 param.ActiveEffect == (byte)LedEffectIndex.SwAudioVisualizer ||
+                                 param.ActiveEffect == (byte)LedEffectIndex.Raindrop ||
+                                 param.ActiveEffect == (byte)LedEffectIndex.Starlit ||
+                                 param.ActiveEffect == (byte)LedEffectIndex.Ripple ||
+                                 param.ActiveEffect == (byte)LedEffectIndex.SwFireworks);
                                   
             this.sliderSpeed.Value = param.Speed;                        
 
             // ----亮度开关----            
-            this.sliderBrightness.IsEnabled = (param.ActiveEffect != (byte)LED_Effect.灭灯);
+            this.sliderBrightness.IsEnabled = (param.ActiveEffect != (byte)LedEffectIndex.Off);
             sliderBrightness.Value = param.Brightness;
         }
 
         private void SetDirctionButtonState(byte efxId, byte flag)
         {
-            // The flag means different things depending on the effect. For 点光, 扩散 and 水流, 0 is
-            // left-to-right and 1 is right-to-left. For 雨滴, 0 is up-to-down and 1 is down-to-up.
+            // The flag means different things depending on the effect. For SwSingleLightUp, Diffusion and SteadyStream, 0 is
+            // left-to-right and 1 is right-to-left. For Raindrop, 0 is up-to-down and 1 is down-to-up.
             // This is why the XAML gives both pairs the tags 0 and 1.
-            if ((efxId == (byte)LED_Effect.点光 ||
-                 efxId == (byte)LED_Effect.扩散 ||
-                 efxId == (byte)LED_Effect.水流))
+            if ((efxId == (byte)LedEffectIndex.SwSingleLightUp ||
+                 efxId == (byte)LedEffectIndex.Diffusion ||
+                 efxId == (byte)LedEffectIndex.SteadyStream))
             {
                 radioLeftToRight.IsEnabled = radioRightToLeft.IsEnabled = true;
                 radioUpToDown.IsEnabled = radioDownToUp.IsEnabled = false;
@@ -425,7 +423,7 @@ namespace OEMDriver.Pages.PageModule
                     radioRightToLeft.IsChecked = true;
                 }
             }
-            else if (efxId == (byte)LED_Effect.雨滴)
+            else if (efxId == (byte)LedEffectIndex.Raindrop)
             {
                 radioLeftToRight.IsEnabled = radioRightToLeft.IsEnabled = false;
                 radioUpToDown.IsEnabled = radioDownToUp.IsEnabled = true;

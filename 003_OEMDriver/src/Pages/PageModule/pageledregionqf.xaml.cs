@@ -90,9 +90,9 @@ namespace OEMDriver.Pages.PageModule
             wpContent.Children.Clear();
             foreach (byte effect in ledRegion.EffectList)
             {
-                // LED_USER_DEFINED1 never gets a button, so SetEffectButtonState leaves no button
+                // CustomFrame1 never gets a button, so SetEffectButtonState leaves no button
                 // disabled when that effect is active.
-                if (effect == (byte)LedEffectType.LED_USER_DEFINED1) continue; //不需要显示灯光效果为  LED_USER_DEFINED1
+                if (effect == (byte)LedEffectIndex.CustomFrame1) continue; //不需要显示灯光效果为  CustomFrame1
 
                 LedEffectButton btnLedEffect = new LedEffectButton();
                 btnLedEffect.Width = 68;
@@ -299,24 +299,21 @@ namespace OEMDriver.Pages.PageModule
 
             // The speed slider is enabled only for animated effects. Any effect not in this list
             // shows the slider greyed out, though its value is still refreshed below.
-            gdSpeed.IsEnabled = param.ActiveEffect == (byte)LedEffectType.LED_WAVE
-                               || param.ActiveEffect == (byte)LedEffectType.LED_WAVE_2
-                               || param.ActiveEffect == (byte)LedEffectType.LED_WATER
-                               || param.ActiveEffect == (byte)LedEffectType.LED_ENERGY
-                               || param.ActiveEffect == (byte)LedEffectType.LED_BREATHING_FADE_ON_OFF_MODE
-                               || param.ActiveEffect == (byte)LedEffectType.LED_BREATHING_FADE_ON_OFF_POWERSAVE //呼吸渐开渐关省电效果(呼吸)存储为效果值 4，Flag值为2
-                               || param.ActiveEffect == (byte)LedEffectType.LED_BREATHING_FADE_ON_OFF
-                               || param.ActiveEffect == (byte)LedEffectType.LED_RACE_LIGHT
-                               || param.ActiveEffect == (byte)LedEffectType.LED_RAINBOW_MODE
-                               || param.ActiveEffect == (byte)LedEffectType.LED_VOLUME_ADJUSTMENT
-                               || param.ActiveEffect == (byte)LedEffectType.LED_OSCILLATE
-                               || param.ActiveEffect == (byte)LedEffectType.LED_MOMENTARY
-                               || param.ActiveEffect == (byte)LedEffectType.LED_DUAL_COLOR_BREATHING
-                               || param.ActiveEffect == (byte)LedEffectType.LED_EFFECT_OFF2;
+            gdSpeed.IsEnabled = param.ActiveEffect == (byte)LedEffectIndex.Wave
+                               || param.ActiveEffect == (byte)LedEffectIndex.LightWave
+                               || param.ActiveEffect == (byte)LedEffectIndex.Waterfall
+                               || param.ActiveEffect == (byte)LedEffectIndex.Heatup
+                               || param.ActiveEffect == (byte)LedEffectIndex.Breathing
+                               || param.ActiveEffect == (byte)LedEffectIndex.RunnningLight
+                               || param.ActiveEffect == (byte)LedEffectIndex.RainbowW
+                               || param.ActiveEffect == (byte)LedEffectIndex.SwAudioVisualizer
+                               || param.ActiveEffect == (byte)LedEffectIndex.SwFluctuate
+                               || param.ActiveEffect == (byte)LedEffectIndex.Reactive
+                               || param.ActiveEffect == (byte)LedEffectIndex.SwSingleOff;
 
             this.sliderSpeed.Value = param.Speed;
-            // With LED_EFFECT_OFF active, brightness cannot be changed.
-            this.sliderBrightness.IsEnabled = param.ActiveEffect == (byte)LedEffectType.LED_EFFECT_OFF ? false : true;
+            // With Off active, brightness cannot be changed.
+            this.sliderBrightness.IsEnabled = param.ActiveEffect == (byte)LedEffectIndex.Off ? false : true;
             this.sliderBrightness.Value = param.Brightness;
         }
 
@@ -324,9 +321,9 @@ namespace OEMDriver.Pages.PageModule
         {
             // Wave and slide effects use the horizontal pair: flag 0 selects left-to-right, and
             // any other flag selects right-to-left.
-            if (efxId == (byte)LedEffectType.LED_WAVE
-                || efxId == (byte)LedEffectType.LED_WAVE_2
-                || efxId == (byte)LedEffectType.LED_SLIDE)
+            if (efxId == (byte)LedEffectIndex.Wave
+                || efxId == (byte)LedEffectIndex.LightWave
+                || efxId == (byte)LedEffectIndex.Scanning)
             {
                 this.radioLeftToRight.IsEnabled = this.radioRightToLeft.IsEnabled = true;
                 this.radioUpToDown.IsEnabled = this.radioDownToUp.IsEnabled = false;
@@ -336,7 +333,7 @@ namespace OEMDriver.Pages.PageModule
                 else
                     this.radioRightToLeft.IsChecked = true;
             }
-            else if (efxId == (byte)LedEffectType.LED_OSCILLATE)
+            else if (efxId == (byte)LedEffectIndex.SwFluctuate)
             {
                 //设置左右上下可用
                 this.radioLeftToRight.IsEnabled = this.radioRightToLeft.IsEnabled = false;

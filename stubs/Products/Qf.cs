@@ -1,0 +1,97 @@
+// Stand-in for the product plug-in, which comes from outside this project: a Qf mouse (wired, and
+// wireless behind the Qf receiver) and the Qf receiver.
+using BelteTor;
+
+namespace Products.Standin
+{
+    public class StandinQfMouse : QfMouse, IDpi
+    {
+        public StandinQfMouse() : this(Standin.PID_QF_MOUSE) { }
+
+        public StandinQfMouse(object deviceObject) : this(Standin.PID_QF_MOUSE, deviceObject) { }
+
+        protected StandinQfMouse(ushort pid) : base(Standin.VID, pid) { }
+
+        protected StandinQfMouse(ushort pid, object deviceObject) : base(Standin.VID, pid, deviceObject)
+        {
+            ProfileDefalut = StandinMouse.DefaultProfile();
+            ProductImage = Standin.Picture("Mouse.png");
+        }
+
+        public override string ProductName
+        {
+            get { return "Stand-in Qf Mouse"; }
+        }
+
+        /// <summary>
+        /// The Qf bases read no resolution range from the device: 100 to 8000 in steps of 100, the
+        /// range of DpiDictionary.
+        /// </summary>
+        protected override void Initialize()
+        {
+            SensorParam.MinDpi = 100;
+            SensorParam.MaxDpi = 8000;
+            SensorParam.StepDpi = 100;
+        }
+
+        protected override void InitButtonLabelPosition()
+        {
+            LabelPositions = StandinMouse.LabelPositions();
+        }
+
+        public override ButtonKeyIndex[] ButtonKeyIdArray
+        {
+            get { return StandinMouse.ButtonKeyIds; }
+        }
+
+        public override int HidValueToKeyId(int value)
+        {
+            return StandinMouse.HidValueToKeyId(value);
+        }
+
+        public override ProfileBase CreateProfile(int id, byte profileId, string name, bool isOnBoard)
+        {
+            return StandinMouse.CreateProfile(ProfileDefalut, id, profileId, name);
+        }
+
+        public override ProfileBase CreateProfile(ProfileBase profile)
+        {
+            return StandinMouse.CreateProfile(profile);
+        }
+    }
+
+    public class StandinQfMouseWireless : StandinQfMouse, IWireless
+    {
+        public StandinQfMouseWireless() : base(Standin.PID_QF_MOUSE_WIRELESS) { }
+
+        public StandinQfMouseWireless(object deviceObject) : base(Standin.PID_QF_MOUSE_WIRELESS, deviceObject) { }
+
+        public override string ProductName
+        {
+            get { return "Stand-in Qf Mouse (wireless)"; }
+        }
+
+        public string DongleName { get; set; }
+
+        public string DonglePath { get; set; }
+    }
+
+    public class StandinQfReceiver : QfDongle
+    {
+        private static readonly ushort[] s_connectablePid = { Standin.PID_QF_MOUSE_WIRELESS };
+
+        public StandinQfReceiver() : base(Standin.VID, Standin.PID_QF_RECEIVER) { }
+
+        public StandinQfReceiver(object deviceObject) : base(Standin.VID, Standin.PID_QF_RECEIVER, deviceObject) { }
+
+        public override string ProductName
+        {
+            get { return "Stand-in Qf Receiver"; }
+        }
+
+        public override ushort[] ConnectablePid
+        {
+            get { return s_connectablePid; }
+        }
+    }
+}
