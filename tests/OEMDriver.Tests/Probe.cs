@@ -34,11 +34,13 @@ public class Probe
 	class Cal : ISensorCalibrate { public string SensorParameterPath { get; set; } public int ParamLength => 3; public int SensorCalibritionSelectedId { get; set; } public byte DistanceRange => 3; public List<CalibrationParam> CalibrationParams { get; set; } = new List<CalibrationParam>(); }
 	[MethodImpl(MethodImplOptions.NoInlining)] static void P13() { var l = new Lift { SensorParameterPath = "/tmp/probe-lift" }; l.DistanceParam.LandingDistance = 2; l.SaveSensorLiftedParameterToHarddisk(); var m = new Lift { SensorParameterPath = "/tmp/probe-lift" }; m.GetSensorLiftedParameterFromHarddisk(); if (m.DistanceParam.LandingDistance != 2) throw new Exception(); }
 	[MethodImpl(MethodImplOptions.NoInlining)] static void P14() { System.IO.Directory.CreateDirectory("/tmp/probe-cal/s"); var c = new Cal { SensorParameterPath = "/tmp/probe-cal/s" }; c.GetSensorCalibrationParameterFromHarddisk(); if (c.CalibrationParams.Count != 5) throw new Exception(); }
+	[MethodImpl(MethodImplOptions.NoInlining)] static void P15() { MacroPackage q = null; var r = MacroPackage.ByteToMacroPackage(new byte[5], ref q, null); if (r != 1) throw new Exception("r" + r); }
+	[MethodImpl(MethodImplOptions.NoInlining)] static void P16() { MacroPackage q = null; var b = System.Text.Encoding.ASCII.GetBytes("TGMacro\0\0\0\0\0\0\0\0\0\0\0\0\0\0"); var r = MacroPackage.ByteToMacroPackage(b, ref q, null); if (r != 2) throw new Exception("r" + r); }
 	[Fact]
 	public void Methods()
 	{
 		Try("MacroPackage", P1); Try("parse", P2); Try("ASCall", P3); Try("DPI", P4); Try("CheckSum", P5); Try("Xml", P6); Try("Lang", P7);
-		Try("TgTarget", P8); Try("TgSend", P9); Try("JmSet", P10); Try("VKCorr", P11); Try("parse static", P12); Try("Lift", P13); Try("Cal", P14);
+		Try("TgTarget", P8); Try("TgSend", P9); Try("JmSet", P10); Try("VKCorr", P11); Try("parse static", P12); Try("Lift", P13); Try("Cal", P14); Try("PkgErr", P15); Try("PkgVer", P16);
 		throw new Exception("show");
 	}
 }
