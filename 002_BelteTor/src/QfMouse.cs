@@ -104,8 +104,8 @@ namespace BelteTor
         {
             labelParam.ImgNormal = btnParam.ImgNormal;
             labelParam.ShowTurbo = (btnParam.FunctionId == 3 || btnParam.FunctionId == 32 || btnParam.FunctionId == 11 || btnParam.FunctionId == 5) ? Visibility.Visible : Visibility.Hidden;
-            labelParam.ToolTipUnstorability = GetLanguageString(158);
-            labelParam.ToolTipTurbo = GetLanguageString(281);
+            labelParam.ToolTipUnstorability = GetLanguageString((int)LangKey.Unstorability);
+            labelParam.ToolTipTurbo = GetLanguageString((int)LangKey.Turbo);
             labelParam.KeyId = btnParam.KeyId;
             labelParam.IsEnabled = btnParam.IsEnabled;
             labelParam.Content = btnParam.Name;

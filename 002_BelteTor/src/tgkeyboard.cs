@@ -1,4 +1,5 @@
 using System;
+using LangLibrary;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Text;
@@ -377,7 +378,7 @@ namespace BelteTor
                     }
                     if (!isExist)
                     {
-                        keyParam.Context = keyParam.Name = GetLanguageString(200);//"Not Existing"
+                        keyParam.Context = keyParam.Name = GetLanguageString((int)LangKey.DesignatedProfileDosNotExsit);//"Not Existing"
                     }
                 }
                 else if (12 == buttonParam.FunctionId || 13 == buttonParam.FunctionId || 14 == buttonParam.FunctionId || 15 == buttonParam.FunctionId)
@@ -445,7 +446,7 @@ namespace BelteTor
                     }
                     if (!isExist)
                     {
-                        keyParam.Context = keyParam.Name = GetLanguageString(200);//"Not Existing"
+                        keyParam.Context = keyParam.Name = GetLanguageString((int)LangKey.DesignatedProfileDosNotExsit);//"Not Existing"
                     }
                 }
                 else if (12 == buttonParam.FunctionId || 13 == buttonParam.FunctionId || 14 == buttonParam.FunctionId || 15 == buttonParam.FunctionId)
@@ -524,7 +525,7 @@ namespace BelteTor
                     }
                     if (!isExist)
                     {
-                        keyParam.Context = keyParam.Name = GetLanguageString(200);//"Not Existing"
+                        keyParam.Context = keyParam.Name = GetLanguageString((int)LangKey.DesignatedProfileDosNotExsit);//"Not Existing"
                     }
                 }
                 else if (12 == buttonParam.FunctionId || 13 == buttonParam.FunctionId || 14 == buttonParam.FunctionId || 15 == buttonParam.FunctionId)
@@ -597,7 +598,7 @@ namespace BelteTor
                     }
                     if (!isExist)
                     {
-                        keyParam.Context = keyParam.Name = GetLanguageString(200);//"Not Existing"
+                        keyParam.Context = keyParam.Name = GetLanguageString((int)LangKey.DesignatedProfileDosNotExsit);//"Not Existing"
                     }
                 }
                 else if (12 == buttonParam.FunctionId || 13 == buttonParam.FunctionId || 14 == buttonParam.FunctionId || 15 == buttonParam.FunctionId)
@@ -654,7 +655,7 @@ namespace BelteTor
                 keyLabelParam.FunctionId = listButtons[i].FunctionId;
                 keyLabelParam.Data = new byte[5];
                 Buffer.BlockCopy(listButtons[i].Data, 0, keyLabelParam.Data, 0, 5);
-                keyLabelParam.ToolTipUnstorability = (GetLanguageString(158));
+                keyLabelParam.ToolTipUnstorability = (GetLanguageString((int)LangKey.Unstorability));
                 keyLabelParam.KeyId = listButtons[i].KeyId;
                 int keyId = listButtons[i].KeyId;
                 SetUneditableKey(keyId, listButtons[i]);
