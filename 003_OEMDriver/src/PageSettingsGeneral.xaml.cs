@@ -144,8 +144,7 @@ namespace OEMDriver
                 lstLangs.Add(LangLibrary.Language.LanguageName(index));
             }
             this.cmbbLanguage.ItemsSource = lstLangs;
-            // Assumes the language id equals its position in AllLanguages.
-            this.cmbbLanguage.SelectedIndex = (int)LangLibrary.Language.LangId;
+            this.cmbbLanguage.SelectedIndex = LangLibrary.Language.AllLanguages.IndexOf(LangLibrary.Language.LangId);
 
             this.radioMin.DataContext = Global.exitMode;
             this.radioExit.DataContext = Global.exitMode;

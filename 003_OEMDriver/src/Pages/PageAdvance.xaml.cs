@@ -63,7 +63,7 @@ namespace OEMDriver.Pages
             bj = device;
             ShowFrame(frameLifted, bj.IsSupportLifted ? new LiftedFrame(_mainWindow, bj, true, false) : null);
             ShowFrame(frameLongDistance, bj.IsSupprotLongDistanceMode ? new LongDistanceFrame(_mainWindow, bj, true, false) : null);
-            ShowFrame(frameMotionSync, bj.IsSupportDpi ? new MotionSyncFrame(_mainWindow, bj, true, false) : null);
+            ShowFrame(frameMotionSync, (bj.IsSupportDpi && (bj as BelteTor.IDpi).SensorParam.IsSupportSensorAdjust) ? new MotionSyncFrame(_mainWindow, bj, true, false) : null);
             ShowFrame(frameModelSelected, bj is BelteTor.JmMouse ? new ModelSelectedFrame(_mainWindow, bj, true, false) : null);
             ShowFrame(frameResponseTime, bj.IsSupportResponseTime ? new ResponeseTimeFrame(_mainWindow, bj, true, false) : null);
         }

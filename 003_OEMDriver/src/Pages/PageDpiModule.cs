@@ -162,9 +162,6 @@ namespace OEMDriver.Pages
         protected void InitPage()
         {
             LoadDpiSliderPage(IsEnableXY);
-            // InitRateCheckBoxs fills the rate buttons of the frame shown here.
-            frameReportRate.Navigate(new ReprotRateFrame(_mainWnd as MainWindow, bj, true, false));
-            frameMouseProperty.Navigate(new MousePropertyFrame(_mainWnd as MainWindow, bj, false, false));
             SetUiLayout();
             this.Loaded += new RoutedEventHandler(PageDpi_Loaded);
             this.Unloaded += new RoutedEventHandler(PageDpi_Unloaded);
