@@ -194,7 +194,7 @@ namespace BelteTor
                         {
                             // Every table value is a multiple of 50, so middle always matches
                             // while it is 10000 or less. Once MaxDPi goes above 20000, middle
-                            // passes 10000, nothing matches and those steps are skipped.
+                            // passes 10000, only the tagged steps match and those steps are skipped.
                             int middle = (10000 + i) / 2;
                             int key = 0;
                             foreach (var item in dic)
@@ -206,7 +206,7 @@ namespace BelteTor
                             }
                             // Key 0 never appears in the 3311 table, so 0 can safely mean "not
                             // found".
-                            if (key != 0)
+                            if (key != 0 && middle <= 10000)
                             {
                                 // Base keys stay at 235 or below, so masking leaves them
                                 // unchanged. The tagged keys cannot clash with the base keys or

@@ -479,8 +479,37 @@ namespace OEMDriver
         {
             DeviceBase newDevice = null;
             DeviceBase.DeviceArrival(ref AllDevices, ref WirelessDongles, DeviceTypes, WlDeviceTypes, ref newDevice, vid, pid, type);
-            if (newDevice != null)
+            if (newDevice is IDongle)
             {
+                // A receiver plugged in joins the receivers, as in CheckDevice, with the devices
+                // paired to it.
+                AllDevices.Remove(newDevice);
+                WirelessDongles.Add(newDevice);
+                PrepareDevice(newDevice);
+                List<DeviceBase> paired = new List<DeviceBase>();
+                ((IDongle)newDevice).ScanDevice(ref paired, WlDeviceTypes, true);
+                foreach (DeviceBase device in paired)
+                {
+                    AllDevices.Add(device);
+                    PrepareDevice(device);
+                }
+            }
+            else if (newDevice != null)
+            {
+                // A device that a receiver reports comes back unlisted: it takes the place of its
+                // inactive entry, or is added.
+                if (!AllDevices.Contains(newDevice))
+                {
+                    int index = AllDevices.IndexOf(AllDevices.FirstOrDefault(d => !d.IsActive && d.SerialNumber == newDevice.SerialNumber));
+                    if (index >= 0)
+                    {
+                        AllDevices[index] = newDevice;
+                    }
+                    else
+                    {
+                        AllDevices.Add(newDevice);
+                    }
+                }
                 PrepareDevice(newDevice);
             }
             return AllDevices.Count > 0 ? (int)DeviceCheckIndex.Ready : (int)DeviceCheckIndex.Fail;

@@ -463,7 +463,9 @@ namespace OEMDriver
                 radio.Height = 56;
                 radio.SetResourceReference(BackgroundProperty, "Theme.Color.ThirdBackground");
                 radio.SetResourceReference(ForegroundProperty, "Theme.Color.Foreground");
-                radio.SetResourceReference(ImageRadioButtonBase.TipStringProperty, LangLibrary.Language.GetKeyString(NavigationPage.PageStringKey[index]));
+                // Versions shares its index with DPICalibration in PageStringKey; its tip is the
+                // version text.
+                radio.SetResourceReference(ImageRadioButtonBase.TipStringProperty, index == (int)PageIndex.Versions ? LangLibrary.Language.GetKeyString(LangKey.Version) : LangLibrary.Language.GetKeyString(NavigationPage.PageStringKey[index]));
                 radio.SetResourceReference(ImageRadioButton.NormalImageProperty, string.Format("Theme.Navigate.{0}", (PageIndex)index));
                 radio.SetResourceReference(ImageRadioButton.HoverImageProperty, string.Format("Theme.Navigate.{0}", (PageIndex)index));
                 radio.SetResourceReference(ImageRadioButton.CheckedImageProperty, string.Format("Theme.Navigate.{0}.Pressed", (PageIndex)index));
@@ -676,6 +678,12 @@ namespace OEMDriver
                     device.ObscPages.Add(null);//monitor
                     device.ObscPages.Add(null); //calibrate
                 }
+                // A family without a branch above (Ws) has no pages of its own; its slots stay
+                // empty so that every button ID still has an entry.
+                while (device.ObscPages.Count < (int)PageIndex.Advance)
+                {
+                    device.ObscPages.Add(null);
+                }
 
                 // The Advance slot holds the sensor options page when the device has any; the last
                 // slot, up to Max, is Versions.
@@ -785,6 +793,9 @@ namespace OEMDriver
             {
                 var cnt = Global.CheckDeviceArrival(vid, pid, devType);
                 IsDeviceReady = cnt > 0;
+                // The device that came (or came back active) gets its pages before a page of it
+                // is shown.
+                CreateSubPage();
             }
             else if (changeType == (int)Global.DEVICE_CHANGED.REMOVOAL)
             {
@@ -1551,7 +1562,9 @@ namespace OEMDriver
                             if (raw.hid.dwSizHid == 24 && ptr[0] == 4)
                             {
                                 var devicePath = ToolLibrary.RawInput.GetRawDevicePath(raw);
-                                foreach (var dev in Global.AllDevices)
+                                // A wireless report (7) comes from a receiver, which is kept with
+                                // the receivers; the devices behind it share its path.
+                                foreach (var dev in (ptr[1] == 7 ? Global.WirelessDongles : Global.AllDevices))
                                 {
                                     //Look for the device the send the message
                                     if (dev.DevicePaths.FirstOrDefault(item => item.IndexOf(devicePath, StringComparison.OrdinalIgnoreCase) >= 0)

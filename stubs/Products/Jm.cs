@@ -14,7 +14,7 @@ namespace Products.Standin
 
         protected StandinJmMouse(ushort pid, object deviceObject) : base(Standin.VID, pid, deviceObject)
         {
-            ProfileDefalut = StandinMouse.DefaultProfile();
+            ProfileDefalut = StandinMouse.DefaultProfile(true);
             ProductImage = Standin.Picture("Mouse.png");
         }
 

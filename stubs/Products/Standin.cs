@@ -94,9 +94,10 @@ namespace Products.Standin
         }
 
         /// <summary>
-        /// Each button clicks itself; four DPI stages, 1000 Hz.
+        /// Each button clicks itself; four DPI stages, 1000 Hz. The Jm and Qf families keep an X, Y
+        /// pair per stage (xyPairs), the Tg family one value per stage.
         /// </summary>
-        public static ProfileBase DefaultProfile()
+        public static ProfileBase DefaultProfile(bool xyPairs = false)
         {
             var profile = new TgDpiMouseProfile(0, 1, "Profile 1", true);
             for (int i = 0; i < s_buttons.GetLength(0); i++)
@@ -105,7 +106,12 @@ namespace Products.Standin
                 profile.ButtonsParam.Add(new ProfileKeyButtonParam(keyId, (byte)FunctionIndex.MouseButton, new byte[] { keyId, 0, 0, 0, 0 }));
                 profile.FnButtonsParam.Add(new ProfileKeyButtonParam(keyId, (byte)FunctionIndex.MouseButton, new byte[] { keyId, 0, 0, 0, 0 }));
             }
-            profile.DpiParam.DpiValueList.AddRange(new[] { 400, 800, 1600, 3200 });
+            foreach (int dpi in new[] { 400, 800, 1600, 3200 })
+            {
+                profile.DpiParam.DpiValueList.Add(dpi);
+                if (xyPairs)
+                    profile.DpiParam.DpiValueList.Add(dpi);
+            }
             profile.DpiParam.LevelCount = 4;
             profile.DpiParam.ActiveStage = 1;
             profile.DpiParam.Rate = 1;

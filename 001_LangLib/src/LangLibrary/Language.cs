@@ -1435,7 +1435,8 @@ namespace LangLibrary
         zoom150ShortcutKey,
         zoom75ShortcutKey,
         zoomInShortcutKey,
-        zoomOutShortcutKey
+        zoomOutShortcutKey,
+        DPICalibration
 
     }
 

@@ -510,6 +510,9 @@ namespace OEMDriver.Pages
             {
                 var item = sender as CheckBox;
                 PickColorBtnId = Int32.Parse(item.Tag.ToString());
+                // The picker shows in frameReserved until OK hands its colour to SetPickColor.
+                frameReserved.Navigate(new PageColorPicker(_mainWnd as MainWindow, ((SolidColorBrush)_dpiIndicatorColors[PickColorBtnId]).Color, null,
+                    color => { SetPickColor(color); frameReserved.Content = null; }));
             }
         }
 

@@ -181,12 +181,13 @@ namespace OEMDriver.Pages
             {
                 // Front/side switching is offered only when all three side-light assets exist.
                 this.InitFrontSideButtonState((_currentLed.ImgSideLedOff != null) && (_currentLed.ImgSideMask != null) && (_currentLed.LedPathDataSide != null));
+                _pageLedEffect = new Keyboard.PageKeyboardLedStatic(_mainWindow, CurrentDevice);
             }
             else if (CurrentDevice.DevType == DeviceType.Mouse)
             {
                 this.InitFrontSideButtonState(false);
-                // Mice always use the static keyboard effect page; for keyboards _pageLedEffect
-                // must already be set by the base class before navigating.
+                // Mice and keyboards both use the static keyboard effect page; Loaded hooks it to
+                // the virtual LED effect, so it must be set before navigating.
                 _pageLedEffect = new Keyboard.PageKeyboardLedStatic(_mainWindow, CurrentDevice);
             }
 

@@ -267,9 +267,8 @@ namespace OEMDriver.Pages.FunctionMenu
 
             if (classId == (int)KeyButtonParamBase.ShortcutClass.Edit)
             {
-                // The name lookup indexes a second per-class array by shortcutId. That array must
-                // match the order of the matching string array here.
-                buttonParam.Name = LangLibrary.Language.GetText(KeyButtonParamBase.SHORTCUT_EDIT_LANG_ID[shortcutId]);
+                // The name is the text of the entry shown in the list, looked up by shortcutId.
+                buttonParam.Name = TryFindResource(SHORTCUT_EDIT_LANG_STRING[shortcutId]) as string;
                 if (shortcutId == (int)KeyButtonParamBase.ShortcutEditId.SHORTCUT_CUT_ID)
                 {
                     buttonParam.Data[0] = 0x1;
@@ -315,7 +314,7 @@ namespace OEMDriver.Pages.FunctionMenu
             }
             else if (classId == (int)KeyButtonParamBase.ShortcutClass.AdvOffice)
             {
-                buttonParam.Name = LangLibrary.Language.GetText(KeyButtonParamBase.SHORTCUT_OFFICE_LANG_ID[shortcutId]);
+                buttonParam.Name = TryFindResource(SHORTCUT_OFFICE_LANG_STRING[shortcutId]) as string;
                 if (shortcutId == (int)KeyButtonParamBase.ShortcutOfficeId.SHORTCUT_SCREEN_PROJECTION_ID)
                 {
                     buttonParam.Data[0] = 0x8;
@@ -367,7 +366,7 @@ namespace OEMDriver.Pages.FunctionMenu
             }
             else if (classId == (int)KeyButtonParamBase.ShortcutClass.WinManage)
             {
-                buttonParam.Name = LangLibrary.Language.GetText(KeyButtonParamBase.SHORTCUT_WINDOWS_LANG_ID[shortcutId]);
+                buttonParam.Name = TryFindResource(SHORTCUT_WINDOWS_LANG_STRING[shortcutId]) as string;
                 if (shortcutId == (int)KeyButtonParamBase.ShortcutWindowsId.SHORTCUT_SHOW_DESKTOP_ID)
                 {
                     buttonParam.Data[0] = 0x8;
@@ -408,7 +407,7 @@ namespace OEMDriver.Pages.FunctionMenu
             }
             else if (classId == (int)KeyButtonParamBase.ShortcutClass.SysManage)
             {
-                buttonParam.Name = LangLibrary.Language.GetText(KeyButtonParamBase.SHORTCUT_SYSTEM_LANG_ID[shortcutId]);
+                buttonParam.Name = TryFindResource(SHORTCUT_SYSTEM_LANG_STRING[shortcutId]) as string;
 
                 if (shortcutId == (int)KeyButtonParamBase.ShortcutSystemId.SHORTCUT_LOCK_PC_ID)
                 {
@@ -438,7 +437,7 @@ namespace OEMDriver.Pages.FunctionMenu
             }
             else if (classId == (int)KeyButtonParamBase.ShortcutClass.Assist)
             {
-                buttonParam.Name = LangLibrary.Language.GetText(KeyButtonParamBase.SHORTCUT_ASSIST_LANG_ID[shortcutId]);
+                buttonParam.Name = TryFindResource(SHORTCUT_ASSIST_LANG_STRING[shortcutId]) as string;
 
                 if (shortcutId == (int)KeyButtonParamBase.ShortcutAssistId.SHORTCUT_ON_SCREEN_KEYBOARD_ID)
                 {
@@ -497,7 +496,7 @@ namespace OEMDriver.Pages.FunctionMenu
             }
             else if (classId == (int)KeyButtonParamBase.ShortcutClass.Others)
             {
-                buttonParam.Name = LangLibrary.Language.GetText(KeyButtonParamBase.SHORTCUT_OTHERS_LANG_ID[shortcutId]);
+                buttonParam.Name = TryFindResource(SHORTCUT_OTHERS_LANG_STRING[shortcutId]) as string;
             }
 
             // Left at 0 when no branch matched, for example in the others class.
