@@ -16,7 +16,7 @@ namespace UiLibrary
     ///   List (ListView): lvMouseButtonDownUpEvent on the left button's press and release;
     ///   ButtonClick, DeviceResetButtonClick, DeviceUpdateButtonClick (Button): its Click;
     ///   Delay (TextBox): tbGetFocus, tbPreviewTextInput and tbLostFocus;
-    ///   MacroVisbleChanged (CheckBox): its Checked and Unchecked.
+    ///   MacroVisbleChanged (CheckBox): its Checked and Unchecked once it is loaded.
     /// The element is the sender. A control's code may call the Raise methods instead, as
     /// FunctionListView does with RaiseLvMouseButtonDownUp.
     /// </summary>
@@ -143,10 +143,29 @@ namespace UiLibrary
                     Hook(element, UIElement.LostFocusEvent, new RoutedEventHandler(RaiseTbLostFocus), add);
                     break;
                 case "MacroVisbleChanged":
-                    Hook(element, ToggleButton.CheckedEvent, new RoutedEventHandler(RaiseMacroVisbleChanged), add);
-                    Hook(element, ToggleButton.UncheckedEvent, new RoutedEventHandler(RaiseMacroVisbleChanged), add);
+                    // The box of a list row takes IsChecked from its binding while the row is
+                    // built; only the changes after it is loaded are raised.
+                    Hook(element, FrameworkElement.LoadedEvent, new RoutedEventHandler(HookMacroVisble), add);
+                    Hook(element, FrameworkElement.UnloadedEvent, new RoutedEventHandler(UnhookMacroVisble), add);
+                    if (!add)
+                    {
+                        UnhookMacroVisble(element, null);
+                    }
                     break;
             }
+        }
+
+        private static void HookMacroVisble(object sender, RoutedEventArgs e)
+        {
+            UnhookMacroVisble(sender, e);
+            Hook((UIElement)sender, ToggleButton.CheckedEvent, new RoutedEventHandler(RaiseMacroVisbleChanged), true);
+            Hook((UIElement)sender, ToggleButton.UncheckedEvent, new RoutedEventHandler(RaiseMacroVisbleChanged), true);
+        }
+
+        private static void UnhookMacroVisble(object sender, RoutedEventArgs e)
+        {
+            Hook((UIElement)sender, ToggleButton.CheckedEvent, new RoutedEventHandler(RaiseMacroVisbleChanged), false);
+            Hook((UIElement)sender, ToggleButton.UncheckedEvent, new RoutedEventHandler(RaiseMacroVisbleChanged), false);
         }
 
         private static void Hook(UIElement element, RoutedEvent routedEvent, System.Delegate handler, bool add)

@@ -30,19 +30,20 @@ namespace BelteTor
 
       
 
+        /// <summary>
+        /// The time is in seconds. Jm and Qf devices are asked; any other IBattery returns false
+        /// and leaves time2sleep untouched.
+        /// </summary>
         public static bool GetBatteryTime2Sleep<T>(this T battery, byte profileId, ref int time2sleep) where T : IBattery
         {
-
-            // Always returns false and leaves time2sleep unchanged.
-            bool ret = false;
-            return ret;
+            QfDeviceBase device = battery as QfDeviceBase;
+            return device != null && device.HidDevice.GetBatteryTimeToSleep(profileId, ref time2sleep);
         }
 
         public static bool SetBatteryTime2Sleep<T>(this T battery, byte profileId, int time2sleep) where T : IBattery
         {
-
-            bool ret = false;
-            return ret;
+            QfDeviceBase device = battery as QfDeviceBase;
+            return device != null && device.SetBatteryTimeToSleep(profileId, time2sleep);
         }
     }
 

@@ -43,7 +43,7 @@ namespace BelteTor
     /// </summary>
     public static class I18N
     {
-        public const int POINTING_DEVICE_UNMARKED = (int)LangKey.Mouse;
+        public const int POINTING_DEVICE_UNMARKED = (int)LangKey.Led;
     }
 
     /// <summary>

@@ -3,8 +3,9 @@ using BelteTor;
 namespace BelteTor
 {
     /// <summary>
-    /// Every method here only acts when the device is a JmMouse; any other IDpiLed type is ignored
-    /// and false comes back, so false does not tell a refused command from an unsupported device.
+    /// Every method here only acts when the device is a JmMouse or a QfMouse; any other IDpiLed
+    /// type is ignored and false comes back, so false does not tell a refused command from an
+    /// unsupported device.
     /// </summary>
     public static class DpiLedInterface
     {
@@ -21,6 +22,10 @@ namespace BelteTor
             {
                 result = (device as JmMouse).SetDpiLedEffect(profile, efxId, brightness, speed);
             }
+            else if (device is QfMouse)
+            {
+                result = (device as QfMouse).SetDpiLedEffect(profile, efxId, brightness, speed);
+            }
             return result;
         }
 
@@ -35,6 +40,10 @@ namespace BelteTor
             if (device is JmMouse)
             {
                 result = (device as JmMouse).SetDpiLedEffect(profile, efxId);
+            }
+            else if (device is QfMouse)
+            {
+                result = (device as QfMouse).SetDpiLedEffect(profile, efxId);
             }
             return result;
         }
@@ -51,6 +60,10 @@ namespace BelteTor
             {
                 result = (device as JmMouse).SetDpiLedBrightness(profile, brightness);
             }
+            else if (device is QfMouse)
+            {
+                result = (device as QfMouse).SetDpiLedBrightness(profile, brightness);
+            }
             return result;
         }
 
@@ -65,6 +78,10 @@ namespace BelteTor
             if (device is JmMouse)
             {
                 result = (device as JmMouse).SetDpiLedSpeed(profile, speed);
+            }
+            else if (device is QfMouse)
+            {
+                result = (device as QfMouse).SetDpiLedSpeed(profile, speed);
             }
             return result;
         }

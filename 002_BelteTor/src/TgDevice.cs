@@ -86,7 +86,7 @@ namespace BelteTor
 			get { return RegionList[0]; }
 		}
 
-		int[] _regionNameLangId = new int[] { 470 };
+		int[] _regionNameLangId = new int[] { I18N.POINTING_DEVICE_UNMARKED };
 
 		public virtual int[] RegionNameLangId
 		{

@@ -45,7 +45,7 @@ namespace BelteTor
             get { return RegionList[0]; }
         }
 
-        private int[] _regionNameLangId = new int[] { 470 };
+        private int[] _regionNameLangId = new int[] { I18N.POINTING_DEVICE_UNMARKED };
         public virtual int[] RegionNameLangId
         {
             get { return _regionNameLangId; }

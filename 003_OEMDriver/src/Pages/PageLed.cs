@@ -27,11 +27,7 @@ namespace OEMDriver.Pages
         protected PageLedEffect _pageLedEffect;
         protected PageLedRegion[] _pageRegions;
 
-        /// <summary>
-        /// Init (the Tg page calls it ModeChange) writes the colour into the selected slot, sends
-        /// it and moves the picker to it.
-        /// </summary>
-        protected enum ColorChangeCause { ClickColorBlock, PickColor, SelectCustomColor, AddCustomColor, DeleteCustomColor, Init, ModeChange = Init };
+        protected enum ColorChangeCause { ClickColorBlock, PickColor, SelectCustomColor, AddCustomColor, DeleteCustomColor };
 
         protected enum ColorSelecteMode { None = -1, Random,Custom };
         protected int _currentColorId;

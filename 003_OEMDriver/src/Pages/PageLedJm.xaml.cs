@@ -157,6 +157,7 @@ namespace OEMDriver.Pages
                 // are all present.
                 bool canUseSideLed = _currentLed.ImgSideLedOff != null && _currentLed.ImgSideMask != null && _currentLed.LedPathDataSide != null;
                 InitFrontSideButtonState(canUseSideLed);
+                _pageLedEffect = new Keyboard.PageKeyboardLedStatic(_mainWindow, bj);
             }
             else if (bj.DevType == DeviceType.Keyboard)
             {
@@ -871,6 +872,7 @@ namespace OEMDriver.Pages
 
             Dictionary<int, string> dicMenu = new Dictionary<int, string>();
             dicMenu.Add(colorId, LangLibrary.Language.GetText(LangKey.Delete));
+            new WndContextMenu(pos, dicMenu) { ShowInTaskbar = false, Owner = win, ButtonClick = btnDeleteCustomColor_Click }.Show();
         }
 
         /// <summary>

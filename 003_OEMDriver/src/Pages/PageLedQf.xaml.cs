@@ -188,6 +188,7 @@ namespace OEMDriver.Pages
             {
                 this.InitFrontSideButtonState(this._currentLed.ImgSideLedOff != null && this._currentLed.ImgSideMask != null
                    && this._currentLed.LedPathDataSide != null);
+                this._pageLedEffect = new PageKeyboardLedStatic(this._mainWindow, this.CurrentDevice);
             }
             else if (this.CurrentDevice.DevType == DeviceType.Keyboard)
             {
@@ -982,6 +983,7 @@ namespace OEMDriver.Pages
 
             Dictionary<int, string> menus = new Dictionary<int, string>();
             menus.Add(colorId, LangLibrary.Language.GetText(LangKey.Delete));
+            new WndContextMenu(dropMenuPosition, menus) { ShowInTaskbar = false, Owner = this._mainWindow, ButtonClick = this.btnDeleteCustomColor_Click }.Show();
         }
 
         /// <summary>
@@ -1151,7 +1153,7 @@ namespace OEMDriver.Pages
         /// </summary>
         private void ColorChanged(Color color, ColorChangeCause cause)
         {
-            if (ColorChangeCause.Init == cause)
+            if (ColorChangeCause.ClickColorBlock == cause)
             {
                 this.SetSelectedCustomColor(color, this._currentColorId);
                 this.SaveColorToDevice(this._obscCustomColor);

@@ -873,6 +873,7 @@ namespace OEMDriver.Pages
 
             Dictionary<int, string> selVal = new Dictionary<int, string>();
             selVal.Add(colorId, LangLibrary.Language.GetText(LangKey.delete));
+            new WndContextMenu(pos, selVal) { ShowInTaskbar = false, Owner = wnd, ButtonClick = btnDeleteCustomColor_Click }.Show();
         }
 
         public void btnDeleteCustomColor_Click(object sender, RoutedEventArgs e)
@@ -1048,10 +1049,10 @@ namespace OEMDriver.Pages
 
         private void ColorChanged(Color color, ColorChangeCause cause)
         {
-            if (ColorChangeCause.ModeChange == cause)
+            if (ColorChangeCause.ClickColorBlock == cause)
             {
-                // Mode changes write the colour into the selected slot, send it, then move the
-                // picker to match.
+                // A colour block writes its colour into the selected slot, sends it, then moves
+                // the picker to match.
                 SetSelectedCustomColor(color, _currentColorId);
                 SaveColorToDevice(_obscCustomColor);
                 _pageColorPicker.SetColor(color);

@@ -829,6 +829,11 @@ namespace OEMDriver.Pages
             int dstID = _dragMgr.IndexUnderDragCursor;
             
             ObservableCollection<MacroData> datas = lv.ItemsSource as ObservableCollection<MacroData>;
+            // Below the last row there is no row to check or colour; the manager refuses the drop there.
+            if (dstID < 0)
+            {
+                return;
+            }
             _dragMgr.DisableDrop = !IsAllowItemMove(lv, srcID, dstID);
             if (_dragMgr.DisableDrop)
             {

@@ -801,6 +801,8 @@ namespace OEMDriver.Pages
 			var index = lv.SelectedIndex;
 			int overIndex = _dragMgr.IndexUnderDragCursor;
 			var itemsSource = lv.ItemsSource as ObservableCollection<MacroData>;
+			// Below the last row there is no row to check or colour; the manager refuses the drop there.
+			if (overIndex < 0) return;
 			_dragMgr.DisableDrop = !IsAllowItemMove(lv, index, overIndex);
 			// The row under the cursor turns red while the drop is not allowed. Otherwise it shows
 			// its normal hover colour.

@@ -969,6 +969,11 @@ namespace OEMDriver.Pages
             int itemIndex = lv.SelectedIndex;
             int index = _dragMgr.IndexUnderDragCursor;
             ObservableCollection<MacroData> source = lv.ItemsSource as ObservableCollection<MacroData>;
+            // Below the last row there is no row to check or colour; the manager refuses the drop there.
+            if (index < 0)
+            {
+                return;
+            }
 
             // The refusal also disables the drop, and the target row turns red so the user sees
             // why.
