@@ -86,8 +86,7 @@ namespace OEMDriver.Pages.FunctionMenu
         {
             cmbbDpi.DataContext = this;
 
-            // Keys are shown literally as the displayed text and are not looked up through
-            // Language.
+            // The XAML item template shows the language resource each key names.
             ObservableCollection<KeyValuePair<string, int>> source = new ObservableCollection<KeyValuePair<string, int>>()
             {
                 new KeyValuePair<string, int>("LangKey.Sniper",0 ),
