@@ -66,21 +66,12 @@ namespace UsbHidDevice
             FilePath = "";
         }     
         
-        public QfUsbHidDevice(QfUsbHidDevice hidDevice)
+        public QfUsbHidDevice(QfUsbHidDevice hidDevice) : base(hidDevice)
         {
             HandleWrite = hidDevice.HandleWrite;
             HandleRead = hidDevice.HandleRead;
             DevicePathWrite = hidDevice.DevicePathWrite;
             DevicePathRead = hidDevice.DevicePathRead;
-
-            Vid = hidDevice.Vid;
-            Pid = hidDevice.Pid;
-            Manufacturer = hidDevice.Manufacturer;
-            ProductName = hidDevice.ProductName;
-            Paths = new List<string>(hidDevice.Paths);
-            phNames = new List<string>(hidDevice.phNames);
-            ParentPath = hidDevice.ParentPath;
-            FilePath = hidDevice.FilePath;
             _noticeAction = hidDevice._noticeAction;
         }
         private enum CMD_STATUS

@@ -183,17 +183,8 @@ namespace UsbHidDevice
         /// Copy for one paired device behind a receiver: same handle, report id, command delay and
         /// lock; the caller aims it with SetTargetDevice.
         /// </summary>
-        public TgUsbHidDevice(TgUsbHidDevice hidDevice)
+        public TgUsbHidDevice(TgUsbHidDevice hidDevice) : base(hidDevice)
         {
-            Handle = hidDevice.Handle;
-            Vid = hidDevice.Vid;
-            Pid = hidDevice.Pid;
-            Manufacturer = hidDevice.Manufacturer;
-            ProductName = hidDevice.ProductName;
-            Paths = new List<string>(hidDevice.Paths);
-            phNames = new List<string>(hidDevice.phNames);
-            ParentPath = hidDevice.ParentPath;
-            FilePath = hidDevice.FilePath;
             ReportId = hidDevice.ReportId;
             _cmdDelay = hidDevice._cmdDelay;
             _target = hidDevice._target;

@@ -51,6 +51,28 @@ namespace UsbHidDevice
         public List<string> Paths = new List<string>();
         public List<string> phNames = new List<string>();
 
+        public UsbHidDeviceBase()
+        {
+        }
+
+        /// <summary>
+        /// Copies what the scanner learnt about the device, for a transport that shares its handle
+        /// (a device behind a receiver). Paths and phNames are copied into new lists, so changing
+        /// them on one instance does not affect the other.
+        /// </summary>
+        protected UsbHidDeviceBase(UsbHidDeviceBase hidDevice)
+        {
+            Handle = hidDevice.Handle;
+            Vid = hidDevice.Vid;
+            Pid = hidDevice.Pid;
+            Manufacturer = hidDevice.Manufacturer;
+            ProductName = hidDevice.ProductName;
+            Paths = new List<string>(hidDevice.Paths);
+            phNames = new List<string>(hidDevice.phNames);
+            ParentPath = hidDevice.ParentPath;
+            FilePath = hidDevice.FilePath;
+        }
+
         /// <summary>
         /// Both 0 and -1 count as no handle; -1 afterwards makes a second call a no-op.
         /// </summary>

@@ -47,21 +47,8 @@ namespace UsbHidDevice
             FilePath = "";
         }
 
-        /// <summary>
-        /// Paths and phNames are copied into new lists, so changing them on one instance does not
-        /// affect the other.
-        /// </summary>
-        public WsUsbHidDevice(WsUsbHidDevice hidDevice)
+        public WsUsbHidDevice(WsUsbHidDevice hidDevice) : base(hidDevice)
         {
-            Handle = hidDevice.Handle;
-            Vid = hidDevice.Vid;
-            Pid = hidDevice.Pid;
-            Manufacturer = hidDevice.Manufacturer;
-            ProductName = hidDevice.ProductName;
-            Paths = new List<string>(hidDevice.Paths);
-            phNames = new List<string>(hidDevice.phNames);
-            ParentPath = hidDevice.ParentPath;
-            FilePath = hidDevice.FilePath;
         }
 
         /// <summary>
