@@ -556,14 +556,20 @@ namespace OEMDriver.Pages
         private void LvOnboard_Drop(object sender, DragEventArgs e)
         {
             // startIndex is the selected profile's ID, which assumes IDs equal list positions, as
-            // the delete renumbering keeps.
-            int startIndex = ((sender as ListView).SelectedItem as ProfileBase).ID;
+            // the delete and swap renumbering keep.
+            ProfileBase dragged = (sender as ListView).SelectedItem as ProfileBase;
+            int startIndex = dragged.ID;
             int endIndex = _dragDefault.IndexUnderDragCursor;
 
             if (-1 == endIndex || -1 == startIndex || startIndex == endIndex)
             {
                 return;
             }
+
+            // ListViewDragDropManager has already moved the dragged row from startIndex to
+            // endIndex; it goes back, so the list is as before unless the swap is confirmed.
+            _currentDevice.ObscProfiles.Move(endIndex, startIndex);
+            lvProfile.SelectedItem = dragged;
 
             int millisecond = 0;
             TimerEx.GetTimeCost(_keyDownTime, out millisecond);
@@ -575,6 +581,39 @@ namespace OEMDriver.Pages
             }
 
             string msg = string.Format("{0}\"{1}\" {2}\"{3}\"", LangLibrary.Language.GetText(LangKey.Hint_WhetherExchange), _currentDevice.ObscProfiles[startIndex].Name, LangLibrary.Language.GetText(LangKey.and), _currentDevice.ObscProfiles[endIndex].Name);
+            DlgMsgBox dlg = new DlgMsgBox(msg, "", 1);
+            dlg.ShowInTaskbar = false;
+            dlg.Owner = _mainwindow;
+            if (true != dlg.ShowDialog())
+            {
+                return;
+            }
+
+            // Moving the lower profile to the higher place shifts the higher one down by one,
+            // from where it moves to the lower place: the two change places in all three lists.
+            ProfileBase current = _currentDevice.CurrentProfile;
+            int low = Math.Min(startIndex, endIndex);
+            int high = Math.Max(startIndex, endIndex);
+            _currentDevice.ObscProfiles.Move(low, high);
+            _currentDevice.ObscProfiles.Move(high - 1, low);
+            _currentDevice.ObscProfileBackup.Move(low, high);
+            _currentDevice.ObscProfileBackup.Move(high - 1, low);
+            _currentDevice.ObscProfileInfo.Move(low, high);
+            _currentDevice.ObscProfileInfo.Move(high - 1, low);
+
+            // IDs and disk copies are renumbered to list positions as ProfileOperationDelete
+            // does, and the device's selection follows its profile to the new place.
+            int index = 0;
+            foreach (ProfileBase item in _currentDevice.ObscProfiles)
+            {
+                item.ID = index;
+                _currentDevice.ObscProfileInfo[index].ID = index;
+                _currentDevice.ObscProfileBackup[index].ID = index;
+                _currentDevice.BackupHarddiskProfile(item.ID, item);
+                index++;
+            }
+            _currentDevice.sel_profile_id = _currentDevice.ObscProfiles.IndexOf(current);
+            lvProfile.SelectedItem = dragged;
         }
 
         /// <summary>
