@@ -685,10 +685,9 @@ namespace OEMDriver
                     device.ObscPages.Add(null);
                 }
 
-                // The Advance slot holds the sensor options page when the device has any; the last
-                // slot, up to Max, is Versions.
-                PageAdvance advance = new PageAdvance(this, device);
-                device.ObscPages.Add(advance.HasFrame ? advance : null); //advance
+                // Both trailing entries fill the remaining slots up to Max, the last being
+                // Versions.
+                device.ObscPages.Add(null); //version
                 device.ObscPages.Add(null); //version
             }
         }
