@@ -25,6 +25,32 @@ namespace BelteTor
             : base(vid, pid, deviceObject)
         {
             FwType = FirmwareType.Jm;
+            // QfDeviceBase's listener reads report 0x09 and acts only for a QfDongle; a receiver's
+            // wireless devices get copies of its transport, listener included.
+            if (this is JmDongle)
+            {
+                HidDevice.InitHidUsbController(DeviceNotificationFunc);
+            }
+        }
+
+        /// <summary>
+        /// The off-line notice is the report 0x08/0x03 whose byte 6 is 0, the reply CheckActive
+        /// passes on when the device isn't awake: each connected device of the receiver is
+        /// reported gone, as QfDeviceBase does for a QfDongle.
+        /// </summary>
+        void DeviceNotificationFunc(byte[] data)
+        {
+            JmDongle dongle = this as JmDongle;
+            if (data[0] == 0x08 && data[1] == 0x03 && data[6] == 0 && dongle.WirelessDeviceChangedNotifycation != null)
+            {
+                foreach (ConnectParameter param in dongle.ConnectParam)
+                {
+                    if (param.Status == (int)DeviceState.Connected)
+                    {
+                        dongle.WirelessDeviceChangedNotifycation(Vid, (ushort)param.Pid, false);
+                    }
+                }
+            }
         }
 
         /// <summary>
