@@ -80,6 +80,22 @@ namespace BelteTor
             return isRunning;
         }
 
+        [DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
+        static extern bool SystemParametersInfo
+            (int uAction, int uParam, [In, Out] int[] lpvParam, int flags);
+
+        private const int SPI_GETMOUSE = 0x0003;
+        /// <summary>
+        /// Whether "enhance pointer precision" is on: the third value SPI_GETMOUSE fills is the
+        /// acceleration flag. Returns false if the system call fails.
+        /// </summary>
+        public static bool IsMousePrecisionOn()
+        {
+            int[] mouse = new int[3];
+            SystemParametersInfo(SPI_GETMOUSE, 0, mouse, 0);
+            return mouse[2] != 0;
+        }
+
         public static Bitmap GetScreenSnapshot()
         {
             try

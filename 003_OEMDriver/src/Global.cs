@@ -1076,9 +1076,8 @@ namespace OEMDriver
         }
 
         /// <summary>
-        /// Reloads every macro file from disk into the shared lists. Index and ID come from the
-        /// file's position, so after a file fails to parse the following numbers skip one, e.g. 1,
-        /// 3.
+        /// Reloads every macro file from disk into the shared lists. Index and ID count only the
+        /// files that parse, so ID stays the macro's list position.
         /// </summary>
         public static void GetHarddiskMacros(string macroDir)
         {
@@ -1107,8 +1106,8 @@ namespace OEMDriver
                         pkg.macroInfo.ID = index;
                         pkg.macroInfo.ItemCount = pkg.macroData.Count;
                         DeviceBase.ObscMacroInfo.Add(pkg.macroInfo);
+                        index++;
                     }
-                    index++;
                 }
             }
         }

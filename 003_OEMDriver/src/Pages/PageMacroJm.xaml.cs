@@ -868,7 +868,7 @@ namespace OEMDriver.Pages
             }
         }
 
-        private void CreateMacro(ObservableCollection<MacroInfo> macroInfos, string newName = "")
+        private void CreateMacro(ObservableCollection<MacroInfo> macroInfos, string newName = "", MacroPackage package = null)
         {
             int index = macroInfos.Count;
             string name = "";
@@ -918,7 +918,14 @@ namespace OEMDriver.Pages
             MacroInfo macroInfo = new MacroInfo(string.Format("{0}", index + 1), name, index, theId);
             macroInfo.BindingKey = LangLibrary.Language.GetText(LangKey.MacroBindingInfo);
             macroInfo.ItemKey = LangLibrary.Language.GetText(LangKey.MacroItem);
-            MacroPackage package = new MacroPackage();
+            // An imported package keeps its steps and play settings and takes the new entry's info.
+            if (package == null)
+            {
+                package = new MacroPackage();
+            }
+            macroInfo.PlayMode = package.macroInfo.PlayMode;
+            macroInfo.PlayTime = package.macroInfo.PlayTime;
+            macroInfo.ItemCount = package.macroData.Count;
             package.macroInfo = macroInfo;
             DeviceBase.ObscMacroPkg.Add(package);
             // The file is written before the info is added to the list, so selecting the new entry
@@ -1079,6 +1086,15 @@ namespace OEMDriver.Pages
                 Filter = string.Format("Macro File|*.{0}", MacroBase.FILE_EXT)
 
             };
+            if (true == dlg.ShowDialog())
+            {
+                // The file becomes a new macro at the end of the list, as a recorded one does.
+                MacroPackage package = ImportMacro(dlg.FileName);
+                if (package != null)
+                {
+                    CreateMacro(lvMacro.ItemsSource as ObservableCollection<MacroInfo>, package.macroInfo.Name, package);
+                }
+            }
         }
 
         private void btnExport_Click(object sender, RoutedEventArgs e)

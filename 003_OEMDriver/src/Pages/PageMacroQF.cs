@@ -830,7 +830,8 @@ namespace OEMDriver.Pages
 		/// </summary>
 		/// <param name="macroInfos">宏项列表类型</param>
 		/// <param name="newName">宏名字</param>
-		private void CreateMacro(ObservableCollection<MacroInfo> macroInfos, string newName = "")
+		/// <param name="macroPackage">An imported package, or null for an empty one</param>
+		private void CreateMacro(ObservableCollection<MacroInfo> macroInfos, string newName = "", MacroPackage macroPackage = null)
 		{
 			int id = macroInfos.Count;
 			string macroName = "";
@@ -870,7 +871,11 @@ namespace OEMDriver.Pages
 			info2.BindingKey = LangLibrary.Language.GetText(LangKey.Unbind);
 			info2.ItemKey = LangLibrary.Language.GetText(LangKey.ItemCount);
 			//创建macro对象，并保存到固件数据记录
-			MacroPackage macroPackage = new();
+			// An imported package keeps its steps and play settings and takes the new entry's info.
+			macroPackage ??= new();
+			info2.PlayMode = macroPackage.macroInfo.PlayMode;
+			info2.PlayTime = macroPackage.macroInfo.PlayTime;
+			info2.ItemCount = macroPackage.macroData.Count;
 			macroPackage.macroInfo = info2;
 			// The package is added before the list entry and before the selection, so that when
 			// the selection handler runs, the package already exists at the new index.
@@ -1022,6 +1027,13 @@ namespace OEMDriver.Pages
 				DefaultExt = $".{MacroBase.FILE_EXT}",
 				Filter = $"Macro File|*.{MacroBase.FILE_EXT}"
 			};
+			if (dlg.ShowDialog(null) == true) {
+				// The file becomes a new macro at the end of the list, as a recorded one does.
+				MacroPackage macroPackage = ImportMacro(dlg.FileName);
+				if (macroPackage != null) {
+					CreateMacro(lvMacro.ItemsSource as ObservableCollection<MacroInfo>, macroPackage.macroInfo.Name, macroPackage);
+				}
+			}
 		}
 
 		private void btnExport_Click(object sender, RoutedEventArgs e)

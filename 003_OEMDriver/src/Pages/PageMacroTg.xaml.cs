@@ -444,8 +444,9 @@ namespace OEMDriver.Pages
                     }
 
                     // Pointer precision is turned off while recording, presumably so that relative
-                    // mouse movement is captured unscaled. _preX and _preY hold motion not yet
-                    // written to the buffer.
+                    // mouse movement is captured unscaled; the user's setting is read first so that
+                    // Stop restores it. _preX and _preY hold motion not yet written to the buffer.
+                    Global.IsHighPrecisionPointer = GdiPlus.IsMousePrecisionOn();
                     TgFunction.SetMousePrecision(false);
                     _preX = _preY = 0;
                     Global.RecordState = Global.RecordStateIndex.Start;
@@ -1016,7 +1017,7 @@ namespace OEMDriver.Pages
         /// gave is made unique by CheckMacroName. Without one, the first unused "Macro n" is taken,
         /// counting from 1.
         /// </summary>
-        void CreateMacro(ObservableCollection<MacroInfo> macroInfos, string newName = "")
+        void CreateMacro(ObservableCollection<MacroInfo> macroInfos, string newName = "", MacroPackage macroPkg = null)
         {
             int id = macroInfos.Count;
             string macroName = "";
@@ -1057,7 +1058,14 @@ namespace OEMDriver.Pages
             MacroInfo macroInfo = new MacroInfo(string.Format("{0}", id + 1), macroName, id, themId);
             macroInfo.BindingKey = LangLibrary.Language.GetText(LangKey.MacroBinding);
             macroInfo.ItemKey = LangLibrary.Language.GetText(LangKey.MacroItem);
-            MacroPackage macroPkg = new MacroPackage();
+            // An imported package keeps its steps and play settings and takes the new entry's info.
+            if (macroPkg == null)
+            {
+                macroPkg = new MacroPackage();
+            }
+            macroInfo.PlayMode = macroPkg.macroInfo.PlayMode;
+            macroInfo.PlayTime = macroPkg.macroInfo.PlayTime;
+            macroInfo.ItemCount = macroPkg.macroData.Count;
             macroPkg.macroInfo = macroInfo;
             DeviceBase.ObscMacroPkg.Add(macroPkg);
             ExportMacro(macroPkg);
@@ -1232,7 +1240,15 @@ namespace OEMDriver.Pages
             dlg.InitialDirectory = Global.AppDirectory;
             dlg.DefaultExt = String.Format(".{0}", MacroBase.FILE_EXT);
             dlg.Filter = String.Format("Macro File|*.{0}", MacroBase.FILE_EXT);
-
+            if (dlg.ShowDialog(null) == true)
+            {
+                // The file becomes a new macro at the end of the list, as a recorded one does.
+                MacroPackage macroPkg = ImportMacro(dlg.FileName);
+                if (macroPkg != null)
+                {
+                    CreateMacro(lvMacro.ItemsSource as ObservableCollection<MacroInfo>, macroPkg.macroInfo.Name, macroPkg);
+                }
+            }
         }
 
         void btnExport_Click(object sender, RoutedEventArgs e)
