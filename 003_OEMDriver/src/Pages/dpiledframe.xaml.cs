@@ -22,10 +22,6 @@ namespace OEMDriver.Pages
         {
             base.InitControl(mainWindow, device, showTip);
 
-            // Widens the second column of the frame grid to a 30-star share for the DPI lighting
-            // content.
-            gdMain.ColumnDefinitions[1].Width = new GridLength(30, GridUnitType.Star);
-
             // Left margin of 110 shifts the title right relative to the other parameter frames.
             this.lbTitle.Margin = new Thickness(110, 0, 0, 0);
             lbTitle.SetResourceReference(Label.ContentProperty, "LangKey.DpiLightingMode");
