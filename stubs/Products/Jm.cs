@@ -4,8 +4,10 @@ using BelteTor;
 
 namespace Products.Standin
 {
-    public class StandinJmMouse : JmMouse, IDpi
+    public class StandinJmMouse : JmMouse, IDpi, ILed, IDpiLed, ILiftedJm
     {
+        private static readonly LedEffectIndex[] s_dpiLedEffect = { LedEffectIndex.Off, LedEffectIndex.Static, LedEffectIndex.Breathing };
+
         public StandinJmMouse() : this(Standin.PID_JM_MOUSE) { }
 
         public StandinJmMouse(object deviceObject) : this(Standin.PID_JM_MOUSE, deviceObject) { }
@@ -24,14 +26,36 @@ namespace Products.Standin
         }
 
         /// <summary>
-        /// The Jm bases read no resolution range from the device: 100 to 8000 in steps of 100, the
-        /// range of DpiDictionary.
+        /// The Jm bases read no resolution range from the device: 200 to 8000 in steps of 200, so
+        /// that every value has a code in DpiDictionary (steps of 100 up to 4000, of 200 above).
         /// </summary>
         protected override void Initialize()
         {
-            SensorParam.MinDpi = 100;
+            SensorParam.MinDpi = 200;
             SensorParam.MaxDpi = 8000;
-            SensorParam.StepDpi = 100;
+            SensorParam.StepDpi = 200;
+        }
+
+        /// <summary>
+        /// Lift-off distance and the sensor options (motion sync, ripple control, angle snapping,
+        /// sensor mode); their settings are read from the device.
+        /// </summary>
+        protected override void GetSensorAttribute(ref bool isSupportLifted, ref bool isSupportSensorFeature)
+        {
+            isSupportLifted = isSupportSensorFeature = true;
+        }
+
+        public override bool IsSupportResponseTime
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        /// In the order of the DPI light module's list: off, static, breathing.
+        /// </summary>
+        public LedEffectIndex[] DpiLedEffect
+        {
+            get { return s_dpiLedEffect; }
         }
 
         protected override void InitButtonLabelPosition()
@@ -60,7 +84,7 @@ namespace Products.Standin
         }
     }
 
-    public class StandinJmMouseWireless : StandinJmMouse, IWireless
+    public class StandinJmMouseWireless : StandinJmMouse, IWireless, IBattery
     {
         public StandinJmMouseWireless() : base(Standin.PID_JM_MOUSE_WIRELESS) { }
 
@@ -74,6 +98,19 @@ namespace Products.Standin
         public string DongleName { get; set; }
 
         public string DonglePath { get; set; }
+
+        /// <summary>
+        /// In minutes, the ends of the sleep-time slider (0, never, aside).
+        /// </summary>
+        public double MinSleepTime
+        {
+            get { return 1; }
+        }
+
+        public double MaxSleepTime
+        {
+            get { return 40; }
+        }
     }
 
     public class StandinJmReceiver : JmDongle

@@ -4,7 +4,7 @@ using BelteTor;
 
 namespace Products.Standin
 {
-    public class StandinQfMouse : QfMouse, IDpi
+    public class StandinQfMouse : QfMouse, IDpi, ILed
     {
         public StandinQfMouse() : this(Standin.PID_QF_MOUSE) { }
 
@@ -24,14 +24,19 @@ namespace Products.Standin
         }
 
         /// <summary>
-        /// The Qf bases read no resolution range from the device: 100 to 8000 in steps of 100, the
-        /// range of DpiDictionary.
+        /// The Qf bases read no resolution range from the device: 200 to 8000 in steps of 200, so
+        /// that every value has a code in DpiDictionary (steps of 100 up to 4000, of 200 above).
         /// </summary>
         protected override void Initialize()
         {
-            SensorParam.MinDpi = 100;
+            SensorParam.MinDpi = 200;
             SensorParam.MaxDpi = 8000;
-            SensorParam.StepDpi = 100;
+            SensorParam.StepDpi = 200;
+        }
+
+        public override bool IsSupportResponseTime
+        {
+            get { return true; }
         }
 
         protected override void InitButtonLabelPosition()
@@ -60,7 +65,7 @@ namespace Products.Standin
         }
     }
 
-    public class StandinQfMouseWireless : StandinQfMouse, IWireless
+    public class StandinQfMouseWireless : StandinQfMouse, IWireless, IBattery
     {
         public StandinQfMouseWireless() : base(Standin.PID_QF_MOUSE_WIRELESS) { }
 
@@ -74,6 +79,19 @@ namespace Products.Standin
         public string DongleName { get; set; }
 
         public string DonglePath { get; set; }
+
+        /// <summary>
+        /// In minutes, the ends of the sleep-time slider (0, never, aside).
+        /// </summary>
+        public double MinSleepTime
+        {
+            get { return 1; }
+        }
+
+        public double MaxSleepTime
+        {
+            get { return 40; }
+        }
     }
 
     public class StandinQfReceiver : QfDongle

@@ -44,6 +44,22 @@ namespace Products.Standin
             image.Freeze();
             return image;
         }
+
+        /// <summary>
+        /// Default lighting of the one region the models have (the profile's DEFAULT_LED_REGION_ID):
+        /// static white at full brightness. The lighting pages index the profile's LedParams by
+        /// region, and the Jm, Qf and Tg bases fill them only from the default profile.
+        /// </summary>
+        public static ProfileLedParam DefaultLed(ProfileBase profile)
+        {
+            return new ProfileLedParam
+            {
+                RegionId = profile.DEFAULT_LED_REGION_ID[0],
+                ActiveEffect = (byte)LedEffectIndex.Static,
+                Brightness = 255,
+                ColorList = { 255, 255, 255 },
+            };
+        }
     }
 
     /// <summary>
@@ -94,12 +110,12 @@ namespace Products.Standin
         }
 
         /// <summary>
-        /// Each button clicks itself; four DPI stages, 1000 Hz. The Jm and Qf families keep an X, Y
-        /// pair per stage (xyPairs), the Tg family one value per stage.
+        /// Each button clicks itself; four DPI stages, 1000 Hz; the default lighting. The Jm and Qf
+        /// families keep an X, Y pair per stage (xyPairs), the Tg family one value per stage.
         /// </summary>
         public static ProfileBase DefaultProfile(bool xyPairs = false)
         {
-            var profile = new TgDpiMouseProfile(0, 1, "Profile 1", true);
+            var profile = new TgLedDpiMouseProfile(0, 1, "Profile 1", true);
             for (int i = 0; i < s_buttons.GetLength(0); i++)
             {
                 byte keyId = (byte)s_buttons[i, 0];
@@ -115,6 +131,7 @@ namespace Products.Standin
             profile.DpiParam.LevelCount = 4;
             profile.DpiParam.ActiveStage = 1;
             profile.DpiParam.Rate = 1;
+            profile.LedParams.Add(Standin.DefaultLed(profile));
             return profile;
         }
 
@@ -123,12 +140,12 @@ namespace Products.Standin
         /// </summary>
         public static ProfileBase CreateProfile(ProfileBase defaults, int id, byte profileId, string name)
         {
-            return new TgDpiMouseProfile(defaults) { ID = id, ProfileId = profileId, Name = name };
+            return new TgLedDpiMouseProfile(defaults) { ID = id, ProfileId = profileId, Name = name };
         }
 
         public static ProfileBase CreateProfile(ProfileBase profile)
         {
-            return new TgDpiMouseProfile(profile);
+            return new TgLedDpiMouseProfile(profile);
         }
     }
 
@@ -208,11 +225,12 @@ namespace Products.Standin
         }
 
         /// <summary>
-        /// Each key types itself on both layers; a modifier as its modifier bit.
+        /// Each key types itself on both layers; a modifier as its modifier bit. With led, the
+        /// profile keeps the default lighting too.
         /// </summary>
-        public static ProfileBase DefaultProfile()
+        public static ProfileBase DefaultProfile(bool led = false)
         {
-            var profile = new TgKeyboardProfile(0, 1, "Profile 1", true);
+            ProfileBase profile = led ? new TgLedKeyboardProfile(0, 1, "Profile 1", true) : new TgKeyboardProfile(0, 1, "Profile 1", true);
             for (int i = 0; i < Count; i++)
             {
                 int usage = s_keys[i, 1];
@@ -220,17 +238,23 @@ namespace Products.Standin
                 profile.ButtonsParam.Add(new ProfileKeyButtonParam(s_keys[i, 0], (byte)FunctionIndex.CombineKey, data));
                 profile.FnButtonsParam.Add(new ProfileKeyButtonParam(s_keys[i, 0], (byte)FunctionIndex.CombineKey, data));
             }
+            if (led)
+                profile.LedParams.Add(Standin.DefaultLed(profile));
             return profile;
         }
 
-        public static ProfileBase CreateProfile(ProfileBase defaults, int id, byte profileId, string name)
+        public static ProfileBase CreateProfile(ProfileBase defaults, int id, byte profileId, string name, bool led = false)
         {
-            return new TgKeyboardProfile(defaults) { ID = id, ProfileId = profileId, Name = name };
+            ProfileBase profile = CreateProfile(defaults, led);
+            profile.ID = id;
+            profile.ProfileId = profileId;
+            profile.Name = name;
+            return profile;
         }
 
-        public static ProfileBase CreateProfile(ProfileBase profile)
+        public static ProfileBase CreateProfile(ProfileBase profile, bool led = false)
         {
-            return new TgKeyboardProfile(profile);
+            return led ? new TgLedKeyboardProfile(profile) : new TgKeyboardProfile(profile);
         }
     }
 }

@@ -4,7 +4,7 @@ using BelteTor;
 
 namespace Products.Standin
 {
-    public class StandinTgMouse : TgMouse, IDpi
+    public class StandinTgMouse : TgMouse, IDpi, ILed
     {
         public StandinTgMouse() : this(Standin.PID_TG_MOUSE) { }
 
@@ -76,7 +76,7 @@ namespace Products.Standin
         }
     }
 
-    public class StandinTgKeyboard : TgKeyboard
+    public class StandinTgKeyboard : TgKeyboard, ILed
     {
         private KeyUnit[] _keyUnits;
         private int[] _matrixIds;
@@ -85,7 +85,7 @@ namespace Products.Standin
 
         public StandinTgKeyboard(object deviceObject) : base(Standin.VID, Standin.PID_TG_KEYBOARD, deviceObject)
         {
-            ProfileDefalut = StandinKeyboard.DefaultProfile();
+            ProfileDefalut = StandinKeyboard.DefaultProfile(true);
             ProductImage = Standin.Picture("Keyboard.png");
             _keyUnits = StandinKeyboard.KeyUnits();
             _matrixIds = StandinKeyboard.MatrixIds();
@@ -113,12 +113,12 @@ namespace Products.Standin
 
         public override ProfileBase CreateProfile(int id, byte profileId, string name, bool isOnBoard)
         {
-            return StandinKeyboard.CreateProfile(ProfileDefalut, id, profileId, name);
+            return StandinKeyboard.CreateProfile(ProfileDefalut, id, profileId, name, true);
         }
 
         public override ProfileBase CreateProfile(ProfileBase profile)
         {
-            return StandinKeyboard.CreateProfile(profile);
+            return StandinKeyboard.CreateProfile(profile, true);
         }
     }
 }
