@@ -8,7 +8,8 @@ namespace BelteTor
 {
     /// <summary>
     /// Represents a wireless receiver. A background worker polls it once a second, and
-    /// WirelessDeviceChangedNotifycation is raised when a paired device appears to come online.
+    /// WirelessDeviceChangedNotifycation is raised when a paired device appears to come online,
+    /// and, from the receiver's off-line notice (JmDeviceBase), when it goes off.
     /// </summary>
     public class JmDongle : JmDeviceBase, IDongle
     {
