@@ -402,6 +402,23 @@ namespace OEMDriver.Pages
         }
 
         /// <summary>
+        /// IDs of the profiles, their infos and backups become list positions, and each profile's
+        /// disk copy is written under its ID.
+        /// </summary>
+        private static void RenumberProfiles(DeviceBase device)
+        {
+            int index = 0;
+            foreach (ProfileBase item in device.ObscProfiles)
+            {
+                item.ID = index;
+                device.ObscProfileInfo[index].ID = index;
+                device.ObscProfileBackup[index].ID = index;
+                device.BackupHarddiskProfile(item.ID, item);
+                index++;
+            }
+        }
+
+        /// <summary>
         /// Refuses when one or no profile is left, so the device always keeps at least one. id is
         /// passed by ref and clamped on return to a valid index for the shorter list.
         /// </summary>
@@ -427,15 +444,7 @@ namespace OEMDriver.Pages
             // IDs stay equal to list positions.
             device.DeleteAllHarddiskProfile(device.profileDirectory);
 
-            int index = 0;
-            foreach (ProfileBase item in device.ObscProfiles)
-            {
-                item.ID = index;
-                device.ObscProfileInfo[index].ID = index;
-                device.ObscProfileBackup[index].ID = index;
-                device.BackupHarddiskProfile(item.ID, item);
-                index++;
-            }
+            RenumberProfiles(device);
 
             // Selection shifts down by one when the deleted item was at or before it. Example: if
             // 2 was selected and 1 is deleted, the selection becomes 1.
@@ -601,17 +610,9 @@ namespace OEMDriver.Pages
             _currentDevice.ObscProfileInfo.Move(low, high);
             _currentDevice.ObscProfileInfo.Move(high - 1, low);
 
-            // IDs and disk copies are renumbered to list positions as ProfileOperationDelete
-            // does, and the device's selection follows its profile to the new place.
-            int index = 0;
-            foreach (ProfileBase item in _currentDevice.ObscProfiles)
-            {
-                item.ID = index;
-                _currentDevice.ObscProfileInfo[index].ID = index;
-                _currentDevice.ObscProfileBackup[index].ID = index;
-                _currentDevice.BackupHarddiskProfile(item.ID, item);
-                index++;
-            }
+            // IDs and disk copies are renumbered to list positions, and the device's selection
+            // follows its profile to the new place.
+            RenumberProfiles(_currentDevice);
             _currentDevice.sel_profile_id = _currentDevice.ObscProfiles.IndexOf(current);
             lvProfile.SelectedItem = dragged;
         }
