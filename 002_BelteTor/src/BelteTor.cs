@@ -220,8 +220,8 @@ namespace BelteTor
             {
                 sensor.CalibrationParams[caliId].Name = name;
                 sensor.CalibrationParams[caliId].Data = data;
-                sensor.CalibrationParams[caliId].LiftedDistance = distanceL;
-                sensor.CalibrationParams[caliId].LandingDistance = distanceH;
+                sensor.CalibrationParams[caliId].LiftedDistance = distanceH;
+                sensor.CalibrationParams[caliId].LandingDistance = distanceL;
             }
             else
             {
@@ -253,10 +253,6 @@ namespace BelteTor
             CalibrationParam param = GetCurrentCalibrationParam(sensor);
             TgMouse mouse = sensor as TgMouse;
 
-            // Argument order differs from the other callers: LandingDistance is passed in the
-            // distanceL slot and LiftedDistance in the distanceH slot, while
-            // AddSensorCalibrationParam and the lifted-distance change pass them the other way
-            // round.
             bool flag = SetSensorLiftedSettingV2(sensor, mouse.SensorParam.Id, mode, param.LandingDistance, param.LiftedDistance, param.Data);
             SaveSensorCalibrationParameterToHarddisk(sensor);
 
@@ -335,9 +331,13 @@ namespace BelteTor
         public static bool DeleteSensorCalibrationParam<T>(this T sensor, int caliId)
             where T : ISensorCalibrate
         {
-            // The selection is not adjusted here; removing the selected or an earlier profile
-            // leaves SelectedId pointing at a different profile or past the end.
+            // The selection is only pulled back when it would lie past the end; removing an
+            // earlier profile leaves SelectedId pointing at a different profile.
             sensor.CalibrationParams.Remove(sensor.CalibrationParams[caliId]);
+            if (sensor.SensorCalibritionSelectedId >= sensor.CalibrationParams.Count)
+            {
+                sensor.SensorCalibritionSelectedId = Math.Max(0, sensor.CalibrationParams.Count - 1);
+            }
 
             SaveSensorCalibrationParameterToHarddisk(sensor);
 

@@ -78,6 +78,10 @@ namespace OEMDriver.Tests
             Assert.Equal(new byte[] { 0x2E, 0x0C, 0x30 }, again.CalibrationParams[1].Data);
             Assert.Equal(2, again.SensorCalibritionSelectedId);
             Assert.Equal(4, Directory.GetFiles(_dir, "*." + SensorInterface.FILE_EXT).Length);
+
+            again.SensorCalibritionSelectedId = 3;
+            again.DeleteSensorCalibrationParam(3);
+            Assert.Equal("Gray", again.GetCurrentCalibrationParam().Name);
         }
 
         [Theory]
