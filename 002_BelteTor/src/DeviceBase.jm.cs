@@ -391,9 +391,9 @@ namespace BelteTor
                 // colors. A length that is not a multiple of 3 would index past the end.
                 for (int i = 0; i < rgbs.Count; i += 3)
                 {
-                    // new Color() has alpha 0 and only R, G and B are set here, so the colors are
-                    // fully transparent unless the caller sets A.
+                    // new Color() has alpha 0, so A is set to full opacity along with R, G and B.
                     Color color = new Color();
+                    color.A = 255;
                     color.R = rgbs[i];
                     color.G = rgbs[i + 1];
                     color.B = rgbs[i + 2];
