@@ -1148,16 +1148,17 @@ namespace BelteTor
                         {
                             // Macro write layout: a 31-byte header filled with 0xFF, then the
                             // macro body from offset 31. Byte 0 holds the name length and the name
-                            // bytes start at offset 1, so a name longer than 30 bytes would run
-                            // past the header. For example, the name "Fire" with a 20-byte body
+                            // bytes start at offset 1, so a name longer than 30 bytes is cut to
+                            // fit the header. For example, the name "Fire" with a 20-byte body
                             // gives 51 bytes: 4, 'F','i','r','e', 26 bytes of 0xFF, then the body.
                             byte[] dataWrite = new byte[standardMacroData.Length + 31];
                             for (int index = 0; index < 31; index++)
                             {
                                 dataWrite[index] = 0xFF;
                             }
-                            dataWrite[0] = (byte)macroName.Length;
-                            Buffer.BlockCopy(macroName, 0, dataWrite, 1, macroName.Length);
+                            int nameLength = Math.Min(macroName.Length, 30);
+                            dataWrite[0] = (byte)nameLength;
+                            Buffer.BlockCopy(macroName, 0, dataWrite, 1, nameLength);
                             Buffer.BlockCopy(standardMacroData, 0, dataWrite, 31, standardMacroData.Length);
                             b = HidDevice.WriteMacroData((byte)bufNum, dataWrite);
                         }
@@ -1217,9 +1218,9 @@ namespace BelteTor
                 ObscProfileBackup[sel_profile_id] = this.Clone(CurrentProfile);
                 BackupHarddiskProfile(sel_profile_id, CurrentProfile);
             }
-            // This method returns true on every path. The hardware result only decides whether the
-            // local profile and backups are updated.
-            return true;
+            // The hardware result decides both the return value and whether the local profile and
+            // backups are updated.
+            return b;
         }
 
         public override bool SetKeyButtonDefault(ProfileBase profile)
@@ -1473,8 +1474,8 @@ namespace BelteTor
                                 {
                                     dataWrite[index] = 0xFF;
                                 }
-                                dataWrite[0] = (byte)macroName.Length;
-                                Buffer.BlockCopy(macroName, 0, dataWrite, 1, macroName.Length);
+                                dataWrite[0] = (byte)Math.Min(macroName.Length, 30);
+                                Buffer.BlockCopy(macroName, 0, dataWrite, 1, dataWrite[0]);
                                 Buffer.BlockCopy(standardMacroData, 0, dataWrite, 31, standardMacroData.Length);
                                 b = HidDevice.WriteMacroData((byte)bufNum, dataWrite);
                             }
@@ -1558,8 +1559,8 @@ namespace BelteTor
                                         {
                                             dataWrite[index] = 0xFF;
                                         }
-                                        dataWrite[0] = (byte)macroName.Length;
-                                        Buffer.BlockCopy(macroName, 0, dataWrite, 1, macroName.Length);
+                                        dataWrite[0] = (byte)Math.Min(macroName.Length, 30);
+                                        Buffer.BlockCopy(macroName, 0, dataWrite, 1, dataWrite[0]);
                                         Buffer.BlockCopy(standardMacroData, 0, dataWrite, 31, standardMacroData.Length);
                                         b = HidDevice.WriteMacroData((byte)bufNum, dataWrite);
                                     }
