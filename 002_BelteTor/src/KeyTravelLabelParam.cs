@@ -252,12 +252,8 @@ namespace BelteTor
         public bool IsEnabled
         {
             get => _isEnabled;
-            set
-            {
-                // Sets the field with no change event, so a view bound to this does not update if
-                // it changes after binding.
-                _isEnabled = value;
-            }
+            // Raises a change notification, so bindings follow IsEnabled as it changes.
+            set => SetValue(ref _isEnabled, value);
         }
 
         public Visibility CheckMarkVisibility

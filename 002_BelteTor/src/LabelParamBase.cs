@@ -67,9 +67,8 @@ namespace BelteTor
         public bool IsEnabled
         {
             get => _isEnabled;
-            // Raises no change notification, so bindings only see IsEnabled as it was when they
-            // were first read.
-            set { if (value != _isEnabled) { _isEnabled = value; } }
+            // Raises a change notification, so bindings follow IsEnabled as it changes.
+            set => base.SetValue<bool>(ref _isEnabled, value);
         }
 
         private bool _isCustom;
