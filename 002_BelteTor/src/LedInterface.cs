@@ -114,7 +114,7 @@ namespace BelteTor
         public static byte NextLedEffect<T>(this T led, byte regionId, byte activeEffect) where T : ILed
         {
             TgLedRegion ledRegion = null;
-            foreach (TgLedRegion temp in new List<TgLedRegion>())
+            foreach (TgLedRegion temp in led.RegionList)
             {
                 if (temp.LedId == regionId)
                 {
@@ -151,7 +151,7 @@ namespace BelteTor
         public static byte PreviousLedEffect<T>(this T led, byte regionId, byte activeEffect) where T : ILed
         {
             TgLedRegion ledRegion = null;
-            foreach (TgLedRegion temp in new List<TgLedRegion>())
+            foreach (TgLedRegion temp in led.RegionList)
             {
                 if (temp.LedId == regionId)
                 {
@@ -162,14 +162,14 @@ namespace BelteTor
             List<byte> effects = new List<byte>(ledRegion.EffectList);
             effects.Remove(0x12);//最后一个会崩溃
             byte[] temps = effects.ToArray();
-            int index = temps.Length - 1;
+            int index = -1;
             foreach (byte eff in temps)
             {
-                index--;
                 if (activeEffect == eff)
                 {
                     break;
                 }
+                index++;
             }
             if (index < 0)
             {
