@@ -54,7 +54,7 @@ namespace BelteTor
         /// </summary>
         public static LangKey[] MouseButtonLangKey= new LangKey[]
         {
-          LangKey.dar_mouse_left, LangKey.dar_mouse_right, LangKey.dar_mouse_middle, LangKey.dar_mouse_forward, LangKey.dar_mouse_backward,
+          LangKey.dar_mouse_left, LangKey.dar_mouse_right, LangKey.dar_mouse_middle, LangKey.dar_mouse_backward, LangKey.dar_mouse_forward,
           LangKey.scroll_up,LangKey.scroll_down, LangKey.scroll_left, LangKey.scroll_right
         };
 
@@ -901,8 +901,9 @@ namespace BelteTor
 
             // A delay is merged only when the move chain continues after it. A delay followed by
             // some other event gets its own row instead.
-            if (cnt != 0 && datas[cnt - 1].EventId == (int)EventIndex.CURSOR && (macroItem.evt_id == (int)EventIndex.CURSOR || nextEvent == (int)EventIndex.DELAY_1
-                || nextEvent == (int)EventIndex.DELAY_2 || nextEvent == (int)EventIndex.DELAY_3 || nextEvent == (int)EventIndex.DELAY_RND || nextEvent == (int)EventIndex.CURSOR))
+            if (cnt != 0 && datas[cnt - 1].EventId == (int)EventIndex.CURSOR && (macroItem.evt_id == (int)EventIndex.CURSOR || ((macroItem.evt_id == (int)EventIndex.DELAY_1 || macroItem.evt_id == (int)EventIndex.DELAY_2
+                || macroItem.evt_id == (int)EventIndex.DELAY_3 || macroItem.evt_id == (int)EventIndex.DELAY_RND) && (nextEvent == (int)EventIndex.DELAY_1
+                || nextEvent == (int)EventIndex.DELAY_2 || nextEvent == (int)EventIndex.DELAY_3 || nextEvent == (int)EventIndex.DELAY_RND || nextEvent == (int)EventIndex.CURSOR))))
             {
                 if (macroItem.evt_id == (int)EventIndex.CURSOR)
                 {
