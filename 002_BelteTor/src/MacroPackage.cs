@@ -35,8 +35,8 @@ namespace BelteTor
 		public ObservableCollection<MacroData> macroData = new ObservableCollection<MacroData>();
 
 		/// <summary>
-		/// Older layout with a 12-byte header and no play mode or play time; ByteToMacroPackage
-		/// reads these offsets differently.
+		/// Older layout with a 12-byte header and no play mode or play time. Its version (0.0.1)
+		/// packs below 256, so ByteToMacroPackage rejects it with 2.
 		/// </summary>
 		public static byte[] MacroPackageToByte(MacroPackage pkg)
 		{
@@ -57,7 +57,7 @@ namespace BelteTor
 			buf[4] = 99;
 			buf[5] = 114;
 			buf[6] = 111;
-			buf[7] = 1;
+			buf[7] = 0;
 			buf[8] = 0;
 			buf[9] = 1;
 			buf[10] = pkg.macroInfo.TheId;
