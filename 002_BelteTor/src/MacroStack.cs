@@ -88,12 +88,13 @@ namespace BelteTor
 		}
 
 		/// <summary>
-		/// Records a snapshot before an edit; the redo stack is kept as it is.
+		/// Records a snapshot before an edit; the redo stack is cleared.
 		/// </summary>
 		public void MacroRecord(ObservableCollection<MacroData> macroData)
 		{
 			ObservableCollection<MacroData> macroClone = ObjectOperator.Clone(macroData);
 			UndoStack.Push(macroClone);
+			RedoStack.Clear();
 			UndoEnable = UndoStack.Count != 0;
 			RedoEnable = RedoStack.Count != 0;
 		}
