@@ -105,6 +105,7 @@ namespace BelteTor
 				else if (data[1] == 0x0a)
                 {
 					QfDeviceNotification _Action = DeviceNotificationAction;
+					_Action?.Invoke(this, data);
                 }
             }
         }
@@ -616,8 +617,8 @@ namespace BelteTor
 			{
 				//组合键
 				int index = 0;
-				byte[] data1 = new byte[3];
-				byte[] key1 = new byte[3];
+				byte[] data1 = new byte[10];
+				byte[] key1 = new byte[10];
 				if (data[0] != 0)
 				{//控制键
 					if ((data[0] & 0x01) == 0x01)
@@ -683,13 +684,22 @@ namespace BelteTor
 					++index;
 				}
 
+				if (index > 3)
+				{// the three entries can't hold every key: the modifiers share one entry as their
+				 // bits, the way QfButtonToTogran ORs the entries back
+					int keys = (data[1] != 0 ? 1 : 0) + (data[2] != 0 ? 1 : 0);
+					Array.Copy(key1, index - keys, key1, 1, keys);
+					Array.Copy(data1, index - keys, data1, 1, keys);
+					key1[0] = (byte)((data[0] | (data[0] >> 4)) & 0x0F);
+					index = 1 + keys;
+				}
 				if (index > 0)
 				{// 有
 					paramData[0] = 0x05;
 					int nLen = index * 6 + 2;
 					keyData = new byte[nLen];
 					keyData[0] = (byte)(2 * index);
-					for (int i = 0; i < 3; i++)
+					for (int i = 0; i < index; i++)
 					{
 						if (key1[i] == 0 || data1[i] == 0) break;
 						keyData[i * 3 + 1] = data1[i];
@@ -1160,7 +1170,7 @@ namespace BelteTor
 						if (!findMacro)
 						{
 							// 宏随机值为0
-							param.Copy(ProfileDefalut.ButtonsParam[kId]);
+							param.Copy(ProfileDefalut.FnButtonsParam[kId]);
 							SetKeyButtonFunction(param.ToKeyButtonParamBase(kId, this), profile, 1);
 						}
 					}
