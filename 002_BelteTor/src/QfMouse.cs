@@ -1117,8 +1117,8 @@ namespace BelteTor
         /// <summary>
         /// Writes one button assignment to the selected profile. Macro functions 12–15 also upload
         /// the macro body. If the macro cannot be found, the key's default is written instead. The
-        /// method always returns true; the local cache and the disk backup are updated only on
-        /// success.
+        /// method returns the device result; the local cache and the disk backup are updated only
+        /// on success.
         /// </summary>
         public override bool SetKeyButtonFunction(KeyButtonParamBase Param, bool saveImmediately = false)
         {
@@ -1150,15 +1150,15 @@ namespace BelteTor
                             System.Threading.Thread.Sleep(200);
                             // Macro upload layout: a 32-byte header filled with 0xFF, where byte 0
                             // is the title length and the title starts at byte 1. The macro body
-                            // starts at byte 31. A title longer than 30 bytes overruns into the
-                            // body area, and the body then overwrites it.
+                            // starts at byte 31. A title longer than 30 bytes is cut to its first
+                            // 30 bytes.
                             byte[] writeData = new byte[bufferMacro.Length + 32];
                             for (int i = 0; i < 32; i++)
                             {
                                 writeData[i] = 0xff;
                             }
-                            writeData[0] = (byte)title.Length;
-                            Buffer.BlockCopy(title, 0, writeData, 1, title.Length);
+                            writeData[0] = (byte)Math.Min(title.Length, 30);
+                            Buffer.BlockCopy(title, 0, writeData, 1, writeData[0]);
                             Buffer.BlockCopy(bufferMacro, 0, writeData, 31, bufferMacro.Length);
                             bSuc = HidDevice.WriteMacroData((byte)index, writeData);
                         }
@@ -1213,7 +1213,7 @@ namespace BelteTor
                 ObscProfileBackup[sel_profile_id] = Clone(CurrentProfile);
                 BackupHarddiskProfile(sel_profile_id, CurrentProfile);
             }
-            return true;
+            return bSuc;
         }
 
 
@@ -1455,8 +1455,8 @@ namespace BelteTor
                                         {
                                             writeData[i] = 0xff;
                                         }
-                                        writeData[0] = (byte)title.Length;
-                                        Buffer.BlockCopy(title, 0, writeData, 1, title.Length);
+                                        writeData[0] = (byte)Math.Min(title.Length, 30);
+                                        Buffer.BlockCopy(title, 0, writeData, 1, writeData[0]);
                                         Buffer.BlockCopy(bufferMacro, 0, writeData, 31, bufferMacro.Length);
                                         bSuc = HidDevice.WriteMacroData((byte)index, writeData);
                                     }
@@ -1485,11 +1485,11 @@ namespace BelteTor
                                 if (!EqualsBytes(bufferChecking, bufferParam))
                                 {
                                     bSuc = HidDevice.SetButtonAssign(profile.ProfileId, index, bufferParam);
-                                    if (bSuc)
-                                    {
-                                        if (bufferKey != null)
-                                            bSuc = HidDevice.SetKeyButtonData(profile.ProfileId, index, bufferKey);
-                                    }
+                                }
+                                if (bSuc)
+                                {
+                                    if (bufferKey != null)
+                                        bSuc = HidDevice.SetKeyButtonData(profile.ProfileId, index, bufferKey);
                                 }
                             }
                         }
