@@ -724,7 +724,7 @@ namespace BelteTor
                     int i = 0;
                     for (int j = 0; j < region.MatrixY - (hard) * 2; j++)
                     {
-                        region.LedDynamic.FireworksParam.FirstIdArray[i] =
+                        region.LedDynamic.FireworksParam.FirstIdArray[i] = hard == 0 ? j :
                             (hard - 1) * region.MatrixY + hard + j - 1;
                         i++;
                     }
