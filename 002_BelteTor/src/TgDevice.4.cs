@@ -401,7 +401,7 @@ namespace BelteTor
 					// pre and post are the distances left and right of MidIds, clamped to stay
 					// inside the row. Each row is drawn in its own table colour.
 					int pre = region.LedDynamic.CartoonParam.MidIds - region.LedDynamic.CartoonParam.Offset > 0 ? region.LedDynamic.CartoonParam.Offset : region.LedDynamic.CartoonParam.MidIds;
-					int post = region.LedDynamic.CartoonParam.MidIds + region.LedDynamic.CartoonParam.Offset >= region.MatrixY ? region.LedDynamic.CartoonParam.MidIds : region.LedDynamic.CartoonParam.Offset;
+					int post = region.LedDynamic.CartoonParam.MidIds + region.LedDynamic.CartoonParam.Offset >= region.MatrixY ? region.MatrixY - 1 - region.LedDynamic.CartoonParam.MidIds : region.LedDynamic.CartoonParam.Offset;
 					colorArray[region.MatrixY * i + region.LedDynamic.CartoonParam.MidIds - pre] = region.LedDynamic.CartoonParam.colors[i + 1];
 					// The right-hand write is skipped when it would run past the end of the frame.
 					if (region.MatrixY * i + region.LedDynamic.CartoonParam.MidIds + post < colorArray.Length)

@@ -261,7 +261,7 @@ namespace BelteTor
                     // offsetDown is capped at MidIds, so the left column never goes below column
                     // 0.
                     offsetDown = region.LedDynamic.CartoonParam.MidIds - region.LedDynamic.CartoonParam.Offset > 0 ? region.LedDynamic.CartoonParam.Offset : region.LedDynamic.CartoonParam.MidIds;
-                    offsetUp = region.LedDynamic.CartoonParam.MidIds + region.LedDynamic.CartoonParam.Offset >= region.MatrixY ? region.LedDynamic.CartoonParam.MidIds : region.LedDynamic.CartoonParam.Offset;
+                    offsetUp = region.LedDynamic.CartoonParam.MidIds + region.LedDynamic.CartoonParam.Offset >= region.MatrixY ? region.MatrixY - 1 - region.LedDynamic.CartoonParam.MidIds : region.LedDynamic.CartoonParam.Offset;
 
                     pictures[region.MatrixY * poxX + region.LedDynamic.CartoonParam.MidIds - offsetDown] = region.LedDynamic.CartoonParam.colors[poxX + 1];
                     pictures[region.MatrixY * poxX + region.LedDynamic.CartoonParam.MidIds + offsetUp] = region.LedDynamic.CartoonParam.colors[poxX + 1];
