@@ -453,9 +453,9 @@ namespace BelteTor
 						// so a foreground R of 200 and a background R of 100 give 150.
 						var data = datas[Y] / 50;
 						data = data > 1 ? 1 : data;
-						region.LedFramMatrix[X, Y].R = (byte)(colors[X, Y].R * data + bgColors[X, Y].R*data);
-						region.LedFramMatrix[X, Y].G = (byte)(colors[X, Y].G  * data + bgColors[X, Y].G * data);
-						region.LedFramMatrix[X, Y].B = (byte)(colors[X, Y].B * data + bgColors[X, Y].B * data);
+						region.LedFramMatrix[X, Y].R = (byte)(colors[X, Y].R * data + bgColors[X, Y].R * (1 - data));
+						region.LedFramMatrix[X, Y].G = (byte)(colors[X, Y].G  * data + bgColors[X, Y].G * (1 - data));
+						region.LedFramMatrix[X, Y].B = (byte)(colors[X, Y].B * data + bgColors[X, Y].B * (1 - data));
 						region.LedFramMatrix[X, Y].A = (byte)(255);
 					}
 				}
