@@ -1125,20 +1125,22 @@ namespace BelteTor
                 var profileBtnParam = new ProfileKeyButtonParam((Int32)id_list[i], functionId, param);
                 _lisBtnParam.Add(profileBtnParam);
 
-                bRet = HidDevice.GetButtonAssign(profileId, id_list[i], 1, ref fnFunctionId, ref param, param.Length);
+                var fnParam = new byte[5];
+                fnParam[0] = id_list[i];
+                bRet = HidDevice.GetButtonAssign(profileId, id_list[i], 1, ref fnFunctionId, ref fnParam, fnParam.Length);
                 if (bRet == false)
                 {
                     break;
                 }
 
-                var profileFnBtnParam = new ProfileKeyButtonParam((Int32)id_list[i], fnFunctionId, param);
+                var profileFnBtnParam = new ProfileKeyButtonParam((Int32)id_list[i], fnFunctionId, fnParam);
                 //适配滚轮上下左右键Fn层属性一致
                 if (id_list[i] >= 0x10 && id_list[i] <= 0x13 && !profileBtnParam.Compare(profileFnBtnParam))
                 {
-                    // param already holds the Fn-layer data returned by the second read, because
-                    // the same buffer was reused. This write pushes the base function id with that
-                    // data.
-                    HidDevice.SetButtonAssign(profileId, id_list[i], 0, functionId, param, param.Length);
+                    // The Fn-layer data was read into its own buffer, so param still holds the
+                    // base-layer data. This write pushes the base function and data to the Fn
+                    // layer.
+                    HidDevice.SetButtonAssign(profileId, id_list[i], 1, functionId, param, param.Length);
                     profileFnBtnParam.Copy(profileBtnParam);
                 }
                 _lisFnBtnParam.Add(profileFnBtnParam);
