@@ -41,8 +41,8 @@ namespace BelteTor
             this.ProfileId = profile.ProfileId;
             this.Name = profile.Name;
 
-            // A source that is not a TgMouseProfile is passed as null.
-            CopyKeyButtonParam(profile as TgMouseProfile);
+            // The source is passed as it is, whatever its profile type.
+            CopyKeyButtonParam(profile);
         }
 
         public override void CopyFunctionParam(ProfileBase profile)
