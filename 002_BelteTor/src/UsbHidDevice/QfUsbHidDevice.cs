@@ -149,6 +149,7 @@ namespace UsbHidDevice
                     retry++;
                     Thread.Sleep(20);
                 } while (retry < 2);
+                ret = false;
             });
             if (ret)
             {
@@ -536,6 +537,9 @@ namespace UsbHidDevice
                 {
                     // Each key owns a 0x20-byte block from 0x100. Example: id 1 maps to 1, giving
                     // 0x100. data longer than 0x20 bytes runs into the next key's block.
+                    buf = new byte[REPORT_SIZE];
+                    buf[0] = 0x08;
+                    buf[1] = (byte)0x07;
                     int startAddr = 0x100 + (buttonId[id] - 1) * 0x20 + offset;
                     buf[3] = (byte)((startAddr >> 8) & 0xFF);
                     buf[4] = (byte)(startAddr & 0xFF);
@@ -588,6 +592,7 @@ namespace UsbHidDevice
                 }
                 speed = buffer[4];
                 brightness = buffer[5];
+                return true;
             }
 
             return false;
