@@ -742,7 +742,7 @@ namespace UsbHidDevice
                     Buffer.BlockCopy(dataBuffer, IDX_DATA, data, offset, l > len ? len : l);
                     offset += l;
 
-                    while (true)
+                    while (offset < len)
                     {
                         dataBuffer = new byte[REPORT_SIZE];
                         dataBuffer[0] = REPORT_ID;
