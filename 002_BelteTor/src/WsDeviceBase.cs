@@ -371,8 +371,8 @@ namespace BelteTor
             }
             else if (wsData[0] == 0x40) // Media
             {
-                functionId = 0x08;  //FID_CK
-                // Media keys become consumer keys with bit 7 set, so they can be told apart from
+                functionId = 0x07;  // media key
+                // Media keys keep their code with bit 7 set, so they can be told apart from
                 // ordinary consumer codes.
                 data[0] = (byte)((wsData[1] | 0x80));
             }
@@ -458,7 +458,7 @@ namespace BelteTor
                 TgMacroIdToWsMacroId(data[0], out macroId);
                 wsData[0] = 0x71;
                 wsData[1] = macroId;
-                wsData[2] = data[2];
+                wsData[2] = data[1];
             }
             else if (functionId == 0x0D)
             {
@@ -922,10 +922,9 @@ namespace BelteTor
                             {
                                 if ((tempBufferSize % 4) == 0)
                                 {
-                                    int tempDelay = ((tempMacroBuffer[tempBufferSize - 3]) << 8) + tempMacroBuffer[tempBufferSize - 4];
-                                    tempDelay += (int)pkt.macroData[j].DelayValue;
-                                    tempMacroBuffer[tempBufferSize - 4] = (byte)(tempDelay & 0xFF);
-                                    tempMacroBuffer[tempBufferSize - 3] = (byte)((tempDelay >> 8) & 0xFF);
+                                    int tempDelay = (int)pkt.macroData[j].DelayValue;
+                                    tempMacroBuffer.Add((byte)(tempDelay & 0xFF));
+                                    tempMacroBuffer.Add((byte)((tempDelay >> 8) & 0xFF));
                                 }
                                 else if ((tempBufferSize % 4) == 2)
                                 {
