@@ -1207,9 +1207,14 @@ namespace BelteTor
             org[matrixId * 3 + 1] = keyparam[1];
             org[matrixId * 3 + 2] = keyparam[2];
             PrepareMatrixData(org, out byte[] dstdata);
-            if (HidDevice.SetAllKeysData(CurrentProfile.ProfileId, dstdata))
+            bool isCurrent = profile.ProfileId == CurrentProfile.ProfileId;
+            bool success = !isCurrent || HidDevice.SetAllKeysData(CurrentProfile.ProfileId, dstdata);
+            if (success)
             {
-                ConvertMatrixData(dstdata, out AllKeysData);
+                if (isCurrent)
+                {
+                    ConvertMatrixData(dstdata, out AllKeysData);
+                }
                 List<ProfileKeyButtonParam> listParam = (layer == 0) ? profile.ButtonsParam : profile.FnButtonsParam;
                 int id = Param.ID;
                 listParam[id].FunctionId = Param.FunctionId;
@@ -1220,7 +1225,7 @@ namespace BelteTor
                 ObscProfileBackup[profile.ID] = Clone(profile);
                 BackupHarddiskProfile(profile.ID, profile);
             }
-            return true;
+            return success;
         }
         #endregion
         #region 保存
@@ -1242,9 +1247,7 @@ namespace BelteTor
                         {
                             effect = ProfileDefalut.LedParams[param.ID].ActiveEffect;
                         }
-                        // sel_profile is passed here, while the overload below passes
-                        // profile.ProfileId.
-                        success = HidSetLedEffectCommand(sel_profile, param.RegionId, effect,
+                        success = HidSetLedEffectCommand(profile.ProfileId, param.RegionId, effect,
                         param.Brightness, param.Flag, param.Speed, param.IsRandomColor, param.ColorList);
                         if (!success)
                         {
