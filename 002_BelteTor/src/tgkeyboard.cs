@@ -1139,11 +1139,10 @@ namespace BelteTor
                                     ret = HidDevice.SetKeyAssign(Param.ProfileId, (byte)buttonParam.KeyId, 0, buttonParam.FunctionId, buttonParam.Data, buttonParam.Data.Length);
                             }
                         }
-                        // The index only advances on the non-unstorable path, so after any
-                        // unstorable key, i no longer lines up with the list position used for
-                        // winKeyIndex and macKeyIndex.
-                        i++;
                     }
+                    // The index advances for every key, so i lines up with the list position
+                    // used for winKeyIndex and macKeyIndex.
+                    i++;
                     
                     if (ret == false) { break; }
                 }
@@ -1184,10 +1183,8 @@ namespace BelteTor
                         {
                             activeEffect = ProfileDefalut.LedParams[ledparam.ID].ActiveEffect;
                         }
-                        // The effect goes to sel_profile, while brightness goes to
-                        // Param.ProfileId. The two only match when the profile being saved is the
-                        // selected one.
-                        ret = HidDevice.SetLedEffect((byte)sel_profile, ledparam.RegionId, activeEffect,
+                        // The effect and the brightness both go to Param.ProfileId.
+                        ret = HidDevice.SetLedEffect(Param.ProfileId, ledparam.RegionId, activeEffect,
                                     ledparam.Flag, ledparam.Speed, ledparam.ColorList);
                         if (ret)
                         {
