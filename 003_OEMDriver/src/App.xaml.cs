@@ -66,12 +66,9 @@ namespace OEMDriver
             }
             catch (Exception ex)
             {
-                // If logging itself fails, the logging exception is queued back onto the
-                // dispatcher. There it is raised again as a new UI-thread exception.
-                this.Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    throw ex;
-                }));
+                // If logging itself fails, the logging exception is written to debug output
+                // instead of being raised again as a new UI-thread exception.
+                Global.DebugString(string.Format("SaveLogFile Error:{0}", ex));
             }
         }
 
@@ -105,7 +102,7 @@ namespace OEMDriver
             }
             catch (Exception ex)
             {
-                throw ex;
+                Global.DebugString(string.Format("SaveLogFile Error:{0}", ex));
             }
         }
 
