@@ -14,9 +14,9 @@ namespace OEMDriver
         public FirmwareInfo(int id, BelteTor.DeviceBase device, bool hasUpdate)
         {
             this.ID = id;
-            // Overwritten at once: the ID setter below sets Index to id + 1, so the shown number
+            // Same value as the ID setter below sets: Index is id + 1, so the shown number
             // is one-based (id 0 shows "1").
-            this.Index = string.Format("{0}", id);
+            this.Index = string.Format("{0}", id + 1);
             this.FwType = device.FwType;
             if (device.DevType == BelteTor.DeviceType.Dfu)
             {
