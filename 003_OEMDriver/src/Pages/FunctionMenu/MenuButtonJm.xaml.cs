@@ -229,8 +229,15 @@ namespace OEMDriver.Pages.FunctionMenu
                 }
             }
             // This runs before the typed character reaches the text box and the binding, so
-            // CheckEnableSave still sees the previous Interval value.
+            // CheckEnableSave still sees the previous Interval value; an accepted digit or Enter
+            // is therefore compared using the text as it will read after input.
             bool isEnabled = CheckEnableSave();
+            if (!e.Handled)
+            {
+                byte newInterval;
+                string newText = "\r" == input ? tbText : tbText.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, input);
+                isEnabled = (byte.TryParse(newText, out newInterval) && buttonParamBackup.Data[2] != newInterval) || (buttonParamBackup.Data[4] != _turboParam.Count);
+            }
             EnableSave(isEnabled);
         }
 
