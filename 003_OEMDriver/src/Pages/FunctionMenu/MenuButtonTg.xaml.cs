@@ -291,10 +291,9 @@ namespace OEMDriver.Pages.FunctionMenu
             if (true != chkbTurbo.IsChecked) return;
 
             string turbo = tbTurbo.Text;
-            if (turbo != "")
+            if (turbo != "" && Regex.IsMatch(turbo, "^[0-9]{1,3}$"))
             {
-                // The text box filter only lets up to three digits through, so parsing here sees
-                // digits or an empty string.
+                // Only text of one to three digits is parsed here. Anything else falls back to 1.
                 double val = Math.Round(double.Parse(turbo));
                 if (val < 1)
                 {
