@@ -235,10 +235,10 @@ namespace OEMDriver.Pages.FunctionMenu
 
                 if (buttonParamBackup.FunctionId == (byte)FunctionIndex.Digitizer)
                 {
-                    // Data bytes hold tablet-resolution values but are assigned here without
-                    // scaling back to screen pixels as ReLoad does.
-                    X = (buttonParamBackup.Data[1] << 8) | (buttonParamBackup.Data[2]);
-                    Y = (buttonParamBackup.Data[3] << 8) | (buttonParamBackup.Data[4]);
+                    // Data bytes hold tablet-resolution values and are scaled back to screen
+                    // pixels as ReLoad does.
+                    X = (int)((double)((buttonParamBackup.Data[1] << 8) | (buttonParamBackup.Data[2])) * (_screenWidth / PHYSICAL_WIDTH));
+                    Y = (int)((double)((buttonParamBackup.Data[3] << 8) | (buttonParamBackup.Data[4])) * (_screenHeight / PHYSICAL_HEIGHT));
                 }
             }
         }
@@ -295,9 +295,10 @@ namespace OEMDriver.Pages.FunctionMenu
 
             if (buttonParamBackup.FunctionId == (byte)FunctionIndex.Digitizer)
             {
-                // Compares screen coordinates with the stored tablet-resolution bytes.
-                btnSave.IsEnabled = x != ((buttonParamBackup.Data[1] << 8) | (buttonParamBackup.Data[2])) ||
-                    y != ((buttonParamBackup.Data[3] << 8) | (buttonParamBackup.Data[4]));
+                // Compares with the stored tablet-resolution bytes scaled to screen pixels as
+                // ReLoad does.
+                btnSave.IsEnabled = x != (int)((double)((buttonParamBackup.Data[1] << 8) | (buttonParamBackup.Data[2])) * (_screenWidth / PHYSICAL_WIDTH)) ||
+                    y != (int)((double)((buttonParamBackup.Data[3] << 8) | (buttonParamBackup.Data[4])) * (_screenHeight / PHYSICAL_HEIGHT));
             }
             else
             {
