@@ -52,9 +52,9 @@ namespace OEMDriver.Pages.FunctionMenu
             if (chkbTurbo.IsChecked == true)
             {
                 string tbStr = tbTurbo.Text;
-                if (tbStr != "")
+                if ((tbStr != "") && Regex.IsMatch(tbStr, @"^[0-9]{1,3}$"))
                 {
-                    // The preview handler only lets up to three digits in, so this parse sees a
+                    // Only up to three digits pass this check, so this parse sees a
                     // whole number from 0 to 999.
                     double value = double.Parse(tbStr);
                     value = Math.Round(value);
