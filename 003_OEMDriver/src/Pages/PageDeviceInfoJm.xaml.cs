@@ -171,11 +171,13 @@ namespace OEMDriver.Pages
 
         private void BatteryCallback(BelteTor.DeviceBase device, byte status, byte level)
         {
+            if (device != bj)
+            {
+                return;
+            }
             this.BatteryLevel = level;
-            // The colour is chosen against the low threshold of Global.CurrDevice, not the device
-            // that raised the callback, so it only runs when the global current device reports
-            // battery.
-            if (Global.CurrDevice is BelteTor.IBattery battery)
+            // The colour is chosen against this device's low threshold.
+            if (device is BelteTor.IBattery battery)
             {
                 ShowCharge = Visibility.Hidden;
                 if (level > battery.LowLevel)
