@@ -169,16 +169,21 @@ namespace OEMDriver.Pages
         }
 
         /// <summary>
-        /// The device argument is ignored. Colour is worked out from Global.CurrDevice, not from
-        /// the device that raised the event.
+        /// Does nothing unless the device is the one this page shows. Colour is worked out from
+        /// that device.
         /// </summary>
         private void BatteryCallback( DeviceBase device, byte status, byte level )
         {
+            if ( device != bj )
+            {
+                return;
+            }
+
             BatteryLevel = level;
             // Colour bands, assuming LowLevel is below 80: at or below LowLevel is red, above
             // LowLevel up to 80 is blue, above 80 is green. For example, with LowLevel 20, a level
             // of 50 is blue and 20 is red.
-            if ( Global.CurrDevice is IBattery b )
+            if ( device is IBattery b )
             {
                 ShowCharge = Visibility.Hidden;
                 if ( level > b.LowLevel )
