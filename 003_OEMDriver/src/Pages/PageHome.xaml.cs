@@ -244,13 +244,13 @@ namespace OEMDriver.Pages
             }
             _rad = 2 * Math.PI / count;
             cvsProduct.Children.Clear();
-            // c numbers only real devices. Blank slots have an empty name and do not advance it,
-            // so IDs stay aligned with Global.AllDevices.
+            // c numbers only real devices. Blank slots have an empty name, take ID -1 and do not
+            // advance it, so IDs stay aligned with Global.AllDevices.
             int c = 0;
             for (int i = 0; i < count; i++)
             {
                 MenuBox mb = new MenuBox(ListProduct[i].Img,
-                    ListProduct[i].Name, $"device {i+1}", c, ListProduct[i].Scale);
+                    ListProduct[i].Name, $"device {i+1}", ListProduct[i].Name.Length != 0 ? c : -1, ListProduct[i].Scale);
                 if (ListProduct[i].Name.Length != 0)
                     c++;
                 // Stores each slot's angular offset in the range 0 to 2π. Click handlers use it to
@@ -384,7 +384,7 @@ namespace OEMDriver.Pages
                     if ((_switchState & 6) == 6)
                     {
                         // 执行设备对应的程序
-                        if (_mainWindow != null)
+                        if (_mainWindow != null && _currentItem.ID >= 0)
                         {
                             IntPtr winHandle = new WindowInteropHelper(_mainWindow).Handle;
                             Win32.PostMessage(winHandle, Win32.UM_DEVICE_SWITCH, _currentItem.ID, 0);
