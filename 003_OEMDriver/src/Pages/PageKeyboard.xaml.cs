@@ -472,6 +472,12 @@ namespace OEMDriver.Pages
                     {
                         //启用FN键
                         kbFn.Style = (Style)this.FindResource("FnKeyButtonStyle");
+                        kbFn.Click -= Btn_Click;
+                        kbFn.MouseEnter -= Chkb_MouseEnter;
+                        kbFn.MouseLeave -= Chkb_MouseLeave;
+                        kbFn.Click += Btn_Click;
+                        kbFn.MouseEnter += Chkb_MouseEnter;
+                        kbFn.MouseLeave += Chkb_MouseLeave;
                     }
                     this._currentDevice.ObscFnKeyButtons[param.ID].IsEnabled = isTrue;
                     this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId = this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId;
