@@ -101,13 +101,10 @@ namespace BelteTor
             get { return _isQuickTriggerEnabled; }
             set
             {
-                // The change event carries the field name, not the property name, so a binding on
-                // IsQuickTriggerEnabled is not refreshed by it; the visible effect comes from
-                // BackColor below.
                 if (value != _isQuickTriggerEnabled)
                 {
                     _isQuickTriggerEnabled = value;
-                    NotifyPropertyChanged("_isQuickTriggerEnabled");
+                    NotifyPropertyChanged("IsQuickTriggerEnabled");
                 }
                 // BackColor is rewritten on every set, even when the value is unchanged, so
                 // whichever of the four trigger flags or IsCustom is set last decides the colour.
@@ -132,7 +129,7 @@ namespace BelteTor
                 if (value != _isSingleKeyTriggerEnabled)
                 {
                     _isSingleKeyTriggerEnabled = value;
-                    NotifyPropertyChanged("_isSingleKeyTriggerEnabled");
+                    NotifyPropertyChanged("IsSingleKeyTriggerEnabled");
                 }
                 if (value)
                 {
@@ -168,7 +165,7 @@ namespace BelteTor
                 if (value != _isSingleTrigger)
                 {
                     _isSingleTrigger = value;
-                    NotifyPropertyChanged("_isSingleTrigger");
+                    NotifyPropertyChanged("IsSingleTrigger");
                 }
                 if (value)
                 {
@@ -191,7 +188,7 @@ namespace BelteTor
                 if (value != _isQuickTrigger)
                 {
                     _isQuickTrigger = value;
-                    NotifyPropertyChanged("_isQuickTrigger");
+                    NotifyPropertyChanged("IsQuickTrigger");
                 }
                 if (value)
                 {

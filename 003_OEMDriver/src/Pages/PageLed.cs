@@ -67,7 +67,7 @@ namespace OEMDriver.Pages
                 if (value != _currentColorString)
                 {
                     _currentColorString = value;
-                    NotifyPropertyChanged("_currentColorString");
+                    NotifyPropertyChanged("CurrentColorString");
                 }
             }
         }
