@@ -384,7 +384,10 @@ namespace OEMDriver.Pages
             int i = 0;
             foreach (ProfileLedParam ledParam in bj.ObscProfiles[selectedId].LedParams)
             {
-                _obscCustomColor = ColorByteToCollection(ledParam.ColorList);
+                if (i == _currentRegionId)
+                {
+                    _obscCustomColor = ColorByteToCollection(ledParam.ColorList);
+                }
                 SetLedRegionPageController(i, ledParam);
 
                 // Mode controls are refreshed only for the region on screen, and only when it is a

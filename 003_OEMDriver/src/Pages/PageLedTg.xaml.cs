@@ -391,9 +391,10 @@ namespace OEMDriver.Pages
             // index for each page.
             foreach (ProfileLedParam regionParam in CurrentDevice.ObscProfiles[selectedId].LedParams)
             {
-                // Reloaded for every region, so after the loop the collection holds the last
-                // region's colours, not necessarily the current one.
-                _obscCustomColor = ColorByteToCollection(regionParam.ColorList);
+                if (sel == _currentRegionId)
+                {
+                    _obscCustomColor = ColorByteToCollection(regionParam.ColorList);
+                }
                 SetLedRegionPageController(sel, regionParam);
 
                 var currLedRegion = _currentLed.RegionList[_currentRegionId];
