@@ -421,9 +421,11 @@ namespace OEMDriver.Pages
             // assumed to equal the list index.
             foreach (ProfileLedParam param in this.CurrentDevice.ObscProfiles[selectedId].LedParams)
             {
-                // The working collection ends up holding the colours of the last region in the
-                // list, not necessarily those of the current region.
-                this._obscCustomColor = this.ColorByteToCollection(param.ColorList);
+                // The working collection is loaded only from the current region's colours.
+                if (regionId == this._currentRegionId)
+                {
+                    this._obscCustomColor = this.ColorByteToCollection(param.ColorList);
+                }
                 this.SetLedRegionPageController(regionId, param);
                 // Only the visible per-key region updates the colour mode controls; other regions
                 // only refresh their effect pages.
