@@ -248,6 +248,13 @@ namespace OEMDriver.Pages
                         // recording starts without stale items.
                         _obscMacroDataRecord.Clear();
                     }
+                    else
+                    {
+                        foreach (var item in _macroDatasBackup)
+                        {
+                            _obscMacroDataRecord.Add(item);
+                        }
+                    }
                     break;
                 case Global.RecordStateIndex.Ready:
                     // Getting ready for a new recording: the raw byte buffer and the held-button

@@ -231,6 +231,11 @@ namespace OEMDriver.Pages
 						SaveMacro();
 						_obscMacroDataRecord.Clear();
 					}
+					else {
+						foreach (var item in _macroDatasBackup) {
+							_obscMacroDataRecord.Add(item);
+						}
+					}
 					return;
 				case Global.RecordStateIndex.Ready:
 					_recodingData.Clear();

@@ -339,8 +339,8 @@ namespace OEMDriver.Pages
                     // user's global setting.
                     TgFunction.SetMousePrecision(Global.IsHighPrecisionPointer);
 
-                    // With an empty buffer nothing is rebuilt, and the list keeps showing what it
-                    // showed before.
+                    // With an empty buffer nothing is rebuilt; the steps backed up at Ready, which
+                    // VerifyMacroKeyData cleared, are put back.
                     if (_recodingData.Count > 0)
                     {
                         _obscMacroDataRecord.Clear();
@@ -417,6 +417,13 @@ namespace OEMDriver.Pages
                         lvMacroData.ItemsSource = ObjectOperator.Clone(_obscMacroDataRecord) as ObservableCollection<MacroData>;
                         SaveMacro();
                         _obscMacroDataRecord.Clear();
+                    }
+                    else
+                    {
+                        foreach (var item in _macroDatasBackup)
+                        {
+                            _obscMacroDataRecord.Add(item);
+                        }
                     }
 
                     break;
@@ -1862,6 +1869,7 @@ namespace OEMDriver.Pages
                 mouseInputData.LastX = raw.mouse.lLastX;
                 mouseInputData.LastY = raw.mouse.lLastY;
                 mouseInputData.ButtonFlags = raw.mouse.buttonsStr.usButtonFlags;
+                mouseInputData.ButtonData = (short)raw.mouse.buttonsStr.usButtonData;
                 ParseMouseData(mouseInputData);
             }
             else if (raw.header.dwType == 1)//keyboard
