@@ -835,8 +835,8 @@ namespace OEMDriver.Pages
             IInputDevice inputDevice = this.bj as IInputDevice;
             int index = cmbbDistribution.SelectedIndex;
 
-            // Compares against layer 0's default whichever layer is being edited.
-            KeyButtonUnit defaultButton = inputDevice.GetKeyDefaultFunction(paramNew.KeyId, 0);
+            // Compares against the default of the layer being edited.
+            KeyButtonUnit defaultButton = inputDevice.GetKeyDefaultFunction(paramNew.KeyId, (byte)this.bj.sel_fn_layer);
             paramNew.IsCustom = !paramNew.Compare(defaultButton);
 
             this.bj.CurrentButton.Copy(paramNew);
