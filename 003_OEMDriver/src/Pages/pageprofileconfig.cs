@@ -448,7 +448,7 @@ namespace OEMDriver.Pages
 
             // Selection shifts down by one when the deleted item was at or before it. Example: if
             // 2 was selected and 1 is deleted, the selection becomes 1.
-            if (id <= front_sel_profile_id)
+            if (id <= front_sel_profile_id && front_sel_profile_id > 0)
             {
                 device.sel_profile_id = front_sel_profile_id - 1;
             }
@@ -498,7 +498,7 @@ namespace OEMDriver.Pages
             {
                 if (profile.ProfileId == front_sel_profile_id)
                 {
-                    pos_id = offset_id;
+                    pos_id = offset_id - device.ObscProfiles.Count;
                     profile.ProfileId = 0x00;
                 }
                 ProfileBase temp = device.Clone<BelteTor.ProfileBase>(profile);
@@ -511,6 +511,10 @@ namespace OEMDriver.Pages
             offset_id = 0;
             foreach (ProfileBase profile in profiles)
             {
+                if (offset_id >= device.ObscProfiles.Count)
+                {
+                    break;
+                }
                 device.ObscProfiles[offset_id].Copy(profile);
                 device.ObscProfiles[offset_id].SetToolTip();
                 device.ObscProfiles[offset_id].SetIcon(Global.theme.Mode);
