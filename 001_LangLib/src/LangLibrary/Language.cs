@@ -121,7 +121,7 @@ namespace LangLibrary
                     // The prefix and suffix are applied only to a found value. For example, prefix
                     // "(" and suffix ")" around "OK" give "(OK)". They are not added to "keyError"
                     // or to the empty result.
-                    textValue = string.Format( "{0}{1}{2}", prefix, result.Value.ToString(), suffix );
+                    textValue = string.Format( "{0}{1}{2}", prefix, textValue, suffix );
                 }
                 else
                 {
