@@ -4,7 +4,7 @@ namespace OEMDriver
 {
     public abstract class NavigationPage : UiLibrary.FrameSubPage
     {
-        protected BelteTor.DeviceBase bj;
+        protected BelteTor.DeviceBase _device;
 
         
 
@@ -44,18 +44,18 @@ namespace OEMDriver
             get;
         }
 
-        public BelteTor.DeviceBase CurrentDevice => this.bj;
+        public BelteTor.DeviceBase CurrentDevice => this._device;
 
-        protected BelteTor.ProfileBase _currentProfile => this.bj.CurrentProfile;
+        protected BelteTor.ProfileBase _currentProfile => this._device.CurrentProfile;
 
         /// <summary>
-        /// Must run before CurrentDevice or _currentProfile is used; until then bj is null and
+        /// Must run before CurrentDevice or _currentProfile is used; until then _device is null and
         /// _currentProfile throws.
         /// </summary>
         public virtual void InitParam(Window window, BelteTor.DeviceBase device)
         {
             this._mainWnd = window;
-            bj = device;
+            _device = device;
         }
     }
 }

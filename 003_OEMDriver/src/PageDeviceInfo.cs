@@ -10,7 +10,7 @@ namespace OEMDriver
     {
         protected MainWindow _mainWindow => this._mainWnd as MainWindow;
 
-        public BelteTor.DeviceBase CurrDevice => this.bj;
+        public BelteTor.DeviceBase CurrDevice => this._device;
 
         #region Override functions
         public override void PreInit()

@@ -50,20 +50,20 @@ namespace OEMDriver.Pages
         private void InitPage(MainWindow mainWindow, BelteTor.DeviceBase device)
         {
             _mainWnd = mainWindow;
-            bj = device;
+            _device = device;
             // Devices without IBattery leave both battery frames empty but still in the layout, so
             // the row and column spans below change nothing visible for them.
-            if (bj is BelteTor.IBattery)
+            if (_device is BelteTor.IBattery)
             {
-                // The bj and _mainWindow fields must be set above first, since each frame takes
+                // The _device and _mainWindow fields must be set above first, since each frame takes
                 // them at construction.
-                frameBattery.Navigate(new BatteryFrame(_mainWindow, bj, true));
-                frameBatteryManager.Navigate(new BatteryManageFrame(_mainWindow, bj, true));
+                frameBattery.Navigate(new BatteryFrame(_mainWindow, _device, true));
+                frameBatteryManager.Navigate(new BatteryManageFrame(_mainWindow, _device, true));
             }
 
-            if (bj.IsSupportDpiLed)
+            if (_device.IsSupportDpiLed)
             {
-                ParamFrame frame = new DpiLedFrame(_mainWindow, bj,false);
+                ParamFrame frame = new DpiLedFrame(_mainWindow, _device,false);
                 frameDpiLed.Navigate(frame);
             }
             else
@@ -119,16 +119,16 @@ namespace OEMDriver.Pages
         private void InitPage(MainWindow mainWindow, BelteTor.DeviceBase device)
         {
             _mainWnd = mainWindow;
-            bj = device;
-            if (bj is BelteTor.IBattery)
+            _device = device;
+            if (_device is BelteTor.IBattery)
             {
-                frameBattery.Navigate(new BatteryFrame(_mainWindow, bj, true));
-                frameBatteryManager.Navigate(new BatteryManageFrame(_mainWindow, bj, true));
+                frameBattery.Navigate(new BatteryFrame(_mainWindow, _device, true));
+                frameBatteryManager.Navigate(new BatteryManageFrame(_mainWindow, _device, true));
             }
 
-            if (bj.IsSupportDpiLed)
+            if (_device.IsSupportDpiLed)
             {
-                ParamFrame frame = new DpiLedFrame(_mainWindow, bj,false);
+                ParamFrame frame = new DpiLedFrame(_mainWindow, _device,false);
                 frameDpiLed.Navigate(frame);
             }
             else
@@ -183,17 +183,17 @@ namespace OEMDriver.Pages
         private void InitPage(MainWindow mainWindow, BelteTor.DeviceBase device)
         {
             _mainWnd = mainWindow;
-            bj = device;
+            _device = device;
             // No battery manager frame is filled here, because PageEnergyJmV2.xaml declares only
             // the battery and DPI LED frames.
-            if (bj is BelteTor.IBattery)
+            if (_device is BelteTor.IBattery)
             {
-                frameBattery.Navigate(new BatteryFrame(_mainWindow, bj, true));
+                frameBattery.Navigate(new BatteryFrame(_mainWindow, _device, true));
             }
 
-            if (bj.IsSupportDpiLed)
+            if (_device.IsSupportDpiLed)
             {
-                ParamFrame frame = new DpiLedFrame(_mainWindow, bj,false);
+                ParamFrame frame = new DpiLedFrame(_mainWindow, _device,false);
                 frameDpiLed.Navigate(frame);
             }
             else

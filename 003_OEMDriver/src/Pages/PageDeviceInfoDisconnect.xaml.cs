@@ -96,7 +96,7 @@ namespace OEMDriver.Pages
         private void InitPage(MainWindow win, DeviceBase device)
         {
             _mainWnd = win;
-            bj = device;
+            _device = device;
 
             // Resource references rather than fixed brushes, so these texts follow a theme change
             // without reloading the page.
@@ -105,12 +105,12 @@ namespace OEMDriver.Pages
         }
         public override void RefreshDeviceInfo(DeviceBase device)
         {
-            bj = device;
+            _device = device;
             ShowConnectionState();
         }
         public void ShowConnectionState()//显示连接状态
         {
-            if (bj != null)
+            if (_device != null)
             {
                 // The texts are bound by language key, so they update when the language resources
                 // change. Nothing is set when there is no device.

@@ -69,12 +69,12 @@ namespace OEMDriver.Pages
         private void PageDeviceInfo_Loaded(object sender, RoutedEventArgs e)
         {
             // 更新电池信息
-            if (bj is IBattery)
+            if (_device is IBattery)
             {
                 this.BatteryCallback(
-                    this.bj,
-                    (bj as IBattery).BatteryStatus,
-                    (bj as IBattery).BatteryLevel);
+                    this._device,
+                    (_device as IBattery).BatteryStatus,
+                    (_device as IBattery).BatteryLevel);
             }
             ShowConnectionState();
             // Subscribing on Loaded and removing on Unloaded keeps the static event from holding
@@ -91,8 +91,8 @@ namespace OEMDriver.Pages
         private void InitPage(MainWindow win, DeviceBase device)
         {
             _mainWnd = win;
-            bj = device;
-            cmbbProfile.DataContext = bj;
+            _device = device;
+            cmbbProfile.DataContext = _device;
             lbBattery.DataContext = this;
 
             lbBattery.SetResourceReference(Control.ForegroundProperty, "Theme.Color.FontColor");
@@ -113,23 +113,23 @@ namespace OEMDriver.Pages
         /// </summary>
         public override void RefreshDeviceInfo(DeviceBase device)
         {
-            bj = device;
+            _device = device;
             this.ShowConnectionState();
         }
 
         public void ShowConnectionState()
         {
             // With no device, the labels keep whatever they last showed.
-            if (bj != null)
+            if (_device != null)
             {
-                if (bj.HasBattery)
+                if (_device.HasBattery)
                 {
                     // 切换状态时，显示电池
-                    if (bj.IsWirelessDevice)
+                    if (_device.IsWirelessDevice)
                     {
                         // Near-link devices change only the text, so imgConnect keeps its previous
                         // image.
-                        if (bj is INearLink)
+                        if (_device is INearLink)
                         {
                             tbProductMode.SetResourceReference(TextBlock.TextProperty, "LangKey.ConnectionNearLink");
                         }
@@ -139,7 +139,7 @@ namespace OEMDriver.Pages
                             imgConnect.SetResourceReference(Image.SourceProperty, "Theme.Connection.Wireless");
                         }
                     }
-                    else if (bj.IsBtDevice)
+                    else if (_device.IsBtDevice)
                     {
                         tbProductMode.SetResourceReference(TextBlock.TextProperty, "LangKey.ConnectionBluetooth");
                         imgConnect.SetResourceReference(Image.SourceProperty, "Theme.Connection.Bluetooth");
@@ -171,7 +171,7 @@ namespace OEMDriver.Pages
 
         private void BatteryCallback(BelteTor.DeviceBase device, byte status, byte level)
         {
-            if (device != bj)
+            if (device != _device)
             {
                 return;
             }
@@ -221,7 +221,7 @@ namespace OEMDriver.Pages
         {
             // Reports for any device other than the one shown are ignored, so a second connected
             // device cannot overwrite this page's battery display.
-            if (device == bj)
+            if (device == _device)
             {
                 BatteryLevel = level;
                 if (device is IBattery battery)

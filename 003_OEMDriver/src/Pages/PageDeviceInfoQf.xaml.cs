@@ -68,10 +68,10 @@ namespace OEMDriver.Pages
         private void PageDeviceInfo_Loaded( object sender, RoutedEventArgs e )
         {
             // Shows the current level straight away instead of waiting for the next global event.
-            if ( bj is IBattery ibat )
+            if ( _device is IBattery ibat )
             {
                  this.BatteryCallback(
-                    bj, 
+                    _device, 
                     ibat.BatteryStatus, 
                     ibat.BatteryLevel 
                 );
@@ -91,9 +91,9 @@ namespace OEMDriver.Pages
         private void InitPage( MainWindow win, DeviceBase device )
         {
             _mainWnd = win;
-            bj = device;
+            _device = device;
 
-            cmbbProfile.DataContext = bj;
+            cmbbProfile.DataContext = _device;
 
             // The battery label binds to this page's properties, while the profile box binds to
             // the device.
@@ -110,24 +110,24 @@ namespace OEMDriver.Pages
 
         public override void RefreshDeviceInfo( DeviceBase device )
         {
-            bj = device;
+            _device = device;
             ShowConnectionState();
         }
 
         public void ShowConnectionState()
         {
-            if ( bj != null )
+            if ( _device != null )
             {
                 // A device with no battery is always shown as wired, whatever its link flags say.
-                if ( bj.HasBattery )
+                if ( _device.HasBattery )
                 {
                     // The wireless check comes before the Bluetooth one, so a device with both
                     // flags shows as wireless.
-                    if ( bj.IsWirelessDevice )
+                    if ( _device.IsWirelessDevice )
                     {
                         // Short-range radio devices get only the text. The image keeps whatever
                         // source it had before.
-                        if ( bj is INearLink )
+                        if ( _device is INearLink )
                         {
                             tbProductMode.SetResourceReference( TextBlock.TextProperty, "LangKey.ConnectionNearLink" );
                         }
@@ -138,7 +138,7 @@ namespace OEMDriver.Pages
                             imgConnect.SetResourceReference( Image.SourceProperty, "Theme.Connection.Wireless" );
                         }
                     }
-                    else if ( bj.IsBtDevice )
+                    else if ( _device.IsBtDevice )
                     {
                         tbProductMode.SetResourceReference( TextBlock.TextProperty, "LangKey.ConnectionBluetooth" );
                         
@@ -174,7 +174,7 @@ namespace OEMDriver.Pages
         /// </summary>
         private void BatteryCallback( DeviceBase device, byte status, byte level )
         {
-            if ( device != bj )
+            if ( device != _device )
             {
                 return;
             }
@@ -231,7 +231,7 @@ namespace OEMDriver.Pages
         /// </summary>
         public void SetBatteryInfo( DeviceBase device, byte status, byte level )
         {
-            if ( device == bj )
+            if ( device == _device )
             {
                 BatteryLevel = level;
                 if ( device is IBattery b )

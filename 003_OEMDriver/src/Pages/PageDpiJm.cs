@@ -15,19 +15,19 @@ namespace OEMDriver.Pages
             InitPage();
         }
 
-        private JmMouse _mouse => bj as JmMouse;
+        private JmMouse _mouse => _device as JmMouse;
 
         protected override void SetUiLayout()
         {
             SetCommonUiLayout();
             // Both modules cast the device to the Jm classes.
-            if ((bj as IDpi).SensorParam.IsSupportSensorAdjust)
+            if ((_device as IDpi).SensorParam.IsSupportSensorAdjust)
             {
-                AddParamFrame(new ModelSelectedFrame(_mainWindow, bj, true, true));
+                AddParamFrame(new ModelSelectedFrame(_mainWindow, _device, true, true));
             }
-            if (bj.IsSupprotLongDistanceMode)
+            if (_device.IsSupprotLongDistanceMode)
             {
-                AddParamFrame(new LongDistanceFrame(_mainWindow, bj, true, true));
+                AddParamFrame(new LongDistanceFrame(_mainWindow, _device, true, true));
             }
         }
 

@@ -23,20 +23,20 @@ namespace OEMDriver.Pages
             radioCustom.SetResourceReference(ContentControl.ContentProperty, "LangKey.Custom");
             chkbxIsXY.Content = "X / Y";
 
-            frameReportRate.Navigate(new ReprotRateFrame(_mainWindow, bj, true, false));
-            frameMouseProperty.Navigate(new MousePropertyFrame(_mainWindow, bj, false, false));
+            frameReportRate.Navigate(new ReprotRateFrame(_mainWindow, _device, true, false));
+            frameMouseProperty.Navigate(new MousePropertyFrame(_mainWindow, _device, false, false));
 
-            if (bj.IsSupportLifted)
+            if (_device.IsSupportLifted)
             {
-                AddParamFrame(new LiftedFrame(_mainWindow, bj, true, true));
+                AddParamFrame(new LiftedFrame(_mainWindow, _device, true, true));
             }
-            if ((bj as IDpi).SensorParam.IsSupportSensorAdjust)
+            if ((_device as IDpi).SensorParam.IsSupportSensorAdjust)
             {
-                AddParamFrame(new MotionSyncFrame(_mainWindow, bj, true, true));
+                AddParamFrame(new MotionSyncFrame(_mainWindow, _device, true, true));
             }
-            if (bj.IsSupportResponseTime)
+            if (_device.IsSupportResponseTime)
             {
-                AddParamFrame(new ResponeseTimeFrame(_mainWindow, bj, true, true));
+                AddParamFrame(new ResponeseTimeFrame(_mainWindow, _device, true, true));
             }
         }
 
@@ -59,7 +59,7 @@ namespace OEMDriver.Pages
         /// </summary>
         protected void SaveAllDpiToDevice(int stage, bool isAllXY, bool backup, bool alwaysSetCommand)
         {
-            IDpi dpi = bj as IDpi;
+            IDpi dpi = _device as IDpi;
             List<int> dpiList = new List<int>(_currentDpi.DpiValueList);
             bool isSame = DpiDataListToDpiParamList(DpiDataCurrent, ref dpiList, _currentDpi.LevelCount, isAllXY);
             if (dpi != null && (!isSame || alwaysSetCommand))

@@ -65,12 +65,12 @@ namespace OEMDriver.Pages
 
         protected ProfileDpiParam _defaultDpi
         {
-            get { return bj.ProfileDefalut.DpiParam; }
+            get { return _device.ProfileDefalut.DpiParam; }
         }
 
         protected ProfileDpiParam _currentDpi
         {
-            get { return bj.CurrentProfile.DpiParam; }
+            get { return _device.CurrentProfile.DpiParam; }
         }
 
         protected UserModeIndex _currentMode
@@ -108,16 +108,16 @@ namespace OEMDriver.Pages
         public override void InitParam(Window window, DeviceBase device)
         {
             _mainWnd = window;
-            this.bj = device;
+            this._device = device;
             this.radioDefault.DataContext = DpiMode;
             this.radioCustom.DataContext = DpiMode;
 
             //mouse property data
-            IMouse mouse = bj as IMouse;
+            IMouse mouse = _device as IMouse;
             _dictFullSpeed = mouse.DictFullSpeed;
             _dictHighSpeed = mouse.DictHighSpeed;
 
-            cmbbProfile.DataContext = this.bj;
+            cmbbProfile.DataContext = this._device;
 
             List<string> stage = new List<string>();
             { 
@@ -133,7 +133,7 @@ namespace OEMDriver.Pages
             
 
 
-            IDpi dpi = bj as IDpi;
+            IDpi dpi = _device as IDpi;
             // Range and step come from the sensor and are passed to every DpiData built later, so
             // they must be set before any page loads.
             MAX_DPI = dpi.SensorParam.MaxDpi;
@@ -141,7 +141,7 @@ namespace OEMDriver.Pages
             this.chkbxIsXY.DataContext = this;
             // Stored as "0" or "1"; a value that is not an integer makes Int32.Parse throw. It is
             // only read when the sensor supports separate axes.
-            string value = bj.Ini.GetValue("DPI", "EnableXY", "0");
+            string value = _device.Ini.GetValue("DPI", "EnableXY", "0");
             if (!dpi.SensorParam.IsSeparetXY)
             {
                 IsEnableXY = false;
@@ -188,10 +188,10 @@ namespace OEMDriver.Pages
         /// </summary>
         protected void PageDpi_Loaded(object sender, RoutedEventArgs e)
         {
-            this.SetSensorByProfileID(bj.sel_profile, bj.sel_profile_id);
+            this.SetSensorByProfileID(_device.sel_profile, _device.sel_profile_id);
             chkbxIsXY.Checked += new RoutedEventHandler(ChkbxIsXY_CheckChanged);
             chkbxIsXY.Unchecked += new RoutedEventHandler(ChkbxIsXY_CheckChanged);
-            this.bj.ProfileSelectedChanged += new DeviceBase.ProfileSelectedChangedEvent(this.ProfileSelectedChanged);
+            this._device.ProfileSelectedChanged += new DeviceBase.ProfileSelectedChangedEvent(this.ProfileSelectedChanged);
             MainWindow.DpiChangedNotification += new MainWindow.DeviceDpiChangedEvent(DpiChangedNotification);
         
             //将键盘输入事件加入到委托中
@@ -213,7 +213,7 @@ namespace OEMDriver.Pages
         {
             chkbxIsXY.Checked -= new RoutedEventHandler(ChkbxIsXY_CheckChanged);
             chkbxIsXY.Unchecked -= new RoutedEventHandler(ChkbxIsXY_CheckChanged);
-            this.bj.ProfileSelectedChanged -= new DeviceBase.ProfileSelectedChangedEvent(this.ProfileSelectedChanged);
+            this._device.ProfileSelectedChanged -= new DeviceBase.ProfileSelectedChangedEvent(this.ProfileSelectedChanged);
             MainWindow.DpiChangedNotification -= new MainWindow.DeviceDpiChangedEvent(DpiChangedNotification);
 
             //从委托中移除键盘输入事件
@@ -256,7 +256,7 @@ namespace OEMDriver.Pages
             SetParamFramePageHeight(gdSensorProperty, spFrame);
             SetParamFramePageControl(spFrame);
 
-            IDpi dpi = bj as IDpi;
+            IDpi dpi = _device as IDpi;
             if (dpi != null)
             {
                 List<DpiData> dpiDatas;
@@ -468,7 +468,7 @@ namespace OEMDriver.Pages
 
         protected void SaveEnableXY()
         {
-            bj.Ini.SetValue("DPI", "EnableXY", string.Format("{0}", IsEnableXY ? 1 : 0));
+            _device.Ini.SetValue("DPI", "EnableXY", string.Format("{0}", IsEnableXY ? 1 : 0));
         }
 
         #endregion // Click event
@@ -486,7 +486,7 @@ namespace OEMDriver.Pages
 
         protected void DpiStageCountChanged(int count)
         {
-            IDpi dpi = bj as IDpi;
+            IDpi dpi = _device as IDpi;
             if (dpi != null)
             {
                 _currentDpi.LevelCount = count;
@@ -506,7 +506,7 @@ namespace OEMDriver.Pages
 
         private void DPIColor_Changed(object sender, RoutedEventArgs e)
         {
-            if (bj is JmDevice)
+            if (_device is JmDevice)
             {
                 var item = sender as CheckBox;
                 PickColorBtnId = Int32.Parse(item.Tag.ToString());
@@ -529,7 +529,7 @@ namespace OEMDriver.Pages
                 if(item.ID==PickColorBtnId)
                 {
                     CreateDpiButton(cvDPiButton);
-                    (bj as JmDevice).SetDPIStageColor(color, PickColorBtnId);
+                    (_device as JmDevice).SetDPIStageColor(color, PickColorBtnId);
                     break;
                 }
             }
@@ -573,7 +573,7 @@ namespace OEMDriver.Pages
                 {
                     DpiRadioButton btn = new DpiRadioButton();
                     btn.DataContext = DpiDataCurrent[i];
-                    btn.Style = FindResource(IsEnableXY ? "DpiXYRadioButtonStyle": bj is JmDevice? "DpiRadioButtonStyle_PickColor" : "DpiRadioButtonStyle") as Style;
+                    btn.Style = FindResource(IsEnableXY ? "DpiXYRadioButtonStyle": _device is JmDevice? "DpiRadioButtonStyle_PickColor" : "DpiRadioButtonStyle") as Style;
                     
                     // Colours are indexed by stage, so LevelCount must not exceed the six brushes
                     // in _dpiIndicatorColors.
@@ -797,11 +797,11 @@ namespace OEMDriver.Pages
         {
             if (isEnable)
             {
-                this.frameXY.Navigate(new DpiSliderXY(this, bj));
+                this.frameXY.Navigate(new DpiSliderXY(this, _device));
             }
             else
             {
-                this.frameXY.Navigate(new DpiSliderAll(this, bj));
+                this.frameXY.Navigate(new DpiSliderAll(this, _device));
             }
         }
 
@@ -887,7 +887,7 @@ namespace OEMDriver.Pages
             // The radio Tag holds the rate code, which is also the key into the speed dictionary.
             byte rate = (byte)Convert.ToInt32((sender as RadioButton).Tag);
 
-            IDpi dpi = bj as IDpi;
+            IDpi dpi = _device as IDpi;
             byte profileId = _currentProfile.ProfileId;
             if (this._currentDpi.Rate != rate)
             {
@@ -925,11 +925,11 @@ namespace OEMDriver.Pages
 
         protected void GlassFlagChanged(byte glassFlag)
         {
-            ISensorCalibrateV2 sensorCalibrate = bj as ISensorCalibrateV2;
+            ISensorCalibrateV2 sensorCalibrate = _device as ISensorCalibrateV2;
                 
                 if (sensorCalibrate != null)
                 {
-                    IDpi dpi = bj as IDpi;
+                    IDpi dpi = _device as IDpi;
                     // Speed and rate are read back from the device before the rate options are
                     // rebuilt for the new glass flag.
                     dpi.GetReportRate(_currentProfile.ProfileId, ref this._currentDpi.Speed, ref this._currentDpi.Rate);

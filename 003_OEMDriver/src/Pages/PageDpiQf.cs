@@ -15,7 +15,7 @@ namespace OEMDriver.Pages
             InitPage();
         }
 
-        private QfMouse _mouse => bj as QfMouse;
+        private QfMouse _mouse => _device as QfMouse;
 
         protected override void SetUiLayout()
         {

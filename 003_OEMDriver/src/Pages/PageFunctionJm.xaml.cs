@@ -61,7 +61,7 @@ namespace OEMDriver.Pages
             ListViewItemEventSetter.lvMouseButtonDownUpEvent += new MouseButtonEventHandler(this.LvMouseLeftButtonDownEvent);
             this.frameDetailMenu.Navigating += new NavigatingCancelEventHandler(this.FrameDetailMenu_Navigating);
             this.scvProduct.PreviewMouseWheel += new MouseWheelEventHandler(this.ScvProduct_PreviewMouseWheel);
-            this.bj.ProfileSelectedChanged = (DeviceBase.ProfileSelectedChangedEvent)Delegate.Combine(this.bj.ProfileSelectedChanged, new DeviceBase.ProfileSelectedChangedEvent(this.ProfileSelectedChanged));
+            this._device.ProfileSelectedChanged = (DeviceBase.ProfileSelectedChangedEvent)Delegate.Combine(this._device.ProfileSelectedChanged, new DeviceBase.ProfileSelectedChangedEvent(this.ProfileSelectedChanged));
             Global.LanguageChanged += new Global.LanguageSelectChangedEvent(this.LanguageChanged);
             // The 10 ms step from 0 to 0.01 only produces a Completed callback. The page stays
             // almost invisible until FadeOutCompleted starts the 250 ms fade to 1 and runs
@@ -90,9 +90,9 @@ namespace OEMDriver.Pages
             this.frameDetailMenu.Navigating -= new NavigatingCancelEventHandler(this.FrameDetailMenu_Navigating);
             Global.LanguageChanged -= new Global.LanguageSelectChangedEvent(this.LanguageChanged);
             this.scvProduct.PreviewMouseWheel -= new MouseWheelEventHandler(this.ScvProduct_PreviewMouseWheel);
-            if (this.bj != null)
+            if (this._device != null)
             {
-                this.bj.ProfileSelectedChanged = (DeviceBase.ProfileSelectedChangedEvent)Delegate.Remove(this.bj.ProfileSelectedChanged, new DeviceBase.ProfileSelectedChangedEvent(this.ProfileSelectedChanged));
+                this._device.ProfileSelectedChanged = (DeviceBase.ProfileSelectedChangedEvent)Delegate.Remove(this._device.ProfileSelectedChanged, new DeviceBase.ProfileSelectedChangedEvent(this.ProfileSelectedChanged));
             }
         }
 
@@ -162,12 +162,12 @@ namespace OEMDriver.Pages
         /// <summary>
         /// _langIndex starts at 255, so the first call always takes the full path: GetFunctionParam
         /// and InitButtonInfo. Later calls with an unchanged language only refresh labels and
-        /// button info, clear the selection and snap the function column to 0 with no animation. bj
+        /// button info, clear the selection and snap the function column to 0 with no animation. _device
         /// must implement IInputDevice, or obj is null here.
         /// </summary>
         public override void LanguageChanged()
         {
-            DeviceBase deviceBase = this.bj;
+            DeviceBase deviceBase = this._device;
             IInputDevice obj = deviceBase as IInputDevice;
             if (this._langIndex == LangLibrary.Language.LangId)
             {
@@ -189,7 +189,7 @@ namespace OEMDriver.Pages
 
         private void InitPage()
         {
-            DeviceBase deviceBase = this.bj;
+            DeviceBase deviceBase = this._device;
             IInputDevice obj = deviceBase as IInputDevice;
             if (deviceBase.DevType == DeviceType.Mouse)
             {
@@ -223,13 +223,13 @@ namespace OEMDriver.Pages
             // Each item's first argument must equal its position and its FunctionItem value.
             // SetDetailMenu casts lvBtnFunction.SelectedIndex to FunctionItem, and
             // LvDistribution_SelectionChanged selects by IconID. For Dpi, the last argument is
-            // true only when bj.IsSupportDpi.
+            // true only when _device.IsSupportDpi.
             this.listFuntionItem = new ObservableCollection<FunctionItemData>
             {
                 new FunctionItemData(0, "LangKey.Default", "Theme.FuntionItem.Default.Normal", "Theme.FuntionItem.Default.Selected", true),
                 new FunctionItemData(1, "LangKey.KeyboardFunction", "Theme.FuntionItem.KeyboardFunction.Normal", "Theme.FuntionItem.KeyboardFunction.Selected", true),
                 new FunctionItemData(2, "LangKey.MouseFunction", "Theme.FuntionItem.MouseFunction.Normal", "Theme.FuntionItem.MouseFunction.Selected", true),
-                new FunctionItemData(3, "LangKey.DpiSetting", "Theme.FuntionItem.Dpi.Normal", "Theme.FuntionItem.Dpi.Selected", this.bj != null && base.bj.IsSupportDpi),
+                new FunctionItemData(3, "LangKey.DpiSetting", "Theme.FuntionItem.Dpi.Normal", "Theme.FuntionItem.Dpi.Selected", this._device != null && base._device.IsSupportDpi),
                 new FunctionItemData(4, "LangKey.Macro", "Theme.FuntionItem.Macro.Normal", "Theme.FuntionItem.Macro.Selected", true),
                 new FunctionItemData(5, "LangKey.SwitchLighting", "Theme.FuntionItem.Lighting.Normal", "Theme.FuntionItem.Lighting.Selected", false),
                 new FunctionItemData(6, "LangKey.SwitchProfile", "Theme.FuntionItem.Profile.Normal", "Theme.FuntionItem.Profile.Selected", false),
@@ -263,33 +263,33 @@ namespace OEMDriver.Pages
             this.SetFrontSideButtonState(true);
             this.radioDefault.DataContext = this.fuctionMode;
             this.radioCustom.DataContext = this.fuctionMode;
-            this._kbdMenu = new MenuKeyboardJm(this._mainWindow, this.bj);
-            this._btnMenu = new MenuButtonJm(this._mainWindow, this.bj);
-            this._dpiMenu = new MenuDpiJm(this._mainWindow, this.bj);
-            this._macroMenu = new MenuMacroJm(this._mainWindow, this.bj);
-            this._profileMenu = new MenuProfile(this._mainWindow, this.bj);
-            this._multiMediaMenu = new MenuMultiMedia(this._mainWindow, this.bj);
-            this._shortcutMenu = new MenuShortcut(this._mainWindow, this.bj);
+            this._kbdMenu = new MenuKeyboardJm(this._mainWindow, this._device);
+            this._btnMenu = new MenuButtonJm(this._mainWindow, this._device);
+            this._dpiMenu = new MenuDpiJm(this._mainWindow, this._device);
+            this._macroMenu = new MenuMacroJm(this._mainWindow, this._device);
+            this._profileMenu = new MenuProfile(this._mainWindow, this._device);
+            this._multiMediaMenu = new MenuMultiMedia(this._mainWindow, this._device);
+            this._shortcutMenu = new MenuShortcut(this._mainWindow, this._device);
             this.gdSub.ColumnDefinitions[0].Width = new GridLength(0.0);
             // The key parameters are loaded before the list and product page read them.
             obj.GetFunctionParam();
-            this.lvDistribution.ItemsSource = this.bj.ObscKeyButtons;
+            this.lvDistribution.ItemsSource = this._device.ObscKeyButtons;
             // DevType must be Mouse or Keyboard; otherwise pageProduct stays null when it is used
             // just below.
             if (deviceBase.DevType == DeviceType.Mouse)
             {
-                this.pageProduct = new PageMouse(this._mainWindow, this.bj);
+                this.pageProduct = new PageMouse(this._mainWindow, this._device);
                 this.scvProduct.Height = 500.0;
             }
             else if (deviceBase.DevType == DeviceType.Keyboard)
             {
-                this.pageProduct = new PageKeyboard(this.bj);
+                this.pageProduct = new PageKeyboard(this._device);
                 this.scvProduct.Height = 400.0;
             }
             this.pageProduct.FnModeChanged(PageProduct.PAGE_MODE.Normal);
             this.frameProduct.Navigate(this.pageProduct);
             this._isMouseClickEnable = true;
-            this._profileConfigPage = new PageProfileConfig(this._mainWindow, this.bj);
+            this._profileConfigPage = new PageProfileConfig(this._mainWindow, this._device);
             this.framProfile.Navigate(this._profileConfigPage);
             // A true result from checkFunction starts the page in Custom mode.
             this.fuctionMode.Mode = ((!this.pageProduct.checkFunction()) ? UserModeIndex.Default : UserModeIndex.Custom);
@@ -327,8 +327,8 @@ namespace OEMDriver.Pages
         {
             base.Dispatcher.Invoke(new Action(delegate
             {
-                (this.bj as IInputDevice).GetFunctionParam();
-                this.pageProduct.InitButtonInfo(base.bj);
+                (this._device as IInputDevice).GetFunctionParam();
+                this.pageProduct.InitButtonInfo(base._device);
                 this.fuctionMode.Mode = ((!this.pageProduct.checkFunction()) ? UserModeIndex.Default : UserModeIndex.Custom);
                 this.RaidoModeChanged(this.fuctionMode.Mode, selectedId);
                 this.btnNormalMode_Click(null, null);
@@ -341,15 +341,15 @@ namespace OEMDriver.Pages
         /// </summary>
         private void RaidoModeChanged(UserModeIndex mode)
         {
-            IInputDevice inputDevice = this.bj as IInputDevice;
-            ProfileBase currentProfile = this.bj.CurrentProfile;
+            IInputDevice inputDevice = this._device as IInputDevice;
+            ProfileBase currentProfile = this._device.CurrentProfile;
             if (mode == UserModeIndex.Default)
             {
-                if (!currentProfile.CompareKeyButtonParam(this.bj.ProfileDefalut))
+                if (!currentProfile.CompareKeyButtonParam(this._device.ProfileDefalut))
                 {
-                    this.bj.SetFunctionDefault();
+                    this._device.SetFunctionDefault();
                     inputDevice.GetFunctionParam();
-                    this.pageProduct.InitButtonInfo(this.bj);
+                    this.pageProduct.InitButtonInfo(this._device);
                     this.btnNormalMode_Click(null, null);
                     return;
                 }
@@ -357,12 +357,12 @@ namespace OEMDriver.Pages
             else
             {
                 int num = 0;
-                bool flag = currentProfile.CompareKeyButtonParam(this.bj.ProfileDefalut);
+                bool flag = currentProfile.CompareKeyButtonParam(this._device.ProfileDefalut);
                 if (num == 0 && flag)
                 {
-                    this.bj.SetFunctionBackup();
+                    this._device.SetFunctionBackup();
                     inputDevice.GetFunctionParam();
-                    this.pageProduct.InitButtonInfo(this.bj);
+                    this.pageProduct.InitButtonInfo(this._device);
                     this.btnNormalMode_Click(null, null);
                 }
             }
@@ -375,34 +375,34 @@ namespace OEMDriver.Pages
         /// </summary>
         private void RaidoModeChanged(UserModeIndex mode, int selectedId)
         {
-            IInputDevice inputDevice = this.bj as IInputDevice;
-            ProfileBase profileBase = this.bj.ObscProfiles[selectedId];
+            IInputDevice inputDevice = this._device as IInputDevice;
+            ProfileBase profileBase = this._device.ObscProfiles[selectedId];
             if (mode == UserModeIndex.Default)
             {
-                if (!profileBase.CompareKeyButtonParam(this.bj.ProfileDefalut))
+                if (!profileBase.CompareKeyButtonParam(this._device.ProfileDefalut))
                 {
-                    this.bj.SetFunctionDefault();
+                    this._device.SetFunctionDefault();
                     inputDevice.GetFunctionParam();
                     this.lvDistribution.ItemsSource = null;
                     // Setting ItemsSource to null first makes the list rebind even when the same
                     // collection is assigned again. Assigning an identical reference raises no
                     // change.
-                    this.lvDistribution.ItemsSource = ((this.bj.sel_fn_layer == 0) ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons);
-                    this.pageProduct.InitButtonInfo(this.bj);
+                    this.lvDistribution.ItemsSource = ((this._device.sel_fn_layer == 0) ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons);
+                    this.pageProduct.InitButtonInfo(this._device);
                     return;
                 }
             }
             else
             {
                 int num = 0;
-                bool flag = profileBase.CompareKeyButtonParam(this.bj.ProfileDefalut);
+                bool flag = profileBase.CompareKeyButtonParam(this._device.ProfileDefalut);
                 if (num == 0 && flag)
                 {
-                    this.bj.SetFunctionBackup();
+                    this._device.SetFunctionBackup();
                     inputDevice.GetFunctionParam();
                     this.lvDistribution.ItemsSource = null;
-                    this.lvDistribution.ItemsSource = ((this.bj.sel_fn_layer == 0) ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons);
-                    this.pageProduct.InitButtonInfo(this.bj);
+                    this.lvDistribution.ItemsSource = ((this._device.sel_fn_layer == 0) ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons);
+                    this.pageProduct.InitButtonInfo(this._device);
                 }
             }
         }
@@ -415,7 +415,7 @@ namespace OEMDriver.Pages
         {
             CheckBox checkBox = sender as CheckBox;
             int keyId = Convert.ToInt32(checkBox.Tag);
-            KeyButtonParamBase keyButtonParamBase = base.bj.ObscKeyButtons.FirstOrDefault((KeyButtonParamBase item) => item.KeyId == keyId);
+            KeyButtonParamBase keyButtonParamBase = base._device.ObscKeyButtons.FirstOrDefault((KeyButtonParamBase item) => item.KeyId == keyId);
             if (keyButtonParamBase != null)
             {
                 this.lvDistribution.SelectedIndex = keyButtonParamBase.ID;
@@ -431,7 +431,7 @@ namespace OEMDriver.Pages
             int selectedIndex = (sender as ComboBox).SelectedIndex;
             if (selectedIndex >= 0)
             {
-                foreach (KeyButtonParamBase keyButtonParamBase in ((this.bj.sel_fn_layer == 0) ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons))
+                foreach (KeyButtonParamBase keyButtonParamBase in ((this._device.sel_fn_layer == 0) ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons))
                 {
                     keyButtonParamBase.ItemHight = ((selectedIndex == 0 || keyButtonParamBase.IsCustom) ? 35 : 0);
                 }
@@ -477,10 +477,10 @@ namespace OEMDriver.Pages
                 AnimationEffect.GridColumnWidthScale(this.gdSub.ColumnDefinitions[0], 0.0, 200.0, new EventHandler(this.GridColumnWidthScale_Completed));
                 return;
             }
-            int keyId = this.bj.ObscKeyButtons[selectedIndex].KeyId;
-            this.bj.CurrentButton = ((this.bj.sel_fn_layer == 0) ? this.bj.ObscKeyButtons[selectedIndex] : this.bj.ObscFnKeyButtons[selectedIndex]);
-            this.lvBtnFunction.SelectedIndex = this.bj.CurrentButton.IconID;
-            this.SetBtnFunctionItem(selectedIndex, this.bj.CurrentButton.IconID);
+            int keyId = this._device.ObscKeyButtons[selectedIndex].KeyId;
+            this._device.CurrentButton = ((this._device.sel_fn_layer == 0) ? this._device.ObscKeyButtons[selectedIndex] : this._device.ObscFnKeyButtons[selectedIndex]);
+            this.lvBtnFunction.SelectedIndex = this._device.CurrentButton.IconID;
+            this.SetBtnFunctionItem(selectedIndex, this._device.CurrentButton.IconID);
             this.pageProduct.SetKeyButtonState(keyId);
         }
 
@@ -493,17 +493,17 @@ namespace OEMDriver.Pages
         private void KeyButtonFunctionChanged(KeyButtonParamBase paramNew, KeyButtonParamBase paramOld)
         {
             int selectedIndex = this.cmbbDistribution.SelectedIndex;
-            this.bj.CurrentButton.Copy(paramNew);
-            this.bj.CurrentButton.ItemHight = ((this.bj.CurrentButton.IsCustom || selectedIndex == 0) ? 36 : 0);
-            if (this.bj.CurrentButton.IsCustom)
+            this._device.CurrentButton.Copy(paramNew);
+            this._device.CurrentButton.ItemHight = ((this._device.CurrentButton.IsCustom || selectedIndex == 0) ? 36 : 0);
+            if (this._device.CurrentButton.IsCustom)
             {
                 this.fuctionMode.Mode = UserModeIndex.Custom;
             }
             else if (this.fuctionMode.Mode == UserModeIndex.Default)
             {
                 bool flag = true;
-                ObservableCollection<KeyButtonParamBase> obscKeyButtons = this.bj.ObscKeyButtons;
-                ObservableCollection<KeyButtonParamBase> obscFnKeyButtons = this.bj.ObscFnKeyButtons;
+                ObservableCollection<KeyButtonParamBase> obscKeyButtons = this._device.ObscKeyButtons;
+                ObservableCollection<KeyButtonParamBase> obscFnKeyButtons = this._device.ObscFnKeyButtons;
                 foreach (KeyButtonParamBase keyButtonParamBase in obscKeyButtons)
                 {
                     if (keyButtonParamBase.IsCustom)
@@ -529,7 +529,7 @@ namespace OEMDriver.Pages
                 this.fuctionMode.Mode = ((!flag) ? UserModeIndex.Custom : UserModeIndex.Default);
             }
             this.pageProduct.SetKeyButtonState(paramNew.KeyId);
-            this.pageProduct.FunctionChanged(this.bj.CurrentButton);
+            this.pageProduct.FunctionChanged(this._device.CurrentButton);
         }
 
         /// <summary>
@@ -552,7 +552,7 @@ namespace OEMDriver.Pages
                 {
                     return;
                 }
-                int keyId = base.bj.ObscKeyButtons[this.lvDistribution.SelectedIndex].KeyId;
+                int keyId = base._device.ObscKeyButtons[this.lvDistribution.SelectedIndex].KeyId;
                 if (e.ButtonState != MouseButtonState.Pressed)
                 {
                     switch (selectedIndex)
@@ -598,7 +598,7 @@ namespace OEMDriver.Pages
             }
             if (-1 != distriSel)
             {
-                int keyId = base.bj.ObscKeyButtons[this.lvDistribution.SelectedIndex].KeyId;
+                int keyId = base._device.ObscKeyButtons[this.lvDistribution.SelectedIndex].KeyId;
                 switch (functionSel)
                 {
                 case 0:
@@ -682,20 +682,20 @@ namespace OEMDriver.Pages
         private void SetKeyButtonDefault()
         {
             KeyButtonParamBase keyButtonParamBase = null;
-            KeyButtonParamBase keyButtonParamBase2 = new KeyButtonParamBase(this.bj);
-            keyButtonParamBase2.Copy(this.bj.CurrentButton);
-            int sel_fn_layer = this.bj.sel_fn_layer;
-            int iD = this.bj.CurrentButton.ID;
-            ProfileKeyButtonParam defaultKeyButtonParam = this.bj.ProfileDefalut.GetDefaultKeyButtonParam(iD, sel_fn_layer != 0);
-            if (this.bj.DevType == DeviceType.Mouse)
+            KeyButtonParamBase keyButtonParamBase2 = new KeyButtonParamBase(this._device);
+            keyButtonParamBase2.Copy(this._device.CurrentButton);
+            int sel_fn_layer = this._device.sel_fn_layer;
+            int iD = this._device.CurrentButton.ID;
+            ProfileKeyButtonParam defaultKeyButtonParam = this._device.ProfileDefalut.GetDefaultKeyButtonParam(iD, sel_fn_layer != 0);
+            if (this._device.DevType == DeviceType.Mouse)
             {
-                keyButtonParamBase = new ButtonParam(iD, defaultKeyButtonParam.KeyId, defaultKeyButtonParam.FunctionId, defaultKeyButtonParam.Data, this.bj, false, sel_fn_layer != 0);
+                keyButtonParamBase = new ButtonParam(iD, defaultKeyButtonParam.KeyId, defaultKeyButtonParam.FunctionId, defaultKeyButtonParam.Data, this._device, false, sel_fn_layer != 0);
             }
-            else if (this.bj.DevType == DeviceType.Keyboard)
+            else if (this._device.DevType == DeviceType.Keyboard)
             {
-                keyButtonParamBase = new KeyParam(iD, defaultKeyButtonParam.KeyId, defaultKeyButtonParam.FunctionId, defaultKeyButtonParam.Data, this.bj, false, sel_fn_layer != 0);
+                keyButtonParamBase = new KeyParam(iD, defaultKeyButtonParam.KeyId, defaultKeyButtonParam.FunctionId, defaultKeyButtonParam.Data, this._device, false, sel_fn_layer != 0);
             }
-            if (keyButtonParamBase != null && !keyButtonParamBase.Compare(this.bj.CurrentButton) && this.bj.SetKeyButtonFunction(keyButtonParamBase, false))
+            if (keyButtonParamBase != null && !keyButtonParamBase.Compare(this._device.CurrentButton) && this._device.SetKeyButtonFunction(keyButtonParamBase, false))
             {
                 this.KeyButtonFunctionChanged(keyButtonParamBase, keyButtonParamBase2);
             }
@@ -707,16 +707,16 @@ namespace OEMDriver.Pages
         /// </summary>
         private void SetButtonSwitchLed()
         {
-            KeyButtonParamBase keyButtonParamBase = new KeyButtonParamBase(this.bj);
-            KeyButtonParamBase keyButtonParamBase2 = new KeyButtonParamBase(this.bj);
-            keyButtonParamBase2.Copy(this.bj.CurrentButton);
-            keyButtonParamBase.ID = this.bj.CurrentButton.ID;
-            keyButtonParamBase.KeyId = this.bj.CurrentButton.KeyId;
+            KeyButtonParamBase keyButtonParamBase = new KeyButtonParamBase(this._device);
+            KeyButtonParamBase keyButtonParamBase2 = new KeyButtonParamBase(this._device);
+            keyButtonParamBase2.Copy(this._device.CurrentButton);
+            keyButtonParamBase.ID = this._device.CurrentButton.ID;
+            keyButtonParamBase.KeyId = this._device.CurrentButton.KeyId;
             keyButtonParamBase.IsCustom = true;
             keyButtonParamBase.Name = LangLibrary.Language.GetText(LangKey.Functions_SwitchLight);
             keyButtonParamBase.Data = new byte[5];
             keyButtonParamBase.FunctionId = 30;
-            if (!keyButtonParamBase.Compare(this.bj.CurrentButton) && this.bj.SetKeyButtonFunction(keyButtonParamBase, false))
+            if (!keyButtonParamBase.Compare(this._device.CurrentButton) && this._device.SetKeyButtonFunction(keyButtonParamBase, false))
             {
                 this.KeyButtonFunctionChanged(keyButtonParamBase, keyButtonParamBase2);
             }
@@ -728,16 +728,16 @@ namespace OEMDriver.Pages
         /// </summary>
         private void SetButtonDisable()
         {
-            KeyButtonParamBase keyButtonParamBase = new KeyButtonParamBase(this.bj);
-            KeyButtonParamBase keyButtonParamBase2 = new KeyButtonParamBase(this.bj);
-            keyButtonParamBase2.Copy(this.bj.CurrentButton);
-            keyButtonParamBase.ID = this.bj.CurrentButton.ID;
-            keyButtonParamBase.KeyId = this.bj.CurrentButton.KeyId;
+            KeyButtonParamBase keyButtonParamBase = new KeyButtonParamBase(this._device);
+            KeyButtonParamBase keyButtonParamBase2 = new KeyButtonParamBase(this._device);
+            keyButtonParamBase2.Copy(this._device.CurrentButton);
+            keyButtonParamBase.ID = this._device.CurrentButton.ID;
+            keyButtonParamBase.KeyId = this._device.CurrentButton.KeyId;
             keyButtonParamBase.IsCustom = true;
-            keyButtonParamBase.Name = string.Format("{0}", (this.bj as IInputDevice).GetKeyString(0));
-            Buffer.BlockCopy(this.bj.CurrentButton.Data, 0, keyButtonParamBase.Data, 0, 5);
+            keyButtonParamBase.Name = string.Format("{0}", (this._device as IInputDevice).GetKeyString(0));
+            Buffer.BlockCopy(this._device.CurrentButton.Data, 0, keyButtonParamBase.Data, 0, 5);
             keyButtonParamBase.FunctionId = 0;
-            if (!keyButtonParamBase.Compare(this.bj.CurrentButton) && this.bj.SetKeyButtonFunction(keyButtonParamBase, false))
+            if (!keyButtonParamBase.Compare(this._device.CurrentButton) && this._device.SetKeyButtonFunction(keyButtonParamBase, false))
             {
                 this.KeyButtonFunctionChanged(keyButtonParamBase, keyButtonParamBase2);
             }
@@ -749,24 +749,24 @@ namespace OEMDriver.Pages
         /// </summary>
         private void SetButtonFnFunction()
         {
-            KeyButtonParamBase keyButtonParamBase = new KeyButtonParamBase(this.bj);
-            KeyButtonParamBase keyButtonParamBase2 = new KeyButtonParamBase(this.bj);
-            keyButtonParamBase2.Copy(this.bj.CurrentButton);
-            keyButtonParamBase.ID = this.bj.CurrentButton.ID;
-            keyButtonParamBase.KeyId = this.bj.CurrentButton.KeyId;
+            KeyButtonParamBase keyButtonParamBase = new KeyButtonParamBase(this._device);
+            KeyButtonParamBase keyButtonParamBase2 = new KeyButtonParamBase(this._device);
+            keyButtonParamBase2.Copy(this._device.CurrentButton);
+            keyButtonParamBase.ID = this._device.CurrentButton.ID;
+            keyButtonParamBase.KeyId = this._device.CurrentButton.KeyId;
             keyButtonParamBase.IsCustom = true;
             keyButtonParamBase.Name = LangLibrary.Language.GetText(LangKey.Functions_Fn);
             keyButtonParamBase.Data = new byte[5];
-            if (this.bj.DevType == DeviceType.Mouse)
+            if (this._device.DevType == DeviceType.Mouse)
             {
                 keyButtonParamBase.Data[0] = 77;
             }
-            else if (this.bj.DevType == DeviceType.Keyboard)
+            else if (this._device.DevType == DeviceType.Keyboard)
             {
                 keyButtonParamBase.Data[0] = 64;
             }
             keyButtonParamBase.FunctionId = 10;
-            if (!keyButtonParamBase.Compare(this.bj.CurrentButton) && this.bj.SetKeyButtonFunction(keyButtonParamBase, false))
+            if (!keyButtonParamBase.Compare(this._device.CurrentButton) && this._device.SetKeyButtonFunction(keyButtonParamBase, false))
             {
                 this.KeyButtonFunctionChanged(keyButtonParamBase, keyButtonParamBase2);
             }
@@ -805,7 +805,7 @@ namespace OEMDriver.Pages
         /// </summary>
         private void btnNormalMode_Click(object sender, RoutedEventArgs e)
         {
-            this.bj.sel_fn_layer = 0;
+            this._device.sel_fn_layer = 0;
             this.btnTip.Visibility = Visibility.Hidden;
             this.gdFunctionConfig.Visibility = Visibility.Visible;
             this.SetFrontSideButtonState(true);
@@ -814,9 +814,9 @@ namespace OEMDriver.Pages
                 this.pageProduct.FnModeChanged(PageProduct.PAGE_MODE.Normal);
             }
             this.lvDistribution.ItemsSource = null;
-            this.lvDistribution.ItemsSource = ((this.bj.sel_fn_layer == 0) ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons);
+            this.lvDistribution.ItemsSource = ((this._device.sel_fn_layer == 0) ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons);
             int selectedIndex = this.cmbbDistribution.SelectedIndex;
-            foreach (KeyButtonParamBase keyButtonParamBase in ((this.bj.sel_fn_layer == 0) ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons))
+            foreach (KeyButtonParamBase keyButtonParamBase in ((this._device.sel_fn_layer == 0) ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons))
             {
                 keyButtonParamBase.ItemHight = ((keyButtonParamBase.IsCustom || selectedIndex == 0) ? 36 : 0);
             }
@@ -825,22 +825,22 @@ namespace OEMDriver.Pages
 
         /// <summary>
         /// The Default/Custom radios are hidden on the Fn layer. The config area is shown only when
-        /// bj implements IGesture.
+        /// _device implements IGesture.
         /// </summary>
         private void btnFnMode_Click(object sender, RoutedEventArgs e)
         {
-            this.bj.sel_fn_layer = 1;
+            this._device.sel_fn_layer = 1;
             this.btnTip.Visibility = Visibility.Visible;
             this.SetFrontSideButtonState(false);
             this.gdFunctionConfig.Visibility = Visibility.Hidden;
             this.lvDistribution.ItemsSource = null;
-            this.lvDistribution.ItemsSource = ((this.bj.sel_fn_layer == 0) ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons);
+            this.lvDistribution.ItemsSource = ((this._device.sel_fn_layer == 0) ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons);
             int selectedIndex = this.cmbbDistribution.SelectedIndex;
-            foreach (KeyButtonParamBase keyButtonParamBase in ((this.bj.sel_fn_layer == 0) ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons))
+            foreach (KeyButtonParamBase keyButtonParamBase in ((this._device.sel_fn_layer == 0) ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons))
             {
                 keyButtonParamBase.ItemHight = ((keyButtonParamBase.IsCustom || selectedIndex == 0) ? 36 : 0);
             }
-            this.bdConfigArea.Visibility = ((!(this.bj is IGesture)) ? Visibility.Hidden : Visibility.Visible);
+            this.bdConfigArea.Visibility = ((!(this._device is IGesture)) ? Visibility.Hidden : Visibility.Visible);
         }
 
         /// <summary>

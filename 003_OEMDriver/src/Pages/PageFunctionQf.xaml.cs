@@ -75,7 +75,7 @@ namespace OEMDriver.Pages
             ListViewItemEventSetter.lvMouseButtonDownUpEvent += LvMouseLeftButtonDownEvent;
             frameDetailMenu.Navigating += FrameDetailMenu_Navigating;
             scvProduct.PreviewMouseWheel += ScvProduct_PreviewMouseWheel;
-            bj.ProfileSelectedChanged += ProfileSelectedChanged;
+            _device.ProfileSelectedChanged += ProfileSelectedChanged;
 
             Global.LanguageChanged += LanguageChanged;
             // Opacity is set to 0, then a 10 ms animation to 0.01 runs so its Completed event
@@ -105,9 +105,9 @@ namespace OEMDriver.Pages
             frameDetailMenu.Navigating -= FrameDetailMenu_Navigating;
             Global.LanguageChanged -= LanguageChanged;
             scvProduct.PreviewMouseWheel -= ScvProduct_PreviewMouseWheel;
-            if (bj != null)
+            if (_device != null)
             {
-                bj.ProfileSelectedChanged -= ProfileSelectedChanged;
+                _device.ProfileSelectedChanged -= ProfileSelectedChanged;
             }
         }
 
@@ -181,15 +181,15 @@ namespace OEMDriver.Pages
         /// </summary>
         public override void LanguageChanged()
         {
-            IInputDevice inputDev = bj as IInputDevice;
+            IInputDevice inputDev = _device as IInputDevice;
             // _langIndex starts as (LanguageIndex)0xFF, so the first call takes the else branch
             // and does the full initial load. Later calls in the same language only refresh
             // labels, reset the key selection and collapse the function panel.
             if (_langIndex == LangLibrary.Language.LangId)
             {
                 inputDev.RefreshFunctionParam();
-                pageProduct.RefreshLabel<DeviceBase>(bj);
-                pageProduct.RefreshButtonInfo<DeviceBase>(bj);
+                pageProduct.RefreshLabel<DeviceBase>(_device);
+                pageProduct.RefreshButtonInfo<DeviceBase>(_device);
                 lvDistribution.SelectedIndex = -1;
                 gdSub.ColumnDefinitions[0].Width = new GridLength(0);
             }
@@ -199,7 +199,7 @@ namespace OEMDriver.Pages
                 // On a language change the parameters and button info are rebuilt from the device,
                 // not just refreshed.
                 inputDev.GetFunctionParam();  // 页面载入只更新并不送配置
-                pageProduct.InitButtonInfo<DeviceBase>(bj);
+                pageProduct.InitButtonInfo<DeviceBase>(_device);
             }
         }
 
@@ -210,9 +210,9 @@ namespace OEMDriver.Pages
 
         private void InitPage()
         {
-            IInputDevice inputDev = bj as IInputDevice;
+            IInputDevice inputDev = _device as IInputDevice;
             // 功能设置 & 按键设置
-            if (bj.DevType == DeviceType.Mouse)
+            if (_device.DevType == DeviceType.Mouse)
             {
                 lbKeyConfig.SetResourceReference(Page.ContentProperty, "LangKey.ButtonSetting");
             }
@@ -225,7 +225,7 @@ namespace OEMDriver.Pages
             // Index 0 shows every key and index 1 shows only custom keys.
             // CmbbDistribution_SelectionChanged and the layer buttons depend on this order.
             ObservableCollection<KeyValuePair<string, int>> ocKvp;
-            if (bj.DevType == DeviceType.Mouse)
+            if (_device.DevType == DeviceType.Mouse)
             {
                 ocKvp = new ObservableCollection<KeyValuePair<string, int>>
                 {
@@ -251,7 +251,7 @@ namespace OEMDriver.Pages
                 new FunctionItemData((int)FunctionItem.DefaultMode, "LangKey.Default", "Theme.FuntionItem.Default.Normal", "Theme.FuntionItem.Default.Selected", true),
                 new FunctionItemData((int)FunctionItem.Keboard, "LangKey.KeyboardFunction", "Theme.FuntionItem.KeyboardFunction.Normal", "Theme.FuntionItem.KeyboardFunction.Selected", true),
                 new FunctionItemData((int)FunctionItem.Mouse, "LangKey.MouseFunction", "Theme.FuntionItem.MouseFunction.Normal", "Theme.FuntionItem.MouseFunction.Selected", true),
-                new FunctionItemData((int)FunctionItem.Dpi, "LangKey.DpiSetting", "Theme.FuntionItem.Dpi.Normal", "Theme.FuntionItem.Dpi.Selected", bj != null && bj.IsSupportDpi),
+                new FunctionItemData((int)FunctionItem.Dpi, "LangKey.DpiSetting", "Theme.FuntionItem.Dpi.Normal", "Theme.FuntionItem.Dpi.Selected", _device != null && _device.IsSupportDpi),
                 new FunctionItemData((int)FunctionItem.Macro, "LangKey.Macro", "Theme.FuntionItem.Macro.Normal", "Theme.FuntionItem.Macro.Selected", true),
                 new FunctionItemData((int)FunctionItem.Led, "LangKey.SwitchLighting", "Theme.FuntionItem.Lighting.Normal", "Theme.FuntionItem.Lighting.Selected", false),
                 new FunctionItemData((int)FunctionItem.Profile, "LangKey.SwitchProfile", "Theme.FuntionItem.Profile.Normal", "Theme.FuntionItem.Profile.Selected", false),
@@ -289,27 +289,27 @@ namespace OEMDriver.Pages
             radioCustom.DataContext = fuctionMode;
 
             // 功能菜单页
-            _kbdMenu = new MenuKeyboardQf(_mainWindow, bj);
-            _btnMenu = new MenuButtonJm(_mainWindow, bj);
-            _dpiMenu = new MenuDpiJm(_mainWindow, bj);
-            _macroMenu = new MenuMacroJm(_mainWindow, bj);
-            _profileMenu = new MenuProfile(_mainWindow, bj);
-            _multiMediaMenu = new MenuMultiMedia(_mainWindow, bj);
-            _shortcutMenu = new MenuShortcut(_mainWindow, bj);
+            _kbdMenu = new MenuKeyboardQf(_mainWindow, _device);
+            _btnMenu = new MenuButtonJm(_mainWindow, _device);
+            _dpiMenu = new MenuDpiJm(_mainWindow, _device);
+            _macroMenu = new MenuMacroJm(_mainWindow, _device);
+            _profileMenu = new MenuProfile(_mainWindow, _device);
+            _multiMediaMenu = new MenuMultiMedia(_mainWindow, _device);
+            _shortcutMenu = new MenuShortcut(_mainWindow, _device);
 
             // The function panels start collapsed.
             gdSub.ColumnDefinitions[0].Width = new GridLength(0);
             inputDev.GetFunctionParam();  // 获取鼠标参数并显示
-            lvDistribution.ItemsSource = bj.ObscKeyButtons; // 链接按键列表
+            lvDistribution.ItemsSource = _device.ObscKeyButtons; // 链接按键列表
 
-            if (bj.DevType == DeviceType.Mouse)
+            if (_device.DevType == DeviceType.Mouse)
             {
-                pageProduct = new PageMouse(_mainWindow, bj);
+                pageProduct = new PageMouse(_mainWindow, _device);
                 scvProduct.Height = 500;
             }
-            else if (bj.DevType == DeviceType.Keyboard)
+            else if (_device.DevType == DeviceType.Keyboard)
             {
-                pageProduct = new PageKeyboard(bj);
+                pageProduct = new PageKeyboard(_device);
                 scvProduct.Height = 400;
             }
             // Both the product page and the layer buttons start on the standard layer.
@@ -317,7 +317,7 @@ namespace OEMDriver.Pages
             frameProduct.Navigate(pageProduct);
             _isMouseClickEnable = true;
 
-            _profileConfigPage = new PageProfileConfig(_mainWindow, bj);
+            _profileConfigPage = new PageProfileConfig(_mainWindow, _device);
             framProfile.Navigate(_profileConfigPage);
 
             // The mode radio starts as Default only if the product page reports that the current
@@ -353,9 +353,9 @@ namespace OEMDriver.Pages
             // blocks the caller until it finishes.
             this.Dispatcher.Invoke(new Action(() =>
             {
-                IInputDevice inputDev = bj as IInputDevice;
+                IInputDevice inputDev = _device as IInputDevice;
                 inputDev.GetFunctionParam();
-                pageProduct.InitButtonInfo<DeviceBase>(bj);
+                pageProduct.InitButtonInfo<DeviceBase>(_device);
 
                 fuctionMode.Mode = pageProduct.checkFunction() ? UserModeIndex.Default : UserModeIndex.Custom;
                 // The selected profile, not CurrentProfile, is compared against the defaults here.
@@ -368,17 +368,17 @@ namespace OEMDriver.Pages
         // 设置功能改变的处理（上下切换）
         private void RaidoModeChanged(UserModeIndex mode)
         {
-            IInputDevice inputDev = bj as IInputDevice;
-            ProfileBase profile = bj.CurrentProfile;
+            IInputDevice inputDev = _device as IInputDevice;
+            ProfileBase profile = _device.CurrentProfile;
             if (mode == UserModeIndex.Default)
             {
                 // The defaults are only written when the profile differs from them. This avoids a
                 // needless device write and list rebuild.
-                if (!profile.CompareKeyButtonParam(bj.ProfileDefalut))
+                if (!profile.CompareKeyButtonParam(_device.ProfileDefalut))
                 {
-                    bj.SetFunctionDefault();
+                    _device.SetFunctionDefault();
                     inputDev.GetFunctionParam();
-                    pageProduct.InitButtonInfo<DeviceBase>(bj);
+                    pageProduct.InitButtonInfo<DeviceBase>(_device);
                     btnNormalMode_Click(null, null);
                 }
             }
@@ -386,11 +386,11 @@ namespace OEMDriver.Pages
             {
                 // Switching to Custom restores the backup only while the profile still equals the
                 // defaults. Otherwise its custom settings are already in place.
-                if (profile.CompareKeyButtonParam(bj.ProfileDefalut))
+                if (profile.CompareKeyButtonParam(_device.ProfileDefalut))
                 {
-                    bj.SetFunctionBackup();
+                    _device.SetFunctionBackup();
                     inputDev.GetFunctionParam();
-                    pageProduct.InitButtonInfo<DeviceBase>(bj);
+                    pageProduct.InitButtonInfo<DeviceBase>(_device);
                     btnNormalMode_Click(null, null);
                 }
             }
@@ -398,30 +398,30 @@ namespace OEMDriver.Pages
 
         private void RaidoModeChanged(UserModeIndex mode, int selectedId)
         {
-            IInputDevice inputDev = bj as IInputDevice;
-            ProfileBase selectedProfile = bj.ObscProfiles[selectedId];
+            IInputDevice inputDev = _device as IInputDevice;
+            ProfileBase selectedProfile = _device.ObscProfiles[selectedId];
             if (mode == UserModeIndex.Default)
             {
-                if (!selectedProfile.CompareKeyButtonParam(bj.ProfileDefalut))
+                if (!selectedProfile.CompareKeyButtonParam(_device.ProfileDefalut))
                 {
-                    bj.SetFunctionDefault();
+                    _device.SetFunctionDefault();
                     inputDev.GetFunctionParam();
                     // The source is set to null first so the ListView rebuilds even when the same
                     // collection is reassigned.
                     lvDistribution.ItemsSource = null;
-                    lvDistribution.ItemsSource = bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons;
-                    pageProduct.InitButtonInfo<DeviceBase>(bj);
+                    lvDistribution.ItemsSource = _device.sel_fn_layer == 0 ? _device.ObscKeyButtons : _device.ObscFnKeyButtons;
+                    pageProduct.InitButtonInfo<DeviceBase>(_device);
                 }
             }
             else
             {
-                if (selectedProfile.CompareKeyButtonParam(bj.ProfileDefalut))
+                if (selectedProfile.CompareKeyButtonParam(_device.ProfileDefalut))
                 {
-                    bj.SetFunctionBackup();
+                    _device.SetFunctionBackup();
                     inputDev.GetFunctionParam();
                     lvDistribution.ItemsSource = null;
-                    lvDistribution.ItemsSource = bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons;
-                    pageProduct.InitButtonInfo<DeviceBase>(bj);
+                    lvDistribution.ItemsSource = _device.sel_fn_layer == 0 ? _device.ObscKeyButtons : _device.ObscFnKeyButtons;
+                    pageProduct.InitButtonInfo<DeviceBase>(_device);
                 }
             }
         }
@@ -434,7 +434,7 @@ namespace OEMDriver.Pages
             CheckBox chkb = sender as CheckBox;
             int keyID = Convert.ToInt32(chkb.Tag);
             // 查找同一个id的按键，因为一个id设置Fn后可能对应两个按键Data
-            var item = bj.ObscKeyButtons.FirstOrDefault(tmp => { return ((tmp.KeyId == keyID)); });
+            var item = _device.ObscKeyButtons.FirstOrDefault(tmp => { return ((tmp.KeyId == keyID)); });
             if (item != null)
             {
                 // If no entry has this KeyId, the selection is left unchanged.
@@ -451,7 +451,7 @@ namespace OEMDriver.Pages
             int sel = (sender as ComboBox).SelectedIndex;
             if (sel >= 0)
             {
-                foreach (var btn in bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons)
+                foreach (var btn in _device.sel_fn_layer == 0 ? _device.ObscKeyButtons : _device.ObscFnKeyButtons)
                 {
                     // Index 0 shows every key. Any other index shows only custom keys, and a
                     // height of 0 hides a row.
@@ -505,17 +505,17 @@ namespace OEMDriver.Pages
             {
                 // The key id always comes from ObscKeyButtons, even on the Fn layer. This relies
                 // on both lists holding the same key at the same index.
-                int keyId = bj.ObscKeyButtons[distributionSel].KeyId;
+                int keyId = _device.ObscKeyButtons[distributionSel].KeyId;
                 // CurrentButton is the entry on the active layer. Every Set* method below reads
                 // and writes through it, so it must be set before any function is applied.
-                bj.CurrentButton = bj.sel_fn_layer == 0 ? bj.ObscKeyButtons[distributionSel] : bj.ObscFnKeyButtons[distributionSel];
+                _device.CurrentButton = _device.sel_fn_layer == 0 ? _device.ObscKeyButtons[distributionSel] : _device.ObscFnKeyButtons[distributionSel];
                     
-                int funcSel = bj.CurrentButton.IconID;
+                int funcSel = _device.CurrentButton.IconID;
                 // Setting SelectedIndex here raises LvBtnFunction_SelectionChanged, but that
                 // handler does nothing unless the mouse is over the list. SetBtnFunctionItem is
                 // therefore called explicitly to open the matching panel.
                 lvBtnFunction.SelectedIndex = funcSel; // 调用LvBtnFunction_SelectionChanged设置功能块
-                SetBtnFunctionItem(distributionSel, bj.CurrentButton.IconID);
+                SetBtnFunctionItem(distributionSel, _device.CurrentButton.IconID);
                 // Highlights the clicked key on the product image, using the standard-layer key
                 // id.
                 pageProduct.SetKeyButtonState((keyId));
@@ -528,13 +528,13 @@ namespace OEMDriver.Pages
         private void KeyButtonFunctionChanged(KeyButtonParamBase paramNew, KeyButtonParamBase paramOld)
         {
             int distributionSel = cmbbDistribution.SelectedIndex;
-            bj.CurrentButton.Copy(paramNew);
+            _device.CurrentButton.Copy(paramNew);
             // The height is 36 if the key is custom or all keys are shown, and 0 otherwise. A key
             // reset to default disappears while the custom-only filter is active.
-            bj.CurrentButton.ItemHight = bj.CurrentButton.IsCustom || distributionSel == 0 ? 36 : 0;
+            _device.CurrentButton.ItemHight = _device.CurrentButton.IsCustom || distributionSel == 0 ? 36 : 0;
             
             // 功能模式切换
-            if (bj.CurrentButton.IsCustom)
+            if (_device.CurrentButton.IsCustom)
             {
                 // Any custom key forces Custom mode. Mode returns to Default only when no key on
                 // either layer is custom.
@@ -544,7 +544,7 @@ namespace OEMDriver.Pages
             {
                 bool isAllDefault = true;
 
-                foreach (var btn in bj.ObscKeyButtons)
+                foreach (var btn in _device.ObscKeyButtons)
                 {
                     if (btn.IsCustom)
                     {
@@ -552,7 +552,7 @@ namespace OEMDriver.Pages
                         break;
                     }
                 }
-                foreach (var btn in bj.ObscFnKeyButtons)
+                foreach (var btn in _device.ObscFnKeyButtons)
                 {
                     // The Fn layer is scanned only if the standard layer had no custom key.
                     if (!isAllDefault) break;
@@ -568,7 +568,7 @@ namespace OEMDriver.Pages
             // The product image is updated after the mode is settled, using the key id from the
             // new parameters.
             this.pageProduct.SetKeyButtonState(paramNew.KeyId);
-            this.pageProduct.FunctionChanged(bj.CurrentButton);
+            this.pageProduct.FunctionChanged(_device.CurrentButton);
         }
 
         /// <summary>
@@ -585,7 +585,7 @@ namespace OEMDriver.Pages
                 {
                     if (lvDistribution.SelectedIndex >= 0) // 已选择按键
                     {
-                        int keyId = bj.ObscKeyButtons[lvDistribution.SelectedIndex].KeyId;
+                        int keyId = _device.ObscKeyButtons[lvDistribution.SelectedIndex].KeyId;
                         // Reselecting the already selected function raises no SelectionChanged.
                         // The four functions that need no detail panel are therefore applied here,
                         // when the mouse button is released.
@@ -643,7 +643,7 @@ namespace OEMDriver.Pages
                 {
                     // The key id is read from the standard list at the selected row, as in
                     // LvDistribution_SelectionChanged.
-                    int keyId = bj.ObscKeyButtons[lvDistribution.SelectedIndex].KeyId;
+                    int keyId = _device.ObscKeyButtons[lvDistribution.SelectedIndex].KeyId;
                     // Disable, Default, SwitchLighting and Fn have no detail page. They only widen
                     // to one column here and are applied on mouse release in
                     // LvMouseLeftButtonDownEvent. Every other function opens its detail page at
@@ -748,21 +748,21 @@ namespace OEMDriver.Pages
             KeyButtonParamBase newParam = null;
             // The previous values are copied before any write, so the changed handler gets both
             // old and new.
-            KeyButtonParamBase oldParam = new KeyButtonParamBase(bj);
-            oldParam.Copy(bj.CurrentButton);
+            KeyButtonParamBase oldParam = new KeyButtonParamBase(_device);
+            oldParam.Copy(_device.CurrentButton);
 
-            int layer = bj.sel_fn_layer;
-            int btnId = bj.CurrentButton.ID;
+            int layer = _device.sel_fn_layer;
+            int btnId = _device.CurrentButton.ID;
             // Each layer has its own defaults. On the Fn layer (sel_fn_layer != 0) the Fn-layer
             // default is used.
-            ProfileKeyButtonParam btnParam = bj.ProfileDefalut.GetDefaultKeyButtonParam(btnId, layer != 0);
-            if (bj.DevType == DeviceType.Mouse)
+            ProfileKeyButtonParam btnParam = _device.ProfileDefalut.GetDefaultKeyButtonParam(btnId, layer != 0);
+            if (_device.DevType == DeviceType.Mouse)
             {
-                newParam = new ButtonParam(btnId, btnParam.KeyId, btnParam.FunctionId, btnParam.Data, bj, false, layer != 0);
+                newParam = new ButtonParam(btnId, btnParam.KeyId, btnParam.FunctionId, btnParam.Data, _device, false, layer != 0);
             }
-            else if (bj.DevType == DeviceType.Keyboard)
+            else if (_device.DevType == DeviceType.Keyboard)
             {
-                newParam = new KeyParam(btnId, btnParam.KeyId, btnParam.FunctionId, btnParam.Data, bj, false, layer != 0);
+                newParam = new KeyParam(btnId, btnParam.KeyId, btnParam.FunctionId, btnParam.Data, _device, false, layer != 0);
             }
             // newParam stays null for a device that is neither a mouse nor a keyboard, and then
             // nothing is written.
@@ -770,9 +770,9 @@ namespace OEMDriver.Pages
             {
                 // Nothing is sent when the value is unchanged. The UI is updated only if the
                 // device write succeeds.
-                if (!newParam.Compare(bj.CurrentButton))
+                if (!newParam.Compare(_device.CurrentButton))
                 {
-                    if (bj.SetKeyButtonFunction(newParam, false))
+                    if (_device.SetKeyButtonFunction(newParam, false))
                     {
                         KeyButtonFunctionChanged(newParam, oldParam);
                     }
@@ -782,21 +782,21 @@ namespace OEMDriver.Pages
 
         void SetButtonSwitchLed()
         {
-            KeyButtonParamBase newParam = new KeyButtonParamBase(bj);
-            KeyButtonParamBase oldParam = new KeyButtonParamBase(bj);
-            oldParam.Copy(bj.CurrentButton);
+            KeyButtonParamBase newParam = new KeyButtonParamBase(_device);
+            KeyButtonParamBase oldParam = new KeyButtonParamBase(_device);
+            oldParam.Copy(_device.CurrentButton);
 
-            newParam.ID = bj.CurrentButton.ID;
-            newParam.KeyId = bj.CurrentButton.KeyId;
+            newParam.ID = _device.CurrentButton.ID;
+            newParam.KeyId = _device.CurrentButton.KeyId;
             // The LED toggle is stored as a custom function with 5 zero data bytes.
             newParam.IsCustom = true;
             newParam.Name = LangLibrary.Language.GetText(LangKey.FnSwitchLecture);
             newParam.Data = new byte[5];
 
             newParam.FunctionId = (byte)FunctionIndex.LightingMode;  // 跟业务要功能ID标识
-            if (!newParam.Compare(bj.CurrentButton))
+            if (!newParam.Compare(_device.CurrentButton))
             {
-                if (bj.SetKeyButtonFunction(newParam, false))
+                if (_device.SetKeyButtonFunction(newParam, false))
                 {
                     KeyButtonFunctionChanged(newParam, oldParam);
                 }
@@ -808,21 +808,21 @@ namespace OEMDriver.Pages
         /// </summary>
         void SetButtonDisable()
         {
-            KeyButtonParamBase newParam = new KeyButtonParamBase(bj);
-            KeyButtonParamBase oldParam = new KeyButtonParamBase(bj);
-            oldParam.Copy(bj.CurrentButton);
+            KeyButtonParamBase newParam = new KeyButtonParamBase(_device);
+            KeyButtonParamBase oldParam = new KeyButtonParamBase(_device);
+            oldParam.Copy(_device.CurrentButton);
 
-            newParam.ID = bj.CurrentButton.ID;
-            newParam.KeyId = bj.CurrentButton.KeyId;
+            newParam.ID = _device.CurrentButton.ID;
+            newParam.KeyId = _device.CurrentButton.KeyId;
             newParam.IsCustom = true;
-            newParam.Name = string.Format("{0}", (bj as IInputDevice).GetKeyString(0)); // 菜单项禁用信息
+            newParam.Name = string.Format("{0}", (_device as IInputDevice).GetKeyString(0)); // 菜单项禁用信息
             // The first 5 data bytes of the current button are kept. Both Data arrays must hold at
             // least 5 bytes.
-            Buffer.BlockCopy(bj.CurrentButton.Data, 0, newParam.Data, 0, 5); // 复制原始8bit
+            Buffer.BlockCopy(_device.CurrentButton.Data, 0, newParam.Data, 0, 5); // 复制原始8bit
             newParam.FunctionId = (byte)FunctionIndex.Off;  // 【0是无，控制器固件使用的内部时定义为0xFF】跟业务要功能ID标识
-            if (!newParam.Compare(bj.CurrentButton))
+            if (!newParam.Compare(_device.CurrentButton))
             {
-                if (bj.SetKeyButtonFunction(newParam, false))
+                if (_device.SetKeyButtonFunction(newParam, false))
                 {
                     KeyButtonFunctionChanged(newParam, oldParam);
                 }
@@ -834,29 +834,29 @@ namespace OEMDriver.Pages
         /// </summary>
         void SetButtonFnFunction()
         {
-            KeyButtonParamBase newParam = new KeyButtonParamBase(bj);
-            KeyButtonParamBase oldParam = new KeyButtonParamBase(bj);
-            oldParam.Copy(bj.CurrentButton);
+            KeyButtonParamBase newParam = new KeyButtonParamBase(_device);
+            KeyButtonParamBase oldParam = new KeyButtonParamBase(_device);
+            oldParam.Copy(_device.CurrentButton);
 
-            newParam.ID = bj.CurrentButton.ID;
-            newParam.KeyId = bj.CurrentButton.KeyId;
+            newParam.ID = _device.CurrentButton.ID;
+            newParam.KeyId = _device.CurrentButton.KeyId;
             newParam.IsCustom = true;
             newParam.Name = LangLibrary.Language.GetText(LangKey.FnMode);
             // Data is 5 bytes. Only the first byte is set, and its value depends on the device
             // type.
             newParam.Data = new byte[5];
-            if (bj.DevType == DeviceType.Mouse)
+            if (_device.DevType == DeviceType.Mouse)
             {
                 newParam.Data[0] = 0x4d; // 按键key值，数据含义看协议
             }
-            else if (bj.DevType == DeviceType.Keyboard)
+            else if (_device.DevType == DeviceType.Keyboard)
             {
                 newParam.Data[0] = 0x40; // 按键key值，数据含义看协议
             }
             newParam.FunctionId = (byte)FunctionIndex.VendorKey;  // 【0是无，控制器固件使用的内部时定义为0xFF】跟业务要功能ID标识
-            if (!newParam.Compare(bj.CurrentButton))
+            if (!newParam.Compare(_device.CurrentButton))
             {
-                if (bj.SetKeyButtonFunction(newParam, false))
+                if (_device.SetKeyButtonFunction(newParam, false))
                 {
                     KeyButtonFunctionChanged(newParam, oldParam);
                 }
@@ -904,7 +904,7 @@ namespace OEMDriver.Pages
         {
             // Layer 0 is the standard layer. The key source and row heights are rebuilt for it,
             // and the mode radios and config area are shown again.
-            bj.sel_fn_layer = 0;
+            _device.sel_fn_layer = 0;
             btnTip.Visibility = Visibility.Hidden;
             gdFunctionConfig.Visibility = Visibility.Visible;
             SetFrontSideButtonState(true);
@@ -913,11 +913,11 @@ namespace OEMDriver.Pages
                 pageProduct.FnModeChanged(PageProduct.PAGE_MODE.Normal);
             }
             lvDistribution.ItemsSource = null;
-            lvDistribution.ItemsSource = bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons;
+            lvDistribution.ItemsSource = _device.sel_fn_layer == 0 ? _device.ObscKeyButtons : _device.ObscFnKeyButtons;
 
             // 重新根据分配界面的选择刷新分配界面
             int sel = cmbbDistribution.SelectedIndex;
-            foreach (var btn in bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons)
+            foreach (var btn in _device.sel_fn_layer == 0 ? _device.ObscKeyButtons : _device.ObscFnKeyButtons)
             {
                 // Index 0 shows every key, and otherwise only custom keys get height 36.
                 btn.ItemHight = ((btn.IsCustom || sel == 0) ? 36 : 0); // 0为选择全部按键，其他（筛选出来的）都是custom=1
@@ -932,24 +932,24 @@ namespace OEMDriver.Pages
         private void btnFnMode_Click(object sender, RoutedEventArgs e)
         {
             // Layer 1 is the Fn layer, where the Default and Custom radios are hidden.
-            bj.sel_fn_layer = 1;
+            _device.sel_fn_layer = 1;
             btnTip.Visibility = Visibility.Visible;
             SetFrontSideButtonState( false);
             gdFunctionConfig.Visibility = Visibility.Hidden;
             
             lvDistribution.ItemsSource = null;
-            lvDistribution.ItemsSource = bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons;
+            lvDistribution.ItemsSource = _device.sel_fn_layer == 0 ? _device.ObscKeyButtons : _device.ObscFnKeyButtons;
 
             // 重新根据分配界面的选择刷新分配界面
             int sel = cmbbDistribution.SelectedIndex;
-            foreach (var btn in bj.sel_fn_layer == 0 ? bj.ObscKeyButtons : bj.ObscFnKeyButtons)
+            foreach (var btn in _device.sel_fn_layer == 0 ? _device.ObscKeyButtons : _device.ObscFnKeyButtons)
             {
                 btn.ItemHight = ((btn.IsCustom || sel == 0) ? 36 : 0); // 0为选择全部按键，其他（筛选出来的）都是custom=1
             }
 
             // On the Fn layer the config area stays visible only for devices that implement
             // IGesture.
-            bdConfigArea.Visibility = (bj is IGesture ? Visibility.Visible : Visibility.Hidden);
+            bdConfigArea.Visibility = (_device is IGesture ? Visibility.Visible : Visibility.Hidden);
         }
 
         void SetFrontSideButtonState(bool bFront)

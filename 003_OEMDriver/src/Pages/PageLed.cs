@@ -49,7 +49,7 @@ namespace OEMDriver.Pages
         protected BelteTor.ILed _currentLed
         {
             // Null when the device does not implement ILed.
-            get => bj as BelteTor.ILed;
+            get => _device as BelteTor.ILed;
         }
 
         public Color CurrentColor

@@ -48,7 +48,7 @@ namespace OEMDriver.Pages
             SetAllController();
 
             SizeChanged += PageLed_SizeChanged;
-            bj.ProfileSelectedChanged += ProfileSelectedChanged;
+            _device.ProfileSelectedChanged += ProfileSelectedChanged;
 
             PageLedRegion.LedEffectChanged += LedEffectChaged;
             cmbbColorMode.SelectionChanged += CmbbColorMode_SelectionChanged;
@@ -82,9 +82,9 @@ namespace OEMDriver.Pages
         private void PageLed_Unloaded(object sender, RoutedEventArgs e)
         {
             // Unsubscribe only if this device is still the current one.
-            if (Global.CurrDevice == bj)
+            if (Global.CurrDevice == _device)
             {
-                bj.ProfileSelectedChanged -= ProfileSelectedChanged;
+                _device.ProfileSelectedChanged -= ProfileSelectedChanged;
             }
 
             SizeChanged -= PageLed_SizeChanged;
@@ -114,7 +114,7 @@ namespace OEMDriver.Pages
 
         private void InitPage()
         {
-            cmbbProfile.DataContext = bj;
+            cmbbProfile.DataContext = _device;
             cmbbColorMode.DataContext = this;
 
             ObservableCollection<KeyValuePair<string, int>> colorMode = new ObservableCollection<KeyValuePair<string, int>>()
@@ -133,7 +133,7 @@ namespace OEMDriver.Pages
             this._pageRegions = new PageLedRegionJm[regionCount];
             for (int i = 0; i < regionCount; ++i)
             {
-                _pageRegions[i] = new PageLedRegionJm(_mainWindow, bj, this, i);
+                _pageRegions[i] = new PageLedRegionJm(_mainWindow, _device, this, i);
 
                 Button btn = new Button();
                 btn.Style = (Style)FindResource("LedRegionButtonStyle");
@@ -151,19 +151,19 @@ namespace OEMDriver.Pages
             }
             this.frameRegion.Navigate(_pageRegions[0]);
 
-            if (bj.DevType == DeviceType.Mouse)
+            if (_device.DevType == DeviceType.Mouse)
             {
                 // Side lights are offered only when the off image, mask and path data for the side
                 // are all present.
                 bool canUseSideLed = _currentLed.ImgSideLedOff != null && _currentLed.ImgSideMask != null && _currentLed.LedPathDataSide != null;
                 InitFrontSideButtonState(canUseSideLed);
-                _pageLedEffect = new Keyboard.PageKeyboardLedStatic(_mainWindow, bj);
+                _pageLedEffect = new Keyboard.PageKeyboardLedStatic(_mainWindow, _device);
             }
-            else if (bj.DevType == DeviceType.Keyboard)
+            else if (_device.DevType == DeviceType.Keyboard)
             {
                 InitFrontSideButtonState(false);
 
-                _pageLedEffect = new Keyboard.PageKeyboardLedStatic(_mainWindow, bj);
+                _pageLedEffect = new Keyboard.PageKeyboardLedStatic(_mainWindow, _device);
             }
             frameLedEffect.Navigate(_pageLedEffect);
 
@@ -382,7 +382,7 @@ namespace OEMDriver.Pages
         private void SetLedByProfileId(int selectedId) //该函数应在主线程中使用
         {
             int i = 0;
-            foreach (ProfileLedParam ledParam in bj.ObscProfiles[selectedId].LedParams)
+            foreach (ProfileLedParam ledParam in _device.ObscProfiles[selectedId].LedParams)
             {
                 if (i == _currentRegionId)
                 {
@@ -430,9 +430,9 @@ namespace OEMDriver.Pages
         /// </summary>
         public void PerformanceChanged(bool isAnimation = true)
         {
-            if (bj is IPerformaceInterface)
+            if (_device is IPerformaceInterface)
             {
-                IPerformaceInterface iP = bj as IPerformaceInterface;
+                IPerformaceInterface iP = _device as IPerformaceInterface;
                 gdDisable.Visibility = iP.PerformaceStatus == 1 ? Visibility.Visible : Visibility.Hidden;
 
                 if (isAnimation)
@@ -518,7 +518,7 @@ namespace OEMDriver.Pages
             {
                 // Static regions have no colour panel, so the profile effect is sent to the device
                 // directly.
-                bRet = _currentLed.SetLedEffectByProfile(bj.sel_profile_id);
+                bRet = _currentLed.SetLedEffectByProfile(_device.sel_profile_id);
             }
 
             frameLedEffect.Focus();
@@ -590,7 +590,7 @@ namespace OEMDriver.Pages
         {
             // On mice the colour column opens to 250 for glowing regions and stays closed for
             // static ones.
-            if (bj.DevType == DeviceType.Mouse) //ハイエンドマウス只有一列
+            if (_device.DevType == DeviceType.Mouse) //ハイエンドマウス只有一列
             {
                 this.btnShowColorParam.Visibility = this.btnExtand.Visibility = Visibility.Hidden;
 
@@ -603,7 +603,7 @@ namespace OEMDriver.Pages
                     AnimationEffect.GridColumnWidthScale(gdMain.ColumnDefinitions[2], 250, 200, GridColumnWidthScale_Completed);
                 }
             }
-            else if (bj.DevType == DeviceType.Keyboard)
+            else if (_device.DevType == DeviceType.Keyboard)
             {
                 // On keyboards the column always closes; for glowing regions the expand controls
                 // stay visible to reopen it.
@@ -780,7 +780,7 @@ namespace OEMDriver.Pages
 
                 // The button count becomes 1 only if the device accepts the seeded colour; on
                 // failure count stays 0 and no buttons are built.
-                if (_currentLed.SetLedEffectByProfile(bj.sel_profile_id))
+                if (_currentLed.SetLedEffectByProfile(_device.sel_profile_id))
                 {
                     count = 1;
                 }

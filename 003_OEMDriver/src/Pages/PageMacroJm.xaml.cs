@@ -971,7 +971,7 @@ namespace OEMDriver.Pages
         {
             bool flag = true;
             string filePath = string.Format("{0}\\{1}.{2}", Global.MacroDirectory, macroPackage.macroInfo.TheId, MacroBase.FILE_EXT);
-            byte[] buffer = MacroPackage.MacroPackageToByte(macroPackage, bj.FwType);
+            byte[] buffer = MacroPackage.MacroPackageToByte(macroPackage, _device.FwType);
             try
             {
                 using (FileStream fs = new FileStream(filePath, FileMode.Create))
@@ -994,7 +994,7 @@ namespace OEMDriver.Pages
         {
             bool flag = true;
             string filePath = exportName;
-            byte[] buffer = MacroPackage.MacroPackageToByte(macroPackage, bj.FwType);            
+            byte[] buffer = MacroPackage.MacroPackageToByte(macroPackage, _device.FwType);            
             try
             {
                 using (FileStream fs = new FileStream(filePath, FileMode.Create))
@@ -2633,7 +2633,7 @@ namespace OEMDriver.Pages
         {
             // The snapshot is refreshed only after the device write succeeds, so a failed write
             // keeps the button enabled.
-            if (bj.SaveMacros())
+            if (_device.SaveMacros())
             {
                 BackupMacro();
                 btnSaveToDevice.IsEnabled = false;

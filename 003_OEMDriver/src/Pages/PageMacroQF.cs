@@ -929,7 +929,7 @@ namespace OEMDriver.Pages
 			// The file is named after the macro's TheId and not its display name, so renaming a
 			// macro does not rename its file.
 			string file = $"{Global.MacroDirectory}\\{macroPackage.macroInfo.TheId}.{MacroBase.FILE_EXT}";
-			byte[] arrData = MacroPackage.MacroPackageToByte(macroPackage, bj.FwType);
+			byte[] arrData = MacroPackage.MacroPackageToByte(macroPackage, _device.FwType);
 			try {
 				using (FileStream fsWrite = new(file, FileMode.Create))
 				{
@@ -949,7 +949,7 @@ namespace OEMDriver.Pages
 		public bool ExportMacro(string exportName, MacroPackage macroPackage)
 		{
 			bool result = true;
-			byte[] arrData = MacroPackage.MacroPackageToByte(macroPackage, bj.FwType);
+			byte[] arrData = MacroPackage.MacroPackageToByte(macroPackage, _device.FwType);
 			try {
 				using (FileStream fsWrite = new(exportName, FileMode.Create))
 				{
@@ -2573,7 +2573,7 @@ namespace OEMDriver.Pages
 		{
 			// The backup is refreshed only when saving to the device succeeds, so after a failure
 			// the save button stays enabled.
-			if (bj.SaveMacros()) {
+			if (_device.SaveMacros()) {
 				this.BackupMacro();
 				btnSaveToDevice.IsEnabled = false;
 			}

@@ -1119,7 +1119,7 @@ namespace OEMDriver.Pages
         {
             bool flag = true;
             string path = String.Format("{0}\\{1}." + MacroBase.FILE_EXT, Global.MacroDirectory, macroPackage.macroInfo.TheId);
-            byte[] data = MacroPackage.MacroPackageToByte(macroPackage, bj.FwType);
+            byte[] data = MacroPackage.MacroPackageToByte(macroPackage, _device.FwType);
 
             try
             {
@@ -1145,7 +1145,7 @@ namespace OEMDriver.Pages
         public bool ExportMacro(string exportName, MacroPackage macroPackage)
         {
             bool flag = true;
-            byte[] data = MacroPackage.MacroPackageToByte(macroPackage, bj.FwType);
+            byte[] data = MacroPackage.MacroPackageToByte(macroPackage, _device.FwType);
 
             try
             {
@@ -3545,7 +3545,7 @@ namespace OEMDriver.Pages
         /// </summary>
         void btnSaveToDevice_Click(object sender, RoutedEventArgs e)
         {
-            if (bj.SaveMacros())
+            if (_device.SaveMacros())
             {
                 BackupMacro();
                 btnSaveToDevice.IsEnabled = false;

@@ -71,7 +71,7 @@ namespace OEMDriver.Pages
             cmbbSensorFnMode.SelectionChanged += CmbbSensorFnMode_SelectionChanged;
             lvDistribution.SelectionChanged += LvDistribution_SelectionChanged;
 
-            BelteTor.DeviceBase tempDart = this.bj as BelteTor.DeviceBase;
+            BelteTor.DeviceBase tempDart = this._device as BelteTor.DeviceBase;
             // The custom LED state is sent only for wired devices; wireless devices skip it.
             if (null != tempDart && !tempDart.IsWirelessDevice)
             {
@@ -84,8 +84,8 @@ namespace OEMDriver.Pages
             frameDetailMenu.Navigating += FrameDetailMenu_Navigating;
             scvProduct.PreviewMouseWheel += ScvProduct_PreviewMouseWheel;
 
-            BelteTor.DeviceBase profileBase = this.bj;
-            // Unlike Unloaded, no null check is made here, so bj must be set before the page
+            BelteTor.DeviceBase profileBase = this._device;
+            // Unlike Unloaded, no null check is made here, so _device must be set before the page
             // loads.
             profileBase.ProfileSelectedChanged += ProfileSelectedChanged;
 
@@ -104,9 +104,9 @@ namespace OEMDriver.Pages
                 this.BeginAnimation(OpacityProperty, animation);
             }));
 
-            if (null != this.bj as TgKeyboard)
+            if (null != this._device as TgKeyboard)
             {
-                TgKeyboard keyboard = (TgKeyboard)this.bj;
+                TgKeyboard keyboard = (TgKeyboard)this._device;
                 if (keyboard.IsSupportReport)
                 {
                     byte dpi1 = 0;
@@ -159,7 +159,7 @@ namespace OEMDriver.Pages
 
             scvProduct.PreviewMouseWheel -= ScvProduct_PreviewMouseWheel;
 
-            BelteTor.DeviceBase profileBase = this.bj;
+            BelteTor.DeviceBase profileBase = this._device;
             if (null != profileBase)
             {
                 profileBase.ProfileSelectedChanged -= ProfileSelectedChanged;
@@ -223,7 +223,7 @@ namespace OEMDriver.Pages
                 {
                     // Indexes ObscKeyButtons even on the Fn layer; this relies on both layer lists
                     // having the same key order.
-                    int keyId = this.bj.ObscKeyButtons[this.lvDistribution.SelectedIndex].KeyId;
+                    int keyId = this._device.ObscKeyButtons[this.lvDistribution.SelectedIndex].KeyId;
                     // Acts only on the button-released event, so one click applies the function
                     // once.
                     if (e.ButtonState != MouseButtonState.Pressed && MouseButtonState.Released == e.ButtonState)
@@ -290,15 +290,15 @@ namespace OEMDriver.Pages
         /// </summary>
         public override void LanguageChanged()
         {
-            // bj must implement IInputDevice; otherwise inputDevice is null and both branches
+            // _device must implement IInputDevice; otherwise inputDevice is null and both branches
             // throw.
-            IInputDevice inputDevice = this.bj as IInputDevice;
+            IInputDevice inputDevice = this._device as IInputDevice;
 
             if (_langIndex == LangLibrary.Language.LangId)
             {
                 inputDevice.RefreshFunctionParam();
-                this.pageProduct.RefreshLabel<DeviceBase>(this.bj);
-                this.pageProduct.RefreshButtonInfo<DeviceBase>(this.bj);
+                this.pageProduct.RefreshLabel<DeviceBase>(this._device);
+                this.pageProduct.RefreshButtonInfo<DeviceBase>(this._device);
 
                 this.lvDistribution.SelectedIndex = -1;
                 this.gdSub.ColumnDefinitions[0].Width = new GridLength(0);
@@ -307,7 +307,7 @@ namespace OEMDriver.Pages
             {
                 _langIndex = LangLibrary.Language.LangId;
                 inputDevice.GetFunctionParam();
-                this.pageProduct.InitButtonInfo<DeviceBase>(this.bj);
+                this.pageProduct.InitButtonInfo<DeviceBase>(this._device);
             }
         }
 
@@ -318,10 +318,10 @@ namespace OEMDriver.Pages
         // 菜单功能初始化
         private void InitPage()
         {
-            IInputDevice mouse = this.bj as IInputDevice;
+            IInputDevice mouse = this._device as IInputDevice;
 
             // ------------------------------------按键配置标题栏--------------------------------------------
-            if (this.bj.DevType == DeviceType.Mouse)
+            if (this._device.DevType == DeviceType.Mouse)
             {
                 this.lbKeyConfig.SetResourceReference(Page.ContentProperty, "LangKey.ButtonSetting");
             }
@@ -341,9 +341,9 @@ namespace OEMDriver.Pages
                 new FunctionItemData(0,"LangKey.Default","Theme.FuntionItem.Default.Normal","Theme.FuntionItem.Default.Selected",true),
                 new FunctionItemData(1,"LangKey.KeyboardFunction","Theme.FuntionItem.KeyboardFunction.Normal","Theme.FuntionItem.KeyboardFunction.Selected",true),
                 new FunctionItemData(2,"LangKey.MouseFunction","Theme.FuntionItem.MouseFunction.Normal","Theme.FuntionItem.MouseFunction.Selected",true),
-                new FunctionItemData(3,"LangKey.DpiSetting","Theme.FuntionItem.Dpi.Normal","Theme.FuntionItem.Dpi.Selected",(null != this.bj && this.bj.IsSupportDpi)),
+                new FunctionItemData(3,"LangKey.DpiSetting","Theme.FuntionItem.Dpi.Normal","Theme.FuntionItem.Dpi.Selected",(null != this._device && this._device.IsSupportDpi)),
                 new FunctionItemData(4,"LangKey.Macro","Theme.FuntionItem.Macro.Normal","Theme.FuntionItem.Macro.Selected",true),
-                new FunctionItemData(5,"LangKey.SwitchLighting","Theme.FuntionItem.Lighting.Normal","Theme.FuntionItem.Lighting.Selected",this.bj.IsLedDevice),
+                new FunctionItemData(5,"LangKey.SwitchLighting","Theme.FuntionItem.Lighting.Normal","Theme.FuntionItem.Lighting.Selected",this._device.IsLedDevice),
                 new FunctionItemData(6,"LangKey.SwitchProfile","Theme.FuntionItem.Profile.Normal","Theme.FuntionItem.Profile.Selected",true),
                 new FunctionItemData(7,"LangKey.Multimedia","Theme.FuntionItem.Multimedia.Normal","Theme.FuntionItem.Multimedia.Selected",true),
                 new FunctionItemData(8,"LangKey.WindowsShortcut","Theme.FuntionItem.WindowsShortcut.Normal","Theme.FuntionItem.WindowsShortcut.Selected",true),
@@ -358,7 +358,7 @@ namespace OEMDriver.Pages
             // ------------------------------------按键列表--------------------------------------------
             this.cmbbDistribution.DataContext = this;
             ObservableCollection<KeyValuePair<string, int>> distrubutionItemSource;
-            if (this.bj.DevType == DeviceType.Mouse)
+            if (this._device.DevType == DeviceType.Mouse)
             {
                 distrubutionItemSource = new ObservableCollection<KeyValuePair<string, int>>()
                 {
@@ -437,23 +437,23 @@ namespace OEMDriver.Pages
             this.radioGesture.DataContext = this.gestureShow;
 
             // ------------------------------------------生成二级菜单------------------------------------
-            this._kbdMenu = new MenuKeyboardTg(this._mainWindow, this.bj);
+            this._kbdMenu = new MenuKeyboardTg(this._mainWindow, this._device);
             // Both branches create the same menu type, so TgMouseV2 gets the same button menu as
             // other devices.
-            if (this.bj as TgMouseV2 != null)
+            if (this._device as TgMouseV2 != null)
             {
-                this._btnMenu = new MenuButtonTg(this._mainWindow, this.bj);
+                this._btnMenu = new MenuButtonTg(this._mainWindow, this._device);
             }
             else
             {
-                this._btnMenu = new MenuButtonTg(this._mainWindow, this.bj);
+                this._btnMenu = new MenuButtonTg(this._mainWindow, this._device);
             }
-            this._dpiMenu = new MenuDpiTg(this._mainWindow, this.bj);
-            this._macroMenu = new MenuMacroTg(this._mainWindow, this.bj);
-            this._profileMenu = new MenuProfile(this._mainWindow, this.bj);
-            this._multiMediaMenu = new MenuMultiMedia(this._mainWindow, this.bj);
-            this._shortcutMenu = new MenuShortcut(this._mainWindow, this.bj);
-            this._digitizerMenu = new MenuDigitizer(this._mainWindow, this.bj);
+            this._dpiMenu = new MenuDpiTg(this._mainWindow, this._device);
+            this._macroMenu = new MenuMacroTg(this._mainWindow, this._device);
+            this._profileMenu = new MenuProfile(this._mainWindow, this._device);
+            this._multiMediaMenu = new MenuMultiMedia(this._mainWindow, this._device);
+            this._shortcutMenu = new MenuShortcut(this._mainWindow, this._device);
+            this._digitizerMenu = new MenuDigitizer(this._mainWindow, this._device);
             // The detail column starts collapsed; it widens only after a key and a function are
             // chosen.
             this.gdSub.ColumnDefinitions[0].Width = new GridLength(0);
@@ -461,18 +461,18 @@ namespace OEMDriver.Pages
             // Function parameters must be loaded before ObscKeyButtons is bound to the list and
             // before the product page is built.
             mouse.GetFunctionParam();
-            this.lvDistribution.ItemsSource = this.bj.ObscKeyButtons;
+            this.lvDistribution.ItemsSource = this._device.ObscKeyButtons;
 
             // Only Mouse and Keyboard create a product page; any other DevType leaves pageProduct
             // null and the next line throws.
-            if (this.bj.DevType == DeviceType.Mouse)
+            if (this._device.DevType == DeviceType.Mouse)
             {
-                this.pageProduct = new PageMouse(this._mainWindow, this.bj);
+                this.pageProduct = new PageMouse(this._mainWindow, this._device);
                 this.scvProduct.Height = 500;
             }
-            else if (this.bj.DevType == DeviceType.Keyboard)
+            else if (this._device.DevType == DeviceType.Keyboard)
             {
-                this.pageProduct = new PageKeyboard(this.bj);
+                this.pageProduct = new PageKeyboard(this._device);
                 this.scvProduct.Height = 400;
             }
             this.pageProduct.FnModeChanged(PageProduct.PAGE_MODE.Normal);
@@ -487,13 +487,13 @@ namespace OEMDriver.Pages
             btnContract_Click(null, null);
 
             // ----------------------------------生成配置配置界面------------------------------
-            _profileConfigPage = new PageProfileConfig(_mainWindow, this.bj);
+            _profileConfigPage = new PageProfileConfig(_mainWindow, this._device);
             this.framProfile.Navigate(_profileConfigPage);
 
             // ----------------------------------生成回报率初始化-----------------------------
-            if (this.bj as TgKeyboard != null)
+            if (this._device as TgKeyboard != null)
             {
-                TgKeyboard keyboard = (TgKeyboard)this.bj;
+                TgKeyboard keyboard = (TgKeyboard)this._device;
                 if (keyboard.IsSupportReport)
                 {
                     this.lbReportRate.Visibility = Visibility.Visible;
@@ -518,7 +518,7 @@ namespace OEMDriver.Pages
                     byte dpi2 = 0;
                     // At construction the rate is read for sel_profile_id, whereas Loaded and
                     // profile change read the device's active profile.
-                    bool ret = keyboard.HidDevice.GetDevicePollingRate((byte)this.bj.sel_profile_id, ref dpi1, ref dpi2);
+                    bool ret = keyboard.HidDevice.GetDevicePollingRate((byte)this._device.sel_profile_id, ref dpi1, ref dpi2);
                     if (ret)
                     {
                         foreach (var item in keyboard.KeyboardReport)
@@ -562,9 +562,9 @@ namespace OEMDriver.Pages
             this.Dispatcher.Invoke(() =>
             {
                 // 设置选项列表
-                IInputDevice inputDevice = this.bj as IInputDevice;
+                IInputDevice inputDevice = this._device as IInputDevice;
                 inputDevice.GetFunctionParam();
-                this.pageProduct.InitButtonInfo(this.bj);
+                this.pageProduct.InitButtonInfo(this._device);
 
                 this.fuctionMode.Mode = this.pageProduct.checkFunction() ? UserModeIndex.Custom : UserModeIndex.Default;
                 // Passing selectedId checks the newly selected profile against the defaults rather
@@ -573,9 +573,9 @@ namespace OEMDriver.Pages
                 // Every profile change switches the view back to the standard layer.
                 this.btnNormalMode_Click(null, null);
 
-                if (null != this.bj as TgKeyboard)
+                if (null != this._device as TgKeyboard)
                 {
-                    TgKeyboard keyboard = (TgKeyboard)this.bj;
+                    TgKeyboard keyboard = (TgKeyboard)this._device;
                     if (keyboard.IsSupportReport)
                     {
                         byte dpi1 = 0;
@@ -605,15 +605,15 @@ namespace OEMDriver.Pages
         // 分配列表方式选择
         private void RaidoModeChanged(UserModeIndex mode)
         {
-            IInputDevice device = this.bj as IInputDevice;
-            ProfileBase profile = this.bj.CurrentProfile;
+            IInputDevice device = this._device as IInputDevice;
+            ProfileBase profile = this._device.CurrentProfile;
             if (mode == UserModeIndex.Default)
             {
-                if (!profile.CompareKeyButtonParam(this.bj.ProfileDefalut))
+                if (!profile.CompareKeyButtonParam(this._device.ProfileDefalut))
                 {
-                    this.bj.SetFunctionDefault();
+                    this._device.SetFunctionDefault();
                     device.GetFunctionParam();
-                    this.pageProduct.InitButtonInfo(this.bj);
+                    this.pageProduct.InitButtonInfo(this._device);
 
                     btnNormalMode_Click(null, null);
                 }
@@ -621,13 +621,13 @@ namespace OEMDriver.Pages
             else
             {
                 int index = 0;
-                bool create = profile.CompareKeyButtonParam(this.bj.ProfileDefalut);
+                bool create = profile.CompareKeyButtonParam(this._device.ProfileDefalut);
                 // index is always 0, so only create decides whether the backup is restored.
                 if ((index == 0) && (create))
                 {
-                    this.bj.SetFunctionBackup();
+                    this._device.SetFunctionBackup();
                     device.GetFunctionParam();
-                    this.pageProduct.InitButtonInfo(this.bj);
+                    this.pageProduct.InitButtonInfo(this._device);
 
                     btnNormalMode_Click(null, null);
                 }
@@ -636,37 +636,37 @@ namespace OEMDriver.Pages
 
         private void RaidoModeChanged(UserModeIndex mode, int selectedId)
         {
-            IInputDevice device = this.bj as IInputDevice;
+            IInputDevice device = this._device as IInputDevice;
             // selectedId must be a valid index into ObscProfiles.
-            ProfileBase profile = bj.ObscProfiles[selectedId];
+            ProfileBase profile = _device.ObscProfiles[selectedId];
             if (mode == UserModeIndex.Default)
             {
-                if (!profile.CompareKeyButtonParam(this.bj.ProfileDefalut))
+                if (!profile.CompareKeyButtonParam(this._device.ProfileDefalut))
                 {
-                    this.bj.SetFunctionDefault();
+                    this._device.SetFunctionDefault();
                     device.GetFunctionParam();
 
                     // Setting ItemsSource to null first makes the ListView rebuild even when the
                     // same collection is reassigned.
                     this.lvDistribution.ItemsSource = null;
-                    this.lvDistribution.ItemsSource = this.bj.sel_fn_layer == 0 ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons;
+                    this.lvDistribution.ItemsSource = this._device.sel_fn_layer == 0 ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons;
 
-                    this.pageProduct.InitButtonInfo(this.bj);
+                    this.pageProduct.InitButtonInfo(this._device);
                 }
             }
             else
             {
                 int index = 0;
-                bool create = profile.CompareKeyButtonParam(this.bj.ProfileDefalut);
+                bool create = profile.CompareKeyButtonParam(this._device.ProfileDefalut);
                 if ((index == 0) && (create))
                 {
-                    this.bj.SetFunctionBackup();
+                    this._device.SetFunctionBackup();
                     device.GetFunctionParam();
 
                     this.lvDistribution.ItemsSource = null;
-                    this.lvDistribution.ItemsSource = this.bj.sel_fn_layer == 0 ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons;
+                    this.lvDistribution.ItemsSource = this._device.sel_fn_layer == 0 ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons;
 
-                    this.pageProduct.InitButtonInfo(this.bj);
+                    this.pageProduct.InitButtonInfo(this._device);
                 }
             }
         }
@@ -675,7 +675,7 @@ namespace OEMDriver.Pages
         private void RaidoGestureShowChanged(GestureShowIndex mode)
         {
             // Gesture display only applies to IGesture devices with a built product page.
-            if ((null != this.bj as IGesture) && (null != this.pageProduct))
+            if ((null != this._device as IGesture) && (null != this.pageProduct))
             {
                 switch (mode)
                 {
@@ -696,7 +696,7 @@ namespace OEMDriver.Pages
             // selected and scrolled into view, and nothing changes if no row matches.
             int keyId = Convert.ToInt32((sender as CheckBox).Tag);
             int index = 0;
-            foreach (KeyButtonParamBase keyButton in this.bj.ObscKeyButtons)
+            foreach (KeyButtonParamBase keyButton in this._device.ObscKeyButtons)
             {
                 if (keyButton.KeyId == keyId)
                 {
@@ -716,7 +716,7 @@ namespace OEMDriver.Pages
             int index = (sender as ComboBox).SelectedIndex;
             if (index >= 0)
             {
-                foreach (var item in this.bj.sel_fn_layer == 0 ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons)
+                foreach (var item in this._device.sel_fn_layer == 0 ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons)
                 {
                     // Uses 35 here while the other paths use 36, so row height depends on which
                     // path last updated it.
@@ -731,10 +731,10 @@ namespace OEMDriver.Pages
             int index = (sender as ComboBox).SelectedIndex;
             if (index >= 0)
             {
-                if (null != this.bj as IGesture)
+                if (null != this._device as IGesture)
                 {
                     // The gesture display choice appears only for sensor mode 3 on the Fn layer.
-                    if ((3 == index) && (1 == this.bj.sel_fn_layer))
+                    if ((3 == index) && (1 == this._device.sel_fn_layer))
                     {
                         this.spGestureShow.Visibility = Visibility.Visible;
                         this.gestureShow.Mode = GestureShowIndex.Gesture;
@@ -761,7 +761,7 @@ namespace OEMDriver.Pages
                     // Clearing the selection collapses the detail column before the mode is sent
                     // to the device.
                     this.lvDistribution.SelectedIndex = -1;
-                    ((TgMouse)this.bj).SetSensorFnMode((byte)index);
+                    ((TgMouse)this._device).SetSensorFnMode((byte)index);
                 }
             }
         }
@@ -806,24 +806,24 @@ namespace OEMDriver.Pages
             {
                 // keyId is read from the standard-layer list even on the Fn layer, so the product
                 // highlight relies on matching order in both lists.
-                int keyId = this.bj.ObscKeyButtons[index].KeyId;
+                int keyId = this._device.ObscKeyButtons[index].KeyId;
 
-                this.bj.CurrentButton = this.bj.sel_fn_layer == 0 ? this.bj.ObscKeyButtons[index] : this.bj.ObscFnKeyButtons[index];
+                this._device.CurrentButton = this._device.sel_fn_layer == 0 ? this._device.ObscKeyButtons[index] : this._device.ObscFnKeyButtons[index];
                 // IconID is the function list index, so the function of the selected key is shown
                 // as selected.
-                this.lvBtnFunction.SelectedIndex = this.bj.CurrentButton.IconID;
-                this.SetBtnFunctionItem(index, this.bj.CurrentButton.IconID);
+                this.lvBtnFunction.SelectedIndex = this._device.CurrentButton.IconID;
+                this.SetBtnFunctionItem(index, this._device.CurrentButton.IconID);
 
                 this.pageProduct.SetKeyButtonState(keyId);
 
                 // 如果支持手势设置配置的手势模式设置
-                if (null != this.bj as IGesture)
+                if (null != this._device as IGesture)
                 {
-                    if (1 == this.bj.sel_fn_layer)
+                    if (1 == this._device.sel_fn_layer)
                     {
                         // On the Fn layer, picking gesture keys 16 to 19 switches to gesture
                         // display; other keys switch to button display.
-                        this.gestureShow.Mode = this.bj.CurrentButton.KeyId >= 16 && this.bj.CurrentButton.KeyId <= 19 ? GestureShowIndex.Gesture : GestureShowIndex.Button;
+                        this.gestureShow.Mode = this._device.CurrentButton.KeyId >= 16 && this._device.CurrentButton.KeyId <= 19 ? GestureShowIndex.Gesture : GestureShowIndex.Button;
                     }
                 }
             }
@@ -832,20 +832,20 @@ namespace OEMDriver.Pages
         // 按键功能更新
         private void KeyButtonFunctionChanged(KeyButtonParamBase paramNew, KeyButtonParamBase paramOld)
         {
-            IInputDevice inputDevice = this.bj as IInputDevice;
+            IInputDevice inputDevice = this._device as IInputDevice;
             int index = cmbbDistribution.SelectedIndex;
 
             // Compares against the default of the layer being edited.
-            KeyButtonUnit defaultButton = inputDevice.GetKeyDefaultFunction(paramNew.KeyId, (byte)this.bj.sel_fn_layer);
+            KeyButtonUnit defaultButton = inputDevice.GetKeyDefaultFunction(paramNew.KeyId, (byte)this._device.sel_fn_layer);
             paramNew.IsCustom = !paramNew.Compare(defaultButton);
 
-            this.bj.CurrentButton.Copy(paramNew);
+            this._device.CurrentButton.Copy(paramNew);
             // Keeps the row visible if it is custom or the filter shows all keys; otherwise the
             // row is hidden at once.
-            this.bj.CurrentButton.ItemHight = (this.bj.CurrentButton.IsCustom || index == 0) ? 36 : 0;
+            this._device.CurrentButton.ItemHight = (this._device.CurrentButton.IsCustom || index == 0) ? 36 : 0;
 
             // 更新基础配置
-            if (this.bj.CurrentButton.IsCustom)
+            if (this._device.CurrentButton.IsCustom)
             {
                 this.fuctionMode.Mode = UserModeIndex.Custom;
             }
@@ -856,8 +856,8 @@ namespace OEMDriver.Pages
                 if (this.fuctionMode.Mode == UserModeIndex.Default)
                 {
                     bool isDefault = true;
-                    var keyButtons = this.bj.ObscKeyButtons;
-                    var functionButtons = this.bj.ObscFnKeyButtons;
+                    var keyButtons = this._device.ObscKeyButtons;
+                    var functionButtons = this._device.ObscFnKeyButtons;
                     foreach (KeyButtonParamBase keyButton in keyButtons)
                     {
                         if (keyButton.IsCustom)
@@ -887,7 +887,7 @@ namespace OEMDriver.Pages
             }
 
             this.pageProduct.SetKeyButtonState(paramNew.KeyId);
-            this.pageProduct.FunctionChanged(this.bj.CurrentButton);
+            this.pageProduct.FunctionChanged(this._device.CurrentButton);
         }
 
         // 选项列表横向排列栏
@@ -917,7 +917,7 @@ namespace OEMDriver.Pages
             {
                 if (-1 != distriSel)
                 {
-                    int keyId = this.bj.ObscKeyButtons[this.lvDistribution.SelectedIndex].KeyId;
+                    int keyId = this._device.ObscKeyButtons[this.lvDistribution.SelectedIndex].KeyId;
                     switch (functionSel)
                     {
                         case (int)FunctionItem.DefaultMode:
@@ -1007,30 +1007,30 @@ namespace OEMDriver.Pages
         private void SetKeyButtonDefault()
         {
             KeyButtonParamBase tempButton = null;
-            KeyButtonParamBase paramOld = new KeyButtonParamBase(this.bj);
-            paramOld.Copy(this.bj.CurrentButton);
+            KeyButtonParamBase paramOld = new KeyButtonParamBase(this._device);
+            paramOld.Copy(this._device.CurrentButton);
 
             // The default lookup uses the current layer, so Default restores the Fn-layer default
             // when editing the Fn layer.
-            int index = this.bj.sel_fn_layer;
-            int keyId = this.bj.CurrentButton.ID;
-            ProfileKeyButtonParam tempParam = this.bj.ProfileDefalut.GetDefaultKeyButtonParam(keyId, index != 0);
-            if (this.bj.DevType == DeviceType.Mouse)
+            int index = this._device.sel_fn_layer;
+            int keyId = this._device.CurrentButton.ID;
+            ProfileKeyButtonParam tempParam = this._device.ProfileDefalut.GetDefaultKeyButtonParam(keyId, index != 0);
+            if (this._device.DevType == DeviceType.Mouse)
             {
-                tempButton = new ButtonParam(keyId, tempParam.KeyId, tempParam.FunctionId, tempParam.Data, this.bj, false, index != 0);
+                tempButton = new ButtonParam(keyId, tempParam.KeyId, tempParam.FunctionId, tempParam.Data, this._device, false, index != 0);
             }
-            else if (this.bj.DevType == DeviceType.Keyboard)
+            else if (this._device.DevType == DeviceType.Keyboard)
             {
-                tempButton = new KeyParam(keyId, tempParam.KeyId, tempParam.FunctionId, tempParam.Data, this.bj, false, index != 0);
+                tempButton = new KeyParam(keyId, tempParam.KeyId, tempParam.FunctionId, tempParam.Data, this._device, false, index != 0);
             }
             // Other device types create no button, so Default does nothing for them.
             if (tempButton != null)
             {
                 // The device is written only when the value changes, and listeners are notified
                 // only if the write succeeds.
-                if (!tempButton.Compare(this.bj.CurrentButton))
+                if (!tempButton.Compare(this._device.CurrentButton))
                 {
-                    if (this.bj.SetKeyButtonFunction(tempButton,false))
+                    if (this._device.SetKeyButtonFunction(tempButton,false))
                     {
                         this.KeyButtonFunctionChanged(tempButton, paramOld);
                     }
@@ -1041,21 +1041,21 @@ namespace OEMDriver.Pages
         // 设置按键 Switch Lighting
         private void SetButtonSwitchLed()
         {
-            KeyButtonParamBase paramNew = new KeyButtonParamBase(this.bj);
-            KeyButtonParamBase paramOld = new KeyButtonParamBase(this.bj);
-            paramOld.Copy(this.bj.CurrentButton);
+            KeyButtonParamBase paramNew = new KeyButtonParamBase(this._device);
+            KeyButtonParamBase paramOld = new KeyButtonParamBase(this._device);
+            paramOld.Copy(this._device.CurrentButton);
 
-            paramNew.ID = this.bj.CurrentButton.ID;
-            paramNew.KeyId = this.bj.CurrentButton.KeyId;
+            paramNew.ID = this._device.CurrentButton.ID;
+            paramNew.KeyId = this._device.CurrentButton.KeyId;
             paramNew.IsCustom = true;
             paramNew.Name = LangLibrary.Language.GetText(LangKey.SwitchLighting);
             paramNew.Data = new byte[5] { 0, 0, 0, 0, 0 };
             // 30 is the function code this page sends for lighting switch.
             paramNew.FunctionId = 30;    // Lighting Switch
 
-            if (!paramNew.Compare(this.bj.CurrentButton))
+            if (!paramNew.Compare(this._device.CurrentButton))
             {
-                if (this.bj.SetKeyButtonFunction(paramNew,false))
+                if (this._device.SetKeyButtonFunction(paramNew,false))
                 {
                     this.KeyButtonFunctionChanged(paramNew, paramOld);
                 }
@@ -1065,22 +1065,22 @@ namespace OEMDriver.Pages
         // 设置按键 Disable
         private void SetButtonDisable()
         {
-            KeyButtonParamBase paramNew = new KeyButtonParamBase(this.bj);
-            KeyButtonParamBase paramOld = new KeyButtonParamBase(this.bj);
-            paramOld.Copy(this.bj.CurrentButton);
+            KeyButtonParamBase paramNew = new KeyButtonParamBase(this._device);
+            KeyButtonParamBase paramOld = new KeyButtonParamBase(this._device);
+            paramOld.Copy(this._device.CurrentButton);
 
-            paramNew.ID = this.bj.CurrentButton.ID;
-            paramNew.KeyId = this.bj.CurrentButton.KeyId;
+            paramNew.ID = this._device.CurrentButton.ID;
+            paramNew.KeyId = this._device.CurrentButton.KeyId;
             paramNew.IsCustom = true;
-            paramNew.Name = string.Format("{0}", (this.bj as IInputDevice).GetKeyString(0));
+            paramNew.Name = string.Format("{0}", (this._device as IInputDevice).GetKeyString(0));
             // Copies the current data bytes unchanged; CurrentButton.Data and paramNew.Data need
             // at least 5 bytes.
-            Buffer.BlockCopy(this.bj.CurrentButton.Data, 0, paramNew.Data, 0, 5);
+            Buffer.BlockCopy(this._device.CurrentButton.Data, 0, paramNew.Data, 0, 5);
             paramNew.FunctionId = 0;
 
-            if (!paramNew.Compare(this.bj.CurrentButton))
+            if (!paramNew.Compare(this._device.CurrentButton))
             {
-                if (this.bj.SetKeyButtonFunction(paramNew,false))
+                if (this._device.SetKeyButtonFunction(paramNew,false))
                 {
                     this.KeyButtonFunctionChanged(paramNew, paramOld);
                 }
@@ -1090,29 +1090,29 @@ namespace OEMDriver.Pages
         // 设置按键 Fn外置按键
         private void SetButtonFnFunction()
         {
-            KeyButtonParamBase paramNew = new KeyButtonParamBase(this.bj);
-            KeyButtonParamBase paramOld = new KeyButtonParamBase(this.bj);
-            paramOld.Copy(this.bj.CurrentButton);
+            KeyButtonParamBase paramNew = new KeyButtonParamBase(this._device);
+            KeyButtonParamBase paramOld = new KeyButtonParamBase(this._device);
+            paramOld.Copy(this._device.CurrentButton);
 
-            paramNew.ID = this.bj.CurrentButton.ID;
-            paramNew.KeyId = this.bj.CurrentButton.KeyId;
+            paramNew.ID = this._device.CurrentButton.ID;
+            paramNew.KeyId = this._device.CurrentButton.KeyId;
             paramNew.IsCustom = true;
             paramNew.Name = LangLibrary.Language.GetText(LangKey.FnExternButton);
             paramNew.Data = new byte[5] { 0, 0, 0, 0, 0 };
             // The data byte for Fn differs by device type; other types send all zeros.
-            if (this.bj.DevType == DeviceType.Mouse)
+            if (this._device.DevType == DeviceType.Mouse)
             {
                 paramNew.Data[0] = 77;
             }
-            else if (this.bj.DevType == DeviceType.Keyboard)
+            else if (this._device.DevType == DeviceType.Keyboard)
             {
                 paramNew.Data[0] = 64;
             }
             paramNew.FunctionId = 10;    // FN
 
-            if (!paramNew.Compare(this.bj.CurrentButton))
+            if (!paramNew.Compare(this._device.CurrentButton))
             {
-                if (this.bj.SetKeyButtonFunction(paramNew,false))
+                if (this._device.SetKeyButtonFunction(paramNew,false))
                 {
                     this.KeyButtonFunctionChanged(paramNew, paramOld);
                 }
@@ -1122,23 +1122,23 @@ namespace OEMDriver.Pages
         // 设置按键 YPYL
         private void SetButtonAIFunction()
         {
-            KeyButtonParamBase paramNew = new KeyButtonParamBase(this.bj);
-            KeyButtonParamBase paramOld = new KeyButtonParamBase(this.bj);
-            paramOld.Copy(this.bj.CurrentButton);
+            KeyButtonParamBase paramNew = new KeyButtonParamBase(this._device);
+            KeyButtonParamBase paramOld = new KeyButtonParamBase(this._device);
+            paramOld.Copy(this._device.CurrentButton);
 
-            paramNew.ID = this.bj.CurrentButton.ID;
-            paramNew.KeyId = this.bj.CurrentButton.KeyId;
+            paramNew.ID = this._device.CurrentButton.ID;
+            paramNew.KeyId = this._device.CurrentButton.KeyId;
             paramNew.IsCustom = true;
-            paramNew.Name = string.Format("{0}", (bj as IInputDevice).GetKeyString(0));
-            Buffer.BlockCopy(this.bj.CurrentButton.Data, 0, paramNew.Data, 0, 5);            
+            paramNew.Name = string.Format("{0}", (_device as IInputDevice).GetKeyString(0));
+            Buffer.BlockCopy(this._device.CurrentButton.Data, 0, paramNew.Data, 0, 5);            
             // The AI function stores the website both as its context and as its display name,
             // replacing the key name set above.
-            paramNew.Context = paramNew.Name = this.bj.Ai_Website;
+            paramNew.Context = paramNew.Name = this._device.Ai_Website;
             paramNew.FunctionId = 95;    // AI
 
-            if (!paramNew.Compare(this.bj.CurrentButton))
+            if (!paramNew.Compare(this._device.CurrentButton))
             {
-                if (this.bj.SetKeyButtonFunction(paramNew,false))
+                if (this._device.SetKeyButtonFunction(paramNew,false))
                 {
                     this.KeyButtonFunctionChanged(paramNew, paramOld);
                 }
@@ -1176,7 +1176,7 @@ namespace OEMDriver.Pages
 
         private void btnNormalMode_Click(object sender, RoutedEventArgs e)
         {
-            this.bj.sel_fn_layer = 0;
+            this._device.sel_fn_layer = 0;
             this.btnTip.Visibility = Visibility.Hidden;
             ObservableCollection<FunctionItemData> functionItems = this.lvBtnFunction.ItemsSource as ObservableCollection<FunctionItemData>;
             if (null != functionItems)
@@ -1194,10 +1194,10 @@ namespace OEMDriver.Pages
             }
             this.lvDistribution.ItemsSource = null;
             // sel_fn_layer was just set to 0, so this always binds the standard-layer list.
-            this.lvDistribution.ItemsSource = this.bj.sel_fn_layer == 0 ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons;
+            this.lvDistribution.ItemsSource = this._device.sel_fn_layer == 0 ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons;
 
             int index = this.cmbbDistribution.SelectedIndex;
-            foreach (var item in (this.bj.sel_fn_layer == 0 ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons))
+            foreach (var item in (this._device.sel_fn_layer == 0 ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons))
             {
                 item.ItemHight = item.IsCustom || index == 0 ? 36 : 0;
             }
@@ -1210,7 +1210,7 @@ namespace OEMDriver.Pages
 
         private void btnFnMode_Click(object sender, RoutedEventArgs e)
         {
-            this.bj.sel_fn_layer = 1;
+            this._device.sel_fn_layer = 1;
             this.btnTip.Visibility = Visibility.Visible;
             ObservableCollection<FunctionItemData> functionItems = this.lvBtnFunction.ItemsSource as ObservableCollection<FunctionItemData>;
             if (null != functionItems)
@@ -1235,15 +1235,15 @@ namespace OEMDriver.Pages
                 }
             }
             this.lvDistribution.ItemsSource = null;
-            this.lvDistribution.ItemsSource = this.bj.sel_fn_layer == 0 ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons;
+            this.lvDistribution.ItemsSource = this._device.sel_fn_layer == 0 ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons;
 
             int index = this.cmbbDistribution.SelectedIndex;
-            foreach (var item in (this.bj.sel_fn_layer == 0 ? this.bj.ObscKeyButtons : this.bj.ObscFnKeyButtons))
+            foreach (var item in (this._device.sel_fn_layer == 0 ? this._device.ObscKeyButtons : this._device.ObscFnKeyButtons))
             {
                 item.ItemHight = item.IsCustom || index == 0 ? 36 : 0;
             }
 
-            this.lbSensorFnMode.Visibility = this.cmbbSensorFnMode.Visibility = (null != this.bj as IGesture) ? Visibility.Visible : Visibility.Hidden;
+            this.lbSensorFnMode.Visibility = this.cmbbSensorFnMode.Visibility = (null != this._device as IGesture) ? Visibility.Visible : Visibility.Hidden;
             // The config area is shown on the Fn layer only for gesture devices, where it holds
             // the sensor mode controls.
             this.bdConfigArea.Visibility = this.lbSensorFnMode.Visibility;
@@ -1323,7 +1323,7 @@ namespace OEMDriver.Pages
             // passes through here; SelectedItem must be non-null when the selection changes or
             // this line throws.
             string strRaptureRate = cmbbxReportRate.SelectedItem.ToString();
-            TgDeviceBase dev = this.bj as TgDeviceBase;
+            TgDeviceBase dev = this._device as TgDeviceBase;
             if (null != dev && _isManual)
             {
                 // Items are built as "<value>Hz", so the text before the first 'H' is the numeric
