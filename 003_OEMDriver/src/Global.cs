@@ -869,18 +869,18 @@ namespace OEMDriver
             WndWait dlg = null;
             // The wait dialog is shown only when the window is visible, and it is skipped when the
             // only queued event has DevType 2.
-            bool wifreless = MainWnd.Visibility == Visibility.Visible;
-            if (wifreless)
+            bool showWaitDialog = MainWnd.Visibility == Visibility.Visible;
+            if (showWaitDialog)
             {
                 if (_queueDevChangedParam.Count == 1)
                 {
                     foreach (DeviceChangeParam param in _queueDevChangedParam)
                     {
-                        wifreless = !(param.DevType == 2);
+                        showWaitDialog = !(param.DevType == 2);
                     }
                 }
             }
-            if(wifreless)
+            if(showWaitDialog)
             {
                 dlg = new WndWait(MainWnd, Language.GetText(LangKey.WaitNewDeviceReady), sizeOk);
             }

@@ -1342,20 +1342,20 @@ namespace OEMDriver
             if (checkingDevice != null)
             {
                 var cnt = checkingDevice.ObscProfiles.Count;
-                bool notify = false; bool notify2 = false;
+                bool winLockChanged = false; bool macModeChanged = false;
 
                 // Byte 2 is 1 for Windows key lock and byte 3 is 1 for Mac mode; each is applied
                 // only when it differs.
                 if (checkingDevice.IsWinLock != (data[2] == 1))
                 {
                     checkingDevice.IsWinLock = (data[2] == 1);
-                    notify = true;
+                    winLockChanged = true;
                 }
 
                 if (checkingDevice.IsMacMode != (data[3] == 1))
                 {
                     checkingDevice.IsMacMode = (data[3] == 1);
-                    notify2 = true;
+                    macModeChanged = true;
                 }
 
                 // Each profile is cloned, updated and copied back so all profiles carry the new
@@ -1370,20 +1370,20 @@ namespace OEMDriver
                 }
 
                 // When both change, only the lock message is shown.
-                if (notify)
+                if (winLockChanged)
                 {
                     if (checkingDevice.IsWinLock)
                     {
-                        ShowNotification((string)LangLibrary.Language.GetText(LangKey.lockwin), true, Global.NotificationIndex.None);
+                        ShowNotification(LangLibrary.Language.GetText(LangKey.lockwin), true, Global.NotificationIndex.None);
                     }
                     else
                     {
-                        ShowNotification((string)LangLibrary.Language.GetText(LangKey.unlockwin), true, Global.NotificationIndex.None);
+                        ShowNotification(LangLibrary.Language.GetText(LangKey.unlockwin), true, Global.NotificationIndex.None);
                     }
                 }
-                else if (notify2)
+                else if (macModeChanged)
                 {
-                    ShowNotification((string)LangLibrary.Language.GetText(LangKey.change_Mode), true, Global.NotificationIndex.None);
+                    ShowNotification(LangLibrary.Language.GetText(LangKey.change_Mode), true, Global.NotificationIndex.None);
                 }
 
                 //确定当前页面是否功能页面，是则更新显示状态

@@ -160,8 +160,7 @@ namespace OEMDriver
 
             //参数初始化
             this.Width = width;//默认130            
-            int _contextCount = listParam.Count; //按键个数
-            this.Height = _contextCount * 25 + 2;
+            this.Height = listParam.Count * 25 + 2;
 
             //绘制菜单
             int _index = 0;

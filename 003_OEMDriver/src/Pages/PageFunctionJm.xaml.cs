@@ -356,9 +356,8 @@ namespace OEMDriver.Pages
             }
             else
             {
-                int num = 0;
-                bool flag = currentProfile.CompareKeyButtonParam(this._device.ProfileDefalut);
-                if (num == 0 && flag)
+                bool isDefault = currentProfile.CompareKeyButtonParam(this._device.ProfileDefalut);
+                if (isDefault)
                 {
                     this._device.SetFunctionBackup();
                     inputDevice.GetFunctionParam();
@@ -394,9 +393,8 @@ namespace OEMDriver.Pages
             }
             else
             {
-                int num = 0;
-                bool flag = profileBase.CompareKeyButtonParam(this._device.ProfileDefalut);
-                if (num == 0 && flag)
+                bool isDefault = profileBase.CompareKeyButtonParam(this._device.ProfileDefalut);
+                if (isDefault)
                 {
                     this._device.SetFunctionBackup();
                     inputDevice.GetFunctionParam();

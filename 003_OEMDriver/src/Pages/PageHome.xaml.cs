@@ -29,7 +29,7 @@ namespace OEMDriver.Pages
             get { return PageIndex.Home; }
         }
 
-        double _dwY = 0;//鼠标按下时的X坐标
+        double _lastDragX = 0;//鼠标按下时的X坐标
         /// <summary>
         /// Set when the carousel has settled on its target. The background loop then stops calling
         /// rotate until a click or drag clears it.
@@ -54,19 +54,19 @@ namespace OEMDriver.Pages
         double _showerWidth = 0;//轮盘image宽度
 
         /// <summary>
-        /// Current angle of item 0, in radians. rotate moves it toward _cR a fraction at a time.
+        /// Current angle of item 0, in radians. rotate moves it toward _targetAngle a fraction at a time.
         /// </summary>
-        double _ccR = 0; // 现在角度
+        double _currentAngle = 0; // 现在角度
         /// <summary>
         /// Target angle of item 0. Clicks, releases and drags write it, and rotate only reads it.
         /// </summary>
-        double _cR = 0;// 目标代表位置
+        double _targetAngle = 0;// 目标代表位置
 
         /// <summary>
         /// Angular spacing between carousel slots, 2π divided by the slot count. With 5 slots it is
         /// about 1.257 rad.
         /// </summary>
-        double _rad = 0;//两个产品之间的绝对位置
+        double _slotAngle = 0;//两个产品之间的绝对位置
         /// <summary>
         /// Half the largest icon size. The front item reaches 2 × 220 = 440.
         /// </summary>
@@ -242,7 +242,7 @@ namespace OEMDriver.Pages
                     }
                 }
             }
-            _rad = 2 * Math.PI / count;
+            _slotAngle = 2 * Math.PI / count;
             cvsProduct.Children.Clear();
             // c numbers only real devices. Blank slots have an empty name, take ID -1 and do not
             // advance it, so IDs stay aligned with Global.AllDevices.
@@ -255,7 +255,7 @@ namespace OEMDriver.Pages
                     c++;
                 // Stores each slot's angular offset in the range 0 to 2π. Click handlers use it to
                 // compute the target that brings this slot to the front.
-                mb.rotate = (_rad * i + 2 * Math.PI) % (2 * Math.PI);
+                mb.rotate = (_slotAngle * i + 2 * Math.PI) % (2 * Math.PI);
                 mb.PreviewMouseDown += item_MouseDown;
                 mb.PreviewMouseUp += item_MouseUp;
                 mb.MouseLeave += item_MouseLeave;
@@ -265,7 +265,7 @@ namespace OEMDriver.Pages
                 cvsProduct.Children.Add(mb);
             }
             // asin(1) = π/2, where sin is 1. This starts item 0 at the front at full size.
-            _cR = _ccR = Math.Asin(1);
+            _targetAngle = _currentAngle = Math.Asin(1);
             AnimationEffect.OpacityAnimationShow(cvsProduct, 0, 1, 200);
         }
 
@@ -357,24 +357,24 @@ namespace OEMDriver.Pages
         {
             // Normalises the current angle into 0 to 2π. The target is then lifted above it so the
             // difference is never negative.
-            _ccR = (_ccR + 2 * Math.PI) % (2 * Math.PI);
-            if (_cR - _ccR < 0)
-                _cR = _cR + 2 * Math.PI;
+            _currentAngle = (_currentAngle + 2 * Math.PI) % (2 * Math.PI);
+            if (_targetAngle - _currentAngle < 0)
+                _targetAngle = _targetAngle + 2 * Math.PI;
             // Turns in whichever direction is shorter. Each tick covers one sixth of the remaining
             // gap, giving an ease-out.
-            if (_cR - _ccR < Math.PI)
+            if (_targetAngle - _currentAngle < Math.PI)
             {
-                _ccR = _ccR + (_cR - _ccR) / 6;
+                _currentAngle = _currentAngle + (_targetAngle - _currentAngle) / 6;
             }
             else
             {
-                _ccR = _ccR - (2 * Math.PI + _ccR - _cR) / 6;
+                _currentAngle = _currentAngle - (2 * Math.PI + _currentAngle - _targetAngle) / 6;
             }
             // Snaps once within 1° (2π/360) and pauses the loop. A target of exactly 0 never snaps
             // here.
-            if (_cR != 0 && Math.Abs((_cR + 2 * Math.PI) % (2 * Math.PI) - (_ccR + 2 * Math.PI) % (2 * Math.PI)) < (2 * Math.PI) / 360)
+            if (_targetAngle != 0 && Math.Abs((_targetAngle + 2 * Math.PI) % (2 * Math.PI) - (_currentAngle + 2 * Math.PI) % (2 * Math.PI)) < (2 * Math.PI) / 360)
             {
-                _ccR = _cR;
+                _currentAngle = _targetAngle;
                 _isBreak = true;
 
                 if (_currentItem != null)
@@ -415,8 +415,8 @@ namespace OEMDriver.Pages
                     MenuBox theMenuBox = _listMenuBox[i];
                     if (theMenuBox == null)
                         continue;
-                    double sin_value = Math.Sin(_rad * i + _ccR);
-                    double cos_value = Math.Cos(_rad * i + _ccR);
+                    double sin_value = Math.Sin(_slotAngle * i + _currentAngle);
+                    double cos_value = Math.Cos(_slotAngle * i + _currentAngle);
 
                     // Size follows the sine of the slot angle. It runs from 440 at the front to 0
                     // at the back, so at sin = −1 the size is 0.
@@ -489,7 +489,7 @@ namespace OEMDriver.Pages
                 {
                     // Target that brings the item under the pointer to angle π/2, the front
                     // position.
-                    _cR = Math.PI / 2 - _itemChoose.rotate;
+                    _targetAngle = Math.PI / 2 - _itemChoose.rotate;
                     _isBreak = false;
                     _switchState |= 2;
                 }
@@ -523,7 +523,7 @@ namespace OEMDriver.Pages
                 MenuBox menuBox = sender as MenuBox;
                 // Also re-targets the clicked item to the front and resumes the loop. Because this
                 // is a preview handler, the page-level handler runs as well.
-                _cR = Math.PI / 2 - menuBox.rotate;
+                _targetAngle = Math.PI / 2 - menuBox.rotate;
                 _switchState |= 2;
 
                 if (_itemChoose != null)
@@ -556,21 +556,20 @@ namespace OEMDriver.Pages
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 double count = e.GetPosition(cvsProduct).X;
-                if (count > _dwY)
+                if (count > _lastDragX)
                 {
                     // A drag turns the ring by 0.01 rad per pixel. Dragging right lowers the
                     // target, and the result is wrapped into 0 to 2π.
-                    double p = (count - _dwY) * 0.01;
-                    _cR = (_cR - p + (2 * Math.PI)) % (2 * Math.PI);
+                    double p = (count - _lastDragX) * 0.01;
+                    _targetAngle = (_targetAngle - p + (2 * Math.PI)) % (2 * Math.PI);
                 }
-                else if (count != _dwY)
+                else if (count != _lastDragX)
                 {
-                    double p = (_dwY - count) * 0.01;
-                    _cR = (_cR + p + (2 * Math.PI)) % (2 * Math.PI);
+                    double p = (_lastDragX - count) * 0.01;
+                    _targetAngle = (_targetAngle + p + (2 * Math.PI)) % (2 * Math.PI);
                 }
-                // Despite its name, _dwY tracks the X position. It is updated each move so the
-                // rotation follows the change since the last event.
-                _dwY = count;
+                // Updated on each move so the rotation follows the change since the last event.
+                _lastDragX = count;
                 rotate();
             }
         }
@@ -578,7 +577,7 @@ namespace OEMDriver.Pages
         private void cvsProduct_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Records where the drag starts, so the first MouseMove measures from the press point.
-            _dwY = e.GetPosition(cvsProduct).X;
+            _lastDragX = e.GetPosition(cvsProduct).X;
         }
 
         private void Window_Closed(object sender, EventArgs e)

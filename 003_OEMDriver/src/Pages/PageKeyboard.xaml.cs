@@ -455,7 +455,7 @@ namespace OEMDriver.Pages
                 else
                 {
                     //启用FN键
-                    var isTrue = (this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.SHIFT
+                    var canEnableFnKey = (this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.SHIFT
                                     && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.CTRL
                                     && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.ALT
                                     && this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId != (int)KeyFunctionID.FN
@@ -468,7 +468,7 @@ namespace OEMDriver.Pages
                     CheckBox kbFn = (cvFnButtons.Children[param.ID] as CheckBox);
                     // The style is restored only when it is still the plain disabled style; a
                     // shaped key given KeyButtonShapeDisableStyle keeps it here.
-                    if (isTrue && (null != kbFn) && (kbFn.Style == (Style)this.FindResource("KeyButtonDiableStyle")))
+                    if (canEnableFnKey && (null != kbFn) && (kbFn.Style == (Style)this.FindResource("KeyButtonDiableStyle")))
                     {
                         //启用FN键
                         kbFn.Style = (Style)this.FindResource("FnKeyButtonStyle");
@@ -479,10 +479,10 @@ namespace OEMDriver.Pages
                         kbFn.MouseEnter += Chkb_MouseEnter;
                         kbFn.MouseLeave += Chkb_MouseLeave;
                     }
-                    this._currentDevice.ObscFnKeyButtons[param.ID].IsEnabled = isTrue;
+                    this._currentDevice.ObscFnKeyButtons[param.ID].IsEnabled = canEnableFnKey;
                     this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId = this._currentDevice.ObscFnKeyButtons[param.ID].FunctionId;
 
-                    labelFn.IsEnabled = isTrue;
+                    labelFn.IsEnabled = canEnableFnKey;
                     // Content comes from TrueName, so the text copied from the normal key while it
                     // was disabled is replaced.
                     labelFn.Content = this._currentDevice.ObscFnKeyButtons[param.ID].TrueName;

@@ -745,7 +745,7 @@ namespace OEMDriver.Pages
         private void PickColorComfirm(Color color)
         {
            
-            if (this._currentProfile.LedParams[this._currentRegionId].ActiveEffect == 13)
+            if (this._currentProfile.LedParams[this._currentRegionId].ActiveEffect == (byte)LedEffectIndex.CustomFrame1)
             {
                 if (this.frameLedEffect.Content is PageKeyboardLedStatic)
                 {
@@ -1305,7 +1305,7 @@ namespace OEMDriver.Pages
                     {
                         // Effects 13 to 17 are matched here because they are not listed among the
                         // zero cases above.
-                        if (effect >= 13 && effect <= 17)
+                        if (effect >= (byte)LedEffectIndex.CustomFrame1 && effect <= (byte)LedEffectIndex.CustomFrame5)
                         {
                             result = 2;
                         }
@@ -1413,8 +1413,8 @@ namespace OEMDriver.Pages
             // Only per-key effects 13 to 17 on devices that support custom lighting are handled
             // here.
             if (this.CurrentDevice is ICustomLed && ledParam != null
-                && ledParam.ActiveEffect >= 13
-                && ledParam.ActiveEffect <= 17)
+                && ledParam.ActiveEffect >= (byte)LedEffectIndex.CustomFrame1
+                && ledParam.ActiveEffect <= (byte)LedEffectIndex.CustomFrame5)
             {
                 PageKeyboardLedStatic pageKeyboardLedStatic = this.frameLedEffect.Content as PageKeyboardLedStatic;
             }
@@ -1425,8 +1425,8 @@ namespace OEMDriver.Pages
             ProfileLedParam ledParam = this._currentProfile.LedParams[this._currentRegionId];
 
             if (this.CurrentDevice is ICustomLed && ledParam != null
-                && ledParam.ActiveEffect >= 13
-                && ledParam.ActiveEffect <= 17)
+                && ledParam.ActiveEffect >= (byte)LedEffectIndex.CustomFrame1
+                && ledParam.ActiveEffect <= (byte)LedEffectIndex.CustomFrame5)
             {
                 PageKeyboardLedStatic pageKeyboardLedStatic = this.frameLedEffect.Content as PageKeyboardLedStatic;
 

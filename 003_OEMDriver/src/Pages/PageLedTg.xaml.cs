@@ -269,7 +269,7 @@ namespace OEMDriver.Pages
 
             // Effect 128 delegates to a sub-effect chosen by AvsMode, so colour support is checked
             // on that mapped effect instead.
-            if (currentLedParam.ActiveEffect == 128) //AVS
+            if (currentLedParam.ActiveEffect == (byte)LedEffectIndex.SwAudioVisualizer) //AVS
             {
                 customColorState = CheckSupportCustomColor((byte)((ILedTg)_currentLed).AvsEffect[(int)currentLedParam.AvsMode]);
             }
@@ -668,7 +668,7 @@ namespace OEMDriver.Pages
 
             // Effect 13 keeps confirmed picks out of the saved colour list; only the live preview
             // changes.
-            if (currentLedParam.ActiveEffect != 13)
+            if (currentLedParam.ActiveEffect != (byte)LedEffectIndex.CustomFrame1)
             {
                 CurrentColor = color;
                 ColorChanged(color, ColorChangeCause.PickColor);
@@ -1255,7 +1255,7 @@ namespace OEMDriver.Pages
         private void btnSetSelectedLedOff_Click(object sender, RoutedEventArgs e)
         {
             ProfileLedParam currentLedParam = _currentProfile.LedParams[_currentRegionId];
-            if (CurrentDevice is ICustomLed && currentLedParam != null && currentLedParam.ActiveEffect >= 13)
+            if (CurrentDevice is ICustomLed && currentLedParam != null && currentLedParam.ActiveEffect >= (byte)LedEffectIndex.CustomFrame1)
             {
                 var effect = currentLedParam.ActiveEffect;
             }
@@ -1264,7 +1264,7 @@ namespace OEMDriver.Pages
         private void btnSaveCustomColor_Click(object sender, RoutedEventArgs e)
         {
             ProfileLedParam currentLedParam = _currentProfile.LedParams[_currentRegionId];
-            if (CurrentDevice is ICustomLed && currentLedParam != null && currentLedParam.ActiveEffect >= 13)
+            if (CurrentDevice is ICustomLed && currentLedParam != null && currentLedParam.ActiveEffect >= (byte)LedEffectIndex.CustomFrame1)
             {
                 var effect = currentLedParam.ActiveEffect;
             }

@@ -499,7 +499,7 @@ namespace OEMDriver.Pages
                     {
                         // A mouse button record with a non-zero state code is paired with the
                         // first later record whose state code is zero and that is not yet paired.
-                        if (item1.Evt == 1 && item1.StateCode != 0)
+                        if (item1.Evt == (int)EventIndex.BUTTON && item1.StateCode != 0)
                         {
                             //处理一个点击只一个抬起事件的滑鼠按钮
                             if (item2.Pos <= item1.Pos || item2.StateCode != 0 || item2.Integrity)
@@ -509,7 +509,7 @@ namespace OEMDriver.Pages
                             item1.Integrity = item2.Integrity = true;
                             break;
                         }
-                        else if (item1.Evt == 4 || item1.Evt == 6 || item1.Evt == 8 || item1.Evt == 15) //(EventIndex.KEY_MAKE || EventIndex.POWER_MAKE || EventIndex.MEDIA_MAKE || EventIndex.BUTTON_MAKE)
+                        else if (item1.Evt == (int)EventIndex.KEY_MAKE || item1.Evt == (int)EventIndex.POWER_MAKE || item1.Evt == (int)EventIndex.MEDIA_MAKE || item1.Evt == (int)EventIndex.BUTTON_MAKE)
                         {
                             //处理一对按下抬起事件
                             if (item2.Pos > item1.Pos && item2.Evt == item1.Evt + 1 && item2.StateCode == item1.StateCode && !item2.Integrity)
@@ -1174,19 +1174,19 @@ namespace OEMDriver.Pages
                 }
                 else if (1 == insertMode)//后插
                 {
-                    int veryLength = 0;
+                    int appendedCount = 0;
                     foreach (MacroData item in _macroInsert)
                     {
                         item.Show = true;
                         item.ID = datas.Count;
                         datas.Add(item);
-                        veryLength++;
+                        appendedCount++;
                     }
                     listView.Dispatcher.Invoke(new Action(() => listView.ScrollIntoView(listView.Items[datas.Count - 1])));
 
                     // Points at the item just before the appended block, meaning the last item
                     // that existed before the insert.
-                    id = datas.Count - 1 - veryLength;
+                    id = datas.Count - 1 - appendedCount;
                 }
             }
             else
@@ -1312,15 +1312,15 @@ namespace OEMDriver.Pages
                 // data null, so nothing is inserted.
                 if (delay <= 0xFF)//eg: 10
                 {
-                    data = new MacroData(Global.theme, 10, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
+                    data = new MacroData(Global.theme, (int)EventIndex.DELAY_1, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
                 }
                 else if (delay <= 0xFFFF)//eg: 10000
                 {
-                    data = new MacroData(Global.theme, 11, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
+                    data = new MacroData(Global.theme, (int)EventIndex.DELAY_2, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
                 }
                 else if (delay <= 0xFFFFFF)//eg: 10000000
                 {
-                    data = new MacroData(Global.theme, 12, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
+                    data = new MacroData(Global.theme, (int)EventIndex.DELAY_3, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Delay), LangLibrary.Language.GetText(LangKey.Millisecond)));
                 }
                 if (data != null)
                 {
@@ -1598,11 +1598,11 @@ namespace OEMDriver.Pages
 
             TextBox tb = sender as TextBox;
             string str = tb.Text;
-            bool flag1 = System.Text.RegularExpressions.Regex.IsMatch(str, @"^([0-9]{1,}[.][0-9]*)$");//小数
-            bool flag2 = System.Text.RegularExpressions.Regex.IsMatch(str, @"^([0-9]{1,})$");//整数
+            bool isDecimal = System.Text.RegularExpressions.Regex.IsMatch(str, @"^([0-9]{1,}[.][0-9]*)$");//小数
+            bool isInteger = System.Text.RegularExpressions.Regex.IsMatch(str, @"^([0-9]{1,})$");//整数
             // _isIgnoreLostFucus is set by the toolbar buttons so that the focus loss they cause
             // does not commit one stale edit. It is cleared after being skipped once.
-            if (!_isIgnoreLostFucus && (flag1 | flag2))
+            if (!_isIgnoreLostFucus && (isDecimal | isInteger))
             {
                 int index = (int)tb.Tag;
                 ObservableCollection<MacroData> datas = lvMacroData.ItemsSource as ObservableCollection<MacroData>;
@@ -1647,7 +1647,7 @@ namespace OEMDriver.Pages
         public IntPtr RawInputDataArrived(RAWINPUT raw)
         {
             //只接收设备类型为键盘、滑鼠的信息
-            if (raw.header.dwType == 0) // Mouse Input
+            if (raw.header.dwType == (uint)RIDeviceType.Mouse) // Mouse Input
             {
                 MOUSE_INPUT_DATA mData = new MOUSE_INPUT_DATA();
                 mData.LastX = raw.mouse.lLastX;
@@ -1656,14 +1656,14 @@ namespace OEMDriver.Pages
 
                 ParseMouseData(mData);
             }
-            else if (raw.header.dwType == 1) // Keyboard Input
+            else if (raw.header.dwType == (uint)RIDeviceType.Keyboard) // Keyboard Input
             {
                 ushort flags = raw.keyboard.Flags;
-                bool hasPowerKey = false;
+                bool isHotKey = false;
                 // The E0 prefix separates extended keys that share a make code with other keys.
                 bool isE0 = ((flags & Win32.RI_KEY_E0) != 0) ? true : false;
                 // get true vkey code(user can change the key-mapping)
-                int correctedVKey = KeysOperator.VirtualKeyCorrection(raw.keyboard.VKey, isE0, raw.keyboard.MakeCode, ref hasPowerKey, flags);
+                int correctedVKey = KeysOperator.VirtualKeyCorrection(raw.keyboard.VKey, isE0, raw.keyboard.MakeCode, ref isHotKey, flags);
 
                 int usageId = 0;
                 KeysOperator.ASCallToUsageId((System.Windows.Forms.Keys)correctedVKey, ref usageId, isE0);
@@ -1932,14 +1932,14 @@ namespace OEMDriver.Pages
                     if (buttonCode < 0x05)
                     {
                         _macroInsert.Clear();
-                        MacroData df = new MacroData(Global.theme, 1, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                        MacroData df = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                         df.Keydown = true;
                         // Mouse keycodes are offset by 256 so they never collide with keyboard
                         // usage ids.
                         df.Keycode = buttonCode + 256;
                         df.KeyState = keyState;
 
-                        MacroData dl = new MacroData(Global.theme, 1, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
+                        MacroData dl = new MacroData(Global.theme, (int)EventIndex.BUTTON, string.Format("{0} {1}", LangLibrary.Language.GetText(LangKey.Button), LangLibrary.Language.GetText(MacroBase.MouseButtonLangKey[buttonCode])));
                         dl.Keydown = false;
                         dl.Keycode = buttonCode + 256;
                         dl.KeyState = 0;
@@ -2427,8 +2427,7 @@ namespace OEMDriver.Pages
                 _macroOperate.MacroRecord(datas);
                 datas.Clear();
                 UpdateMacroData(lvMacroData);
-                int index = -1;
-                lvMacroData.SelectedIndex = index;
+                lvMacroData.SelectedIndex = -1;
 
                 SaveMacro();
 

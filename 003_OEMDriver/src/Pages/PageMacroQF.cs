@@ -704,7 +704,7 @@ namespace OEMDriver.Pages
 			foreach (MacroData item in lv.ItemsSource) {
 				// Pairs are rebuilt from scratch. Each release is linked to the earliest unmatched
 				// press with the same keycode, and every ID is set back to the row's position.
-				if (item.EventId == 1 || item.EventId == 5 || item.EventId == 4) {
+				if (item.EventId == (int)EventIndex.BUTTON || item.EventId == (int)EventIndex.KEY_BREAK || item.EventId == (int)EventIndex.KEY_MAKE) {
 					//如果按下则将当前按键码加入到局部变量
 					if (item.Keydown) {
 						// Two presses of the same keycode both stay open, and releases match them
@@ -1145,14 +1145,14 @@ namespace OEMDriver.Pages
 					// splitting an existing pair.
 					if (_macroInsert.Count == 2)
 					{
-						if (datas[index].EventId == 1 && _macroInsert[0].EventId == 1)
+						if (datas[index].EventId == (int)EventIndex.BUTTON && _macroInsert[0].EventId == (int)EventIndex.BUTTON)
 						{
 							if (datas[index].Keycode == _macroInsert[0].Keycode)
 							{
 								sel = datas[index].LinkId;
 							}
 						}
-						else if (datas[index].EventId == 5 && _macroInsert[0].EventId == 4 && datas[index].Keycode == _macroInsert[0].Keycode)
+						else if (datas[index].EventId == (int)EventIndex.KEY_BREAK && _macroInsert[0].EventId == (int)EventIndex.KEY_MAKE && datas[index].Keycode == _macroInsert[0].Keycode)
 						{
 							sel = datas[index].LinkId;
 						}
@@ -1184,14 +1184,14 @@ namespace OEMDriver.Pages
 						int sel = index + 1;
 						if (_macroInsert.Count == 2)
 						{
-							if (datas[index].EventId == 1 && _macroInsert[0].EventId == 1)
+							if (datas[index].EventId == (int)EventIndex.BUTTON && _macroInsert[0].EventId == (int)EventIndex.BUTTON)
 							{
 								if (datas[index].Keycode == _macroInsert[0].Keycode)
 								{
 									sel = datas[index].LinkId + 1;
 								}
 							}
-							else if (datas[index].EventId == 4 && _macroInsert[0].EventId == 4 && datas[index].Keycode == _macroInsert[0].Keycode)
+							else if (datas[index].EventId == (int)EventIndex.KEY_MAKE && _macroInsert[0].EventId == (int)EventIndex.KEY_MAKE && datas[index].Keycode == _macroInsert[0].Keycode)
 							{
 								sel = datas[index].LinkId + 1;
 							}
@@ -1522,12 +1522,12 @@ namespace OEMDriver.Pages
 			TextBox t = sender as TextBox;
 			string delay = t.Text;
 			//只能输入浮点数和整数数值
-			bool flag1 = Regex.IsMatch(delay, @"^([0-9]{1,}[.][0-9]*)$");
-			bool flag2 = Regex.IsMatch(delay, @"^([0-9]{1,})$");
+			bool isDecimal = Regex.IsMatch(delay, @"^([0-9]{1,}[.][0-9]*)$");
+			bool isInteger = Regex.IsMatch(delay, @"^([0-9]{1,})$");
 			// Undo, redo, reload, copy, delete and clear set _isIgnoreLostFucus before they
 			// rebuild the list, so the lost focus that the rebuild causes skips this write once
 			// and clears the flag instead.
-			if (_isIgnoreLostFucus == false && (flag1 || flag2)) {
+			if (_isIgnoreLostFucus == false && (isDecimal || isInteger)) {
 				//找出ListBox行索引
 				int id = (int)t.Tag;
 				//找出原延时数值
@@ -1544,15 +1544,15 @@ namespace OEMDriver.Pages
 						// stored with id 11.
 						if (value <= 255)
 						{
-							datas[id].EventId = 10;
+							datas[id].EventId = (int)EventIndex.DELAY_1;
 						}
 						else if (value <= 0xFFFF)
 						{
-							datas[id].EventId = 11;
+							datas[id].EventId = (int)EventIndex.DELAY_2;
 						}
 						else if (value <= 0xFFFFFF)
 						{
-							datas[id].EventId = 12;
+							datas[id].EventId = (int)EventIndex.DELAY_3;
 						}
 						datas[id].listDelay.Add(new MacroData.DelayParam((uint)value));
 						// The edited list is cloned into the package and written to disk at once,
@@ -1588,9 +1588,9 @@ namespace OEMDriver.Pages
 			{
 				//键盘虚拟码矫正
 				var flg = raw.keyboard.Flags;
-				bool xkey = false;
+				bool isHotKey = false;
 				bool isE0 = (flg & (ushort)RIKeyboardFlags.KeyE0) != 0;
-				int vkey = KeysOperator.VirtualKeyCorrection(raw.keyboard.VKey, isE0, raw.keyboard.MakeCode, ref xkey, flg);
+				int vkey = KeysOperator.VirtualKeyCorrection(raw.keyboard.VKey, isE0, raw.keyboard.MakeCode, ref isHotKey, flg);
 				//键盘 Virtual key transfer to usage code
 				int usageId = 0;
 				KeysOperator.ASCallToUsageId((System.Windows.Forms.Keys)vkey, ref usageId, isE0);
@@ -2410,8 +2410,7 @@ namespace OEMDriver.Pages
 				//检查配对关系是否一致
 				UpdateMacroData(lvMacroData);
 				//重新指向索引号
-				int i = -1;
-				lvMacroData.SelectedIndex = i;
+				lvMacroData.SelectedIndex = -1;
 				SaveMacro();
 				// Clearing is confirmed by the user first and recorded for undo before the rows
 				// are removed.

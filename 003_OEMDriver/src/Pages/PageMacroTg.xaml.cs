@@ -561,9 +561,9 @@ namespace OEMDriver.Pages
                 {
                     foreach (var item1 in macroDataChecks)
                     {
-                        // For event 1, a record with a non-zero state code is closed by a later
-                        // record whose state code is zero.
-                        if (item.Evt == 1 && item.StateCode != 0)
+                        // For a BUTTON event, a record with a non-zero state code is closed by a
+                        // later record whose state code is zero.
+                        if (item.Evt == (int)EventIndex.BUTTON && item.StateCode != 0)
                         {
                             if (item1.Pos > item.Pos && item1.StateCode == 0 && !item1.Integrity)
                             {
@@ -571,7 +571,7 @@ namespace OEMDriver.Pages
                                 break;
                             }
                         }
-                        else if ((item.Evt == 4 || item.Evt == 6 || item.Evt == 8 || item.Evt == 15) &&
+                        else if ((item.Evt == (int)EventIndex.KEY_MAKE || item.Evt == (int)EventIndex.POWER_MAKE || item.Evt == (int)EventIndex.MEDIA_MAKE || item.Evt == (int)EventIndex.BUTTON_MAKE) &&
                                  (item1.Pos > item.Pos && item1.Evt == item.Evt + 1 &&
                                   item1.StateCode == item.StateCode && !item1.Integrity))
                         {
@@ -858,7 +858,7 @@ namespace OEMDriver.Pages
             _dictLink.Clear();
             foreach (MacroData item in lv.ItemsSource)
             {
-                if (1 == item.EventId || 5 == item.EventId || 4 == item.EventId)
+                if ((int)EventIndex.BUTTON == item.EventId || (int)EventIndex.KEY_BREAK == item.EventId || (int)EventIndex.KEY_MAKE == item.EventId)
                 {
                     if (item.Keydown)
                     {
@@ -1357,11 +1357,11 @@ namespace OEMDriver.Pages
                     // landing between an existing press and its release.
                     if (_macroInsert.Count == 2)
                     {
-                        if (datas[index].EventId == 1 && _macroInsert[0].EventId == 1 && datas[index].Keycode == _macroInsert[0].Keycode)
+                        if (datas[index].EventId == (int)EventIndex.BUTTON && _macroInsert[0].EventId == (int)EventIndex.BUTTON && datas[index].Keycode == _macroInsert[0].Keycode)
                         {
                             id = datas[index].LinkId;
                         }
-                        else if (datas[index].EventId == 5 && _macroInsert[0].EventId == 4 && datas[index].Keycode == _macroInsert[0].Keycode)
+                        else if (datas[index].EventId == (int)EventIndex.KEY_BREAK && _macroInsert[0].EventId == (int)EventIndex.KEY_MAKE && datas[index].Keycode == _macroInsert[0].Keycode)
                         {
                             id = datas[index].LinkId;
                         }
@@ -1391,11 +1391,11 @@ namespace OEMDriver.Pages
                     int id = index + 1;
                     if (_macroInsert.Count == 2)
                     {
-                        if (datas[index].EventId == 1 && _macroInsert[0].EventId == 1 && datas[index].Keycode == _macroInsert[0].Keycode)
+                        if (datas[index].EventId == (int)EventIndex.BUTTON && _macroInsert[0].EventId == (int)EventIndex.BUTTON && datas[index].Keycode == _macroInsert[0].Keycode)
                         {
                             id = datas[index].LinkId + 1;
                         }
-                        else if (datas[index].EventId == 4 && _macroInsert[0].EventId == 4 && datas[index].Keycode == _macroInsert[0].Keycode)
+                        else if (datas[index].EventId == (int)EventIndex.KEY_MAKE && _macroInsert[0].EventId == (int)EventIndex.KEY_MAKE && datas[index].Keycode == _macroInsert[0].Keycode)
                         {
                             id = datas[index].LinkId + 1;
                         }
@@ -1544,13 +1544,13 @@ namespace OEMDriver.Pages
                     if (mc.Count > 0)
                     {                        
                         //1.检查括号里是不是全数字，是则提取括号内数字，如2，保存
-                        string sstr = mc[mc.Count - 1].Value;
+                        string lastParenGroup = mc[mc.Count - 1].Value;
                         // Takes the text inside the last parenthesised group. If it is not a
                         // number, Convert throws and a new "(n)" is appended instead.
-                        string sss = Regex.Replace(sstr, @"(.*\()(.*)(\).*)", "$2");
+                        string suffixDigits = Regex.Replace(lastParenGroup, @"(.*\()(.*)(\).*)", "$2");
                         try
                         {
-                            int oldExTxt = Convert.ToInt32(sss);
+                            int oldExTxt = Convert.ToInt32(suffixDigits);
                             if (listKey == null)
                             {
                                 listKey = new List<int>();
@@ -1566,7 +1566,7 @@ namespace OEMDriver.Pages
                                     incNum++;
                                 }
                             }
-                            s = newName.Replace(sstr, String.Format("({0})", incNum));
+                            s = newName.Replace(lastParenGroup, String.Format("({0})", incNum));
 
                         }
                         catch
@@ -1808,11 +1808,11 @@ namespace OEMDriver.Pages
             _dragMgr.SetDrop(true);
             TextBox tb = sender as TextBox;
             string s = tb.Text;
-            bool double1 = Regex.IsMatch(s, @"^([0-9]{1,}[.][0-9]*)$");
-            bool int1 = Regex.IsMatch(s, @"^([0-9]{1,})$");
+            bool isDecimal = Regex.IsMatch(s, @"^([0-9]{1,}[.][0-9]*)$");
+            bool isInteger = Regex.IsMatch(s, @"^([0-9]{1,})$");
 
 
-            if (!_isIgnoreLostFucus && (double1 | int1))
+            if (!_isIgnoreLostFucus && (isDecimal | isInteger))
             {
                 int index = (int)tb.Tag;
                 ObservableCollection<MacroData> list = lvMacroData.ItemsSource as ObservableCollection<MacroData>;
@@ -1863,7 +1863,7 @@ namespace OEMDriver.Pages
         public IntPtr RawInputDataArrived(RAWINPUT raw)
         {
 
-            if (raw.header.dwType == 0)//mouse
+            if (raw.header.dwType == (uint)RIDeviceType.Mouse)//mouse
             {
                 MOUSE_INPUT_DATA mouseInputData = new MOUSE_INPUT_DATA();
                 mouseInputData.LastX = raw.mouse.lLastX;
@@ -1872,16 +1872,16 @@ namespace OEMDriver.Pages
                 mouseInputData.ButtonData = (short)raw.mouse.buttonsStr.usButtonData;
                 ParseMouseData(mouseInputData);
             }
-            else if (raw.header.dwType == 1)//keyboard
+            else if (raw.header.dwType == (uint)RIDeviceType.Keyboard)//keyboard
             {
                 ushort flags = raw.keyboard.Flags;
-                bool ifFn = false;
+                bool isHotKey = false;
                 //e0 / e1
-                bool isExternal = (flags & (ushort)RIKeyboardFlags.KeyE0) != 0;
+                bool isExtended = (flags & (ushort)RIKeyboardFlags.KeyE0) != 0;
 
-                int correctedVKey = KeysOperator.VirtualKeyCorrection((int)raw.keyboard.VKey, isExternal, (int)raw.keyboard.MakeCode, ref ifFn, flags);
+                int correctedVKey = KeysOperator.VirtualKeyCorrection((int)raw.keyboard.VKey, isExtended, (int)raw.keyboard.MakeCode, ref isHotKey, flags);
                 int usageId = 0;
-                KeysOperator.ASCallToUsageId((System.Windows.Forms.Keys)correctedVKey, ref usageId, isExternal);
+                KeysOperator.ASCallToUsageId((System.Windows.Forms.Keys)correctedVKey, ref usageId, isExtended);
                 ParseKeyboardData(correctedVKey, usageId, flags);
             }
 
@@ -2785,8 +2785,7 @@ namespace OEMDriver.Pages
                 _macroOperate.MacroRecord(datas);
                 datas.Clear();
                 UpdateMacroData(lvMacroData);
-                var index = -1;
-                lvMacroData.SelectedIndex = index;
+                lvMacroData.SelectedIndex = -1;
                 SaveMacro();
                 btnClear.IsEnabled = false;
             }
@@ -3507,22 +3506,22 @@ namespace OEMDriver.Pages
         /// </summary>
         bool CheckMacroNoChanged()
         {
-            bool changed = false;
+            bool unchanged = false;
             if (_macroBackup.Count == DeviceBase.ObscMacroPkg.Count)
             {
                 int cnt = _macroBackup.Count;
                 for (int i = 0; i < cnt; i++)
                 {
-                    byte[] bufer1 = MacroPackage.MacroPackageToByte(_macroBackup[i]);
-                    byte[] buffer2 = MacroPackage.MacroPackageToByte(DeviceBase.ObscMacroPkg[i]);
-                    changed = bufer1.SequenceEqual(buffer2);
-                    if (!changed)
+                    byte[] backupBytes = MacroPackage.MacroPackageToByte(_macroBackup[i]);
+                    byte[] deviceBytes = MacroPackage.MacroPackageToByte(DeviceBase.ObscMacroPkg[i]);
+                    unchanged = backupBytes.SequenceEqual(deviceBytes);
+                    if (!unchanged)
                     {
                         break;
                     }
                 }
             }
-            return changed;
+            return unchanged;
         }
 
         /// <summary>

@@ -202,8 +202,7 @@ namespace OEMDriver.Pages
 
             
             Slider slider = sender as Slider;
-            var value = slider.Value;
-            int index = (int)value - 1;
+            int index = (int)slider.Value - 1;
             double minutes = this.SleepTimeArray[index];
             var batteryDevice = Global.CurrDevice as IBattery;
             // Unlike SleepTimeModule, the setting is written only when the current device is a

@@ -71,11 +71,11 @@ namespace OEMDriver.Pages
             cmbbSensorFnMode.SelectionChanged += CmbbSensorFnMode_SelectionChanged;
             lvDistribution.SelectionChanged += LvDistribution_SelectionChanged;
 
-            BelteTor.DeviceBase tempDart = this._device as BelteTor.DeviceBase;
+            BelteTor.DeviceBase device = this._device;
             // The custom LED state is sent only for wired devices; wireless devices skip it.
-            if (null != tempDart && !tempDart.IsWirelessDevice)
+            if (null != device && !device.IsWirelessDevice)
             {
-                tempDart.SetLedCustomState((byte)tempDart.sel_profile_id, (byte)tempDart.CurLedArea, 0);
+                device.SetLedCustomState((byte)device.sel_profile_id, (byte)device.CurLedArea, 0);
             }
 
             ScrollbarEventSetter.MouseEnter += Chkb_MouseEnter;
@@ -109,15 +109,15 @@ namespace OEMDriver.Pages
                 TgKeyboard keyboard = (TgKeyboard)this._device;
                 if (keyboard.IsSupportReport)
                 {
-                    byte dpi1 = 0;
-                    byte dpi2 = 0;
+                    byte usbSpeed = 0;
+                    byte rate = 0;
                     byte nProfileID = 0;
                     // When the active profile cannot be read the method returns here, after every
                     // handler above is already attached, so the subscriptions stay balanced with
                     // Unloaded.
                     if (!keyboard.HidDevice.GetProfileActive(ref nProfileID))
                         return;
-                    bool ret = keyboard.HidDevice.GetDevicePollingRate(nProfileID, ref dpi1, ref dpi2);
+                    bool ret = keyboard.HidDevice.GetDevicePollingRate(nProfileID, ref usbSpeed, ref rate);
                     if (ret)
                     {
                         foreach (var item in keyboard.KeyboardReport)
@@ -125,7 +125,7 @@ namespace OEMDriver.Pages
                             // KeyboardReport maps a device rate code (Key) to a rate in Hz
                             // (Value); only the second byte from GetDevicePollingRate is matched
                             // against the codes.
-                            if (item.Key == dpi2)
+                            if (item.Key == rate)
                             {
                                 // _isManual is cleared around the assignment so the
                                 // SelectionChanged handler does not write the rate that was just
@@ -514,16 +514,16 @@ namespace OEMDriver.Pages
                     }
                     this.cmbbxReportRate.ItemsSource = strReport;
 
-                    byte dpi1 = 0;
-                    byte dpi2 = 0;
+                    byte usbSpeed = 0;
+                    byte rate = 0;
                     // At construction the rate is read for sel_profile_id, whereas Loaded and
                     // profile change read the device's active profile.
-                    bool ret = keyboard.HidDevice.GetDevicePollingRate((byte)this._device.sel_profile_id, ref dpi1, ref dpi2);
+                    bool ret = keyboard.HidDevice.GetDevicePollingRate((byte)this._device.sel_profile_id, ref usbSpeed, ref rate);
                     if (ret)
                     {
                         foreach (var item in keyboard.KeyboardReport)
                         {
-                            if (item.Key == dpi2)
+                            if (item.Key == rate)
                             {
                                 // SelectedItem is matched by string equality against the
                                 // "<value>Hz" strings built above.
@@ -578,18 +578,18 @@ namespace OEMDriver.Pages
                     TgKeyboard keyboard = (TgKeyboard)this._device;
                     if (keyboard.IsSupportReport)
                     {
-                        byte dpi1 = 0;
-                        byte dpi2 = 0;
+                        byte usbSpeed = 0;
+                        byte rate = 0;
                         byte nProfileID = 0;
                         if (!keyboard.HidDevice.GetProfileActive(ref nProfileID))
                             return;
 
-                        bool ret = keyboard.HidDevice.GetDevicePollingRate(nProfileID, ref dpi1, ref dpi2);
+                        bool ret = keyboard.HidDevice.GetDevicePollingRate(nProfileID, ref usbSpeed, ref rate);
                         if (ret)
                         {
                             foreach (var item in keyboard.KeyboardReport)
                             {
-                                if (item.Key == dpi2)
+                                if (item.Key == rate)
                                 {
                                     _isManual = false;
                                     cmbbxReportRate.SelectedItem = string.Format("{0}Hz", item.Value);
@@ -620,10 +620,8 @@ namespace OEMDriver.Pages
             }
             else
             {
-                int index = 0;
-                bool create = profile.CompareKeyButtonParam(this._device.ProfileDefalut);
-                // index is always 0, so only create decides whether the backup is restored.
-                if ((index == 0) && (create))
+                bool isDefault = profile.CompareKeyButtonParam(this._device.ProfileDefalut);
+                if (isDefault)
                 {
                     this._device.SetFunctionBackup();
                     device.GetFunctionParam();
@@ -656,9 +654,8 @@ namespace OEMDriver.Pages
             }
             else
             {
-                int index = 0;
-                bool create = profile.CompareKeyButtonParam(this._device.ProfileDefalut);
-                if ((index == 0) && (create))
+                bool isDefault = profile.CompareKeyButtonParam(this._device.ProfileDefalut);
+                if (isDefault)
                 {
                     this._device.SetFunctionBackup();
                     device.GetFunctionParam();
@@ -836,7 +833,7 @@ namespace OEMDriver.Pages
             int index = cmbbDistribution.SelectedIndex;
 
             // Compares against the default of the layer being edited.
-            KeyButtonUnit defaultButton = inputDevice.GetKeyDefaultFunction(paramNew.KeyId, (byte)this._device.sel_fn_layer);
+            KeyButtonUnit defaultButton = inputDevice.GetKeyDefaultFunction(paramNew.KeyId, this._device.sel_fn_layer);
             paramNew.IsCustom = !paramNew.Compare(defaultButton);
 
             this._device.CurrentButton.Copy(paramNew);
@@ -1331,7 +1328,7 @@ namespace OEMDriver.Pages
                 // Substring throw.
                 int i = strRaptureRate.IndexOf('H');
                 strRaptureRate = strRaptureRate.Substring(0, i);
-                int nValue = (int)Int32.Parse(strRaptureRate);
+                int nValue = Int32.Parse(strRaptureRate);
                 // Stays 0 if no KeyboardReport entry has this value, and 0 is then written to the
                 // device as the rate code.
                 int nReportRate = 0;

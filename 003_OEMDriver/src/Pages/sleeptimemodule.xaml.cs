@@ -210,8 +210,7 @@ namespace OEMDriver.Pages
 
             
             Slider slider = sender as Slider;
-            var value = slider.Value;
-            int index = (int)value - 1;
+            int index = (int)slider.Value - 1;
             double minutes = this.SleepTimeArray[index];
             var batteryDevice = Global.CurrDevice as IBattery;
             if (batteryDevice != null)

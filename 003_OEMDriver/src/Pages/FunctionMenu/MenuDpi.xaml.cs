@@ -239,9 +239,9 @@ namespace OEMDriver.Pages.FunctionMenu
             _mainWindow?.SetCurrentPage(PageIndex.Dpi, _currentDevice);
         }
 
-        private void SetControllerVisiable(int sle)
+        private void SetControllerVisiable(int dpiMode)
         {
-            if (sle == 0)
+            if (dpiMode == 0)
             {
                 gdSniper.Visibility = Visibility.Visible;
                 gdDpiLevel.Visibility = Visibility.Collapsed;

@@ -584,11 +584,11 @@ namespace OEMDriver.Pages.FunctionMenu
         public IntPtr RawInputDataArrived(RAWINPUT raw)
         {
             //获取键盘数据
-            if (raw.header.dwType == 1)
+            if (raw.header.dwType == (uint)RIDeviceType.Keyboard)
             {
                 uint MakeCode = raw.keyboard.MakeCode;
                 ushort Flags = raw.keyboard.Flags;
-                bool isLeft = false;
+                bool isHotKey = false;
                 /**
                  * left ctrl: return {left alt} + left ctrl
                  * right ctrl: unknown
@@ -597,7 +597,7 @@ namespace OEMDriver.Pages.FunctionMenu
                 bool isE0E1 = ((Flags & (ushort)RIKeyboardFlags.KeyE0) != 0);
                 // The virtual key is corrected using the E0 prefix and the scan code before it is
                 // mapped to a usage id, so left and right variants can be told apart.
-                int VirtualKey = KeysOperator.VirtualKeyCorrection((int)raw.keyboard.VKey, isE0E1, (int)MakeCode, ref isLeft, Flags);
+                int VirtualKey = KeysOperator.VirtualKeyCorrection((int)raw.keyboard.VKey, isE0E1, (int)MakeCode, ref isHotKey, Flags);
                 int UsageId = 0x00;
                 KeysOperator.ASCallToUsageId((System.Windows.Forms.Keys)VirtualKey, ref UsageId, isE0E1);
                 ParseKeyboardData(VirtualKey, UsageId, Flags);

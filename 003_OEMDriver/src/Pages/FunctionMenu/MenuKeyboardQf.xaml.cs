@@ -676,12 +676,12 @@ namespace OEMDriver.Pages.FunctionMenu
             if (raw.header.dwType == (uint)RIDeviceType.Keyboard)
             {
                 ushort Flags = raw.keyboard.Flags;
-                bool isE0 = false;
+                bool isHotKey = false;
                 bool isExtended = (Flags & (ushort)RIKeyboardFlags.KeyE0) != 0;
                 // The raw virtual key is corrected using the E0 prefix and make code, so left and
                 // right variants and extended keys (for example Right Ctrl, keypad Enter) map to
                 // distinct usage ids.
-                int vKey = KeysOperator.VirtualKeyCorrection((int)raw.keyboard.VKey, isExtended, (int)raw.keyboard.MakeCode, ref isE0, Flags);//校准虚拟键值 
+                int vKey = KeysOperator.VirtualKeyCorrection((int)raw.keyboard.VKey, isExtended, (int)raw.keyboard.MakeCode, ref isHotKey, Flags);//校准虚拟键值 
                 int usageId = 0;
                 KeysOperator.ASCallToUsageId((System.Windows.Forms.Keys)vKey, ref usageId, isExtended);//转换为usage id
                 ParseKeyboardData(vKey, usageId, Flags);

@@ -694,8 +694,8 @@ namespace OEMDriver.Pages.FunctionMenu
         {
             if (raw.header.dwType == RawInput.RIM_TYPEKEYBOARD)
             {
-                ushort flags = (ushort)raw.keyboard.Flags;
-                bool isE0 = false;
+                ushort flags = raw.keyboard.Flags;
+                bool isHotKey = false;
                 // Bit 0x0002 of the raw keyboard flags marks an E0-prefixed key. It separates keys
                 // such as right Ctrl or the arrow keys from their left or keypad twins.
                 bool isExtended = ((flags & 0x0002) != 0);
@@ -703,8 +703,8 @@ namespace OEMDriver.Pages.FunctionMenu
                     (int)raw.keyboard.VKey,
                     isExtended,
                     (int)raw.keyboard.MakeCode,
-                    ref isE0,
-                    (ushort)flags);
+                    ref isHotKey,
+                    flags);
 
                 int usageId = 0;
                 KeysOperator.ASCallToUsageId((Keys)correctedVKey, ref usageId, isExtended);

@@ -22,10 +22,10 @@ namespace OEMDriver.Pages.FunctionMenu
         private ProfileSwitchMode switchMode = new ProfileSwitchMode();
         private ProfileSwitchMode InitMode = new ProfileSwitchMode();
         /// <summary>
-        /// initN is the ProfileId of the target profile. The value 0 means the target is identified
+        /// initialProfileId is the ProfileId of the target profile. The value 0 means the target is identified
         /// by the ID stored in Data[1] instead.
         /// </summary>
-        private byte initN = 0xFF;
+        private byte initialProfileId = 0xFF;
         private List<ProfileInfomation> listProfile = new List<ProfileInfomation>();
 
         public MenuProfile(MainWindow mainWindow, DeviceBase device)
@@ -108,7 +108,7 @@ namespace OEMDriver.Pages.FunctionMenu
             {
                 // The cast needs a selected profile. ReLoad disables the N radio button when there
                 // is no profile to choose and otherwise selects one.
-                this.btnSave.IsEnabled = this.InitMode.Mode != this.switchMode.Mode || this.initN != ((ProfileInfomation)this.cmbbProfile.SelectedItem).ProfileId;
+                this.btnSave.IsEnabled = this.InitMode.Mode != this.switchMode.Mode || this.initialProfileId != ((ProfileInfomation)this.cmbbProfile.SelectedItem).ProfileId;
             }
             else
             {
@@ -126,9 +126,9 @@ namespace OEMDriver.Pages.FunctionMenu
                 return;
             }
 
-            // When initN is 0, the target is matched by ID against Data[1]. Otherwise it is
+            // When initialProfileId is 0, the target is matched by ID against Data[1]. Otherwise it is
             // matched by ProfileId.
-            if (this.initN == 0)
+            if (this.initialProfileId == 0)
             {
                 if (this._currentDevice.CurrentButton != null)
                 {
@@ -148,7 +148,7 @@ namespace OEMDriver.Pages.FunctionMenu
             }
             else
             {
-                this.btnSave.IsEnabled = this.initN != this.listProfile[index].ProfileId;
+                this.btnSave.IsEnabled = this.initialProfileId != this.listProfile[index].ProfileId;
             }
         }
 
@@ -186,7 +186,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     ProfileInfomation profile = this.cmbbProfile.SelectedItem as ProfileInfomation;
                     // For mode N, Data[0] always carries ProfileId. Data[1] is filled with ID only
                     // when ProfileId is 0, because 0 alone does not identify the target.
-                    this.initN = newKeyBP.Data[0] = profile.ProfileId;
+                    this.initialProfileId = newKeyBP.Data[0] = profile.ProfileId;
                     if (profile.ProfileId == 0) newKeyBP.Data[1] = (byte)profile.ID;
                     newKeyBP.Context = profile.Name;
                     newKeyBP.Name = profile.Name;
@@ -203,7 +203,7 @@ namespace OEMDriver.Pages.FunctionMenu
                 // profile is null when the combo box has no items.
                 if (profile != null)
                 {
-                    this.initN = profile.ProfileId;
+                    this.initialProfileId = profile.ProfileId;
                 }
                 KeyButtonFunctionChanged(newKeyBP, this.buttonParamBackup);
                 // 保存设置按键信息成功之后-更新界面
@@ -261,9 +261,9 @@ namespace OEMDriver.Pages.FunctionMenu
                         this.InitMode.Mode = this.switchMode.Mode = ProfileSwitchIndex.CycleUp;
                         break;
                     case FunctionIndex.ProfileN:
-                        // initN is read from Data[0] only for ProfileSwitch. For other functions
+                        // initialProfileId is read from Data[0] only for ProfileSwitch. For other functions
                         // it keeps its earlier value.
-                        this.initN = this._currentDevice.CurrentButton.Data[0];
+                        this.initialProfileId = this._currentDevice.CurrentButton.Data[0];
                         this.InitMode.Mode = this.switchMode.Mode = ProfileSwitchIndex.N;
                         break;
                     default:
@@ -290,7 +290,7 @@ namespace OEMDriver.Pages.FunctionMenu
                     int i = 0;
                     foreach (ProfileInfomation profile in this.listProfile)
                     {
-                        if (this.initN == 0)
+                        if (this.initialProfileId == 0)
                         {
                             if (profile.ID == this._currentDevice.CurrentButton.Data[1])
                             {
@@ -300,7 +300,7 @@ namespace OEMDriver.Pages.FunctionMenu
                         }
                         else
                         {
-                            if (profile.ProfileId == this.initN)
+                            if (profile.ProfileId == this.initialProfileId)
                             {
                                 this.cmbbProfile.SelectedItem = profile;
                                 break;

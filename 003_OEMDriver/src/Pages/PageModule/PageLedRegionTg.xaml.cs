@@ -130,7 +130,7 @@ namespace OEMDriver.Pages.PageModule
             foreach (byte efx in curLed.EffectList)
             {
                 // Effect 18 is never given a button, so the user cannot pick it from this page.
-                if (efx != 18)
+                if (efx != (byte)LedEffectIndex.StreamingFrame)
                 {
                     LedEffectButton button = new LedEffectButton();
                     button.Width = 68;
@@ -147,7 +147,7 @@ namespace OEMDriver.Pages.PageModule
                     button.ToolTips = LangLibrary.Language.GetText(LangKey.ClickTheButtonToSave);
                     // Effects of 128 and above show the marker image, in line with the "click to
                     // save" tooltip set just above.
-                    button.ShowTipsImage = efx >= 128 ? Visibility.Visible : Visibility.Hidden;
+                    button.ShowTipsImage = efx >= (byte)LedEffect.ADAPTIVE ? Visibility.Visible : Visibility.Hidden;
                     button.SetResourceReference(LedEffectButton.TipsImageProperty, "Theme.Unstorability");
 
                     #region 设置背景色
@@ -294,7 +294,7 @@ namespace OEMDriver.Pages.PageModule
 
             // With effect 128 speed is locked, and a 100-pixel fourth row is opened, but only on
             // keyboards.
-            if (param.ActiveEffect == 128)
+            if (param.ActiveEffect == (byte)LedEffectIndex.SwAudioVisualizer)
             {
                 gdSpeed.IsEnabled = false;
                 gdLedParam.RowDefinitions[3].Height = (_currentDevice is IKeyboard)
