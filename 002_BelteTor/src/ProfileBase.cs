@@ -562,8 +562,7 @@ namespace BelteTor
 
         public KeyButtonParamBase ToKeyButtonParamBase(int id, DeviceBase device)
         {
-            KeyButtonParamBase unit = new KeyButtonParamBase(id, KeyId, _functionId, Data, device, false, false);
-            return unit;
+            return new KeyButtonParamBase(id, KeyId, _functionId, Data, device, false, false);
         }
     }
 

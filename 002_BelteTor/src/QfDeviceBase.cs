@@ -104,8 +104,7 @@ namespace BelteTor
 				}
 				else if (data[1] == 0x0a)
                 {
-					QfDeviceNotification _Action = DeviceNotificationAction;
-					_Action?.Invoke(this, data);
+					DeviceNotificationAction?.Invoke(this, data);
                 }
             }
         }
@@ -970,14 +969,14 @@ namespace BelteTor
 			// 耗时较长，使用线程防止界面死亡
 			bool ret = false;
 			bool getting = true;
-			var fn = new Thread(() =>
+			var worker = new Thread(() =>
 			{
 				ret = GetProfilesQf();
 				getting = false;
 			});
-			fn.IsBackground = true;
-			fn.SetApartmentState(ApartmentState.STA);
-			fn.Start();
+			worker.IsBackground = true;
+			worker.SetApartmentState(ApartmentState.STA);
+			worker.Start();
 			while (getting)
 			{
 				TimerEx.Delay(100);
@@ -1244,33 +1243,33 @@ namespace BelteTor
 			base.SetFunctionBackup();
 			bool changed = false;
 			int keyId = 0;
-			var buttonsParamSrc = ObscProfiles[sel_profile_id].ButtonsParam;
-			var buttonsParamTag = ObscProfiles[sel_profile_id].FnButtonsParam;
-			var fBPSrc = ObscProfileBackup[sel_profile_id].ButtonsParam;
-			var fFBPSrc = ObscProfileBackup[sel_profile_id].FnButtonsParam;
-			foreach (var param in fBPSrc)
+			var currentButtons = ObscProfiles[sel_profile_id].ButtonsParam;
+			var currentFnButtons = ObscProfiles[sel_profile_id].FnButtonsParam;
+			var backupButtons = ObscProfileBackup[sel_profile_id].ButtonsParam;
+			var backupFnButtons = ObscProfileBackup[sel_profile_id].FnButtonsParam;
+			foreach (var param in backupButtons)
 			{
-				if (!param.Compare(buttonsParamSrc[keyId]))
+				if (!param.Compare(currentButtons[keyId]))
 				{
 					changed = true;
-					buttonsParamSrc[keyId].FunctionId = param.FunctionId;
-					buttonsParamSrc[keyId].KeyId = param.KeyId;
-					buttonsParamSrc[keyId].Context = $"{param.Context}";
-					buttonsParamSrc[keyId].Name = $"{param.Name}";
-					buttonsParamSrc[keyId].CopyParam(param.Data);
+					currentButtons[keyId].FunctionId = param.FunctionId;
+					currentButtons[keyId].KeyId = param.KeyId;
+					currentButtons[keyId].Context = $"{param.Context}";
+					currentButtons[keyId].Name = $"{param.Name}";
+					currentButtons[keyId].CopyParam(param.Data);
 				}
 				++keyId;
 			}
 			keyId = 0;
-			foreach (var param in fFBPSrc)
+			foreach (var param in backupFnButtons)
 			{
-				if (!param.Compare(buttonsParamTag[keyId]))
+				if (!param.Compare(currentFnButtons[keyId]))
 				{
-					buttonsParamTag[keyId].FunctionId = param.FunctionId;
-					buttonsParamTag[keyId].KeyId = param.KeyId;
-					buttonsParamTag[keyId].Context = $"{param.Context}";
-					buttonsParamTag[keyId].Name = $"{param.Name}";
-					buttonsParamTag[keyId].CopyParam(param.Data);
+					currentFnButtons[keyId].FunctionId = param.FunctionId;
+					currentFnButtons[keyId].KeyId = param.KeyId;
+					currentFnButtons[keyId].Context = $"{param.Context}";
+					currentFnButtons[keyId].Name = $"{param.Name}";
+					currentFnButtons[keyId].CopyParam(param.Data);
 				}
 				++keyId;
 			}

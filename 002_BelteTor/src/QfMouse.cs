@@ -103,7 +103,7 @@ namespace BelteTor
         public void SetLabelParam(KeyButtonParamBase btnParam, ref ButtonLabelParam labelParam)
         {
             labelParam.ImgNormal = btnParam.ImgNormal;
-            labelParam.ShowTurbo = (btnParam.FunctionId == 3 || btnParam.FunctionId == 32 || btnParam.FunctionId == 11 || btnParam.FunctionId == 5) ? Visibility.Visible : Visibility.Hidden;
+            labelParam.ShowTurbo = (btnParam.FunctionId == (byte)FunctionIndex.TurboButton || btnParam.FunctionId == (byte)FunctionIndex.TurboCursor || btnParam.FunctionId == (byte)FunctionIndex.TurboKey || btnParam.FunctionId == (byte)FunctionIndex.TurboWheel) ? Visibility.Visible : Visibility.Hidden;
             labelParam.ToolTipUnstorability = GetLanguageString((int)LangKey.Unstorability);
             labelParam.ToolTipTurbo = GetLanguageString((int)LangKey.Turbo);
             labelParam.KeyId = btnParam.KeyId;
@@ -613,11 +613,11 @@ namespace BelteTor
                 ProfileDefalut.GetDefaultKeyButtonParam(i, false);
                 kp = new CommonMouseButtonParam(i, keyParam.KeyId, keyParam.FunctionId, keyParam.Data, this, needAlert, false);
 
-                // Function 0x19 points at a profile. When Data[0] is 0, Data[1] is matched against
+                // ProfileN points at a profile. When Data[0] is 0, Data[1] is matched against
                 // info.ID and the loop keeps scanning, so the last match wins. Otherwise Data[0]
                 // is matched against info.ProfileId and the first match wins. With no match, the
                 // default label is shown.
-                if (0x19 == keyParam.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == keyParam.FunctionId)
                 {
                     bool occur = false;
                     foreach (ProfileInfomation info in ObscProfileInfo)
@@ -686,7 +686,7 @@ namespace BelteTor
                 CommonMouseButtonParam kp = null;
                 kp = new CommonMouseButtonParam(i, keyFnParam.KeyId, keyFnParam.FunctionId, keyFnParam.Data, this, needAlert, true);
 
-                if (0x19 == keyFnParam.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == keyFnParam.FunctionId)
                 {
                     bool occur = false;
                     foreach (ProfileInfomation info in ObscProfileInfo)
@@ -793,7 +793,7 @@ namespace BelteTor
 
                 CommonMouseButtonParam kp = new CommonMouseButtonParam(i, keyParam.KeyId, keyParam.FunctionId, keyParam.Data, this, needAlert, false);
 
-                if (0x19 == keyParam.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == keyParam.FunctionId)
                 {
                     bool occur = false;
                     foreach (ProfileInfomation info in ObscProfileInfo)
@@ -868,7 +868,7 @@ namespace BelteTor
                 CommonMouseButtonParam kp = null;
                 kp = new CommonMouseButtonParam(i, keyFnParam.KeyId, keyFnParam.FunctionId, keyFnParam.Data, this, needAlert, true);
 
-                if (0x19 == keyFnParam.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == keyFnParam.FunctionId)
                 {
                     bool occur = false;
                     foreach (ProfileInfomation info in ObscProfileInfo)
@@ -1302,8 +1302,7 @@ namespace BelteTor
 
         public override bool GetKeyResponseTime(ProfileBase profile, ref byte time)
         {
-            bool bSuc = HidDevice.GetKeyResponseTime(profile.ProfileId, ref time);
-            return bSuc;
+            return HidDevice.GetKeyResponseTime(profile.ProfileId, ref time);
         }
 
         public override bool SetKeyResponseTime(ProfileBase profile, byte time)
@@ -1508,14 +1507,12 @@ namespace BelteTor
 
         public bool GetSensorDpi(byte profileId, byte sensorId, ref byte activeStage, ref List<int> dpiList)
         {
-            bool bSuc = HidDevice.GetSensorDpiConfig(profileId, sensorId, ref activeStage, ref dpiList);
-            return bSuc;
+            return HidDevice.GetSensorDpiConfig(profileId, sensorId, ref activeStage, ref dpiList);
         }
 
         public bool GetSensorDpiStage(byte profileId, ref byte activeStage)
         {
-            bool bSuc = HidDevice.GetSensorDpiActive(profileId, SensorParam.Id, ref activeStage);
-            return bSuc;
+            return HidDevice.GetSensorDpiActive(profileId, SensorParam.Id, ref activeStage);
         }
 
         public bool GetReportRate(byte profileId, ref byte speed, ref byte rate)

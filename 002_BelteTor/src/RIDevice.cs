@@ -26,12 +26,12 @@ namespace BelteTor
 		/// </summary>
 		[StructLayout(LayoutKind.Sequential, Size = 512)]
 		[UnsafeValueType]
-		public struct bi
+		public struct DevicePathBuffer
 		{
 			public char FixedElementField;
 		}
         
-        public bi DevicePath;
+        public DevicePathBuffer DevicePath;
         
         public RIMouseData mouseData;
         

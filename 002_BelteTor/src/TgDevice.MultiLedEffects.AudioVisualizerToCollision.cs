@@ -85,7 +85,7 @@ namespace BelteTor
                 }
                 // Only the device that owns this effect moves the Neon colour forward. Other
                 // devices copy the current LoopColor and go on to the background and audio steps.
-                if (device == (DeviceBase)this)
+                if (device == this)
                 {
                     region.LedDynamic.LedTimer++;
                     // Divider: the colour moves forward on every third owning call. On the other
@@ -704,12 +704,12 @@ namespace BelteTor
             }
             else
             {
-                region.LedDynamic.FireworksParam.FireFlag = 2;
+                region.LedDynamic.FireworksParam.FireFlag = (int)TgFireFlag.FIREFLAG_FIREWORKS_END;
             }
 
             // After the burst, WaitTime (10) goes down every 5 ticks, so about 50 ticks pass
             // before the state is replaced and a new firework starts.
-            if (region.LedDynamic.FireworksParam.FireFlag == 2)
+            if (region.LedDynamic.FireworksParam.FireFlag == (int)TgFireFlag.FIREFLAG_FIREWORKS_END)
             {
                 region.LedDynamic.FireworksParam.timer++;
                 if (region.LedDynamic.FireworksParam.timer % 5 == 0)
@@ -786,30 +786,30 @@ namespace BelteTor
                         tmpSetDirection = true;
                         if (j == 0)
                         {
-                            region.LedDynamic.CollisionParam.RunDirection = 2;
+                            region.LedDynamic.CollisionParam.RunDirection = (int)TgDirection.TOP;
                         }
                         if (j == region.MatrixY - 1)
                         {
-                            region.LedDynamic.CollisionParam.RunDirection = 3;
+                            region.LedDynamic.CollisionParam.RunDirection = (int)TgDirection.BOTTOM;
                         }
                         if (j == region.MatrixY)
                         {
-                            region.LedDynamic.CollisionParam.RunDirection = 1;
+                            region.LedDynamic.CollisionParam.RunDirection = (int)TgDirection.LEFT;
                         }
                         if (j == region.MatrixY * 2 - 1)
                         {
-                            region.LedDynamic.CollisionParam.RunDirection = 0;
+                            region.LedDynamic.CollisionParam.RunDirection = (int)TgDirection.RIGHT;
                         }
                         if (j > region.MatrixY * 2 - 1 && j < region.MatrixY * 2 + 4)
                         {
                             r = new Random();
                             if (r.Next(0, 10000) % 2 == 0)
                             {
-                                region.LedDynamic.CollisionParam.RunDirection = 1;
+                                region.LedDynamic.CollisionParam.RunDirection = (int)TgDirection.LEFT;
                             }
                             else
                             {
-                                region.LedDynamic.CollisionParam.RunDirection = 2;
+                                region.LedDynamic.CollisionParam.RunDirection = (int)TgDirection.TOP;
                             }
                         }
                         if (j >= region.MatrixY * 2 + 4)
@@ -817,22 +817,22 @@ namespace BelteTor
                             r = new Random();
                             if (r.Next(0, 10000) % 2 == 0)
                             {
-                                region.LedDynamic.CollisionParam.RunDirection = 0;
+                                region.LedDynamic.CollisionParam.RunDirection = (int)TgDirection.RIGHT;
                             }
                             else
                             {
-                                region.LedDynamic.CollisionParam.RunDirection = 3;
+                                region.LedDynamic.CollisionParam.RunDirection = (int)TgDirection.BOTTOM;
                             }
                         }
                     }
                 }
-                // A start inside the matrix picks any of the four directions. Directions 1 and 3
-                // get type 0, and 0 and 2 get type 1.
+                // A start inside the matrix picks any of the four directions. LEFT and BOTTOM get
+                // type 0, and RIGHT and TOP get type 1.
                 if (!tmpSetDirection)
                 {
                     r = new Random();
                     region.LedDynamic.CollisionParam.RunDirection = r.Next(0, 10000) % 4;
-                    if (region.LedDynamic.CollisionParam.RunDirection == 3 || region.LedDynamic.CollisionParam.RunDirection == 1)
+                    if (region.LedDynamic.CollisionParam.RunDirection == (int)TgDirection.BOTTOM || region.LedDynamic.CollisionParam.RunDirection == (int)TgDirection.LEFT)
                     {
                         region.LedDynamic.CollisionParam.RunDirectionType = 0;
                     }

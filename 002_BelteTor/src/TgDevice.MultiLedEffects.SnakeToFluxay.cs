@@ -769,19 +769,19 @@ namespace BelteTor
             }
 
             int sindex = 0;
-            List<int> ids_1 = new List<int>();
-            List<int> ids_2 = new List<int>();
+            List<int> step0Ids = new List<int>();
+            List<int> step1Ids = new List<int>();
             // Cells in state 0 and state 1 are gathered separately. GetAreaReactiveIds expands
             // each set on its own.
             foreach (LedAreaReactive it in region.LedDynamic.AreaReactiveParams)
             {
                 if (it.Step == 0)
                 {
-                    ids_1.Add(sindex);
+                    step0Ids.Add(sindex);
                 }
                 if (it.Step == 1)
                 {
-                    ids_2.Add(sindex);
+                    step1Ids.Add(sindex);
                 }
                 sindex++;
             }
@@ -792,8 +792,8 @@ namespace BelteTor
                 curColorMatrix[i] = Color.FromArgb(0xFF, 0x00, 0x00, 0x00);
             }
 
-            List<int> reactiveIds = GetAreaReactiveIds(region, ids_1);
-            List<int> outLineActiveIds = GetAreaReactiveIds(region, ids_2);
+            List<int> reactiveIds = GetAreaReactiveIds(region, step0Ids);
+            List<int> outLineActiveIds = GetAreaReactiveIds(region, step1Ids);
             // Cells from state 0 become Step 2 and stay at full strength in the user colour. Cells
             // from state 1 become Step 4 and fade out in the colour they already have.
             foreach (int it in reactiveIds)
@@ -901,8 +901,8 @@ namespace BelteTor
                     // the phase can be negative.
                     int delayPos = Math.Abs(x - sIndex) + verticleIndex[y];
                     curColorMatrix[y * region.MatrixY + x] = Calculate_rgb(region.LedDynamic.FluxayParam.GradientValue,
-                        (delayPos * (int)region.LedDynamic.FluxayParam.GradientValue / 12 +
-                        region.LedDynamic.FluxayParam.DelayTmr) % (int)region.LedDynamic.FluxayParam.GradientValue * 3);
+                        (delayPos * region.LedDynamic.FluxayParam.GradientValue / 12 +
+                        region.LedDynamic.FluxayParam.DelayTmr) % region.LedDynamic.FluxayParam.GradientValue * 3);
                 }
             }
 

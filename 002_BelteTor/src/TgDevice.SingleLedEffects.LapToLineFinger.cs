@@ -64,19 +64,19 @@ namespace BelteTor
                 }
             }
             
-            int num1 = 0;
+            int ledIndex = 0;
             for (int i = 0; i < region.MatrixX; i++)
             {
                 for (int j = 0; j < region.MatrixY; j++)
                 {
-                    int num2 = Array.IndexOf(ledSteps, num1);
-                    if (num2 >= 0)
+                    int tailPosition = Array.IndexOf(ledSteps, ledIndex);
+                    if (tailPosition >= 0)
                     {
                         // Brightness is R * (11 - position) / 10, so the head is at 110% clamped
                         // to 255 and each later tail cell is 10% dimmer. Only R is used, giving a
                         // grey output.
-                        int num3 = (int)(region.LedDynamic.LapParam.Colour.R * (11 - num2) / 10.0);
-                        byte bt = (byte)(num3 > 255 ? 255 : num3);
+                        int level = (int)(region.LedDynamic.LapParam.Colour.R * (11 - tailPosition) / 10.0);
+                        byte bt = (byte)(level > 255 ? 255 : level);
                         region.LedFramMatrix[i, j].R =
                             region.LedFramMatrix[i, j].G = region.LedFramMatrix[i, j].B = bt;
                     }
@@ -84,7 +84,7 @@ namespace BelteTor
                     {
                         region.LedFramMatrix[i, j] = Color.FromRgb((byte)0, (byte)0, (byte)0);
                     }
-                    num1 += 1;
+                    ledIndex += 1;
                 }
             }
             region.LedDynamic.LapParam.FirstId += 1;
@@ -587,22 +587,22 @@ namespace BelteTor
                 {
                     for (int j = 0; j < region.MatrixY; j++)
                     {
-                        // The lit band is a diagonal: num1 is how far FirstId is past the cell's
-                        // row + column. Only num1 values 0 to MatrixX - 1 are lit.
-                        int num1 = region.LedDynamic.ScanParam.FirstId - j - i;
-                        if (num1 >= 0 && num1 < region.MatrixX)
+                        // The lit band is a diagonal: bandOffset is how far FirstId is past the
+                        // cell's row + column. Only bandOffset values 0 to MatrixX - 1 are lit.
+                        int bandOffset = region.LedDynamic.ScanParam.FirstId - j - i;
+                        if (bandOffset >= 0 && bandOffset < region.MatrixX)
                         {
-                            System.Windows.Media.Color cor = region.LedDynamic.ScanParam.SingleColor;
-                            // On the backward pass brightness rises with num1. For example, with
-                            // MatrixX 4 and num1 3, R is 3/4 of the colour.
-                            int num2 = (cor.R) * (num1) / region.MatrixX;
+                            System.Windows.Media.Color colour = region.LedDynamic.ScanParam.SingleColor;
+                            // On the backward pass brightness rises with bandOffset. For example,
+                            // with MatrixX 4 and bandOffset 3, R is 3/4 of the colour.
+                            int channel = (colour.R) * (bandOffset) / region.MatrixX;
                             // Rows are written mirrored (MatrixX - i - 1), so the scan moves
                             // upward on screen.
-                            region.LedFramMatrix[(region.MatrixX - i - 1), j].R = (byte)(num2 > 255 ? 255 : num2);
-                            num2 = (cor.G) * (num1) / region.MatrixX;
-                            region.LedFramMatrix[(region.MatrixX - i - 1), j].G = (byte)(num2 > 255 ? 255 : num2);
-                            num2 = (cor.B) * (num1) / region.MatrixX;
-                            region.LedFramMatrix[(region.MatrixX - i - 1), j].B = (byte)(num2 > 255 ? 255 : num2);
+                            region.LedFramMatrix[(region.MatrixX - i - 1), j].R = (byte)(channel > 255 ? 255 : channel);
+                            channel = (colour.G) * (bandOffset) / region.MatrixX;
+                            region.LedFramMatrix[(region.MatrixX - i - 1), j].G = (byte)(channel > 255 ? 255 : channel);
+                            channel = (colour.B) * (bandOffset) / region.MatrixX;
+                            region.LedFramMatrix[(region.MatrixX - i - 1), j].B = (byte)(channel > 255 ? 255 : channel);
 
                         }
                         else
@@ -632,18 +632,18 @@ namespace BelteTor
                 {
                     for (int j = 0; j < region.MatrixY; j++)
                     {
-                        int num1 = region.LedDynamic.ScanParam.FirstId - j - i;
-                        if (num1 >= 0 && num1 < region.MatrixX)
+                        int bandOffset = region.LedDynamic.ScanParam.FirstId - j - i;
+                        if (bandOffset >= 0 && bandOffset < region.MatrixX)
                         {
-                            System.Windows.Media.Color cor = region.LedDynamic.ScanParam.SingleColor;
-                            // On the forward pass brightness falls with num1. With MatrixX 4, num1
-                            // 0 is full colour and num1 3 is a quarter.
-                            int num2 = (cor.R) * (region.MatrixX - num1) / region.MatrixX;
-                            region.LedFramMatrix[(region.MatrixX - i - 1), j].R = (byte)(num2 > 255 ? 255 : num2);
-                            num2 = (cor.G) * (region.MatrixX - num1) / region.MatrixX;
-                            region.LedFramMatrix[(region.MatrixX - i - 1), j].G = (byte)(num2 > 255 ? 255 : num2);
-                            num2 = (cor.B) * (region.MatrixX - num1) / region.MatrixX;
-                            region.LedFramMatrix[(region.MatrixX - i - 1), j].B = (byte)(num2 > 255 ? 255 : num2);
+                            System.Windows.Media.Color colour = region.LedDynamic.ScanParam.SingleColor;
+                            // On the forward pass brightness falls with bandOffset. With MatrixX 4,
+                            // bandOffset 0 is full colour and bandOffset 3 is a quarter.
+                            int channel = (colour.R) * (region.MatrixX - bandOffset) / region.MatrixX;
+                            region.LedFramMatrix[(region.MatrixX - i - 1), j].R = (byte)(channel > 255 ? 255 : channel);
+                            channel = (colour.G) * (region.MatrixX - bandOffset) / region.MatrixX;
+                            region.LedFramMatrix[(region.MatrixX - i - 1), j].G = (byte)(channel > 255 ? 255 : channel);
+                            channel = (colour.B) * (region.MatrixX - bandOffset) / region.MatrixX;
+                            region.LedFramMatrix[(region.MatrixX - i - 1), j].B = (byte)(channel > 255 ? 255 : channel);
 
                         }
                         else
@@ -1061,10 +1061,10 @@ namespace BelteTor
                     // Marks the press as consumed so the spread is started only once per press.
                     item.Step = -1;
 
-                    int num3 = i % region.MatrixY + 1;
-                    int num4 = region.MatrixY - i % region.MatrixY - 1;
+                    int cellsToLeft = i % region.MatrixY + 1;
+                    int cellsToRight = region.MatrixY - i % region.MatrixY - 1;
 
-                    for (int j = 0; j < num3; j++)
+                    for (int j = 0; j < cellsToLeft; j++)
                     {
                         // Each key press lights its own row outward in both directions. Cells to
                         // the left, including the key itself, get Offset equal to their distance,
@@ -1075,7 +1075,7 @@ namespace BelteTor
                     }
                     // Covers the key cell again and then every cell to its right up to the end of
                     // the same row, so i + k never crosses into the next row.
-                    for (int k = 0; k <= num4; k++)
+                    for (int k = 0; k <= cellsToRight; k++)
                     {
                         region.LedDynamic.LineFingerParams[i + k].Offset = k;
                         region.LedDynamic.LineFingerParams[i + k].ColorId = 0;

@@ -72,7 +72,7 @@ namespace BelteTor
 			set { _regionList = value; }
 		}
 
-		List<byte> _ledRegionType = new List<byte> { 3 };
+		List<byte> _ledRegionType = new List<byte> { (byte)(BelteTor.LedRegionType.PIC) };
 
 		public virtual List<byte> LedRegionType
 		{
@@ -324,7 +324,7 @@ namespace BelteTor
 			// Effect ids of 128 and above are not sent as they are. The device gets this region's
 			// effect from the default profile instead, but the profile and region below still
 			// store the original effectId.
-			if (byte_effectId >= 128) byte_effectId = ProfileDefalut.LedParams[selectedId].ActiveEffect;
+			if (byte_effectId >= (byte)LedEffect.ADAPTIVE) byte_effectId = ProfileDefalut.LedParams[selectedId].ActiveEffect;
 
 			bool result = true;
 			if (setCmd)
@@ -370,7 +370,7 @@ namespace BelteTor
 			{
 				byte byte_effectId = ledParam.ActiveEffect;
 
-				if (byte_effectId >= 128)
+				if (byte_effectId >= (byte)LedEffect.ADAPTIVE)
 					byte_effectId = ProfileDefalut.LedParams[regionIndex].ActiveEffect;
 
 				IsManualSetLed = true;
@@ -580,7 +580,7 @@ namespace BelteTor
 
 				// LedType 1 regions use one fixed colour from LedColor for every effect. LedType 3
 				// regions start black, with random or table colours.
-				if (region.LedType == 1)
+				if (region.LedType == (byte)TgLedRegion.TgLedType.Single)
 				{
 					region.LedDynamic.StaticParam.Colour = region.LedDynamic.BreathingParam.Colour =
 					region.LedDynamic.SteadystreamParam.Colour =
@@ -600,7 +600,7 @@ namespace BelteTor
 						r.Colour = ((ILedTg)this).LedColor[i];
 					}
 				}
-				else if (region.LedType == 3)
+				else if (region.LedType == (byte)TgLedRegion.TgLedType.Rgb)
 				{
 					region.LedDynamic.StaticParam.Colour = region.LedDynamic.BreathingParam.Colour =
 					region.LedDynamic.SteadystreamParam.Colour =
@@ -646,11 +646,11 @@ namespace BelteTor
 			}
 
 			bool ret = false;
-			if (region.LedType == 1)
+			if (region.LedType == (byte)TgLedRegion.TgLedType.Single)
 			{
 				ret = SetSingleLedFrame(device, regionSortId, interval, obj);
 			}
-			else if (region.LedType == 3)
+			else if (region.LedType == (byte)TgLedRegion.TgLedType.Rgb)
 			{
 				ret = SetMultiLedFrame(device, regionSortId, interval, obj);
 			}

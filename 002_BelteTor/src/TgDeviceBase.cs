@@ -787,7 +787,7 @@ namespace BelteTor
                     }
                     // Effect values of 128 and above are replaced with the default effect for that
                     // LED before comparing and writing.
-                    if (obscLed.ActiveEffect >= 128)
+                    if (obscLed.ActiveEffect >= (byte)LedEffect.ADAPTIVE)
                     {
                         obscLed.ActiveEffect = ProfileDefalut.LedParams[led.ID].ActiveEffect;
                     }
@@ -946,7 +946,7 @@ namespace BelteTor
                                 System.Byte active_effect = led.ActiveEffect;
                                 // Same rule as CheckAndSetLed: effects of 128 and above fall back
                                 // to the default effect.
-                                if (active_effect >= 128)
+                                if (active_effect >= (byte)LedEffect.ADAPTIVE)
                                 {
                                     active_effect = ProfileDefalut.LedParams[led.ID].ActiveEffect;
                                 }
@@ -1525,14 +1525,14 @@ namespace BelteTor
             byte[] keyIds = new byte[MAX_MA_FUNC_COUNT];
             byte[] tgFuncitonIds = new byte[MAX_MA_FUNC_COUNT];
 
-            int countABCD = ProfileDefalut.ButtonsParam.Count / MAX_MA_FUNC_COUNT;
-            int countleft = ProfileDefalut.ButtonsParam.Count % MAX_MA_FUNC_COUNT;
+            int fullBatchCount = ProfileDefalut.ButtonsParam.Count / MAX_MA_FUNC_COUNT;
+            int remainderCount = ProfileDefalut.ButtonsParam.Count % MAX_MA_FUNC_COUNT;
             List<byte> srcButtonList = new List<byte>();
             foreach (var item in ProfileDefalut.ButtonsParam)
             {
                 srcButtonList.Add((byte)item.KeyId);
             }
-            for (int i = 0; i < countABCD; i++)
+            for (int i = 0; i < fullBatchCount; i++)
             {
                 Array.Copy(srcButtonList.ToArray(), i * MAX_MA_FUNC_COUNT, keyIds, 0, MAX_MA_FUNC_COUNT);
                 result = this.HidDevice.GetKeyFunction_MA(keyIds, ref tgFuncitonIds);
@@ -1546,25 +1546,25 @@ namespace BelteTor
                 for (int j = 0; j < MAX_MA_FUNC_COUNT; j++)
                 {
                     TgTravelKeyParam p = new TgTravelKeyParam();
-                    p.KeyId = (byte)keyIds[j];
+                    p.KeyId = keyIds[j];
                     p.TgFunctionIndex = (TgKeyTravelFunctionIndex)tgFuncitonIds[j];
                     GetMAAllKeyInformation(ref p);
                     tgTravelParams.Add(p);
 
                 }
             }
-            if (countleft != 0)
+            if (remainderCount != 0)
             {
-                keyIds = new byte[countleft];
-                tgFuncitonIds = new byte[countleft];
-                Array.Copy(srcButtonList.ToArray(), countABCD * MAX_MA_FUNC_COUNT, keyIds, 0, countleft);
+                keyIds = new byte[remainderCount];
+                tgFuncitonIds = new byte[remainderCount];
+                Array.Copy(srcButtonList.ToArray(), fullBatchCount * MAX_MA_FUNC_COUNT, keyIds, 0, remainderCount);
                 result = this.HidDevice.GetKeyFunction_MA(keyIds, ref tgFuncitonIds);
                 if (result)
                 {
-                    for (int j = 0; j < countleft; j++)
+                    for (int j = 0; j < remainderCount; j++)
                     {
                         TgTravelKeyParam p = new TgTravelKeyParam();
-                        p.KeyId = (byte)keyIds[j];
+                        p.KeyId = keyIds[j];
                         p.TgFunctionIndex = (TgKeyTravelFunctionIndex)tgFuncitonIds[j];
                         GetMAAllKeyInformation(ref p);
                         tgTravelParams.Add(p);
@@ -1675,7 +1675,7 @@ namespace BelteTor
                         }
                         if (isok)
                         {
-                            tgTravelParam.FunctionId = (HyKeyTravelFunctionIndex)HyKeyTravelFunctionIndex.MT;
+                            tgTravelParam.FunctionId = HyKeyTravelFunctionIndex.MT;
 
                             tgTravelParam.DKS_Key1 = key1;
                             tgTravelParam.DKS_Key2 = key2;
@@ -1695,7 +1695,7 @@ namespace BelteTor
                         var result = HidDevice.GetDKSFunction(tgTravelParam.KeyId, ref key1, ref key2, ref key3, ref key4, ref triggerConditon1, ref triggerConditon2, ref triggerConditon3, ref triggerConditon4);
                         if (result)
                         {
-                            tgTravelParam.FunctionId = (HyKeyTravelFunctionIndex)HyKeyTravelFunctionIndex.DKS;
+                            tgTravelParam.FunctionId = HyKeyTravelFunctionIndex.DKS;
 
                             tgTravelParam.DKS_Key1 = key1;
                             tgTravelParam.DKS_Key2 = key2;
@@ -1730,7 +1730,7 @@ namespace BelteTor
                         }
                         if (isok)
                         {
-                            tgTravelParam.FunctionId = (HyKeyTravelFunctionIndex)HyKeyTravelFunctionIndex.TGL;
+                            tgTravelParam.FunctionId = HyKeyTravelFunctionIndex.TGL;
 
                             tgTravelParam.DKS_Key1 = key1;
 
@@ -1748,7 +1748,7 @@ namespace BelteTor
                         var result = HidDevice.GetSTFunction(tgTravelParam.KeyId, ref mode);
                         if (result)
                         {
-                            tgTravelParam.FunctionId = (HyKeyTravelFunctionIndex)HyKeyTravelFunctionIndex.ST;
+                            tgTravelParam.FunctionId = HyKeyTravelFunctionIndex.ST;
 
                             tgTravelParam.STKey = tgTravelParam.KeyId;
 
@@ -1861,12 +1861,12 @@ namespace BelteTor
         /// </summary>
         public virtual bool SetMultiKeySingleFunction(byte[] keyIds, byte travel)
         {
-            int countABCD = keyIds.Length / MAX_MA_SINGLE_COUNT;
-            int countleft = keyIds.Length % MAX_MA_SINGLE_COUNT;
+            int fullBatchCount = keyIds.Length / MAX_MA_SINGLE_COUNT;
+            int remainderCount = keyIds.Length % MAX_MA_SINGLE_COUNT;
 
             byte[] keys = new byte[MAX_MA_SINGLE_COUNT];
             bool result = true;
-            for (int i = 0; i < countABCD; i++)
+            for (int i = 0; i < fullBatchCount; i++)
             {
                 Array.Copy(keyIds, i * MAX_MA_SINGLE_COUNT, keys, 0, MAX_MA_SINGLE_COUNT);
                 result = HidDevice.SetSingleTrigger(keys, travel);
@@ -1894,9 +1894,9 @@ namespace BelteTor
             }
             if (result)
             {
-                keys = new byte[countleft];
-                int countAll = countABCD == 0 ? 0 : countABCD * MAX_MA_SINGLE_COUNT;
-                Array.Copy(keyIds, countAll, keys, 0, countleft);
+                keys = new byte[remainderCount];
+                int countAll = fullBatchCount == 0 ? 0 : fullBatchCount * MAX_MA_SINGLE_COUNT;
+                Array.Copy(keyIds, countAll, keys, 0, remainderCount);
                 result = HidDevice.SetSingleTrigger(keys, travel);
                 if (result)
                 {
@@ -1926,12 +1926,12 @@ namespace BelteTor
         /// </summary>
         public virtual bool SetMultiKeySingleFunction(byte[] keyIds, ushort travel)
         {
-            int countABCD = keyIds.Length / MAX_SHORT_SINGLE_COUNT;
-            int countleft = keyIds.Length % MAX_SHORT_SINGLE_COUNT;
+            int fullBatchCount = keyIds.Length / MAX_SHORT_SINGLE_COUNT;
+            int remainderCount = keyIds.Length % MAX_SHORT_SINGLE_COUNT;
 
             byte[] keys = new byte[MAX_SHORT_SINGLE_COUNT];
             bool result = true;
-            for (int i = 0; i < countABCD; i++)
+            for (int i = 0; i < fullBatchCount; i++)
             {
                 Array.Copy(keyIds, i * MAX_SHORT_SINGLE_COUNT, keys, 0, MAX_SHORT_SINGLE_COUNT);
                 result = HidDevice.SetSingleTrigger(keys, travel);
@@ -1956,9 +1956,9 @@ namespace BelteTor
             }
             if (result)
             {
-                keys = new byte[countleft];
-                int countAll = countABCD == 0 ? 0 : countABCD * MAX_SHORT_SINGLE_COUNT;
-                Array.Copy(keyIds, countAll, keys, 0, countleft);
+                keys = new byte[remainderCount];
+                int countAll = fullBatchCount == 0 ? 0 : fullBatchCount * MAX_SHORT_SINGLE_COUNT;
+                Array.Copy(keyIds, countAll, keys, 0, remainderCount);
                 result = HidDevice.SetSingleTrigger(keys, travel);
                 if (result)
                 {
@@ -1989,13 +1989,13 @@ namespace BelteTor
         /// </summary>
         public virtual bool SetMultiKeySingleFunction(byte[] keyIds, byte[] travels)
         {
-            int countABCD = keyIds.Length / MAX_MA_SINGLE_COUNT;
-            int countleft = keyIds.Length % MAX_MA_SINGLE_COUNT;
+            int fullBatchCount = keyIds.Length / MAX_MA_SINGLE_COUNT;
+            int remainderCount = keyIds.Length % MAX_MA_SINGLE_COUNT;
 
             byte[] keys = new byte[MAX_MA_SINGLE_COUNT];
             byte[] _travels = new byte[MAX_MA_SINGLE_COUNT];
             bool result = true;
-            for (int i = 0; i < countABCD; i++)
+            for (int i = 0; i < fullBatchCount; i++)
             {
                 Array.Copy(keyIds, i * MAX_MA_SINGLE_COUNT, keys, 0, MAX_MA_SINGLE_COUNT);
                 Array.Copy(travels, i * MAX_MA_SINGLE_COUNT, _travels, 0, MAX_MA_SINGLE_COUNT);
@@ -2021,11 +2021,11 @@ namespace BelteTor
             }
             if (result)
             {
-                keys = new byte[countleft];
-                _travels = new byte[countleft];
-                int countAll = countABCD == 0 ? 0 : countABCD * MAX_MA_SINGLE_COUNT;
-                Array.Copy(keyIds, countAll, keys, 0, countleft);
-                Array.Copy(travels, countAll, _travels, 0, countleft);
+                keys = new byte[remainderCount];
+                _travels = new byte[remainderCount];
+                int countAll = fullBatchCount == 0 ? 0 : fullBatchCount * MAX_MA_SINGLE_COUNT;
+                Array.Copy(keyIds, countAll, keys, 0, remainderCount);
+                Array.Copy(travels, countAll, _travels, 0, remainderCount);
                 result = HidDevice.SetSingleTrigger(keys, _travels);
                 if (result)
                 {
@@ -2051,13 +2051,13 @@ namespace BelteTor
         }
         public virtual bool SetMultiKeySingleFunction(byte[] keyIds, ushort[] travels)
         {
-            int countABCD = keyIds.Length / MAX_MA_SINGLE_COUNT;
-            int countleft = keyIds.Length % MAX_MA_SINGLE_COUNT;
+            int fullBatchCount = keyIds.Length / MAX_MA_SINGLE_COUNT;
+            int remainderCount = keyIds.Length % MAX_MA_SINGLE_COUNT;
 
             byte[] keys = new byte[MAX_MA_SINGLE_COUNT];
             ushort[] _travels = new ushort[MAX_MA_SINGLE_COUNT];
             bool result = true;
-            for (int i = 0; i < countABCD; i++)
+            for (int i = 0; i < fullBatchCount; i++)
             {
                 Array.Copy(keyIds, i * MAX_MA_SINGLE_COUNT, keys, 0, MAX_MA_SINGLE_COUNT);
                 Array.Copy(travels, i * MAX_MA_SINGLE_COUNT, _travels, 0, MAX_MA_SINGLE_COUNT);
@@ -2083,11 +2083,11 @@ namespace BelteTor
             }
             if (result)
             {
-                keys = new byte[countleft];
-                _travels = new ushort[countleft];
-                int countAll = countABCD == 0 ? 0 : countABCD * MAX_MA_SINGLE_COUNT;
-                Array.Copy(keyIds, countAll, keys, 0, countleft);
-                Array.Copy(travels, countAll, _travels, 0, countleft);
+                keys = new byte[remainderCount];
+                _travels = new ushort[remainderCount];
+                int countAll = fullBatchCount == 0 ? 0 : fullBatchCount * MAX_MA_SINGLE_COUNT;
+                Array.Copy(keyIds, countAll, keys, 0, remainderCount);
+                Array.Copy(travels, countAll, _travels, 0, remainderCount);
                 result = HidDevice.SetSingleTrigger(keys, _travels);
                 if (result)
                 {
@@ -2117,12 +2117,12 @@ namespace BelteTor
         /// </summary>
         public virtual bool SetMultiKeyRTFunction(byte[] keyIds, int travel)
         {
-            int countABCD = keyIds.Length / MAX_MA_RT_COUNT;
-            int countleft = keyIds.Length % MAX_MA_RT_COUNT;
+            int fullBatchCount = keyIds.Length / MAX_MA_RT_COUNT;
+            int remainderCount = keyIds.Length % MAX_MA_RT_COUNT;
 
             byte[] keys = new byte[MAX_MA_RT_COUNT];
             bool result = true;
-            for (int i = 0; i < countABCD; i++)
+            for (int i = 0; i < fullBatchCount; i++)
             {
                 Array.Copy(keyIds, i * MAX_MA_RT_COUNT, keys, 0, MAX_MA_RT_COUNT);
                 result = HidDevice.SetRTTrigger(keys, travel);
@@ -2149,9 +2149,9 @@ namespace BelteTor
             }
             if (result)
             {
-                keys = new byte[countleft];
-                int countAll = countABCD == 0 ? 0 : countABCD * MAX_MA_RT_COUNT;
-                Array.Copy(keyIds, countAll, keys, 0, countleft);
+                keys = new byte[remainderCount];
+                int countAll = fullBatchCount == 0 ? 0 : fullBatchCount * MAX_MA_RT_COUNT;
+                Array.Copy(keyIds, countAll, keys, 0, remainderCount);
                 result = HidDevice.SetRTTrigger(keys, travel);
                 if (result)
                 {
@@ -2185,12 +2185,12 @@ namespace BelteTor
         /// </summary>
         public virtual bool SetMultiKeyRTFunction(byte[] keyIds, ushort[] travel)
         {
-            int countABCD = keyIds.Length / MAX_SHORT_RT_COUNT;
-            int countleft = keyIds.Length % MAX_SHORT_RT_COUNT;
+            int fullBatchCount = keyIds.Length / MAX_SHORT_RT_COUNT;
+            int remainderCount = keyIds.Length % MAX_SHORT_RT_COUNT;
 
             byte[] keys = new byte[MAX_SHORT_RT_COUNT];
             bool result = true;
-            for (int i = 0; i < countABCD; i++)
+            for (int i = 0; i < fullBatchCount; i++)
             {
                 Array.Copy(keyIds, i * MAX_SHORT_RT_COUNT, keys, 0, MAX_SHORT_RT_COUNT);
                 result = HidDevice.SetRTTrigger(keys, travel);
@@ -2217,9 +2217,9 @@ namespace BelteTor
             }
             if (result)
             {
-                keys = new byte[countleft];
-                int countAll = countABCD == 0 ? 0 : countABCD * MAX_SHORT_RT_COUNT;
-                Array.Copy(keyIds, countAll, keys, 0, countleft);
+                keys = new byte[remainderCount];
+                int countAll = fullBatchCount == 0 ? 0 : fullBatchCount * MAX_SHORT_RT_COUNT;
+                Array.Copy(keyIds, countAll, keys, 0, remainderCount);
                 result = HidDevice.SetRTTrigger(keys, travel);
                 if (result)
                 {
@@ -2252,13 +2252,13 @@ namespace BelteTor
         /// </summary>
         public virtual bool SetMultiKeyRTFunction(byte[] keyIds, int[] travels)
         {
-            int countABCD = keyIds.Length / MAX_MA_RT_COUNT;
-            int countleft = keyIds.Length % MAX_MA_RT_COUNT;
+            int fullBatchCount = keyIds.Length / MAX_MA_RT_COUNT;
+            int remainderCount = keyIds.Length % MAX_MA_RT_COUNT;
 
             byte[] keys = new byte[MAX_MA_RT_COUNT];
             int[] _travels = new int[MAX_MA_RT_COUNT];
             bool result = true;
-            for (int i = 0; i < countABCD; i++)
+            for (int i = 0; i < fullBatchCount; i++)
             {
                 Array.Copy(keyIds, i * MAX_MA_RT_COUNT, keys, 0, MAX_MA_RT_COUNT);
                 Array.Copy(travels, i * MAX_MA_RT_COUNT, _travels, 0, MAX_MA_RT_COUNT);
@@ -2286,11 +2286,11 @@ namespace BelteTor
             }
             if (result)
             {
-                keys = new byte[countleft];
-                _travels = new int[countleft];
-                int countAll = countABCD == 0 ? 0 : countABCD * MAX_MA_RT_COUNT;
-                Array.Copy(keyIds, countAll, keys, 0, countleft);
-                Array.Copy(travels, countAll, _travels, 0, countleft);
+                keys = new byte[remainderCount];
+                _travels = new int[remainderCount];
+                int countAll = fullBatchCount == 0 ? 0 : fullBatchCount * MAX_MA_RT_COUNT;
+                Array.Copy(keyIds, countAll, keys, 0, remainderCount);
+                Array.Copy(travels, countAll, _travels, 0, remainderCount);
                 result = HidDevice.SetRTTrigger(keys, _travels);
                 if (result)
                 {
@@ -2396,11 +2396,11 @@ namespace BelteTor
                 }
             }
 
-            int countABCD = tgTravelParams.Count / MAX_MA_GLOBAL_COUNT;
-            int countleft = tgTravelParams.Count % MAX_MA_GLOBAL_COUNT;
+            int fullBatchCount = tgTravelParams.Count / MAX_MA_GLOBAL_COUNT;
+            int remainderCount = tgTravelParams.Count % MAX_MA_GLOBAL_COUNT;
 
             byte[] keys = new byte[MAX_MA_GLOBAL_COUNT];
-            for (int i = 0; i < countABCD; i++)
+            for (int i = 0; i < fullBatchCount; i++)
             {
 
 
@@ -2440,12 +2440,12 @@ namespace BelteTor
             }
             if (result)
             {
-                keys = new byte[countleft];
+                keys = new byte[remainderCount];
                 // Remainder keys start after the full batches. For example, 60 keys give one batch
                 // of 57, then keys 57 to 59.
-                for (int j = 0; j < countleft; j++)
+                for (int j = 0; j < remainderCount; j++)
                 {
-                    keys[j] = tgTravelParams[j + countABCD * MAX_MA_GLOBAL_COUNT].KeyId;
+                    keys[j] = tgTravelParams[j + fullBatchCount * MAX_MA_GLOBAL_COUNT].KeyId;
                 }
                 result = HidDevice.SetKeyNoramlTrigger(keys);
                 if (result)
@@ -2494,11 +2494,11 @@ namespace BelteTor
                 }
             }
 
-            int countABCD = tgTravelParams.Count / MAX_MA_GLOBAL_COUNT;
-            int countleft = tgTravelParams.Count % MAX_MA_GLOBAL_COUNT;
+            int fullBatchCount = tgTravelParams.Count / MAX_MA_GLOBAL_COUNT;
+            int remainderCount = tgTravelParams.Count % MAX_MA_GLOBAL_COUNT;
 
             byte[] keys = new byte[MAX_MA_GLOBAL_COUNT];
-            for (int i = 0; i < countABCD; i++)
+            for (int i = 0; i < fullBatchCount; i++)
             {
 
 
@@ -2538,10 +2538,10 @@ namespace BelteTor
             }
             if (result)
             {
-                keys = new byte[countleft];
-                for (int j = 0; j < countleft; j++)
+                keys = new byte[remainderCount];
+                for (int j = 0; j < remainderCount; j++)
                 {
-                    keys[j] = tgTravelParams[j + countABCD * MAX_MA_GLOBAL_COUNT].KeyId;
+                    keys[j] = tgTravelParams[j + fullBatchCount * MAX_MA_GLOBAL_COUNT].KeyId;
                 }
                 result = HidDevice.SetKeyNoramlTrigger(keys);
                 if (result)
@@ -2724,11 +2724,11 @@ param.TriggerCondition1, param.TriggerCondition2, param.TriggerCondition3, param
                 }
             }
 
-            int countABCD = tgTravelParams.Count / MAX_MA_GLOBAL_COUNT;
-            int countleft = tgTravelParams.Count % MAX_MA_GLOBAL_COUNT;
+            int fullBatchCount = tgTravelParams.Count / MAX_MA_GLOBAL_COUNT;
+            int remainderCount = tgTravelParams.Count % MAX_MA_GLOBAL_COUNT;
 
             byte[] keys = new byte[MAX_MA_GLOBAL_COUNT];
-            for (int i = 0; i < countABCD; i++)
+            for (int i = 0; i < fullBatchCount; i++)
             {
 
 
@@ -2766,10 +2766,10 @@ param.TriggerCondition1, param.TriggerCondition2, param.TriggerCondition3, param
             }
             if (result)
             {
-                keys = new byte[countleft];
-                for (int j = 0; j < countleft; j++)
+                keys = new byte[remainderCount];
+                for (int j = 0; j < remainderCount; j++)
                 {
-                    keys[j] = tgTravelParams[j + countABCD * MAX_MA_GLOBAL_COUNT].KeyId;
+                    keys[j] = tgTravelParams[j + fullBatchCount * MAX_MA_GLOBAL_COUNT].KeyId;
                 }
                 result = HidDevice.SetKeyNoramlTrigger(keys);
                 if (result)

@@ -78,7 +78,7 @@ namespace BelteTor {
                                 hidDevice.SetTargetDevice(i + 1);
                                 DeviceBase device = Activator.CreateInstance(type, hidDevice) as DeviceBase;
                                 // Lets the child record which receiver it was reached through.
-                                IWireless iWireless = (object)device as IWireless;
+                                IWireless iWireless = device as IWireless;
                                 if (null != iWireless) {
                                     iWireless.DongleName = ProductName;
                                     iWireless.DonglePath = DevicePath;

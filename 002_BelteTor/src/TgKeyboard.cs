@@ -296,8 +296,8 @@ namespace BelteTor
         /// </summary>
         public KeyButtonUnit GetKeyDefaultFunction(int keyId, byte layer)
         {
-            KeyButtonUnit haedSetup = new KeyButtonUnit();
-            haedSetup.KeyId = (byte)keyId;
+            KeyButtonUnit unit = new KeyButtonUnit();
+            unit.KeyId = (byte)keyId;
             List<ProfileKeyButtonParam> listButtonParam;
             if (layer == 0)
             {
@@ -311,14 +311,14 @@ namespace BelteTor
             {
                 if (buttonParam.KeyId == keyId)
                 {
-                    haedSetup.FunctionId = buttonParam.FunctionId;
+                    unit.FunctionId = buttonParam.FunctionId;
                     // Five bytes are copied, so both the default data and KeyButtonUnit.Data must
                     // hold at least 5 bytes.
-                    Buffer.BlockCopy(buttonParam.Data, 0, haedSetup.Data, 0, 5);
+                    Buffer.BlockCopy(buttonParam.Data, 0, unit.Data, 0, 5);
                     break;
                 }
             }
-            return haedSetup;
+            return unit;
         }
 
         public virtual HidKeyParameter[] HidKeyMap
@@ -352,8 +352,8 @@ namespace BelteTor
         /// </summary>
         public void GetFunctionParam()
         {
-            int winKeyIndex = GetKeyIndex(227);
-            int macKeyIndex = GetKeyIndex(226);
+            int winKeyIndex = GetKeyIndex((int)HidScanKeys.KEY_LWIN);
+            int macKeyIndex = GetKeyIndex((int)HidScanKeys.KEY_LOPT);
             ObscFnKeyButtons.Clear();
 
             List<ProfileKeyButtonParam> listFnButtonParam = ObscProfiles[sel_profile_id].FnButtonsParam;
@@ -362,9 +362,9 @@ namespace BelteTor
             {
                 bool isCustom = !buttonParam.Compare(ProfileDefalut.GetDefaultKeyButtonParam(id, true));
                 var keyParam = NewKeyParam(id, buttonParam.KeyId, buttonParam.FunctionId, buttonParam.Data, this, isCustom, true);
-                // Function 25 stores a profile id in Data[0]. It shows that profile's name, or a
+                // ProfileN stores a profile id in Data[0]. It shows that profile's name, or a
                 // "not existing" text when no such profile is listed.
-                if (25 == buttonParam.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == buttonParam.FunctionId)
                 {
                     bool isExist = false;
                     foreach (var info in ObscProfileInfo)
@@ -381,27 +381,27 @@ namespace BelteTor
                         keyParam.Context = keyParam.Name = GetLanguageString((int)LangKey.DesignatedProfileDosNotExsit);//"Not Existing"
                     }
                 }
-                else if (12 == buttonParam.FunctionId || 13 == buttonParam.FunctionId || 14 == buttonParam.FunctionId || 15 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.MacroType1 == buttonParam.FunctionId || (byte)FunctionIndex.MacroType2 == buttonParam.FunctionId || (byte)FunctionIndex.MacroType3 == buttonParam.FunctionId || (byte)FunctionIndex.MacroType4 == buttonParam.FunctionId)
                 {
                     if (buttonParam.Name != null && buttonParam.Name.Length > 0)
                     {
                         keyParam.Name = string.Format("{0}", buttonParam.Name);
                     }
                 }
-                else if (208 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Program == buttonParam.FunctionId)
                 {
                     keyParam.Context = string.Format("{0}", buttonParam.Context);
                     keyParam.Name = buttonParam.Name;
                 }
-                else if (209 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Website == buttonParam.FunctionId)
                 {
                     keyParam.Name = keyParam.Context = string.Format("{0}", buttonParam.Context);
                 }
-                else if (95 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.AIButton == buttonParam.FunctionId)
                 {
                     keyParam.Name = keyParam.Context = string.Format("{0}", buttonParam.Context);
                 }
-                else if (210 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Text == buttonParam.FunctionId)
                 {
                     keyParam.Context = string.Format("{0}", buttonParam.Context);
                     keyParam.Name = string.Format("{0}", buttonParam.Name);
@@ -431,7 +431,7 @@ namespace BelteTor
                     }
                 }
                 var keyParam = NewKeyParam(id, buttonParam.KeyId, buttonParam.FunctionId, buttonParam.Data, this, isCustom || isWinMacCustom);
-                if (25 == buttonParam.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == buttonParam.FunctionId)
                 {
                     bool isExist = false;
                     foreach (var info in ObscProfileInfo)
@@ -449,7 +449,7 @@ namespace BelteTor
                         keyParam.Context = keyParam.Name = GetLanguageString((int)LangKey.DesignatedProfileDosNotExsit);//"Not Existing"
                     }
                 }
-                else if (12 == buttonParam.FunctionId || 13 == buttonParam.FunctionId || 14 == buttonParam.FunctionId || 15 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.MacroType1 == buttonParam.FunctionId || (byte)FunctionIndex.MacroType2 == buttonParam.FunctionId || (byte)FunctionIndex.MacroType3 == buttonParam.FunctionId || (byte)FunctionIndex.MacroType4 == buttonParam.FunctionId)
                 {
                     if (buttonParam.Name != null && buttonParam.Name.Length > 0)
                     {
@@ -457,29 +457,29 @@ namespace BelteTor
 
                     }
                 }
-                else if (208 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Program == buttonParam.FunctionId)
                 {
                     keyParam.Context = string.Format("{0}", buttonParam.Context);
                     keyParam.Name = buttonParam.Name;
                 }
-                else if (209 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Website == buttonParam.FunctionId)
                 {
                     keyParam.Name = keyParam.Context = string.Format("{0}", buttonParam.Context);
                 }
-                else if (95 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.AIButton == buttonParam.FunctionId)
                 {
                     keyParam.Name = keyParam.Context = string.Format("{0}", buttonParam.Context);
                 }
-                else if (210 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Text == buttonParam.FunctionId)
                 {
                     keyParam.Context = string.Format("{0}", buttonParam.Context);
                     keyParam.Name = string.Format("{0}", buttonParam.Name);
                 }
 
-                // A normal-layer key assigned function 10 with data 64 disables the Fn entry at
+                // A normal-layer key assigned VendorKey with data 64 disables the Fn entry at
                 // the same index. The Fn entry is also marked custom, unless the key is 107
                 // (listed as "Fn").
-                if (keyParam.FunctionId == 10 && keyParam.Data[0] == 64)
+                if (keyParam.FunctionId == (byte)FunctionIndex.VendorKey && keyParam.Data[0] == 64)
                 {
                     ObscFnKeyButtons[id].IsEnabled = false;
                     if (keyParam.KeyId != 107)
@@ -497,8 +497,8 @@ namespace BelteTor
         /// </summary>
         public void RefreshFunctionParam()
         {
-            int winKeyIndex = GetKeyIndex(227);
-            int macKeyIndex = GetKeyIndex(226);
+            int winKeyIndex = GetKeyIndex((int)HidScanKeys.KEY_LWIN);
+            int macKeyIndex = GetKeyIndex((int)HidScanKeys.KEY_LOPT);
 
             List<ProfileKeyButtonParam> listFnButtonParam = ObscProfiles[sel_profile_id].FnButtonsParam;
             var id = 0;
@@ -511,7 +511,7 @@ namespace BelteTor
                 }
                 bool isCustom = !buttonParam.Compare(ProfileDefalut.GetDefaultKeyButtonParam(id, true));
                 var keyParam = NewKeyParam(id, buttonParam.KeyId, buttonParam.FunctionId, buttonParam.Data, this, isCustom, true);
-                if (25 == buttonParam.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == buttonParam.FunctionId)
                 {
                     bool isExist = false;
                     foreach (var info in ObscProfileInfo)
@@ -528,27 +528,27 @@ namespace BelteTor
                         keyParam.Context = keyParam.Name = GetLanguageString((int)LangKey.DesignatedProfileDosNotExsit);//"Not Existing"
                     }
                 }
-                else if (12 == buttonParam.FunctionId || 13 == buttonParam.FunctionId || 14 == buttonParam.FunctionId || 15 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.MacroType1 == buttonParam.FunctionId || (byte)FunctionIndex.MacroType2 == buttonParam.FunctionId || (byte)FunctionIndex.MacroType3 == buttonParam.FunctionId || (byte)FunctionIndex.MacroType4 == buttonParam.FunctionId)
                 {
                     if (buttonParam.Name != null && buttonParam.Name.Length > 0)
                     {
                         keyParam.Name = string.Format("{0}", buttonParam.Name);
                     }
                 }
-                else if (208 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Program == buttonParam.FunctionId)
                 {
                     keyParam.Context = string.Format("{0}", buttonParam.Context);
                     keyParam.Name = buttonParam.Name;
                 }
-                else if (209 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Website == buttonParam.FunctionId)
                 {
                     keyParam.Name = keyParam.Context = string.Format("{0}", buttonParam.Context);
                 }
-                else if (95 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.AIButton == buttonParam.FunctionId)
                 {
                     keyParam.Name = keyParam.Context = string.Format("{0}", buttonParam.Context);
                 }
-                else if (210 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Text == buttonParam.FunctionId)
                 {
                     keyParam.Context = string.Format("{0}", buttonParam.Context);
                     keyParam.Name = string.Format("{0}", buttonParam.Name);
@@ -583,7 +583,7 @@ namespace BelteTor
                     }
                 }
                 var keyParam = NewKeyParam(id, buttonParam.KeyId, buttonParam.FunctionId, buttonParam.Data, this, isCustom || isWinMacCustom);
-                if (25 == buttonParam.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == buttonParam.FunctionId)
                 {
                     bool isExist = false;
                     foreach (var info in ObscProfileInfo)
@@ -601,7 +601,7 @@ namespace BelteTor
                         keyParam.Context = keyParam.Name = GetLanguageString((int)LangKey.DesignatedProfileDosNotExsit);//"Not Existing"
                     }
                 }
-                else if (12 == buttonParam.FunctionId || 13 == buttonParam.FunctionId || 14 == buttonParam.FunctionId || 15 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.MacroType1 == buttonParam.FunctionId || (byte)FunctionIndex.MacroType2 == buttonParam.FunctionId || (byte)FunctionIndex.MacroType3 == buttonParam.FunctionId || (byte)FunctionIndex.MacroType4 == buttonParam.FunctionId)
                 {
                     if (buttonParam.Name != null && buttonParam.Name.Length > 0)
                     {
@@ -609,26 +609,26 @@ namespace BelteTor
 
                     }
                 }
-                else if (208 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Program == buttonParam.FunctionId)
                 {
                     keyParam.Context = string.Format("{0}", buttonParam.Context);
                     keyParam.Name = buttonParam.Name;
                 }
-                else if (209 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Website == buttonParam.FunctionId)
                 {
                     keyParam.Name = keyParam.Context = string.Format("{0}", buttonParam.Context);
                 }
-                else if (95 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.AIButton == buttonParam.FunctionId)
                 {
                     keyParam.Name = keyParam.Context = string.Format("{0}", buttonParam.Context);
                 }
-                else if (210 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Text == buttonParam.FunctionId)
                 {
                     keyParam.Context = string.Format("{0}", buttonParam.Context);
                     keyParam.Name = string.Format("{0}", buttonParam.Name);
                 }
 
-                if (keyParam.FunctionId == 10 && keyParam.Data[0] == 64)
+                if (keyParam.FunctionId == (byte)FunctionIndex.VendorKey && keyParam.Data[0] == 64)
                 {
                     ObscFnKeyButtons[id].IsEnabled = false;
                     if(keyParam.KeyId != 107)
@@ -831,11 +831,11 @@ namespace BelteTor
             if (ret && this is IBattery)
             {
                 IBattery batDevice = (IBattery)this;
-                byte power_mode = 0;
-                byte pois_support = 0;
-                byte battery = 0;
-                byte charge_status = 0;
-                BatteryInterface.GetBattery(batDevice, ref power_mode, ref pois_support, ref battery, ref charge_status);
+                byte status = 0;
+                byte level = 0;
+                byte maxLevel = 0;
+                byte criticalLevel = 0;
+                BatteryInterface.GetBattery(batDevice, ref status, ref level, ref maxLevel, ref criticalLevel);
             }
 
             if (ret && this is IPerformaceInterface)
@@ -1049,12 +1049,12 @@ namespace BelteTor
             if(IsUnstorability(Param.ToKeyButtonParam(), CurrentProfile))
             {
                 var def = GetKeyDefaultFunction(Param.KeyId, sel_fn_layer);
-                ret = HidDevice.SetKeyAssign((byte)sel_profile, def.KeyId, sel_fn_layer, def.FunctionId, def.Data, def.Data.Length);
+                ret = HidDevice.SetKeyAssign(sel_profile, def.KeyId, sel_fn_layer, def.FunctionId, def.Data, def.Data.Length);
 
             }
             else
             {
-                ret = HidDevice.SetKeyAssign((byte)sel_profile, (byte)Param.KeyId, sel_fn_layer, Param.FunctionId, Param.Data, Param.Data.Length);
+                ret = HidDevice.SetKeyAssign(sel_profile, (byte)Param.KeyId, sel_fn_layer, Param.FunctionId, Param.Data, Param.Data.Length);
             }
             return ret;
         }
@@ -1108,11 +1108,11 @@ namespace BelteTor
             bool ret = true;
             if (HidDevice != null)
             {
-                // 227 and 226 are looked up as usage values in KeyUnitArray and turned into
+                // The Left Win and Left Alt usages are looked up in KeyUnitArray and turned into
                 // indexes into the default button list. GetKeyIndex returns -1 when the value is
                 // absent, so the comparisons below then never match.
-                int winKeyIndex = GetKeyIndex(227);
-                int macKeyIndex = GetKeyIndex(226);
+                int winKeyIndex = GetKeyIndex((int)HidScanKeys.KEY_LWIN);
+                int macKeyIndex = GetKeyIndex((int)HidScanKeys.KEY_LOPT);
 
                 int i = 0;
                 foreach (ProfileKeyButtonParam buttonParam in pro.ButtonsParam)
@@ -1126,11 +1126,11 @@ namespace BelteTor
                     {
                         // The current assignment is read back first so only keys that differ are
                         // written. A failed read leaves ret false and stops the loop.
-                        byte int1 = 0; byte[] _data = new byte[5];
-                        ret = HidDevice.GetKeyAssign(Param.ProfileId, (byte)buttonParam.KeyId, 0, ref int1, ref _data, 5);
+                        byte storedFunctionId = 0; byte[] storedData = new byte[5];
+                        ret = HidDevice.GetKeyAssign(Param.ProfileId, (byte)buttonParam.KeyId, 0, ref storedFunctionId, ref storedData, 5);
                         if (ret)
                         {
-                            if (int1 != buttonParam.FunctionId || EqualsBytes(buttonParam.Data, _data) == false)
+                            if (storedFunctionId != buttonParam.FunctionId || EqualsBytes(buttonParam.Data, storedData) == false)
                             {
                                 // In Mac mode the Win and Mac slots hold swapped assignments that
                                 // the device keeps on its own, so they are not written back from
@@ -1157,11 +1157,11 @@ namespace BelteTor
                     }
                     else
                     {
-                        byte int1 = 0; byte[] _data = new byte[5];
-                        ret = HidDevice.GetKeyAssign(Param.ProfileId, (byte)buttonParam.KeyId, 1, ref int1, ref _data, 5);
+                        byte storedFunctionId = 0; byte[] storedData = new byte[5];
+                        ret = HidDevice.GetKeyAssign(Param.ProfileId, (byte)buttonParam.KeyId, 1, ref storedFunctionId, ref storedData, 5);
                         if (ret)
                         {
-                            if (int1 != buttonParam.FunctionId || EqualsBytes(buttonParam.Data, _data) == false)
+                            if (storedFunctionId != buttonParam.FunctionId || EqualsBytes(buttonParam.Data, storedData) == false)
                             {
                                 ret = HidDevice.SetKeyAssign(Param.ProfileId, (byte)buttonParam.KeyId, 1, buttonParam.FunctionId, buttonParam.Data, buttonParam.Data.Length);
                             }
@@ -1179,7 +1179,7 @@ namespace BelteTor
                         byte activeEffect = ledparam.ActiveEffect;
                         // Effect ids of 128 and above cannot be sent to the device, so the default
                         // profile's effect for the same region index is sent instead.
-                        if (activeEffect >= 128)
+                        if (activeEffect >= (byte)LedEffect.ADAPTIVE)
                         {
                             activeEffect = ProfileDefalut.LedParams[ledparam.ID].ActiveEffect;
                         }
@@ -1218,7 +1218,7 @@ namespace BelteTor
                         }
                         else
                         {
-                            ret = HidDevice.SetKeyAssign((byte)profile.ProfileId, (byte)buttonParam.KeyId, 0, buttonParam.FunctionId, buttonParam.Data, buttonParam.Data.Length);
+                            ret = HidDevice.SetKeyAssign(profile.ProfileId, (byte)buttonParam.KeyId, 0, buttonParam.FunctionId, buttonParam.Data, buttonParam.Data.Length);
                         }
                         
                     }
@@ -1239,7 +1239,7 @@ namespace BelteTor
                         }
                         else
                         {
-                            ret = HidDevice.SetKeyAssign((byte)profile.ProfileId, (byte)buttonParam.KeyId, 1, buttonParam.FunctionId, buttonParam.Data, buttonParam.Data.Length);
+                            ret = HidDevice.SetKeyAssign(profile.ProfileId, (byte)buttonParam.KeyId, 1, buttonParam.FunctionId, buttonParam.Data, buttonParam.Data.Length);
                         }
                         
                     }
@@ -1257,15 +1257,15 @@ namespace BelteTor
                         if (!ledparam.Compare(on))
                         {
                             byte activeEffect = ledparam.ActiveEffect;
-                            if (activeEffect >= 128)
+                            if (activeEffect >= (byte)LedEffect.ADAPTIVE)
                             {
                                 activeEffect = ProfileDefalut.LedParams[ledparam.ID].ActiveEffect;
                             }
-                            ret = HidDevice.SetLedEffect((byte)profile.ProfileId, ledparam.RegionId, activeEffect,
+                            ret = HidDevice.SetLedEffect(profile.ProfileId, ledparam.RegionId, activeEffect,
                                         ledparam.Flag, ledparam.Speed, ledparam.ColorList);
                             if (ret)
                             {
-                                ret = HidDevice.SetLedBrigtness((byte)profile.ProfileId, ledparam.RegionId, ledparam.Brightness);
+                                ret = HidDevice.SetLedBrigtness(profile.ProfileId, ledparam.RegionId, ledparam.Brightness);
                             }
                             
                         }
@@ -1285,8 +1285,8 @@ namespace BelteTor
         public virtual void WinMacSwitch()
         {
             int profileId = sel_profile_id;
-            int sel_WinKeyIndex = GetKeyIndex(227);
-            int sel_MacKeyIndex = GetKeyIndex(226);
+            int sel_WinKeyIndex = GetKeyIndex((int)HidScanKeys.KEY_LWIN);
+            int sel_MacKeyIndex = GetKeyIndex((int)HidScanKeys.KEY_LOPT);
             ProfileBase profile = ObscProfiles[profileId];
 
             ProfileKeyButtonParam profileButtonCpoy = new ProfileKeyButtonParam();
@@ -1325,8 +1325,8 @@ namespace BelteTor
         /// </summary>
         public virtual void SetWinMacStatus(bool isLock, bool isMac, ref ProfileBase profile)
         {
-            int sel_WinKeyIndex = GetKeyIndex(227);
-            int sel_MacKeyIndex = GetKeyIndex(226);
+            int sel_WinKeyIndex = GetKeyIndex((int)HidScanKeys.KEY_LWIN);
+            int sel_MacKeyIndex = GetKeyIndex((int)HidScanKeys.KEY_LOPT);
 
             ProfileKeyButtonParam profileButtonCopy = new ProfileKeyButtonParam();
             ProfileKeyButtonParam winButtonParam = profile.ButtonsParam[sel_WinKeyIndex];

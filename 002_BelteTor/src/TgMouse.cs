@@ -190,12 +190,12 @@ namespace BelteTor
                 // index.
                 var tag = !btn.Compare(ProfileDefalut.GetDefaultKeyButtonParam(nIndex, false));
                 buttonParam = NewButtonParam(nIndex, btn.KeyId, btn.FunctionId, btn.Data, this, tag);
-                if (25 == btn.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == btn.FunctionId)
                 {
                     bool bValid = false;
                     foreach (var pro in ObscProfileInfo)
                     {
-                        // Profile switch (function 25): with a zero first data byte, the second
+                        // Profile switch (ProfileN): with a zero first data byte, the second
                         // byte is matched against the profile ID; otherwise the first byte is
                         // matched against ProfileId. Without a match the name shows as an invalid
                         // profile.
@@ -222,27 +222,27 @@ namespace BelteTor
                         buttonParam.Name = buttonParam.Context = LangLibrary.Language.GetText(LangKey.Invalid_Profile);
                     }
                 }
-                else if (12 == btn.FunctionId || 13 == btn.FunctionId || 14 == btn.FunctionId || 15 == btn.FunctionId)
+                else if ((byte)FunctionIndex.MacroType1 == btn.FunctionId || (byte)FunctionIndex.MacroType2 == btn.FunctionId || (byte)FunctionIndex.MacroType3 == btn.FunctionId || (byte)FunctionIndex.MacroType4 == btn.FunctionId)
                 {
                     if (btn.Name != null && btn.Name.Length > 0)
                     {
                         buttonParam.Name = String.Format("{0}", btn.Name);
                     }
                 }
-                else if (208 == btn.FunctionId)
+                else if ((byte)FunctionIndex.Program == btn.FunctionId)
                 {
                     buttonParam.Context = String.Format("{0}", btn.Context);
                     buttonParam.Name = btn.Name;
                 }
-                else if (209 == btn.FunctionId)
+                else if ((byte)FunctionIndex.Website == btn.FunctionId)
                 {
                     buttonParam.Name = buttonParam.Context = String.Format("{0}", btn.Context);
                 }
-                else if (95 == btn.FunctionId)
+                else if ((byte)FunctionIndex.AIButton == btn.FunctionId)
                 {
                     buttonParam.Name = buttonParam.Context = String.Format("{0}", btn.Context);
                 }
-                else if (210 == btn.FunctionId)
+                else if ((byte)FunctionIndex.Text == btn.FunctionId)
                 {
                     buttonParam.Context = String.Format("{0}", btn.Context);
                     buttonParam.Name = String.Format("{0}", btn.Name);
@@ -265,7 +265,7 @@ namespace BelteTor
                 ButtonParam buttonParam = null;
                 var tag = !btn.Compare(ProfileDefalut.GetDefaultKeyButtonParam(nIndex, true));
                 buttonParam = NewButtonParam(nIndex, btn.KeyId, btn.FunctionId, btn.Data, this, tag, true);
-                if (25 == btn.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == btn.FunctionId)
                 {
                     bool bValid = false;
                     foreach (var pro in ObscProfileInfo)
@@ -293,26 +293,26 @@ namespace BelteTor
                         buttonParam.Name = buttonParam.Context = LangLibrary.Language.GetText(LangKey.Invalid_Profile);
                     }
                 }
-                else if (12 == btn.FunctionId || 13 == btn.FunctionId || 14 == btn.FunctionId || 15 == btn.FunctionId)
+                else if ((byte)FunctionIndex.MacroType1 == btn.FunctionId || (byte)FunctionIndex.MacroType2 == btn.FunctionId || (byte)FunctionIndex.MacroType3 == btn.FunctionId || (byte)FunctionIndex.MacroType4 == btn.FunctionId)
                 {
                     buttonParam.Name = String.Format("{0}", btn.Name);
                 }
-                else if (208 == btn.FunctionId)
+                else if ((byte)FunctionIndex.Program == btn.FunctionId)
                 {
                     buttonParam.Context = String.Format("{0}", btn.Context);
                     buttonParam.Name = btn.Name;
                 }
-                else if (209 == btn.FunctionId)
+                else if ((byte)FunctionIndex.Website == btn.FunctionId)
                 {
                     buttonParam.Context = String.Format("{0}", btn.Context);
                     buttonParam.Name = btn.Context;
                 }
-                else if (95 == btn.FunctionId)
+                else if ((byte)FunctionIndex.AIButton == btn.FunctionId)
                 {
                     buttonParam.Context = String.Format("{0}", btn.Context);
                     buttonParam.Name = btn.Context;
                 }
-                else if (210 == btn.FunctionId)
+                else if ((byte)FunctionIndex.Text == btn.FunctionId)
                 {
                     buttonParam.Context = String.Format("{0}", btn.Context);
                     buttonParam.Name = String.Format("{0}", btn.Name);
@@ -328,9 +328,9 @@ namespace BelteTor
             //切换DPI锁定状态下的DPI功能
             foreach (ButtonParam btn in ObscKeyButtons)
             {
-                if (btn.FunctionId == 10)
+                if (btn.FunctionId == (byte)FunctionIndex.VendorKey)
                 {
-                    // A DPI-lock function (10 with 0x40 or 0x4D) on the base layer locks the
+                    // A DPI-lock function (VendorKey with 0x40 or 0x4D) on the base layer locks the
                     // matching Fn key: it takes the base name and icon and is disabled. This
                     // relies on both lists sharing indexes.
                     if (btn.Data[0] == 0x40 || btn.Data[0] == 0x4d)
@@ -364,7 +364,7 @@ namespace BelteTor
                 var tag = !btn.Compare(ProfileDefalut.GetDefaultKeyButtonParam(nIndex, false));
                 buttonParam = NewButtonParam(nIndex, btn.KeyId, btn.FunctionId, btn.Data, this, tag);
 
-                if (25 == btn.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == btn.FunctionId)
                 {
                     bool bValid = false;
                     foreach (var pro in ObscProfileInfo)
@@ -392,27 +392,27 @@ namespace BelteTor
                         buttonParam.Name = buttonParam.Context = LangLibrary.Language.GetText(LangKey.Invalid_Profile);
                     }
                 }
-                else if (12 == btn.FunctionId || 13 == btn.FunctionId || 14 == btn.FunctionId || 15 == btn.FunctionId)
+                else if ((byte)FunctionIndex.MacroType1 == btn.FunctionId || (byte)FunctionIndex.MacroType2 == btn.FunctionId || (byte)FunctionIndex.MacroType3 == btn.FunctionId || (byte)FunctionIndex.MacroType4 == btn.FunctionId)
                 {
                     if (btn.Name != null && btn.Name.Length > 0)
                     {
                         buttonParam.Name = String.Format("{0}", btn.Name);
                     }
                 }
-                else if (208 == btn.FunctionId)
+                else if ((byte)FunctionIndex.Program == btn.FunctionId)
                 {
                     buttonParam.Context = String.Format("{0}", btn.Context);
                     buttonParam.Name = btn.Name;
                 }
-                else if (209 == btn.FunctionId)
+                else if ((byte)FunctionIndex.Website == btn.FunctionId)
                 {
                     buttonParam.Name = buttonParam.Context = String.Format("{0}", btn.Context);
                 }
-                else if (95 == btn.FunctionId)
+                else if ((byte)FunctionIndex.AIButton == btn.FunctionId)
                 {
                     buttonParam.Name = buttonParam.Context = String.Format("{0}", btn.Context);
                 }
-                else if (210 == btn.FunctionId)
+                else if ((byte)FunctionIndex.Text == btn.FunctionId)
                 {
                     buttonParam.Context = String.Format("{0}", btn.Context);
                     buttonParam.Name = String.Format("{0}", btn.Name);
@@ -437,7 +437,7 @@ namespace BelteTor
                 }
                 var tag = !btn.Compare(ProfileDefalut.GetDefaultKeyButtonParam(nIndex, true));
                 ButtonParam buttonParam = NewButtonParam(nIndex, btn.KeyId, btn.FunctionId, btn.Data, this, tag, true);
-                if (25 == btn.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == btn.FunctionId)
                 {
                     bool bValid = false;
                     foreach (var pro in ObscProfileInfo)
@@ -465,26 +465,26 @@ namespace BelteTor
                         buttonParam.Name = buttonParam.Context = LangLibrary.Language.GetText(LangKey.Invalid_Profile);
                     }
                 }
-                else if (12 == btn.FunctionId || 13 == btn.FunctionId || 14 == btn.FunctionId || 15 == btn.FunctionId)
+                else if ((byte)FunctionIndex.MacroType1 == btn.FunctionId || (byte)FunctionIndex.MacroType2 == btn.FunctionId || (byte)FunctionIndex.MacroType3 == btn.FunctionId || (byte)FunctionIndex.MacroType4 == btn.FunctionId)
                 {
                     buttonParam.Name = String.Format("{0}", btn.Name);
                 }
-                else if (208 == btn.FunctionId)
+                else if ((byte)FunctionIndex.Program == btn.FunctionId)
                 {
                     buttonParam.Context = String.Format("{0}", btn.Context);
                     buttonParam.Name = btn.Name;
                 }
-                else if (209 == btn.FunctionId)
+                else if ((byte)FunctionIndex.Website == btn.FunctionId)
                 {
                     buttonParam.Context = String.Format("{0}", btn.Context);
                     buttonParam.Name = btn.Context;
                 }
-                else if (95 == btn.FunctionId)
+                else if ((byte)FunctionIndex.AIButton == btn.FunctionId)
                 {
                     buttonParam.Context = String.Format("{0}", btn.Context);
                     buttonParam.Name = btn.Context;
                 }
-                else if (210 == btn.FunctionId)
+                else if ((byte)FunctionIndex.Text == btn.FunctionId)
                 {
                     buttonParam.Context = String.Format("{0}", btn.Context);
                     buttonParam.Name = String.Format("{0}", btn.Name);
@@ -693,8 +693,8 @@ namespace BelteTor
             if (bRet & this is IBattery)
             {
                 var device = (IBattery)this;
-                byte batteryLevel = 0, batteryCharging = 0, batteryVoltage = 0, batteryStatus = 0;
-                device.GetBattery(ref batteryLevel, ref batteryCharging, ref batteryVoltage, ref batteryStatus);
+                byte status = 0, level = 0, maxLevel = 0, criticalLevel = 0;
+                device.GetBattery(ref status, ref level, ref maxLevel, ref criticalLevel);
             }
             InitButtonLabelPosition();
             return bRet;
@@ -1188,7 +1188,7 @@ namespace BelteTor
                 }
                 else
                 {
-                    ret = HidDevice.SetButtonAssign(sel_profile, keyData.KeyId, (byte)sel_fn_layer, keyData.FunctionId, keyData.Data, keyData.Data.Length);
+                    ret = HidDevice.SetButtonAssign(sel_profile, keyData.KeyId, sel_fn_layer, keyData.FunctionId, keyData.Data, keyData.Data.Length);
                 }
             }
             else
@@ -1201,7 +1201,7 @@ namespace BelteTor
                 }
                 else
                 {
-                    ret = HidDevice.SetButtonAssign(sel_profile, (byte)Param.KeyId, (byte)sel_fn_layer, Param.FunctionId, Param.Data, Param.Data.Length);
+                    ret = HidDevice.SetButtonAssign(sel_profile, (byte)Param.KeyId, sel_fn_layer, Param.FunctionId, Param.Data, Param.Data.Length);
                 }
             }
             return ret;
@@ -1240,7 +1240,7 @@ namespace BelteTor
                 }
                 else
                 {
-                    ret = HidDevice.SetButtonAssign(profile.ProfileId, keyData.KeyId, (byte)layer, keyData.FunctionId, keyData.Data, keyData.Data.Length);
+                    ret = HidDevice.SetButtonAssign(profile.ProfileId, keyData.KeyId, layer, keyData.FunctionId, keyData.Data, keyData.Data.Length);
                 }
             }
             else
@@ -1253,7 +1253,7 @@ namespace BelteTor
                 }
                 else
                 {
-                    ret = HidDevice.SetButtonAssign(profile.ProfileId, (byte)Param.KeyId, (byte)layer, Param.FunctionId, Param.Data, Param.Data.Length);
+                    ret = HidDevice.SetButtonAssign(profile.ProfileId, (byte)Param.KeyId, layer, Param.FunctionId, Param.Data, Param.Data.Length);
                 }
             }
             return ret;
@@ -1344,16 +1344,16 @@ namespace BelteTor
                         var activeEffect = ledParam.ActiveEffect;
                         // Effect ids of 0x80 and above are replaced with the default profile's
                         // effect for that region before writing.
-                        if (activeEffect >= 0x80)
+                        if (activeEffect >= (byte)LedEffect.ADAPTIVE)
                         {
                             activeEffect = ProfileDefalut.LedParams[ledParam.ID].ActiveEffect;
                         }
                         // The result of SetLedEffect is discarded here, so only brightness
                         // failures stop the loop.
-                        HidDevice.SetLedEffect(profile.ProfileId, ledParam.RegionId, activeEffect, ledParam.Flag, (byte)ledParam.Speed, ledParam.ColorList);
+                        HidDevice.SetLedEffect(profile.ProfileId, ledParam.RegionId, activeEffect, ledParam.Flag, ledParam.Speed, ledParam.ColorList);
                         if (ret)
                         {
-                            ret = HidDevice.SetLedBrigtness(profile.ProfileId, ledParam.RegionId, (byte)ledParam.Brightness);
+                            ret = HidDevice.SetLedBrigtness(profile.ProfileId, ledParam.RegionId, ledParam.Brightness);
                         }
                         if (!ret)
                         {
@@ -1425,16 +1425,16 @@ namespace BelteTor
                     foreach (var ledParam in profile.LedParams)
                     {
                         var activeEffect = ledParam.ActiveEffect;
-                        if (activeEffect >= 0x80)
+                        if (activeEffect >= (byte)LedEffect.ADAPTIVE)
                         {
                             activeEffect = ProfileDefalut.LedParams[ledParam.ID].ActiveEffect;
                         }
                         // Here a failed effect or brightness write sets ret, but the loop keeps
                         // going, so only the last region's result is returned.
-                        ret = HidDevice.SetLedEffect(profile.ProfileId, ledParam.RegionId, activeEffect, ledParam.Flag, (byte)ledParam.Speed, ledParam.ColorList);
+                        ret = HidDevice.SetLedEffect(profile.ProfileId, ledParam.RegionId, activeEffect, ledParam.Flag, ledParam.Speed, ledParam.ColorList);
                         if (ret)
                         {
-                            ret = HidDevice.SetLedBrigtness(profile.ProfileId, ledParam.RegionId, (byte)ledParam.Brightness);
+                            ret = HidDevice.SetLedBrigtness(profile.ProfileId, ledParam.RegionId, ledParam.Brightness);
                         }
                     }
                 }
@@ -1458,8 +1458,8 @@ namespace BelteTor
         public void SetLabelParam(KeyButtonParamBase btnParam, ref ButtonLabelParam labelParam)
         {
             labelParam.ImgNormal = btnParam.ImgNormal;
-            // Functions 3, 5, 11 and 32 show the turbo marker.
-            labelParam.ShowTurbo = (btnParam.FunctionId == 3 || btnParam.FunctionId == 32 || btnParam.FunctionId == 11 || btnParam.FunctionId == 5) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden;
+            // The turbo functions (button, wheel, key and cursor) show the turbo marker.
+            labelParam.ShowTurbo = (btnParam.FunctionId == (byte)FunctionIndex.TurboButton || btnParam.FunctionId == (byte)FunctionIndex.TurboCursor || btnParam.FunctionId == (byte)FunctionIndex.TurboKey || btnParam.FunctionId == (byte)FunctionIndex.TurboWheel) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden;
             labelParam.ToolTipUnstorability = GetLanguageString((int)LangKey.Unstorability);
             labelParam.ToolTipTurbo = GetLanguageString((int)LangKey.Turbo);
 

@@ -32,7 +32,7 @@ namespace BelteTor
             set { _regionList = value; }
         }
 
-        private List<byte> _ledRegionType = new List<byte>() { 0x03 };
+        private List<byte> _ledRegionType = new List<byte>() { (byte)(BelteTor.LedRegionType.PIC) };
         public virtual List<byte> LedRegionType
         {
             get { return _ledRegionType; }
@@ -112,7 +112,6 @@ namespace BelteTor
         public bool SetLedEffect(byte regionId, byte effectId, byte flag, byte speed, List<byte> colorList, bool setCmd = true)
         {
             int selectedId = RegionIdToSelectedId(regionId);
-            byte effId = effectId;
             ProfileLedParam profileTemp = CurrentProfile.LedParams[selectedId];
             bool ret = true;
 
@@ -120,7 +119,7 @@ namespace BelteTor
             {
                 // This overload keeps the stored random-colour setting and brightness; only
                 // effect, flag, speed and colours come from the caller.
-                ret = HidSetLedEffectCommand(sel_profile, regionId, effId, profileTemp.Brightness, flag, speed, profileTemp.IsRandomColor, colorList);
+                ret = HidSetLedEffectCommand(sel_profile, regionId, effectId, profileTemp.Brightness, flag, speed, profileTemp.IsRandomColor, colorList);
             }
 
             if (ret)
@@ -152,13 +151,12 @@ namespace BelteTor
         public bool SetLedEffect(byte regionId, byte effectId, byte flag, byte speed, bool isRandomColor, List<byte> colorList, bool setCmd = true)
         {
             int selectedId = RegionIdToSelectedId(regionId);
-            byte effId = effectId;
             ProfileLedParam profileTemp = CurrentProfile.LedParams[selectedId];
             bool ret = true;
 
             if (setCmd)
             {
-                ret = HidSetLedEffectCommand(sel_profile, regionId, effId, profileTemp.Brightness, flag, speed, isRandomColor, colorList);
+                ret = HidSetLedEffectCommand(sel_profile, regionId, effectId, profileTemp.Brightness, flag, speed, isRandomColor, colorList);
             }
 
             if (ret)
@@ -197,7 +195,7 @@ namespace BelteTor
                 // Effect ids of 0x80 and above are not sent; the default profile's effect for the
                 // same position is used instead. Example: 0x85 becomes the default effect of that
                 // region.
-                if (effId >= 0x80)
+                if (effId >= (byte)LedEffect.ADAPTIVE)
                 {
                     effId = ProfileDefalut.LedParams[ledParamPos].ActiveEffect;
                 }

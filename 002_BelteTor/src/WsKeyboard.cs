@@ -1243,7 +1243,7 @@ namespace BelteTor
                         byte effect = param.ActiveEffect;
                         // Effect ids of 128 and up are replaced by the default profile's effect
                         // for that region before they are sent.
-                        if (effect >= 128)
+                        if (effect >= (byte)LedEffect.ADAPTIVE)
                         {
                             effect = ProfileDefalut.LedParams[param.ID].ActiveEffect;
                         }
@@ -1274,7 +1274,7 @@ namespace BelteTor
                         if (!param.Compare(param2))//数据不一样才修改
                         {
                             byte effect = param.ActiveEffect;
-                            if (effect >= 128)
+                            if (effect >= (byte)LedEffect.ADAPTIVE)
                             {
                                 effect = ProfileDefalut.LedParams[param.ID].ActiveEffect;
                             }

@@ -131,7 +131,7 @@ namespace UsbHidDevice
                         {
                             // A failed read during command 0x02 (SetPcDriverStatus) stops at once
                             // without reopening the handles.
-                            if (dataWrite[0] == 8 && dataWrite[1] == 2) //kb driver pc
+                            if (dataWrite[0] == 8 && dataWrite[1] == (byte)CommandType.SetPcDriverStatus) //kb driver pc
                                 break;
                             ret = ReOpen();
                             if (!ret)
@@ -826,8 +826,7 @@ namespace UsbHidDevice
                     int dpiVale = stageList[i * 2];
                     // Looks up the device code for the DPI value. A value not present in dpiDict
                     // gives key 0, which is sent as-is.
-                    var v = dpiDict.FirstOrDefault(item => item.Value == dpiVale);
-                    int k = v.Key;
+                    int k = dpiDict.FirstOrDefault(item => item.Value == dpiVale).Key;
                     buf = new byte[REPORT_SIZE];
                     buf[0] = 0x08;
                     buf[1] = 0x07;
@@ -879,8 +878,7 @@ namespace UsbHidDevice
         public bool SetStageDpiValue(byte profileId, byte sensorId, byte activeStage, int dpiVale, Dictionary<int, int> dpiDict)
         {
             byte[] buf = new byte[4];
-            var v = dpiDict.FirstOrDefault(item => item.Value == dpiVale);
-            int k = v.Key;
+            int k = dpiDict.FirstOrDefault(item => item.Value == dpiVale).Key;
             buf[0] = buf[1] = (byte)(k & 0xFF);
             buf[2] = (byte)((k >> 8) & 0xFF);
             buf[3] = CheckSum(buf, 0, 4);

@@ -437,7 +437,7 @@ namespace UsbHidDevice
             // 0x55 in the ack slot is part of the write request; the read request in GetLedEffect
             // leaves it zero.
             data[IDX_ACK] = 0x55;
-            data[8] = (byte)profileId;
+            data[8] = profileId;
             switch ((LedEffectIndex)efxId)
             {
                 case LedEffectIndex.Off: data[9] = 0x00; break;
@@ -472,9 +472,9 @@ namespace UsbHidDevice
             // With fewer than three colours, bytes 14–16 stay zero, and the device receives black.
             if (colorList.Count >= 3)
             {
-                data[14] = (byte)colorList[0];
-                data[15] = (byte)colorList[1];
-                data[16] = (byte)colorList[2];
+                data[14] = colorList[0];
+                data[15] = colorList[1];
+                data[16] = colorList[2];
             }
 
             SetCs(ref data);
@@ -494,7 +494,7 @@ namespace UsbHidDevice
             data[IDX_LENGTH] = MAX_DATA_LENGTH;
             SetAddress(profileId, ref data);
 
-            data[8] = (byte)profileId;
+            data[8] = profileId;
             SetCs(ref data);
 
             bool res = CmdProcess(ref data, REPORT_SIZE);
@@ -552,7 +552,7 @@ namespace UsbHidDevice
             SetAddress(profileId, ref data);
 
             data[IDX_ACK] = 0x55;
-            data[8] = (byte)profileId;
+            data[8] = profileId;
             // This mapping differs from SetLedEffect. Off is encoded as 0x13, and every other
             // effect sits one code lower. GetLedEffectV102 must decode with the same table.
             switch ((LedEffectIndex)efxId)
@@ -584,9 +584,9 @@ namespace UsbHidDevice
             data[13] = (byte)(isRandomColor ? 1 : 0);
             if (colorList.Count >= 3)
             {
-                data[14] = (byte)colorList[0];
-                data[15] = (byte)colorList[1];
-                data[16] = (byte)colorList[2];
+                data[14] = colorList[0];
+                data[15] = colorList[1];
+                data[16] = colorList[2];
             }
 
             SetCs(ref data);
@@ -607,7 +607,7 @@ namespace UsbHidDevice
             data[IDX_LENGTH] = MAX_DATA_LENGTH;
             SetAddress(profileId, ref data);
 
-            data[8] = (byte)profileId;
+            data[8] = profileId;
 
             SetCs(ref data);
 
