@@ -121,9 +121,9 @@ namespace BelteTor
             get => _showTurbo;
             set
             {
-                // Visibility.Visible has value 0, so a shown turbo icon reserves 20 pixels and
-                // Hidden or Collapsed reserve none. This runs even when ShowTurbo is unchanged.
-                ImgWidthTurbo = (byte)value == 0 ? 20 : 0;
+                // A shown turbo icon reserves 20 pixels and Hidden or Collapsed reserve none.
+                // This runs even when ShowTurbo is unchanged.
+                ImgWidthTurbo = value == Visibility.Visible ? 20 : 0;
                 if (value != _showTurbo) { _showTurbo = value; NotifyPropertyChanged("ShowTurbo"); }
             }
         }

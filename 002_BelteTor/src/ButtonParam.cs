@@ -86,7 +86,7 @@ namespace BelteTor
                         break;
                 }
             }
-            else if ((val == 0x08 || val == (byte)0x80) && data[2] == 0)      //修饰键组合键
+            else if ((val == 0x08 || val == 0x80) && data[2] == 0)      //修饰键组合键
             {
                 switch (data[1])
                 {
@@ -148,7 +148,7 @@ namespace BelteTor
                     result = 1;
                 }
             }
-            else if ((val == 4 || val == (byte)0x40) && data[2] == 0)
+            else if ((val == 4 || val == 0x40) && data[2] == 0)
             {
                 switch (data[1])
                 {

@@ -482,12 +482,11 @@ namespace BelteTor
                                         continue;
 
                                     types.Add(t);
-                                    string sClsAllName = t.FullName;
                                     // types and vidPids are appended in the same iteration, so
                                     // index i of one pairs with index i of the other. Keep the two
                                     // adds together.
-                                    object objObsc = assm.CreateInstance(sClsAllName);
-                                    var obj = t.GetMethod("GetVidPid").Invoke(objObsc, null);
+                                    object instance = assm.CreateInstance(t.FullName);
+                                    var obj = t.GetMethod("GetVidPid").Invoke(instance, null);
                                     // GetVidPid packs the IDs as (Vid << 16) | Pid. For example,
                                     // Vid 0x1234 and Pid 0x5678 give 0x12345678.
                                     vidPids.Add((uint)obj);

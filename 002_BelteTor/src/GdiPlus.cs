@@ -16,7 +16,7 @@ namespace BelteTor
         [DllImport("user32.dll", EntryPoint = "GetDC")]
         public static extern IntPtr GetDC(IntPtr ptr);
         [DllImport("user32.dll", EntryPoint = "GetSystemMetrics")]
-        public static extern int GetSystemMetrics(int abc);
+        public static extern int GetSystemMetrics(int nIndex);
 
         [DllImport("user32.dll")]
         public static extern IntPtr GetWindowDC(Int32 ptr);
@@ -160,16 +160,13 @@ namespace BelteTor
         public static Bitmap GetDesktopImage()
         {
             //获取桌面句柄后创建一个设备描述表
-            IntPtr ptrDesktopWindow;
+            IntPtr desktopDC;
             // The desktop DC is used both as the blit source and as the template for the
             // compatible memory DC and bitmap.
-            ptrDesktopWindow = GetDC(GetDesktopWindow());
-
-            IntPtr ptrDeskDC;
-            ptrDeskDC = ptrDesktopWindow;
+            desktopDC = GetDC(GetDesktopWindow());
 
             IntPtr ptrMemDC;
-            ptrMemDC = CreateCompatibleDC(ptrDeskDC);
+            ptrMemDC = CreateCompatibleDC(desktopDC);
 
             SIZE size1;
             // These metrics give the primary screen size in pixels, so only that screen is copied.
@@ -177,17 +174,17 @@ namespace BelteTor
             size1.cy = GetSystemMetrics(SM_CYSCREEN);
 
             IntPtr ptrDesktopBitmap;
-            ptrDesktopBitmap = CreateCompatibleBitmap(ptrDeskDC, size1.cx, size1.cy);
+            ptrDesktopBitmap = CreateCompatibleBitmap(desktopDC, size1.cx, size1.cy);
             if (ptrDesktopBitmap != IntPtr.Zero)
             {
                 IntPtr ptrOldBmp;
                 // The bitmap must be selected into the memory DC for BitBlt to draw into it; the
                 // old object is put back before the DC is deleted.
                 ptrOldBmp = SelectObject(ptrMemDC, ptrDesktopBitmap);
-                BitBlt(ptrMemDC, 0, 0, size1.cx, size1.cy, ptrDeskDC, 0, 0, SRCCOPY);
+                BitBlt(ptrMemDC, 0, 0, size1.cx, size1.cy, desktopDC, 0, 0, SRCCOPY);
                 SelectObject(ptrMemDC, ptrOldBmp);
                 DeleteDC(ptrMemDC);
-                ReleaseDC(GetDesktopWindow(), ptrDesktopWindow);
+                ReleaseDC(GetDesktopWindow(), desktopDC);
                 // FromHbitmap copies the pixels into a managed bitmap, so the GDI handle can be
                 // deleted right after.
                 Bitmap bmp = System.Drawing.Image.FromHbitmap(ptrDesktopBitmap);

@@ -62,7 +62,7 @@ namespace BelteTor
             get { return RegionList[0]; }
         }
 
-        private int[] _regionNameLangId = new int[] { (int)(I18N.POINTING_DEVICE_UNMARKED) };
+        private int[] _regionNameLangId = new int[] { I18N.POINTING_DEVICE_UNMARKED };
 
         public virtual int[] RegionNameLangId
         {
@@ -205,7 +205,7 @@ namespace BelteTor
             // Effect ids of 0x80 or more are not sent as they are: the device gets the default
             // profile's effect for this region instead, while the profile and region below still
             // keep the raw id.
-            if(effectidTmp >= 0x80)
+            if(effectidTmp >= (byte)LedEffect.ADAPTIVE)
             {
                 effectidTmp = ProfileDefalut.LedParams[selectedId].ActiveEffect;
             }
@@ -257,7 +257,7 @@ namespace BelteTor
                 // The same 0x80 rule as in SetLedEffect, with the default effect looked up by list
                 // position i, so LedParams must be in the same region order as
                 // ProfileDefalut.LedParams.
-                if(effectId >= 0x80)
+                if(effectId >= (byte)LedEffect.ADAPTIVE)
                 {
                     effectId = ProfileDefalut.LedParams[i].ActiveEffect;
                 }

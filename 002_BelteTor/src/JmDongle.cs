@@ -261,7 +261,7 @@ namespace BelteTor
         private void findDeviceBgWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             var bw = sender as BackgroundWorker;
-            byte disConnectCount = 0;
+            byte activePollCount = 0;
             // The loop ends on _exitFlag, on a cancel request, or as soon as the HID handle
             // becomes invalid. Any of these lets StopFindDevice's busy-wait return.
             while (!this._exitFlag && !bw.CancellationPending && IsHandleValid)
@@ -277,7 +277,7 @@ namespace BelteTor
                     {
                         if (ConnectParam[0].Status == (int)DeviceState.Connected)
                         {
-                            disConnectCount = 0;
+                            activePollCount = 0;
                             continue;
                         }
                     }
@@ -287,23 +287,23 @@ namespace BelteTor
                     bool isActive = this.HidDevice.CheckActive((byte)DeviceState.Disconnected);
                     if (isActive)
                     {
-                        disConnectCount++;
+                        activePollCount++;
                     }
                     else
                     {
-                        disConnectCount = 0;
+                        activePollCount = 0;
                     }
 
                     // Two consecutive active polls, about 2 seconds apart, are needed before
                     // arrival is reported. A single inactive poll resets the count, so a one-off
                     // positive read is ignored.
-                    if (disConnectCount >= 2 && !this._exitFlag)
+                    if (activePollCount >= 2 && !this._exitFlag)
                     {
                         // The DeviceState value travels as the progress percentage.
                         // ProgressChanged compares it back against Connected, so both sides must
                         // use the same value.
                         bw.ReportProgress((int)DeviceState.Connected);
-                        disConnectCount = 0;
+                        activePollCount = 0;
                     }
                 }
             }
@@ -328,7 +328,6 @@ namespace BelteTor
             var bw = sender as BackgroundWorker;
             if (bw != null)
             {
-                bool isCancel = e.Cancelled;
                 _doneEvent.Set();
             }
         }

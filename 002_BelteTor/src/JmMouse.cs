@@ -78,8 +78,8 @@ namespace BelteTor
         {
             labelParam.ImgNormal = btnParam.ImgNormal;
             // The turbo marker is shown only for function IDs 3, 5, 11 and 32.
-            labelParam.ShowTurbo = ((btnParam.FunctionId == 3) || (btnParam.FunctionId == 32)
-                                || (btnParam.FunctionId == 11) || (btnParam.FunctionId == 5))
+            labelParam.ShowTurbo = ((btnParam.FunctionId == (byte)FunctionIndex.TurboButton) || (btnParam.FunctionId == (byte)FunctionIndex.TurboCursor)
+                                || (btnParam.FunctionId == (byte)FunctionIndex.TurboKey) || (btnParam.FunctionId == (byte)FunctionIndex.TurboWheel))
                                 ? Visibility.Visible : Visibility.Hidden;
             labelParam.ToolTipUnstorability = GetLanguageString((int)LangKey.ButtonHelperLongPressMacrosTip);
             labelParam.ToolTipTurbo = GetLanguageString((int)LangKey.ButtonHelperLongPressTip);
@@ -351,8 +351,8 @@ namespace BelteTor
             // IDs below MAX_MEMORY_PROFILE map to hardware profile selId + 1. For example, 0
             // becomes 1 and 2 becomes 3. Every other ID maps to hardware profile 1.
             bool isCustom = selId < MAX_MEMORY_PROFILE;
-            byte hid = (byte)(isCustom ? selId + 1 : 1);
-            profile = CreateProfile(selId, hid, string.Format("Profile {0}", selId), isCustom);
+            byte hardwareProfileId = (byte)(isCustom ? selId + 1 : 1);
+            profile = CreateProfile(selId, hardwareProfileId, string.Format("Profile {0}", selId), isCustom);
             Byte[] data;
             Byte[] paramData = new Byte[0];
             Byte[] macroData = new Byte[0];
@@ -466,7 +466,7 @@ namespace BelteTor
         public override bool GetMemorryProfile(int selId, byte curMemorryId, out ProfileBase profile)
         {
             bool isCustom = selId < MAX_MEMORY_PROFILE;
-            byte hid = (byte)(isCustom ? selId + 1 : 1);
+            byte hardwareProfileId = (byte)(isCustom ? selId + 1 : 1);
 
             //固件基于性能考虑, 不轮询是否需要切换帐户, 需要APP在读取帐户基础数据前主动下发才能切换帐户。
             bool b = false;
@@ -474,11 +474,11 @@ namespace BelteTor
             // is sent only when the requested hardware ID differs from the active one, and it must
             // come before the reads below. Its result is replaced by the read result, so the
             // return value reflects the reads only.
-            if (hid != curMemorryId)
+            if (hardwareProfileId != curMemorryId)
             {
-                b = HidDevice.SetProfileActive(hid); 
+                b = HidDevice.SetProfileActive(hardwareProfileId); 
             }
-            profile = CreateProfile(selId, hid, string.Format("Profile {0}", selId), isCustom);
+            profile = CreateProfile(selId, hardwareProfileId, string.Format("Profile {0}", selId), isCustom);
 
             Byte[] data;
             Byte[] paramData = new Byte[0];
@@ -650,7 +650,7 @@ namespace BelteTor
                 GetSensorAttribute(ref SensorParam.IsSupportLifted, ref SensorParam.IsSupportSensorAdjust);
             }
             // with wireless functions
-            if ((object)this is IWireless)
+            if (this is IWireless)
             {
                 bool islongcondition=false;
                 IsSupprotLongDistanceMode= GetLongDistanceMode(0, ref islongcondition);
@@ -688,7 +688,7 @@ namespace BelteTor
                 param = new CommonMouseButtonParam(index, buttonParam.KeyId,
                     buttonParam.FunctionId, buttonParam.Data, this, isEdited, false);
 
-                if (25 == buttonParam.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == buttonParam.FunctionId)
                 {
                     bool foundProfile = false;
                     foreach (ProfileInfomation info in ObscProfileInfo)
@@ -720,20 +720,20 @@ namespace BelteTor
                         param.Name = param.Context = Language.GetText(LangKey.Group);
                     }
                 }
-                else if (12 <= buttonParam.FunctionId && 15 >= buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.MacroType1 <= buttonParam.FunctionId && (byte)FunctionIndex.MacroType4 >= buttonParam.FunctionId)
                 {
                     param.Name = string.Format("{0}", buttonParam.Name);
                 }
-                else if (208 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Program == buttonParam.FunctionId)
                 {
                     param.Context = string.Format("{0}", buttonParam.Context);
                     param.Name = buttonParam.Name;
                 }
-                else if (209 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Website == buttonParam.FunctionId)
                 {
                     param.Name = param.Context = string.Format("{0}", buttonParam.Context);
                 }
-                else if (210 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Text == buttonParam.FunctionId)
                 {
                     param.Context = string.Format("{0}", buttonParam.Context);
                     param.Name = string.Format("{0}", buttonParam.Name);
@@ -754,7 +754,7 @@ namespace BelteTor
                 param = new CommonMouseButtonParam(index, buttonParam.KeyId,
                  buttonParam.FunctionId, buttonParam.Data, this, isEdited, true);
 
-                if (25 == buttonParam.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == buttonParam.FunctionId)
                 {
                     bool foundProfile = false;
                     foreach (ProfileInfomation info in ObscProfileInfo)
@@ -781,21 +781,21 @@ namespace BelteTor
                         param.Name = param.Context = Language.GetText(LangKey.Group);
                     }
                 }
-                else if (12 <= buttonParam.FunctionId && 15 >= buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.MacroType1 <= buttonParam.FunctionId && (byte)FunctionIndex.MacroType4 >= buttonParam.FunctionId)
                 {
                     param.Name = string.Format("{0}", buttonParam.Name);
                 }
-                else if (208 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Program == buttonParam.FunctionId)
                 {
                     param.Context = string.Format("{0}", buttonParam.Context);
                     param.Name = buttonParam.Name;
                 }
-                else if (209 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Website == buttonParam.FunctionId)
                 {
                     param.Context = string.Format("{0}", buttonParam.Context);
                     param.Name = buttonParam.Context;
                 }
-                else if (210 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Text == buttonParam.FunctionId)
                 {
                     param.Context = string.Format("{0}", buttonParam.Context);
                     param.Name = string.Format("{0}", buttonParam.Name);
@@ -820,7 +820,7 @@ namespace BelteTor
             index = 0;
             foreach (ButtonParam code in ObscKeyButtons)
             {
-                if (code.FunctionId == 0x0A)
+                if (code.FunctionId == (byte)FunctionIndex.VendorKey)
                 {
                     if (code.Data[0] == 0x40 || code.Data[0] == 0x4D)
                     {
@@ -857,7 +857,7 @@ namespace BelteTor
                 CommonMouseButtonParam param = new CommonMouseButtonParam(index, buttonParam.KeyId, buttonParam.FunctionId,
                     buttonParam.Data, this, isEdited, false);
 
-                if (25 == buttonParam.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == buttonParam.FunctionId)
                 {
                     bool isProfile = false;
                     foreach (ProfileInfomation info in ObscProfileInfo)
@@ -884,20 +884,20 @@ namespace BelteTor
                         param.Name = param.Context = Language.GetText(LangKey.Group);
                     }
                 }
-                else if (12 <= buttonParam.FunctionId && 15 >= buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.MacroType1 <= buttonParam.FunctionId && (byte)FunctionIndex.MacroType4 >= buttonParam.FunctionId)
                 {
                     param.Name = string.Format("{0}", buttonParam.Name);
                 }
-                else if (208 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Program == buttonParam.FunctionId)
                 {
                     param.Context = string.Format("{0}", buttonParam.Context);
                     param.Name = buttonParam.Name;
                 }
-                else if (209 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Website == buttonParam.FunctionId)
                 {
                     param.Name = param.Context = string.Format("{0}", buttonParam.Context);
                 }
-                else if (210 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Text == buttonParam.FunctionId)
                 {
                     param.Context = string.Format("{0}", buttonParam.Context);
                     param.Name = string.Format("{0}", buttonParam.Name);
@@ -929,7 +929,7 @@ namespace BelteTor
                 param = new CommonMouseButtonParam(index, buttonParam.KeyId, buttonParam.FunctionId,
                  buttonParam.Data, this, isEdited, true);
 
-                if (25 == buttonParam.FunctionId)
+                if ((byte)FunctionIndex.ProfileN == buttonParam.FunctionId)
                 {
                     bool isProfile = false;
                     foreach (ProfileInfomation info in ObscProfileInfo)
@@ -956,21 +956,21 @@ namespace BelteTor
                         param.Name = param.Context = Language.GetText(LangKey.Group);
                     }
                 }
-                else if (12 <= buttonParam.FunctionId && 15 >= buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.MacroType1 <= buttonParam.FunctionId && (byte)FunctionIndex.MacroType4 >= buttonParam.FunctionId)
                 {
                     param.Name = string.Format("{0}", buttonParam.Name);
                 }
-                else if (208 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Program == buttonParam.FunctionId)
                 {
                     param.Context = string.Format("{0}", buttonParam.Context);
                     param.Name = buttonParam.Name;
                 }
-                else if (209 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Website == buttonParam.FunctionId)
                 {
                     param.Context = string.Format("{0}", buttonParam.Context);
                     param.Name = buttonParam.Context;
                 }
-                else if (210 == buttonParam.FunctionId)
+                else if ((byte)FunctionIndex.Text == buttonParam.FunctionId)
                 {
                     param.Context = string.Format("{0}", buttonParam.Context);
                     param.Name = string.Format("{0}", buttonParam.Name);
@@ -991,7 +991,7 @@ namespace BelteTor
             index = 0;
             foreach (ButtonParam code in ObscKeyButtons)
             {
-                if (code.FunctionId == 0x0A)
+                if (code.FunctionId == (byte)FunctionIndex.VendorKey)
                 {
                     if (code.Data[0] == 0x40 || code.Data[0] == 0x4D)
                     {
@@ -1122,7 +1122,7 @@ namespace BelteTor
             b = TogranButtonToJm(Param.FunctionId, Param.Data, Param.KeyId, out jmData, out buf, out bufNum);
             if (b)
             {
-                if (Param.FunctionId >= 12 && Param.FunctionId <= 15)
+                if (Param.FunctionId >= (byte)FunctionIndex.MacroType1 && Param.FunctionId <= (byte)FunctionIndex.MacroType4)
                 {
                     byte[] standardMacroData = null;
                     byte[] macroName = null;
@@ -1317,9 +1317,7 @@ namespace BelteTor
         /// </summary>
         public override bool GetKeyResponseTime(ProfileBase profile, ref byte time)
         {
-            bool b;
-            b = HidDevice.GetKeyResponseTime(profile.ProfileId, ref time);
-            return b;
+            return HidDevice.GetKeyResponseTime(profile.ProfileId, ref time);
         }
 
         public override bool SetKeyResponseTime(ProfileBase profile, byte time)
@@ -1450,7 +1448,7 @@ namespace BelteTor
                 {
                     //SetKeyButtonFunction 函数里也需要进行 宏设置
                     //而开机时需要判断有没有板载宏 是否要设置
-                    if (btn.FunctionId >= 12 && btn.FunctionId <= 15)
+                    if (btn.FunctionId >= (byte)FunctionIndex.MacroType1 && btn.FunctionId <= (byte)FunctionIndex.MacroType4)
                     {
                         byte[] standardMacroData = null;
                         byte[] macroName = null;
@@ -1535,7 +1533,7 @@ namespace BelteTor
                         {
                             //SetKeyButtonFunction 函数里也需要进行 宏设置
                             //而开机时需要判断有没有板载宏 是否要设置
-                            if (parmas.FunctionId >= 12 && parmas.FunctionId <= 15)
+                            if (parmas.FunctionId >= (byte)FunctionIndex.MacroType1 && parmas.FunctionId <= (byte)FunctionIndex.MacroType4)
                             {
                                 byte[] standardMacroData = null;
                                 byte[] macroName = null;
@@ -1615,8 +1613,7 @@ namespace BelteTor
 
         public bool GetSensorDpi(byte profileId, byte sensorId, ref byte activeStage, ref List<int> dpiList)
         {
-            bool b = HidDevice.GetSensorDpiConfig(profileId, sensorId, ref activeStage, ref dpiList);
-            return b;
+            return HidDevice.GetSensorDpiConfig(profileId, sensorId, ref activeStage, ref dpiList);
         }
         /// <summary>
         /// This reads the active stage of the sensor identified by SensorParam.Id.

@@ -15,7 +15,7 @@ namespace BelteTor
         /// it until one is assigned.
         /// </summary>
         [NonSerialized]
-        protected DeviceBase s_device = null;
+        protected DeviceBase _device = null;
 
         #region ShortcutDefine
 
@@ -66,7 +66,7 @@ namespace BelteTor
         //构造函数
         public KeyButtonParamBase(DeviceBase device)
         {
-            s_device = device;
+            _device = device;
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace BelteTor
         public byte[] Data = new byte[5];
 
         /// <summary>
-        /// Order matters: FnLayer must be set before ID so Index gets the "Fn-" prefix, s_device
+        /// Order matters: FnLayer must be set before ID so Index gets the "Fn-" prefix, _device
         /// before KeyId so TrueName can be looked up, and the data bytes before FunctionId, because
         /// setting FunctionId resolves the icon and name from Data. data must hold at least five
         /// bytes.
@@ -84,7 +84,7 @@ namespace BelteTor
         public KeyButtonParamBase(int id, int keyId, byte functionId, byte[] data, DeviceBase device, bool isCustom = false, bool fnLayer = false)
         {
             IsEnabled = true;
-            s_device = device;
+            _device = device;
             ImgNormal = "/Images/ButtonFunction/Default_Normal.png";
             FnLayer = fnLayer;
             ID = id;
@@ -143,8 +143,8 @@ namespace BelteTor
             get { return _keyId; }
             set
             {
-                // Throws if s_device is null or does not implement IInputDevice.
-                TrueName = ((IInputDevice)s_device).GetKeyString(value);
+                // Throws if _device is null or does not implement IInputDevice.
+                TrueName = ((IInputDevice)_device).GetKeyString(value);
                 SetValue<int>(ref _keyId, value, true, "KeyId");
             }
         }
@@ -310,7 +310,7 @@ namespace BelteTor
                 return result;
             }
 
-            if (functionId == 0x08) // multimedia
+            if (functionId == (byte)FunctionIndex.MediaKeys) // multimedia
             {
                 // The first two bytes form a big-endian usage, for example 0x01 and 0x94 give
                 // 0x194.
@@ -325,7 +325,7 @@ namespace BelteTor
                     result = SHORTCUT_OFFICE_LANG_ID[6];
                 }
             }
-            else if (functionId == 0x07) // shortcut
+            else if (functionId == (byte)FunctionIndex.PowerKeys) // shortcut
             {
                 if (0x82 == data[0]
                     || 0x82 == data[1])
@@ -333,7 +333,7 @@ namespace BelteTor
                     result = SHORTCUT_SYSTEM_LANG_ID[2];
                 }
             }
-            else if (functionId == 0x06) // keyboard
+            else if (functionId == (byte)FunctionIndex.CombineKey) // keyboard
             {
                 // For keyboard codes data[0] holds the modifier bits, which are labelled per case,
                 // and data[1] holds the key.
@@ -450,7 +450,7 @@ namespace BelteTor
         public static string GetShortcutName(byte functionId, byte[] data)
         {
             string ret = string.Empty;
-            if (functionId == 0x06)// keyboard
+            if (functionId == (byte)FunctionIndex.CombineKey)// keyboard
             {
                 if (data[0] == 0x02 || data[0] == 0x20) // left or right shift
                 {
@@ -648,10 +648,10 @@ namespace BelteTor
 
                     // Name is cleared first so the checks against "" below detect a failed
                     // shortcut lookup.
-                    if (functionId == 6 || functionId == 11)
+                    if (functionId == (byte)FunctionIndex.CombineKey || functionId == (byte)FunctionIndex.TurboKey)
                     {
                         Name = "";
-                        bool b_getendname = false;
+                        bool buildFromModifierBits = false;
                         if (data[0] == 0)
                         {
                             // With no modifiers, a shortcut name is tried only when a second key
@@ -677,14 +677,14 @@ namespace BelteTor
                             Name = GetShortcutName(functionId, data);
                             if (Name == "" || Name == "NULL")
                             {
-                                b_getendname = true;
+                                buildFromModifierBits = true;
                             }
                         }
                         else
                         {
-                            b_getendname = true;
+                            buildFromModifierBits = true;
                         }
-                        if (b_getendname)
+                        if (buildFromModifierBits)
                         {
                             int keycode = 0;
                             int flags = data[0];
@@ -698,14 +698,14 @@ namespace BelteTor
                                 {
                                     switch (i)
                                     {
-                                        case 0: keycode = 0xE0; break;
-                                        case 1: keycode = 0xE1; break;
-                                        case 2: keycode = 0xE2; break;
-                                        case 3: keycode = 0xE3; break;
-                                        case 4: keycode = 0xE4; break;
-                                        case 5: keycode = 0xE5; break;
-                                        case 6: keycode = 0xE6; break;
-                                        case 7: keycode = 0xE7; break;
+                                        case 0: keycode = (int)KeysOperator.pKeysVK.pVK_CONTROL_LEFT; break;
+                                        case 1: keycode = (int)KeysOperator.pKeysVK.pVK_SHIFT_LEFT; break;
+                                        case 2: keycode = (int)KeysOperator.pKeysVK.pVK_ALT_LEFT; break;
+                                        case 3: keycode = (int)KeysOperator.pKeysVK.pVK_WIN_LEFT; break;
+                                        case 4: keycode = (int)KeysOperator.pKeysVK.pVK_CONTROL_RIGHT; break;
+                                        case 5: keycode = (int)KeysOperator.pKeysVK.pVK_SHIFT_RIGHT; break;
+                                        case 6: keycode = (int)KeysOperator.pKeysVK.pVK_ALT_RIGHT; break;
+                                        case 7: keycode = (int)KeysOperator.pKeysVK.pVK_WIN_RIGHT; break;
                                     }
 
                                     if (keystr == "")
@@ -859,48 +859,48 @@ namespace BelteTor
                     }
                     break;
                 case FunctionItem.Media:
-                    if (functionId == 0x08)
+                    if (functionId == (byte)FunctionIndex.MediaKeys)
                     {
-                        int MultimediaFlags = (data[0] << 8 | data[1]);
-                        if (0x194 == MultimediaFlags)
+                        int mediaUsage = (data[0] << 8 | data[1]);
+                        if (0x194 == mediaUsage)
                             Name = GetShortcutName(functionId, Data);
-                        else if (0x223 == MultimediaFlags)
+                        else if (0x223 == mediaUsage)
                             Name = GetShortcutName(functionId, Data);
-                        else if (0x221 == MultimediaFlags)
+                        else if (0x221 == mediaUsage)
                             Name = GetShortcutName(FunctionId, Data);
-                        else if (0x18A == MultimediaFlags)
+                        else if (0x18A == mediaUsage)
                             Name = Language.GetText(LangKey.computerMultimediaFunction);
-                        else if (0x192 == MultimediaFlags)
+                        else if (0x192 == mediaUsage)
                             Name = Language.GetText(LangKey.calculatorMultimediaFunction);
-                        else if (0xE9 == MultimediaFlags)
+                        else if (0xE9 == mediaUsage)
                             Name = Language.GetText(LangKey.voiceUpMultimediaFunction);
-                        else if (0xEA == MultimediaFlags)
+                        else if (0xEA == mediaUsage)
                             Name = Language.GetText(LangKey.voiceDownMultimediaFunction);
-                        else if (0xE2 == MultimediaFlags)
+                        else if (0xE2 == mediaUsage)
                             Name = Language.GetText(LangKey.voiceMuteMultimediaFunction);
-                        else if (0xCD == MultimediaFlags)
+                        else if (0xCD == mediaUsage)
                             Name = Language.GetText(LangKey.playStopMultimediaFunction);
-                        else if (0xB7 == MultimediaFlags)
+                        else if (0xB7 == mediaUsage)
                             Name = Language.GetText(LangKey.stopMultimediaFunction);
-                        else if (0xB6 == MultimediaFlags)
+                        else if (0xB6 == mediaUsage)
                             Name = Language.GetText(LangKey.reverseMultimediaFunction);
-                        else if (0xB5 == MultimediaFlags)
+                        else if (0xB5 == mediaUsage)
                             Name = Language.GetText(LangKey.forwardMultimediaFunction);
-                        else if (0x6F == MultimediaFlags)
+                        else if (0x6F == mediaUsage)
                             Name = Language.GetText(LangKey.brightnessUpMultimediaFunction);
-                        else if (0x70 == MultimediaFlags)
+                        else if (0x70 == mediaUsage)
                             Name = Language.GetText(LangKey.brightnessDownMultimediaFunction);
-                        else if (0x194 == MultimediaFlags)
+                        else if (0x194 == mediaUsage)
                             Name = Language.GetText(LangKey.zoom150ShortcutKey);
-                        else if (0xFF01 == MultimediaFlags)
+                        else if (0xFF01 == mediaUsage)
                             Name = Language.GetText(LangKey.myComputerMultimediaFunction);
-                        else if (0xFF02 == MultimediaFlags)
+                        else if (0xFF02 == mediaUsage)
                             Name = Language.GetText(LangKey.IEMultimediaFunction);
-                        else if (0xFF03 == MultimediaFlags)
+                        else if (0xFF03 == mediaUsage)
                             Name = Language.GetText(LangKey.browserChoiceMultimediaFunction);
-                        else if (0x226 == MultimediaFlags)
+                        else if (0x226 == mediaUsage)
                             Name = Language.GetText(LangKey.stopMultimediaFunction);
-                        else if (0x183 == MultimediaFlags)
+                        else if (0x183 == mediaUsage)
                             Context = Language.GetText(LangKey.emailMultimediaFunction);
                         else
                             Name = Language.GetText(LangKey.NoneFunction);

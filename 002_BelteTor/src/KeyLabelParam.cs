@@ -579,7 +579,7 @@ namespace BelteTor
                 case FunctionIndex.CombineKey:
                     this.Context = "";
                     this.Description = Language.GetText(LangKey.KeyboardKey);
-                    bool flag = false;
+                    bool buildFromModifierBits = false;
                     // For CombineKey, Data[0] is a modifier bitmask and Data[1] and Data[2] are
                     // key codes. With no modifiers and a second key set, a named shortcut is tried
                     // first.
@@ -612,16 +612,16 @@ namespace BelteTor
                             this.Context = KeyButtonParamBase.GetShortcutName(keyParam.FunctionId, keyParam.Data);
                             if (this.Context == "" || this.Context == "NULL")
                             {
-                                flag = true;
+                                buildFromModifierBits = true;
                                 this.Description = Language.GetText(LangKey.KeyboardKey);
                             }
                         }
                         else
                         {
-                            flag = true;
+                            buildFromModifierBits = true;
                         }
                     }
-                    if (flag)
+                    if (buildFromModifierBits)
                     {
                         this.Description = Language.GetText(LangKey.KeyboardKey);
 
@@ -675,8 +675,9 @@ namespace BelteTor
                                 }
                             }
                         }
-                        // flag is only set when Data[0] is nonzero, so name already starts with a
-                        // modifier and the " + " joins onto it. A 0 key code is left out.
+                        // buildFromModifierBits is only set when Data[0] is nonzero, so name
+                        // already starts with a modifier and the " + " joins onto it. A 0 key code
+                        // is left out.
                         if(keyParam.Data[1]!=0)
                         {
                          name += " + " + $"{KeysOperator.GetKeyString(keyParam.Data[1])}";
@@ -697,7 +698,7 @@ namespace BelteTor
                     break;
                 case FunctionIndex.TurboKey:
                     this.Description = Language.GetText(LangKey.TurboKey);
-                    bool isMultimedia = false;
+                    bool buildFromModifiers = false;
                     // For TurboKey without modifiers, an empty key string means Data[1] has no
                     // plain key name. It is then treated like a modified key and rebuilt from the
                     // bitmask.
@@ -706,7 +707,7 @@ namespace BelteTor
                         this.Context = $"{KeysOperator.GetKeyString(keyParam.Data[1])}";
                         if (this.Context == "")
                         {
-                            isMultimedia = true;
+                            buildFromModifiers = true;
                         }
                     }
                     else
@@ -717,18 +718,18 @@ namespace BelteTor
                             this.Context = KeyButtonParamBase.GetShortcutName(keyParam.FunctionId, keyParam.Data);
                             if (this.Context == "" || this.Context == "NULL")
                             {
-                                isMultimedia = true;
+                                buildFromModifiers = true;
                                 this.Description = Language.GetText(LangKey.KeyboardKey);
                             }
                         }
                         else
                         {
-                            isMultimedia = true;
+                            buildFromModifiers = true;
                         }
                     }
                     // Same modifier-bitmask build as in CombineKey. Both blocks must be kept in
                     // step if the bit mapping changes.
-                    if (isMultimedia)
+                    if (buildFromModifiers)
                     {
                         this.Description = Language.GetText(LangKey.KeyboardKey);
 
@@ -792,93 +793,93 @@ namespace BelteTor
                     break;
                 case FunctionIndex.MediaKeys:
                     this.Description = Language.GetText(LangKey.MediaKeys);
-                    // key1 joins Data[0] as the high byte and Data[1] as the low byte. For
+                    // mediaUsage joins Data[0] as the high byte and Data[1] as the low byte. For
                     // example, 0x02 and 0x21 give 0x221, the only value sent to the shortcut-name
                     // lookup. Any code not listed shows Off.
-                    int key1 = ((int)keyParam.Data[0] << 8) | (int)keyParam.Data[1];
-                    if (0x221 == key1)
+                    int mediaUsage = (keyParam.Data[0] << 8) | keyParam.Data[1];
+                    if (0x221 == mediaUsage)
                     {
                         Description = Language.GetText(LangKey.shortcutkeys);
                         this.Context = KeyButtonParamBase.GetShortcutName(keyParam.FunctionId, keyParam.Data);
 
                     }
-                    else if (0x194 == key1)
+                    else if (0x194 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.MyComputer);
                     }
-                    else if (0x223 == key1)
+                    else if (0x223 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.Homepage);
                     }
-                    else if (0x18A == key1)
+                    else if (0x18A == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.Email);
                     }
-                    else if (0x192 == key1)
+                    else if (0x192 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.Calculator);
                     }
-                    else if (0xE9 == key1)
+                    else if (0xE9 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.VolumeUp);
                     }
-                    else if (0xEA == key1)
+                    else if (0xEA == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.VolumeDown);
                     }
-                    else if (0xE2 == key1)
+                    else if (0xE2 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.Mute);
                     }
-                    else if (0xCD == key1)
+                    else if (0xCD == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.PlayPause);
                     }
-                    else if (0xB7 == key1)
+                    else if (0xB7 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.Stop);
                     }
-                    else if (0xB6 == key1)
+                    else if (0xB6 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.PreviousTrack);
                     }
-                    else if (0xB5 == key1)
+                    else if (0xB5 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.NextTrack);
                     }
-                    else if (0x6F == key1)
+                    else if (0x6F == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.ScreenBrightnessUp);
                     }
-                    else if (0x70 == key1)
+                    else if (0x70 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.ScreenBrightnessDown);
                     }
-                    else if (0xFF01 == key1)
+                    else if (0xFF01 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.LinkLock);
                     }
-                    else if (0xFF02 == key1)
+                    else if (0xFF02 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.Notification);
                     }
-                    else if (0xFF03 == key1)
+                    else if (0xFF03 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.OpenWebsite);
                     }
-                    else if (0x226 == key1)
+                    else if (0x226 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.Stop);
                     }
-                    else if (0x183 == key1)
+                    else if (0x183 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.MediaPlayer);
                     }
-                    else if (0x29F == key1)
+                    else if (0x29F == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.ShowAllWindows);
                     }
-                    else if (0x2A2 == key1)
+                    else if (0x2A2 == mediaUsage)
                     {
                         this.Context = Language.GetText(LangKey.ShowAllApplications);
                     }
@@ -895,19 +896,19 @@ namespace BelteTor
                         this.Description = Language.GetText(LangKey.DigitizerFunctions);
                         this.Context = Language.GetText(LangKey.TabletPen);
                     }
-                    else if ((int)keyParam.Data[0] == 0xa3)
+                    else if (keyParam.Data[0] == 0xa3)
                     {
                         this.Description = Language.GetText(LangKey.CosmosSpecialKey);
                         this.Context = Language.GetText(LangKey.OpenPhotoshop);
 
                     }
-                    else if ((int)keyParam.Data[0] == 0xa4)
+                    else if (keyParam.Data[0] == 0xa4)
                     {
                         this.Description = Language.GetText(LangKey.CosmosSpecialKey);
                         this.Context = Language.GetText(LangKey.OpenPremiere);
 
                     }
-                    else if ((int)keyParam.Data[0] == 0xa5)
+                    else if (keyParam.Data[0] == 0xa5)
                     {
                         this.Description = Language.GetText(LangKey.CosmosSpecialKey);
                         this.Context = Language.GetText(LangKey.OpenAfterEffects);
@@ -922,8 +923,8 @@ namespace BelteTor
                 case FunctionIndex.MacroType1:
                     // The macro index is big-endian over Data[1] and Data[2]. For example, 0x01
                     // and 0x02 give 258, shown as "macro(index:258)".
-                    int macroIndex1 = ((int)keyParam.Data[1] << 8) | (int)keyParam.Data[2];
-                    this.Description = Description = Description = $"{Language.GetText(LangKey.macro)}({Language.GetText(LangKey.pMacroIndex)}:{macroIndex1})";
+                    int macroIndex1 = (keyParam.Data[1] << 8) | keyParam.Data[2];
+                    this.Description = $"{Language.GetText(LangKey.macro)}({Language.GetText(LangKey.pMacroIndex)}:{macroIndex1})";
                     this.Context = keyParam.Name;
                     break;
                 case FunctionIndex.MacroType2:
@@ -935,7 +936,7 @@ namespace BelteTor
                     this.Context = keyParam.Name;
                     break;
                 case FunctionIndex.MacroType4:
-                    this.Description = Description = $"{Language.GetText(LangKey.macro)}({Language.GetText(LangKey.pMarcoPress)})";
+                    this.Description = $"{Language.GetText(LangKey.macro)}({Language.GetText(LangKey.pMarcoPress)})";
                     this.Context = keyParam.Name;
                     break;
                 case FunctionIndex.DpiStageUp:

@@ -341,7 +341,7 @@ namespace BelteTor
         {
             int keyValue = -1;
 
-            IKeyboard keyboard = s_device as IKeyboard;
+            IKeyboard keyboard = _device as IKeyboard;
             if (keyboard != null)
             {
                 keyValue = keyboard.GetKeyValue(id);

@@ -124,7 +124,7 @@ namespace BelteTor
             }
             List<byte> effects = new List<byte>(ledRegion.EffectList);
             // Effect 0x12 is kept out of the cycle, so it is never returned here.
-            effects.Remove(0x12);//最后一个会崩溃
+            effects.Remove((byte)LedEffectIndex.StreamingFrame);//最后一个会崩溃
             byte[] effecs = effects.ToArray();
             byte index = 0;
             foreach (byte eff in effecs)
@@ -160,7 +160,7 @@ namespace BelteTor
                 }
             }
             List<byte> effects = new List<byte>(ledRegion.EffectList);
-            effects.Remove(0x12);//最后一个会崩溃
+            effects.Remove((byte)LedEffectIndex.StreamingFrame);//最后一个会崩溃
             byte[] temps = effects.ToArray();
             int index = -1;
             foreach (byte eff in temps)
@@ -855,13 +855,13 @@ namespace BelteTor
         /// </summary>
         public static void RainbowWRun(uint[,] rainbowArray, Color[] RandColors, ref Color[] colors, int X, int Y, ref int timer, ref int offset)
         {
-            uint j, i, len;
+            uint j, i, row;
             Color c;
             int avColorCnt = RandColors.Length;
             for (i = 0; i < Y; i++)
             {
-                len = (uint)((i + timer) % Y);
-                for (j = rainbowArray[len, 0]; j < rainbowArray[len, 0] + rainbowArray[len, 1]; j++)
+                row = (uint)((i + timer) % Y);
+                for (j = rainbowArray[row, 0]; j < rainbowArray[row, 0] + rainbowArray[row, 1]; j++)
                 {
                     if (avColorCnt > 1)
                     {
@@ -886,7 +886,7 @@ namespace BelteTor
         public static void LightWaveRun(uint[] rowArray, Color[] RandColors, ref Color[] colors, int X, int Y, ref int timer, ref int offset)
         {
             Color c;
-            uint i, len;
+            uint i, row;
             int avColorCnt = RandColors.Length;
             for (i = 0; i < Y; i++)
             {
@@ -898,8 +898,8 @@ namespace BelteTor
                 {
                     c = RandColors[0];
                 }
-                len = (uint)((timer + i) % rowArray.Length);
-                colors[rowArray[len] * Y + i] = c;
+                row = (uint)((timer + i) % rowArray.Length);
+                colors[rowArray[row] * Y + i] = c;
             }
             timer++;
         }

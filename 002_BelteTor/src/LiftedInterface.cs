@@ -33,8 +33,7 @@ namespace BelteTor
         /// </summary>
         public static bool GetSensorLiftedSetting<T>(this T lifted, ref byte distanceL, ref byte distanceH) where T : ILifted
         {
-            bool ret = false;
-            return ret;
+            return false;
 
         }
 
@@ -65,8 +64,7 @@ namespace BelteTor
 
         public static bool SetSensorLiftedSetting<T>(this T lifted, byte distanceL, byte distanceH) where T : ILifted
         {
-            bool ret = false;
-            return ret;
+            return false;
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace BelteTor
         /// one entry per region type, in the same order.
         /// </summary>
         private List<byte> _ledRegionType = new List<byte> { (byte)(BelteTor.LedRegionType.PIC) };
-        private int[] _regionNameLangId = new int[] { (int)(I18N.POINTING_DEVICE_UNMARKED) };
+        private int[] _regionNameLangId = new int[] { I18N.POINTING_DEVICE_UNMARKED };
         /// <summary>
         /// These are five brightness steps from off to full. Derived devices can override
         /// BrightnessLevel to supply a different table.
