@@ -1204,19 +1204,19 @@ namespace BelteTor
 		public override bool SetFunctionDefault()
 		{
 			bool changed = false;
-			var buttonsParamSrc = ObscProfiles[sel_profile_id].ButtonsParam;
-			var buttonsParamTag = ObscProfiles[sel_profile_id].FnButtonsParam;
+			var currentButtons = ObscProfiles[sel_profile_id].ButtonsParam;
+			var currentFnButtons = ObscProfiles[sel_profile_id].FnButtonsParam;
 			int keyId = 0;
 			foreach (var param in ProfileDefalut.ButtonsParam)
 			{
-				if (!param.Compare(buttonsParamSrc[keyId]))
+				if (!param.Compare(currentButtons[keyId]))
 				{
 					changed = true;
-					buttonsParamSrc[keyId].FunctionId = param.FunctionId;
-					buttonsParamSrc[keyId].KeyId = param.KeyId;
-					buttonsParamSrc[keyId].Context = $"{param.Context}";
-					buttonsParamSrc[keyId].Name = $"{param.Name}";
-					buttonsParamSrc[keyId].CopyParam(param.Data);
+					currentButtons[keyId].FunctionId = param.FunctionId;
+					currentButtons[keyId].KeyId = param.KeyId;
+					currentButtons[keyId].Context = $"{param.Context}";
+					currentButtons[keyId].Name = $"{param.Name}";
+					currentButtons[keyId].CopyParam(param.Data);
 				}
 				++keyId;
 			}
@@ -1224,13 +1224,13 @@ namespace BelteTor
 			keyId = 0;
 			foreach (var param in ProfileDefalut.FnButtonsParam)
 			{
-				if (!param.Compare(buttonsParamTag[keyId]))
+				if (!param.Compare(currentFnButtons[keyId]))
 				{
-					buttonsParamTag[keyId].FunctionId = param.FunctionId;
-					buttonsParamTag[keyId].KeyId = param.KeyId;
-					buttonsParamTag[keyId].Context = $"{param.Context}";
-					buttonsParamTag[keyId].Name = $"{param.Name}";
-					buttonsParamTag[keyId].CopyParam(param.Data);
+					currentFnButtons[keyId].FunctionId = param.FunctionId;
+					currentFnButtons[keyId].KeyId = param.KeyId;
+					currentFnButtons[keyId].Context = $"{param.Context}";
+					currentFnButtons[keyId].Name = $"{param.Name}";
+					currentFnButtons[keyId].CopyParam(param.Data);
 				}
 				++keyId;
 			}
