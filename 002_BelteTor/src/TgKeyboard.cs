@@ -678,7 +678,7 @@ namespace BelteTor
             {
                 keyButton.IsEnabled = false;
             }
-            else if (keyButton.FunctionId == 10 && keyButton.Data[0] >= 160 && keyButton.Data[0] <= 165)
+            else if (keyButton.FunctionId == (byte)FunctionIndex.VendorKey && keyButton.Data[0] >= 160 && keyButton.Data[0] <= 165)
             {
                 keyButton.IsEnabled = false;
             }

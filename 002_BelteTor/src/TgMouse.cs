@@ -498,7 +498,7 @@ namespace BelteTor
             //切换DPI锁定状态下的DPI功能
             foreach (ButtonParam btn in ObscKeyButtons)
             {
-                if (btn.FunctionId == 10)
+                if (btn.FunctionId == (byte)FunctionIndex.VendorKey)
                 {
                     if (btn.Data[0] == 0x40 || btn.Data[0] == 0x4d)
                     {
