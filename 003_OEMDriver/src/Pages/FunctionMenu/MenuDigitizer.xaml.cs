@@ -237,11 +237,19 @@ namespace OEMDriver.Pages.FunctionMenu
                 {
                     // Data bytes hold tablet-resolution values and are scaled back to screen
                     // pixels as ReLoad does.
-                    X = (int)((double)((buttonParamBackup.Data[1] << 8) | (buttonParamBackup.Data[2])) * (_screenWidth / PHYSICAL_WIDTH));
-                    Y = (int)((double)((buttonParamBackup.Data[3] << 8) | (buttonParamBackup.Data[4])) * (_screenHeight / PHYSICAL_HEIGHT));
+                    X = ScreenX(buttonParamBackup.Data);
+                    Y = ScreenY(buttonParamBackup.Data);
                 }
             }
         }
+
+        /// <summary>
+        /// Tablet to screen scale of the stored Data bytes, the inverse of the conversion in Save;
+        /// truncation can shift a round trip by one pixel.
+        /// </summary>
+        private int ScreenX(byte[] data) => (int)((double)((data[1] << 8) | data[2]) * (_screenWidth / PHYSICAL_WIDTH));
+
+        private int ScreenY(byte[] data) => (int)((double)((data[3] << 8) | data[4]) * (_screenHeight / PHYSICAL_HEIGHT));
 
         public override void ReLoad()
         {
@@ -252,12 +260,8 @@ namespace OEMDriver.Pages.FunctionMenu
 
                 if (_currentDevice.CurrentButton.FunctionId == (byte)FunctionIndex.Digitizer)
                 {
-                    int x = (_currentDevice.CurrentButton.Data[1] << 8) | (_currentDevice.CurrentButton.Data[2]);
-                    int y = (_currentDevice.CurrentButton.Data[3] << 8) | (_currentDevice.CurrentButton.Data[4]);
-                    // Tablet to screen scale, the inverse of the conversion in Save; truncation
-                    // can shift a round trip by one pixel.
-                    X = (int)((double)x * (_screenWidth / PHYSICAL_WIDTH));
-                    Y = (int)((double)y * (_screenHeight / PHYSICAL_HEIGHT));
+                    X = ScreenX(_currentDevice.CurrentButton.Data);
+                    Y = ScreenY(_currentDevice.CurrentButton.Data);
                 }
                 else
                 {
@@ -297,8 +301,7 @@ namespace OEMDriver.Pages.FunctionMenu
             {
                 // Compares with the stored tablet-resolution bytes scaled to screen pixels as
                 // ReLoad does.
-                btnSave.IsEnabled = x != (int)((double)((buttonParamBackup.Data[1] << 8) | (buttonParamBackup.Data[2])) * (_screenWidth / PHYSICAL_WIDTH)) ||
-                    y != (int)((double)((buttonParamBackup.Data[3] << 8) | (buttonParamBackup.Data[4])) * (_screenHeight / PHYSICAL_HEIGHT));
+                btnSave.IsEnabled = x != ScreenX(buttonParamBackup.Data) || y != ScreenY(buttonParamBackup.Data);
             }
             else
             {
