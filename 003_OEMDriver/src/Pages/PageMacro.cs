@@ -89,5 +89,17 @@ namespace OEMDriver.Pages
         public abstract void btnRecord_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e);
 
         public abstract void btnRecord_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e);
+
+        /// <summary>
+        /// When a recording stops with nothing to add, puts the steps backed up at Ready back
+        /// into the shown list, which VerifyMacroKeyData cleared.
+        /// </summary>
+        protected void RestoreMacroDataBackup()
+        {
+            foreach (var item in _macroDatasBackup)
+            {
+                _obscMacroDataRecord.Add(item);
+            }
+        }
     }
 }

@@ -250,10 +250,7 @@ namespace OEMDriver.Pages
                     }
                     else
                     {
-                        foreach (var item in _macroDatasBackup)
-                        {
-                            _obscMacroDataRecord.Add(item);
-                        }
+                        RestoreMacroDataBackup();
                     }
                     break;
                 case Global.RecordStateIndex.Ready:

@@ -232,9 +232,7 @@ namespace OEMDriver.Pages
 						_obscMacroDataRecord.Clear();
 					}
 					else {
-						foreach (var item in _macroDatasBackup) {
-							_obscMacroDataRecord.Add(item);
-						}
+						RestoreMacroDataBackup();
 					}
 					return;
 				case Global.RecordStateIndex.Ready:

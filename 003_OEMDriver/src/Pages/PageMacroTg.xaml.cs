@@ -420,10 +420,7 @@ namespace OEMDriver.Pages
                     }
                     else
                     {
-                        foreach (var item in _macroDatasBackup)
-                        {
-                            _obscMacroDataRecord.Add(item);
-                        }
+                        RestoreMacroDataBackup();
                     }
 
                     break;
